@@ -1,0 +1,24 @@
+using Sports.Actor;
+using Sports.Avatar;
+using JalbeVio.DecoratableBehaviour;
+using JalbeVio;
+using Foosball.Observation;
+using Foosball.Values;
+using MelvoNia.Constants.Game;
+using MelvoNia.Constants.Debug;
+using MelvoNia.Values;
+using UnityEngine;
+
+namespace Foosball.Avatar
+{
+	/// <summary>
+	/// Overrides nothing, so every call gets the neutral defaults of AAvatarComponentBase.
+	/// </summary>
+	public class AvatarComponentDefault : AAvatarComponentBase< AvatarComponentDefault >
+	{
+		//// Constructors ////
+		public AvatarComponentDefault( Avatar avatar ) :
+			base( avatar ) {
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using MelvoNia.Constants.Game;
+using Sports.Actor;
+
+namespace Metegol.Ball
+{
+    /// <summary>
+    /// Behaviour unit behind the ball. It exposes the concrete Ball class.
+    /// </summary>
+    public interface IBallComponent : IActorComponent
+    {
+        #region Setter/Getter
+        Ball Ball { get; }
+        #endregion
+        #region public method
+        void Idle();
+        void Move(Vector3 direction);
+        void PrepareShoot(float gaugePercent);
+        void Shoot();
+        void GiveShootSpeed(Vector3 direction, ref float time, float power, EShootType shootType);
+        Vector3 PrecomputeShootSpeed(Vector3 direction, ref float time, float power, EShootType shootType);
+        void BlockToPosition(Vector3 target);
+        void UnblockBallPosition();
+        void Pass();
+        void GivePassSpeed(Vector3 direction, Vector3 ballDestination, ref float time, float power, EPassType passType);
+        Vector3 PrecomputePassSpeed(Vector3 direction, Vector3 ballDestination, ref float time, float power, EPassType passType);
+        void Dribble();
+        void Teleport(Vector3 position);
+        /// <summary>
+        /// Component counterparts of the ball's FreeMove and TookMove.
+        /// </summary>
+        void ComputeFreeMove();
+        void ComputeTookMove(Transform inTransform, float animationTime);
+        void ResetCollisionInfo(Collision collisionInfo);
+        void ResetSpeed();
+        bool IsFree();
+        void ResyncAnimation(float animationTime, Vector3 animationDeltaSpeed);
+        /// <summary>
+        /// Carries Unity's camera post-render message name.
+        /// </summary>
+        void OnPostRender();
+        #endregion
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using JalbeVio;
+using JalbeVio.Param;
+using Metegol.Avatar;
+using MelvoNia.Constants.Game;
+
+namespace Metegol.Team
+{
+    public class Ultimates : Team
+    {
+        /// <summary>
+        /// No decorator is applied here, and no special skill is registered for Ultimates.
+        /// </summary>
+        public override void InflateAvatarBehaviour(IAvatar avatar)
+        {
+            // Nothing to do, the Ultimates use default dribble mechanics
+        }
+
+        public override void InitTeamSpirit()
+        {
+            m_TeamSpirit = ESpirit.Ultimate;
+        }
+    }
+}

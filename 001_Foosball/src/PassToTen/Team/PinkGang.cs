@@ -1,0 +1,35 @@
+using PassToTen.Avatar;
+using MelvoNia.Constants.Game;
+using JalbeVio;
+
+namespace PassToTen.Team
+{
+    public class PinkGang : Team
+    {
+        #region Methods
+
+        /// <summary>
+        /// The PinkGang dribble decorator and special skill are each attached only while their
+        /// debug switch is on. With both switches off, nothing is added.
+        /// </summary>
+        public override void InflateAvatarBehaviour(IAvatar avatar)
+        {
+            if (DebugComponent_PassToTen.DribbleActive)
+            {
+                avatar.DecorateBehaviour<AvatarDecoratorPinkGangDribble, AvatarDecoratorPinkGangDribble.Builder>(Singleton<AvatarDecoratorPinkGangDribble.Builder>.Instance);
+            }
+
+            if (DebugComponent_PassToTen.SpecialSkills)
+            {
+                avatar.RegisterSpecialSkill(ETeam.PinkGang);
+            }
+        }
+
+        public override void InitTeamSpirit()
+        {
+            m_TeamSpirit = ESpirit.Dribble;
+        }
+
+        #endregion
+    }
+}

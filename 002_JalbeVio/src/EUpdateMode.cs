@@ -1,0 +1,12 @@
+namespace JalbeVio
+{
+	/// <summary>
+	/// Selects which Unity update callback drives the per-frame work.
+	/// </summary>
+	public enum EUpdateMode
+	{
+		FixedUpdate,
+		Update,
+		LateUpdate,
+	}
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace JalbeVio
+{
+    /// <summary>
+    /// Base class to implement a singleton MonoBehaviour only accessible by one instance.
+    /// </summary>
+    public abstract class MonoBehaviourManagerBase<T> : MonoBehaviourPersistantSingleton<T> where T : MonoBehaviourPersistantSingleton<T>
+    {
+        /// <summary>
+        /// Parents the manager under the "CoreSystems" root and registers it as a root under its
+        /// own name; OnDestroy removes that entry.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+            transform.parent = Finder.FindRoot("CoreSystems");
+            Finder.AddRoot(name, transform);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Finder.RemoveRoot(name);
+        }
+    }
+}
