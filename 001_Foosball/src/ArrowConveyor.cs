@@ -47,7 +47,7 @@ public class ArrowConveyor : IxteFen, IPausable
             --arrows;
         }
 
-        Register(PauseManager.ELayer.Gameplay);
+        Register(PauseManager.ELayer.Game);
 	}
 	
 	protected override void Update ()

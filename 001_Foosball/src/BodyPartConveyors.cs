@@ -206,7 +206,7 @@ public class BodyPartConveyors : IxteFen, IPausable
             }
         }
 
-        Register(PauseManager.ELayer.Gameplay);
+        Register(PauseManager.ELayer.Game);
     }
 
     protected override void Update()

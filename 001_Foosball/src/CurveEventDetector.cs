@@ -240,7 +240,7 @@ public class CurveEventDetector : IxteFen, IPausable
 
         InitEventArray();
 
-        Register(PauseManager.ELayer.UI_GAMEPLAY);
+        Register(PauseManager.ELayer.GUI);
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ public class FloatingCup : IxteFen, IPausable {
         m_InitialYPosition = transform.position.y;
 		m_InitialXRotation = transform.eulerAngles.z;
         m_MidRotationSpeed = (m_MaxRotationSpeed + m_MidRotationSpeed) / 2.0f;
-        Register(PauseManager.ELayer.FIELD_EVENTS);
+        Register(PauseManager.ELayer.Game);
 	}
 	#endregion
 	

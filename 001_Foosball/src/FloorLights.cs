@@ -39,7 +39,7 @@ public class FloorLights : IxteFen, IPausable
         m_NotifierManager = Singleton<NotifierManager>.Instance;
         m_NotifierManager.RegisterDelegate(SetFreak, MelvoNia.Constants.Event.EEvent.Goal);
 
-        Register(PauseManager.ELayer.Gameplay);
+        Register(PauseManager.ELayer.Game);
 
         InitColors();
         // Every ModifyOffsetUV on this object is driven together, but the normal speed is read

@@ -59,7 +59,7 @@ public class GutterLeaves : IxteFen, IPausable
 
         // Registered on the Physics layer, so Pause and Resume toggle m_IsPaused, which freezes
         // spawning and movement together.
-        Register(PauseManager.ELayer.Physics);
+        Register(PauseManager.ELayer.Physic);
 
         // The first leaf waits a full random interval, e.g. 10 to 20 seconds with the default
         // bounds.

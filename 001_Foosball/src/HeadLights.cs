@@ -85,9 +85,9 @@ public class HeadLights : IxteFen, IPausable
         RandomizeNextVehicule();
         InitializeVehicule();
 
-        Register(PauseManager.ELayer.Physics);
+        Register(PauseManager.ELayer.Physic);
 
-        Singleton<SoundManager>.GetInstance(out m_SoundManager);
+        Singleton<SoundManager>.GetInstance(ref m_SoundManager);
     }
     #endregion
 
@@ -114,7 +114,7 @@ public class HeadLights : IxteFen, IPausable
             {
 
                 // Plays only inside the last 0.1 s before the sweep starts.
-                AudioElement element = m_SoundManager.Play("MovingCar", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Physics, 0, 0, 1.0f, 64, false, false, true);
+                AudioElement element = m_SoundManager.Play("MovingCar", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Physic, 0, 0, 1.0f, 64, false, false, true);
 
                 if (element)
                 {

@@ -39,7 +39,7 @@ public class MobileControl : JalbeVio.IxteFen
         mobileControlGO.SetActive(false); // MUST BE HERE (since AwakeGameComponent is in OnEnable) => don't get NULL for m_TabletCommands
 
         // All players' pads share one ControlPad parent, created the first time it is missing.
-        GameObject parentGO = Finder.FindGameObject(null, "ControlPad");
+        GameObject parentGO = Finder.FindGameObject((Transform)null, "ControlPad");
         if(parentGO == null)
         {
             parentGO = new GameObject();

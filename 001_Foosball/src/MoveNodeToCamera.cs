@@ -77,7 +77,7 @@ public class MoveNodeToCamera : IxteFen
     //Move screen information of provided camera
     void MoveObjectToCamera()
     {
-        CameraManager camManager = Singleton<CameraManager>.Instance;
+        Sports.Camera.CameraManager camManager = Singleton<Sports.Camera.CameraManager>.Instance;
         Transform parentCam = null;
 
         //First find camera desired

@@ -25,7 +25,7 @@ public class Rotation : MonoBehaviour, IPausable
 		void Start ()
 		{
 		
-			Register(PauseManager.ELayer.Physics);
+			Register(PauseManager.ELayer.Physic);
 		}
 		
 		// Update is called once per frame

@@ -203,7 +203,7 @@ public class ScreenFader : MonoBehaviourPersistantSingleton<ScreenFader>
         {
             // Pausing the HARD layer freezes the alpha where it is; forceFade lets the fade keep
             // going.
-            while (m_PauseManager.IsLayerPaused(PauseManager.ELayer.HARD) && !forceFade)
+            while (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game) && !forceFade)
             {
                 // Don't fade while the game is paused
                 yield return new WaitForEndOfFrame();

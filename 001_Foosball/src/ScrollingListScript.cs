@@ -4,6 +4,7 @@ using System.Collections;
 using JalbeVio;
 using Gui;
 using MelvoNia;
+using Constants = MelvoNia.Constants;
 
 public class ScrollingListScript : IxteFen 
 {

@@ -1,7 +1,7 @@
 using System;
 using JalbeVio.Sound;
 using ETeam = MelvoNia.Constants.Game.ETeam;
-using Gui.GuiAudio;
+using static Gui.GuiAudio;
 
 /// <summary>
 /// Static table for the sound manager. InitSoundManager registers every clip path under a string

@@ -6,7 +6,7 @@ using JalbeVio.Asset;
 using Foosball;
 using Foosball.Avatar;
 using Foosball.Game;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 
 /// <summary>

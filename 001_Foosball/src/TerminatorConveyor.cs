@@ -135,7 +135,7 @@ public class TerminatorConveyor : IxteFen, IPausable {
         m_LaunchNextTime = m_TimeBetween;
         // Registration happens only if every lookup above succeeded; an early return leaves the
         // object unregistered.
-        Register(PauseManager.ELayer.FIELD_EVENTS);
+        Register(PauseManager.ELayer.Game);
 
         // INSTANTIATES THE TERMINATORS    
         float totalTime = m_InExtremity / m_ConveyorSpeed + m_VibrationDuration;

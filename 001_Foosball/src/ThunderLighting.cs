@@ -60,7 +60,7 @@ public class ThunderLighting : IxteFen, IPausable
         m_MidIntensity = (m_MaxHighPeakIntensity + m_MinIntensity) / 2;
         RandomizeNextLightning();
 
-        Register(PauseManager.ELayer.Physics);
+        Register(PauseManager.ELayer.Physic);
     }
     #endregion
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using JalbeVio;
 using MelvoNia;
+using Constants = MelvoNia.Constants;
 
 /// <summary>
 /// Ultimate field. Lights are keyed on ELightLevel, and post effects are off through Simple and on

@@ -39,7 +39,7 @@ public class WindFlower : IxteFen, IPausable, IWindable
         // registration and the pause one.
         Singleton<WindManager>.Instance.Register(this);
 
-        Register(PauseManager.ELayer.Physics);
+        Register(PauseManager.ELayer.Physic);
 
     }
     protected override void OnDestroy()
@@ -68,8 +68,8 @@ public class WindFlower : IxteFen, IPausable, IWindable
         // Registers on both Physics and Sound whatever layer is passed; a Pause from either sets
         // m_IsPaused, and a Resume from either clears it.
         m_PauseManager = Singleton<PauseManager>.Instance;
-        m_PauseManager.RegisterObject(this, PauseManager.ELayer.Physics);
-        m_PauseManager.RegisterObject(this, PauseManager.ELayer.Sound);
+        m_PauseManager.RegisterObject(this, PauseManager.ELayer.Physic);
+        m_PauseManager.RegisterObject(this, PauseManager.ELayer.Game);
     }
     /// <summary>
     /// Resume the objcet.

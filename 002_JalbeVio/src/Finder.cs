@@ -85,7 +85,7 @@ namespace JalbeVio
 		/// Depth-first search below rootParent that returns the first exact match. With a null root
 		/// it searches the whole scene instead.
 		/// </summary>
-		public static GameObject FindGameObject( GameObject rootParent, string objName, bool considerRoot )
+		public static GameObject FindGameObject( GameObject rootParent, string objName, bool considerRoot = false )
 		{
 			Transform rootParentTransform = ( rootParent != null )? rootParent.transform : null;
 			Transform trsf = FindObject( rootParentTransform, objName, considerRoot );
@@ -100,7 +100,7 @@ namespace JalbeVio
 			}
 		}
 		
-		public static GameObject FindGameObject( Transform rootParent, string objName, bool considerRoot )
+		public static GameObject FindGameObject( Transform rootParent, string objName, bool considerRoot = false )
 		{
 			Transform trsf = FindObject( rootParent, objName, considerRoot );
 			
@@ -114,7 +114,7 @@ namespace JalbeVio
 			}
 		}
 
-		public static Transform FindTransform( Transform rootParent, string objName, bool considerRoot )
+		public static Transform FindTransform( Transform rootParent, string objName, bool considerRoot = false )
 		{
 			return FindObject( rootParent, objName, considerRoot );
 		}
@@ -337,7 +337,7 @@ namespace JalbeVio
 		/// Collects every substring match in the subtree, in depth-first order. A null root gives
 		/// an empty array, with no scene-wide fallback.
 		/// </summary>
-		public static GameObject[] FindGameObjectsC( GameObject rootParent, string objName, bool considerRoot )
+		public static GameObject[] FindGameObjectsC( GameObject rootParent, string objName, bool considerRoot = false )
 		{
 			Transform rootParentTransform = ( rootParent != null )? rootParent.transform : null;
 			List<Transform> trsfs = new List<Transform>();
@@ -346,7 +346,7 @@ namespace JalbeVio
 			return TransformListToGameObjects( trsfs );
 		}
 
-		public static GameObject[] FindGameObjectsC( Transform rootParent, string objName, bool considerRoot )
+		public static GameObject[] FindGameObjectsC( Transform rootParent, string objName, bool considerRoot = false )
 		{
 			List<Transform> trsfs = new List<Transform>();
 			FindObjectsC( rootParent, objName, considerRoot, ref trsfs );

@@ -286,6 +286,15 @@ public partial class Importer : IxteFen
 		}
 	}
 
+	// Read light's properties: the values in ELightArgs order, separated by '.' as material lists are,
+	// so a decimal is written with a comma. The suffix is consumed.
+	private void ReadLightProperties(ref string lightSuffix, ref string[] lightProps)
+	{
+		string[] values = lightSuffix.Split('.');
+		for (int i=0; i<values.Length && i<lightProps.Length; ++i) lightProps[i] = values[i];
+		lightSuffix = "";
+	}
+
 	// Apply light's properites
 	private void ApplyLightProperties(ref string[] lightProps, ref Light lightComp)
 	{

@@ -2,11 +2,6 @@ using System;
 using UnityEngine;
 namespace JalbeVio
 {
-    public interface IManager
-    {
-        void Clear();
-    }
-
     public abstract class ManagerBase<T> : Singleton<T>, IManager
         where T : Singleton<T>
     {

@@ -96,7 +96,7 @@ public class MeshMergerManager : ManagerBase<MeshMergerManager>
 		while( merger != null )
 		{
 			if( merger.MeshRenderer.IsValid( "MeshMerger.MeshRenderer." + mergerName ) )
-				merger.MeshRenderer.ToOBJ( folder );
+				JalbeVio.Graphics.ObjExporter.MeshToFile( merger.MeshRenderer, folder + "/" + mergerName + ".obj" );
 			mergerName = reference + "_" + ++i;
 			merger = (MeshMerger)m_MeshMergers[ mergerName ];
 		}

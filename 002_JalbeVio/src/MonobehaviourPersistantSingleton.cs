@@ -40,7 +40,7 @@ namespace JalbeVio
             }
         }
 
-        public static void GetInstance(out T instance)
+        public static void GetInstance(ref T instance)
         {
             if (IsInstanciated == false)
             {

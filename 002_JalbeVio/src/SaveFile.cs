@@ -45,7 +45,7 @@ namespace JalbeVio
 		public delegate object UpgradeKeyDlg(object key, int saveRevision, object saveValue, int patternRevision, object patternValue);
 		private UpgradeKeyDlg m_UpgradeKey;
 		
-		public SaveFile(string saveName, EOutputMode outputMode, int saveRevision)
+		public SaveFile(string saveName, EOutputMode outputMode, int saveRevision = 0)
 		{
 			m_SaveName = saveName;
 			m_OutputMode = outputMode;

@@ -164,7 +164,7 @@ namespace JalbeVio
 			}
 		}
 		public void
-		DeleteSave(object reference, bool removeFromSaveList)
+		DeleteSave(object reference, bool removeFromSaveList = false)
 		{
 	        SaveFile file = m_SaveFiles[reference] as SaveFile;
         

@@ -49,7 +49,7 @@ namespace JalbeVio
 
     public abstract class Singleton<T> : TalreVia where T : Singleton<T>
     {
-        public static void GetInstance(out T instance)
+        public static void GetInstance(ref T instance)
         {
             // as T yields null when the table entry is not a T.
             instance = SingletonConstructor.GetInstanceTable(typeof(T)) as T;

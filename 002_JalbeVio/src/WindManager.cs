@@ -4,12 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 namespace JalbeVio
 {
-    public interface IWindable
-    {
-        void UpdateWind(float wind);
-        void ComputeValueVector(Vector3 wind);
-    }
-
     /// <summary>
     /// Runs an endless loop of randomly picked wind patterns on the CoroutineManager. It pushes
     /// force to registered objects every Update, and direction only when it changes.
@@ -130,7 +124,7 @@ namespace JalbeVio
         {
             base.Initialize();
 
-            Singleton<CoroutineManager>.GetInstance(out m_CoroutineManager);
+            Singleton<CoroutineManager>.GetInstance(ref m_CoroutineManager);
             // Starting direction is +X, so the first registrations get a unit vector.
             m_WindVector = new Vector3(1, 0, 0);
             m_CoroutineManager.StartCoroutine(StartWind(), this);

@@ -6,14 +6,12 @@ using Futvolley.Ball;
 using Futvolley.Field;
 using Futvolley.Team;
 using MelvoNia.Constants.ExchangeTable;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.HumanPlayer;
 
 using Sports.View;
 
 using JalbeVio;
-using JalbeVio.CoroutineScheduler;
-using JalbeVio.Sequencer;
 
 using UnityEngine;
 

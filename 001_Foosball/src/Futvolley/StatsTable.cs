@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using JalbeVio;
 

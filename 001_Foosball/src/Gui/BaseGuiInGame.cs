@@ -376,6 +376,14 @@ namespace Gui
             None
         }
 
+        //! Index of a team's side in the HUD's per-team arrays (scores, bars, glows).
+        public enum eTeam
+        {
+            Left = 0,
+            Right,
+            Count
+        }
+
         /**
          * Resets HUD, scores will bet set to 0 in each team. If not specified to keep them in keepRound, rounds will bet set to 0 as well
          * 

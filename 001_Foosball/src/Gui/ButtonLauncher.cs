@@ -5,10 +5,7 @@ namespace Gui
 	using MelvoNia;
 using MelvoNia.HumanPlayer;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.Preferences;
-using Sports.Constants;
-using Sports.Audio;
+using static MelvoNia.Constants.Game;
 
 
 
@@ -40,9 +37,9 @@ using Sports.Audio;
 		{
 			base.Start();
 			
-			Singleton<GuiManager>.GetInstance(out s_GuiManager);
-			Singleton<SaveManager>.GetInstance(out s_SaveManager);
-			Singleton<LockTableManager>.GetInstance(out s_LockTableManager);
+			Singleton<GuiManager>.GetInstance(ref s_GuiManager);
+			Singleton<SaveManager>.GetInstance(ref s_SaveManager);
+			Singleton<LockTableManager>.GetInstance(ref s_LockTableManager);
 
 			s_Camera3D = Singleton<CameraManager>.Instance.Camera3D;
 

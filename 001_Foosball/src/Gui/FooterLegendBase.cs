@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
+using Sports.View;
 
 namespace Gui
 {

@@ -1,5 +1,4 @@
 using JalbeVio;
-using InputDevices;
 using XInputDotNetPure;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants._Common;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
-using MelvoNia.Constants.Gui;
-using MelvoNia.Constants.Profile;
 
 namespace Gui
 {

@@ -4,8 +4,7 @@ using JalbeVio;
 using System.Collections.Generic;
 using System.Reflection;
 using Foosball.Game;
-using MelvoNia.Constants.Game;
-using MelvoNia.Save;
+using static MelvoNia.Constants.Game;
 
 namespace Gui
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Gui;
 using JalbeVio;
-using MelvoNia.Save;
 
 namespace Gui
 {

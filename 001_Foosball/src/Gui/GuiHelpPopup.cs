@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using JalbeVio;
 
 using MelvoNia.HumanPlayer;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 /// <summary>
 /// Help popup listing the footer actions of the previous state, each with the keyboard key bound to

@@ -2,8 +2,7 @@ using Gui;
 using JalbeVio;
 using UnityEngine;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
-using MelvoNia.Save;
+using static MelvoNia.Constants.Game;
 using System.Collections.Generic;
 using System;
 

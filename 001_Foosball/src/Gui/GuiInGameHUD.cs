@@ -938,7 +938,7 @@ namespace Gui
 			// m_GoldGoalRotationSpeed (1000) so it reaches past every edge. Only the inset edge it
 			// crosses yields a point.
 			JalbeVio.Matht.SegmentsIntersect(new Vector2(0.0f, 0.0f), new Vector2(p.x * m_GoldGoalRotationSpeed, p.y * m_GoldGoalRotationSpeed), 
-			                                segmentBegin, segmentEnd, 0.01f, ref v2Tmp);
+			                                segmentBegin, segmentEnd, 0.01f, out v2Tmp);
 			
 			// A zero result means no crossing, and arrowPos keeps whatever an earlier call set.
 			if(v2Tmp != Vector2.zero)
@@ -1203,7 +1203,7 @@ namespace Gui
 			
 			while (time < m_GoalGrowTime)
 			{
-				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Flash))
+				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Game))
 				{
 					time += Time.deltaTime;
 				}
@@ -1226,7 +1226,7 @@ namespace Gui
 			
 			while (time < m_GoalGrowTime)
 			{
-				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Flash))
+				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Game))
 				{
 					time += Time.deltaTime;
 				}
@@ -1245,7 +1245,7 @@ namespace Gui
 			float end = 1.0f;
 			while (time < end)
 			{
-				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Flash))
+				if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Game))
 				{
 					time += Time.deltaTime;
 				}
@@ -1346,7 +1346,7 @@ namespace Gui
 		
 		private void UpdateBarColorFading(int teamId, ref float t, ref bool fromAToB, ref Color a, ref Color b)
 		{
-			if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Flash))
+			if(!m_PauseManager.IsLayerPaused(JalbeVio.Pause.PauseManager.ELayer.Game))
 			{
 				// At 2.78 per second, each fade takes about 0.36 s. The first fade goes from blue
 				// to red, after which red to yellow and yellow to red alternate. Fading stops

@@ -488,7 +488,7 @@ namespace Gui
 			// Score and stats are reset only after the end-of-round state has been given m_Score.
 			m_GameRule.ResetScore();
 
-			StatsTable statTable = Singleton<GameFactory>.Instance.DataTable.StatsTable;
+			Futvolley.StatsTable statTable = Singleton<GameFactory>.Instance.DataTable.StatsTable;
             statTable.ResetStats();
 
 			// The HUD is reset after the scores so it starts the next round from zero.

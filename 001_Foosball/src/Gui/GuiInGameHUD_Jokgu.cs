@@ -5,12 +5,11 @@ using System.Collections.Generic;
 
 using Sports.Game;
 using JalbeVio;
-using JalbeVio.Localization;
 
 using MelvoNia;
 using MelvoNia.View;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using Futvolley;
 

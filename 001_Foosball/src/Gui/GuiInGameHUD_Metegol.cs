@@ -664,7 +664,7 @@ namespace Gui
             // state.
             m_GuiFSM.GetState("GuiEndOfRound").PreviousState = this;
 
-            StatsTable statTable = Singleton<Metegol.Game.GameFactory>.Instance.DataTable.StatsTable;
+            Metegol.StatsTable statTable = Singleton<Metegol.Game.GameFactory>.Instance.DataTable.StatsTable;
             statTable.ResetStats();
 
             // keepRound is true, so won rounds survive the reset, and InitGUI rebinds the HUD for
@@ -889,7 +889,7 @@ namespace Gui
             // The direction is stretched by 1000 so that the segment from the centre always
             // reaches past the rectangle edges.
             Matht.SegmentsIntersect(new Vector2(0, 0), new Vector2(p.x * GuiInGameHUD_Metegol.m_GoldGoalRotationSpeed, p.y * GuiInGameHUD_Metegol.m_GoldGoalRotationSpeed), 
-                segmentBegin, segmentEnd,0.01f, ref intersectionPoint);
+                segmentBegin, segmentEnd,0.01f, out intersectionPoint);
 
             // An intersection exactly at (0, 0) is indistinguishable from "no hit" and leaves
             // arrowPos unchanged.
@@ -1149,7 +1149,7 @@ namespace Gui
             {
                 // While pause layer Layer3 is active, time does not advance, so the grow, shrink
                 // and fade freeze in place and resume after the pause.
-                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Layer3))
+                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
                     time += Time.deltaTime;
                 Vector3 v = Vector3.Slerp(originalScale, m_GoalGrowScaleMax, time / m_GoalGrowTime);
                 m_GoalScore[index].scale = v;
@@ -1166,7 +1166,7 @@ namespace Gui
             time = 0.0f;
             while (time < m_GoalGrowTime)
             {
-                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Layer3))
+                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
                     time += Time.deltaTime;
                 Vector3 v = Vector3.Slerp(m_GoalGrowScaleMax, originalScale, time / m_GoalGrowTime);
                 m_GoalScore[index].scale = v;
@@ -1181,7 +1181,7 @@ namespace Gui
             float end = 1.0f;
             while (time < end)
             {
-                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Layer3))
+                if (!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
                     time += Time.deltaTime;
                 Color c = new Color(1.0f, 1.0f, 1.0f, 1.0f - (time / end));
                 SetTextMeshColor(m_GoalScore[0], c);
@@ -1262,7 +1262,7 @@ namespace Gui
             // At 2.78 per second each colour leg lasts about 0.36 s. The first leg fades NotInUse
             // to InUseA, then the bar alternates InUseA→InUseB, InUseB→InUseA. It freezes while
             // Layer3 is paused.
-            if(!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Layer3))
+            if(!m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
                 t += Time.smoothDeltaTime * 2.78f;
             
             if (t >= 1.0f)

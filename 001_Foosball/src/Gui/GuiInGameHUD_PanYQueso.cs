@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using JalbeVio;
-using MelvoNia.Constants.Event;
 using PanYQueso;
 using PanYQueso.Avatar;
 using PanYQueso.Game;

@@ -1,10 +1,8 @@
 using System.Collections;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.GuiExtended;
 using MelvoNia.Constants.Event;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Resources;
 using PassToTen;
 using PassToTen.Game;
 using PassToTen.HumanPlayer;
@@ -481,7 +479,7 @@ namespace Gui
             m_GuiFSM.ActivateState(new GuiEndOfRound(m_GameFSM, m_DataTable.TeamsScore, m_DataTable.Teams, winningTeam));
 
             //borramos las stats cuando se acaba el round para no compartir variables.
-            StatsTable statTable = Singleton<GameFactory>.Instance.DataTable.StatsTable;
+            PassToTen.StatsTable statTable = Singleton<GameFactory>.Instance.DataTable.StatsTable;
             statTable.ResetStats();
 
             // Links the end-of-round screen back to this HUD as its previous state.

@@ -1,14 +1,10 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using System;
 using UnityEngine;
 using MelvoNia.Config;
 using JalbeVio;
 using Foosball.Game;
 using System.Collections.Generic;
-using MelvoNia.Constants.Profile;
-using MelvoNia.Constants.IGU;
-using MelvoNia.Constants.Gui;
-using MelvoNia.Data;
 
 
 namespace Gui

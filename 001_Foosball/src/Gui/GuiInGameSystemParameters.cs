@@ -1,7 +1,6 @@
 namespace Gui {
 using UnityEngine;
 
-using Gui.Parameters;
 
 #region parameters states
 

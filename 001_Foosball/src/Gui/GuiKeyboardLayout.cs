@@ -4,10 +4,8 @@ namespace Gui {
 using UnityEngine;
 using System.Collections.Generic;
 
-using Gui.Parameters;
 
-using MelvoNia.Constants.ExchangeTable;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using JalbeVio;
 

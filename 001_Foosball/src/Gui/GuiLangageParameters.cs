@@ -2,9 +2,7 @@ namespace Gui {
 using UnityEngine;
 using System.Collections.Generic;
 
-using Gui.Parameters;
 
-using MelvoNia.Constants.ExchangeTable;
 
 using JalbeVio;
 

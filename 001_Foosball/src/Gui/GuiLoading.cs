@@ -4,7 +4,6 @@ using UnityEngine;
 using JalbeVio;
 using System.Collections.Generic;
 using MelvoNia.Constants.Gui;
-using MelvoNia.Constants.Profile;
 
 
 namespace Gui

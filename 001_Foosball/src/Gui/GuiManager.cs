@@ -6,11 +6,9 @@ using JalbeVio;
 using JalbeVio.Asset;
 using JalbeVio.XKInput;
 using JalbeVio.Pause;
-using JalbeVio.Graph.UI;
-using JalbeVio.Graph.Texture;
 using JalbeVio.Sound;
 using MelvoNia.HumanPlayer;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 
 

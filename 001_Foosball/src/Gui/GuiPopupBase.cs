@@ -1,9 +1,7 @@
-using HumanPlayer;
 using JalbeVio;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Sports.Data;
 using UnityEngine;
 using Sports;
 using MelvoNia;

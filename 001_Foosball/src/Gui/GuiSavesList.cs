@@ -1,19 +1,14 @@
-using HumanPlayer;
 using JalbeVio;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Sports.Data;
 using UnityEngine;
 using Sports;
 using MelvoNia;
-using Sports.Net;
 using Hashtable = System.Collections.Hashtable;
-using JalbeVio.UIElements;
-using Sports.Render;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Gui
 {
@@ -484,7 +479,7 @@ namespace Gui
                     {
                         // Set non existing savePath as a parameter in the GAME_INTERNALS
                         // save file
-                        SaveFile save = new SaveFile(saveName, SaveFile.EOutputMode.XML);      
+                        SaveFile save = new SaveFile(saveName, SaveFile.EOutputMode.Xml);      
                         Main.AddPatternEntries(save);
                         m_SaveManager.RegisterSave(saveName, save);
                     }

@@ -3,11 +3,10 @@ using UnityEngine;
 
 using JalbeVio;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 using MelvoNia.HumanPlayer;
 
-using Gui.Parameters;
 
 #region options menu state
 

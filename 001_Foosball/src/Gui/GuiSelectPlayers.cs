@@ -2,8 +2,6 @@ using UnityEngine;
 
 using System.Xml.Serialization;
 using Sports.View;
-using MelvoNia.LogAndDebug;
-using MelvoNia.Constants.Story;
 using MelvoNia.Constants;
 using JalbeVio;
 using MelvoNia.HumanPlayer;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using gp = MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 using MelvoNia.HumanPlayer;
@@ -57,7 +57,7 @@ namespace Gui
 		/// Stat rows indexed by (int)ETeam. Columns follow m_StatsIconsOrder: Cleanliness, Defense,
 		/// Attack, MoveEasiness.
 		/// </summary>
-		private float[][] m_AvatarStats = new float[10][];
+		private float[][] m_AvatarStats = new float[(int)ETeam.WarCaps + 1][];
 		private EGameMode m_GameMode;
 		/// <summary>
 		/// Pitch-selection stage. Enter sets it to 3, and SetTeam0 and SetTeam1 each add one. When
@@ -310,9 +310,9 @@ namespace Gui
 
 		private void InitializeTeamStats()
 		{
-			// Every row starts as four zeros, so a team index below 10 that is not listed here
-			// shows SkillDown on all stats. A team value of 10 or more would index past the array.
-			for(int i = 0; i < 10; i++)
+			// Every row starts as four zeros, so a team that is not listed here shows SkillDown on
+			// all stats. The rows reach WarCaps, the last team listed.
+			for(int i = 0; i < m_AvatarStats.Length; i++)
 			{
 				m_AvatarStats[i] = new float[4];
 			}

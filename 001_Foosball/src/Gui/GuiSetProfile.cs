@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelvoNia.Constants.FX;
-using MelvoNia.Constants.Game;
-using MelvoNia.Gui;
+using static MelvoNia.Constants.Game;
 using MelvoNia.View;
 using UnityEngine;
 
@@ -80,7 +78,7 @@ namespace Gui
                     }
 
                     //Create new save
-                    JalbeVio.SaveFile save = new JalbeVio.SaveFile((string)saveName, JalbeVio.SaveFile.EOutputMode.XML);
+                    JalbeVio.SaveFile save = new JalbeVio.SaveFile((string)saveName, JalbeVio.SaveFile.EOutputMode.Xml);
                     MelvoNia.Main.AddPatternEntries(save);
                     m_SaveManager.RegisterSave(saveName, save);
                     m_SaveManager.SetCurrentSave(saveName);

@@ -1,15 +1,10 @@
-using HumanPlayer;
 using JalbeVio;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Sports.Display;
-using Sports.Data;
 using UnityEngine;
-using UnityEngine.Rendering;
 using MelvoNia;
 using Sports;
-using Sports.Sound;
 
 namespace Gui
 {
@@ -109,7 +104,7 @@ namespace Gui
         #endregion
 
         #region CallBacks
-        protected override void GuiState_ScrollBar_OnScroll(MenuScrollbar obj)
+        protected override void GuiState_ScrollBar_OnScroll(MenuScrollbar scrollbar)
         {
             GuiState currentState = IsForeGround ? m_GuiFSM.GetCurrentState() : this;
             if (currentState != null)

@@ -1,13 +1,8 @@
-using HumanPlayer;
 using JalbeVio;
 using System.Collections.Generic;
-using Sports.Display;
-using Sports.Data;
 using UnityEngine;
-using UnityEngine.Rendering;
 using MelvoNia;
 using Sports;
-using Sports.Sound;
 using MelvoNia.View;
 
 namespace Gui

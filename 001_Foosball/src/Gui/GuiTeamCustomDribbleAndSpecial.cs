@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
-using MelvoNia.Constants.FX;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 
 namespace Gui

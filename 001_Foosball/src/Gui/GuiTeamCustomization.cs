@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.FX;
-using MelvoNia.Gui;
+using static MelvoNia.Constants.Game;
 using MelvoNia.View;
 using UnityEngine;
 

@@ -1,15 +1,10 @@
-using HumanPlayer;
 using JalbeVio;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Sports.Display;
-using Sports.Data;
 using UnityEngine;
-using UnityEngine.Rendering;
 using MelvoNia;
 using Sports;
-using Sports.Sound;
 
 namespace Gui
 {

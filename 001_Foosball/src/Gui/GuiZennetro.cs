@@ -201,7 +201,7 @@ namespace Gui
 
         private void ActivateProductResponse( ZennetroServices.ResponseInfo info )
         {
-            if ( info.status == ZennetroServices.ResponseInfo.Status.Success )
+            if ( info.status == ZennetroServices.ResponseStatus.OK )
             {
                 m_ZennetroTools.SaveLocalToken();
                 // store informations
@@ -233,7 +233,7 @@ namespace Gui
 
         private void OnUpdateResponse( ZennetroServices.ResponseInfo info )
         {
-            if ( info.status == ZennetroServices.ResponseInfo.Status.Success )
+            if ( info.status == ZennetroServices.ResponseStatus.OK )
             {
                 ArrayList resultList = (ArrayList)info.body;
                 foreach ( Hashtable item in resultList )
@@ -310,7 +310,7 @@ namespace Gui
 
         private void OnDeactivateProduct( ZennetroServices.ResponseInfo info )
         {
-            if ( info.status == ZennetroServices.ResponseInfo.Status.Success )
+            if ( info.status == ZennetroServices.ResponseStatus.OK )
             {
                 PlayerPrefs.DeleteKey( TokenKeyString );
                 PlayerPrefs.DeleteKey( LiamKeyString );

@@ -136,7 +136,7 @@ namespace Gui
 			}
 			else
 			{
-				JalbeVio.Logger.Log("Warning", "You aren't in Foosball -> StoryMode!", null);
+				JalbeVio.Logger.Log("Warning", "You aren't in Foosball -> StoryMode!");
 			}
 		}
 

@@ -1,12 +1,5 @@
-using Sports.Constants;
-using Sports.Zennetro.Constants;
-using AuthenticationHandler;
-using AuthenticationHandler.Parsers;
-using Sports.Authentication;
-using JalbeVio.Trace;
 using JalbeVio.FSM;
 using MelvoNia.Constants;
-using MelvoNia.Constants.ManagementSettings;
 
 namespace Gui
 {

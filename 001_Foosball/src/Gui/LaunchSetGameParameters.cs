@@ -1,11 +1,7 @@
-using Sports.Zennetro.Constants;
 using System;
-using Sports.Authentication;
 using System.Collections.Generic;
-using Sports.View.Controller;
 using JalbeVio.FSM;
 using MelvoNia.Constants;
-using MelvoNia.Constants.ManagementSettings;
 
 namespace Gui
 {

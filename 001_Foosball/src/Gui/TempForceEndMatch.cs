@@ -1,7 +1,5 @@
 using JalbeVio;
 using XInputDotNetPure;
-using InputDevices;
-using Simulation;
 
 
 namespace Gui

@@ -1,6 +1,5 @@
 using JalbeVio;
 using XInputDotNetPure;
-using Simulation;
 using UnityEngine;
 
 

@@ -2,7 +2,7 @@ using JalbeVio;
 using System.Collections.Generic;
 using System;
 using System.Xml;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Gui
 {

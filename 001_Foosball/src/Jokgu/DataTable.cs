@@ -22,7 +22,6 @@ using Jokgu.Team;
 
 
 
-using Garlatro;
 
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using JalbeVio;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace MelvoNia
 {
@@ -266,18 +266,18 @@ namespace MelvoNia
         /// </summary>
         private void InitializeLockedElementsForGameModes()
         {
-            LockElement(ref m_GameModes, (int)EGameMode.Championship,   false); // First gamemode should be always unlocked
-            LockElement(ref m_GameModes, (int)EGameMode.Versus,         true);
-            LockElement(ref m_GameModes, (int)EGameMode.StarPlayers,    true);
-            LockElement(ref m_GameModes, (int)EGameMode.Keepie,         true);
-            LockElement(ref m_GameModes, (int)EGameMode.ArcadeMayhem,   true);
+            LockElement(ref m_GameModes, (int)EGameMode.Foosball,   false); // First gamemode should be always unlocked
+            LockElement(ref m_GameModes, (int)EGameMode.Futvolley,         true);
+            LockElement(ref m_GameModes, (int)EGameMode.Jokgu,    true);
+            LockElement(ref m_GameModes, (int)EGameMode.PassToTen,         true);
+            LockElement(ref m_GameModes, (int)EGameMode.MetegolEntra,   true);
             LockElement(ref m_GameModes, (int)EGameMode.Count,          false); // Count is never locked
 
-            LockElement(ref m_DemoGameModes, (int)EGameMode.Championship,   false); // First gamemode should be always unlocked
-            LockElement(ref m_DemoGameModes, (int)EGameMode.Versus,         true);
-            LockElement(ref m_DemoGameModes, (int)EGameMode.StarPlayers,    true);
-            LockElement(ref m_DemoGameModes, (int)EGameMode.Keepie,         true);
-            LockElement(ref m_DemoGameModes, (int)EGameMode.ArcadeMayhem,   true);
+            LockElement(ref m_DemoGameModes, (int)EGameMode.Foosball,   false); // First gamemode should be always unlocked
+            LockElement(ref m_DemoGameModes, (int)EGameMode.Futvolley,         true);
+            LockElement(ref m_DemoGameModes, (int)EGameMode.Jokgu,    true);
+            LockElement(ref m_DemoGameModes, (int)EGameMode.PassToTen,         true);
+            LockElement(ref m_DemoGameModes, (int)EGameMode.MetegolEntra,   true);
             LockElement(ref m_DemoGameModes, (int)EGameMode.Count,          false); // Count is never locked
         }
         /// <summary>
@@ -286,113 +286,113 @@ namespace MelvoNia
         /// </summary>
         private void InitializeLockedElementsForFields()
         {
-            LockElement(ref m_Fields, (int)ETeam.Cyber,     false); // First field should be always unlocked
+            LockElement(ref m_Fields, (int)ETeam.Stripped,     false); // First field should be always unlocked
             LockElement(ref m_Fields, (int)ETeam.Count,     false); // Count is never locked
-            LockElement(ref m_Fields, (int)ETeam.Bomber,    true);
-            LockElement(ref m_Fields, (int)ETeam.Cat,       true);
-            LockElement(ref m_Fields, (int)ETeam.Pirate,    true);
-            LockElement(ref m_Fields, (int)ETeam.Fish,      true);
-            LockElement(ref m_Fields, (int)ETeam.UFO,       true);
-            LockElement(ref m_Fields, (int)ETeam.Yeti,      true);
-            LockElement(ref m_Fields, (int)ETeam.Zombie,    true);
+            LockElement(ref m_Fields, (int)ETeam.RollingPlayers,    true);
+            LockElement(ref m_Fields, (int)ETeam.EasternIceCubes,       true);
+            LockElement(ref m_Fields, (int)ETeam.Unibrownies,    true);
+            LockElement(ref m_Fields, (int)ETeam.IntentionalFoolers,      true);
+            LockElement(ref m_Fields, (int)ETeam.PinkGang,       true);
+            LockElement(ref m_Fields, (int)ETeam.Tanneds,      true);
+            LockElement(ref m_Fields, (int)ETeam.Granates,    true);
 
-            LockElement(ref m_DemoFields, (int)ETeam.Cyber,     false); // First field should be always unlocked
+            LockElement(ref m_DemoFields, (int)ETeam.Stripped,     false); // First field should be always unlocked
             LockElement(ref m_DemoFields, (int)ETeam.Count,     false); // Count is never locked
-            LockElement(ref m_DemoFields, (int)ETeam.Bomber,    true);
-            LockElement(ref m_DemoFields, (int)ETeam.Cat,       true);
-            LockElement(ref m_DemoFields, (int)ETeam.Pirate,    true);
-            LockElement(ref m_DemoFields, (int)ETeam.Fish,      true);
-            LockElement(ref m_DemoFields, (int)ETeam.UFO,       true);
-            LockElement(ref m_DemoFields, (int)ETeam.Yeti,      true);
-            LockElement(ref m_DemoFields, (int)ETeam.Zombie,    true);
+            LockElement(ref m_DemoFields, (int)ETeam.RollingPlayers,    true);
+            LockElement(ref m_DemoFields, (int)ETeam.EasternIceCubes,       true);
+            LockElement(ref m_DemoFields, (int)ETeam.Unibrownies,    true);
+            LockElement(ref m_DemoFields, (int)ETeam.IntentionalFoolers,      true);
+            LockElement(ref m_DemoFields, (int)ETeam.PinkGang,       true);
+            LockElement(ref m_DemoFields, (int)ETeam.Tanneds,      true);
+            LockElement(ref m_DemoFields, (int)ETeam.Granates,    true);
         }
         private void InitializeLockedElementsForTeams()
         {
-            LockElement(ref m_Teams, (int)ETeam.Cyber,  false); // First team should be always unlocked
+            LockElement(ref m_Teams, (int)ETeam.Stripped,  false); // First team should be always unlocked
             LockElement(ref m_Teams, (int)ETeam.Count,  false); // Count is never locked
-            LockElement(ref m_Teams, (int)ETeam.Bomber, true);
-            LockElement(ref m_Teams, (int)ETeam.Cat,    true);
-            LockElement(ref m_Teams, (int)ETeam.Pirate, true);
-            LockElement(ref m_Teams, (int)ETeam.Fish,   true);
-            LockElement(ref m_Teams, (int)ETeam.UFO,    true);
-            LockElement(ref m_Teams, (int)ETeam.Yeti,   true);
-            LockElement(ref m_Teams, (int)ETeam.Zombie, true);
+            LockElement(ref m_Teams, (int)ETeam.RollingPlayers, true);
+            LockElement(ref m_Teams, (int)ETeam.EasternIceCubes,    true);
+            LockElement(ref m_Teams, (int)ETeam.Unibrownies, true);
+            LockElement(ref m_Teams, (int)ETeam.IntentionalFoolers,   true);
+            LockElement(ref m_Teams, (int)ETeam.PinkGang,    true);
+            LockElement(ref m_Teams, (int)ETeam.Tanneds,   true);
+            LockElement(ref m_Teams, (int)ETeam.Granates, true);
 
-            LockElement(ref m_DemoTeams, (int)ETeam.Cyber,  false); // First team should be always unlocked
+            LockElement(ref m_DemoTeams, (int)ETeam.Stripped,  false); // First team should be always unlocked
             LockElement(ref m_DemoTeams, (int)ETeam.Count,  false); // Count is never locked
-            LockElement(ref m_DemoTeams, (int)ETeam.Bomber, true);
-            LockElement(ref m_DemoTeams, (int)ETeam.Cat,    true);
-            LockElement(ref m_DemoTeams, (int)ETeam.Pirate, true);
-            LockElement(ref m_DemoTeams, (int)ETeam.Fish,   true);
-            LockElement(ref m_DemoTeams, (int)ETeam.UFO,    true);
-            LockElement(ref m_DemoTeams, (int)ETeam.Yeti,   true);
-            LockElement(ref m_DemoTeams, (int)ETeam.Zombie, true);
+            LockElement(ref m_DemoTeams, (int)ETeam.RollingPlayers, true);
+            LockElement(ref m_DemoTeams, (int)ETeam.EasternIceCubes,    true);
+            LockElement(ref m_DemoTeams, (int)ETeam.Unibrownies, true);
+            LockElement(ref m_DemoTeams, (int)ETeam.IntentionalFoolers,   true);
+            LockElement(ref m_DemoTeams, (int)ETeam.PinkGang,    true);
+            LockElement(ref m_DemoTeams, (int)ETeam.Tanneds,   true);
+            LockElement(ref m_DemoTeams, (int)ETeam.Granates, true);
         }
         private void InitializeLockedElementsForSpecialSkills()
         {
-            LockElement(ref m_SpecialSkills, (int)ETeam.Cyber,      false); // First skill should be always unlocked
+            LockElement(ref m_SpecialSkills, (int)ETeam.Stripped,      false); // First skill should be always unlocked
             LockElement(ref m_SpecialSkills, (int)ETeam.Count,      true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Bomber,     true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Cat,        true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Pirate,     true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Fish,       true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.UFO,        true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Yeti,       true);
-            LockElement(ref m_SpecialSkills, (int)ETeam.Zombie,     true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.RollingPlayers,     true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.EasternIceCubes,        true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.Unibrownies,     true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.IntentionalFoolers,       true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.PinkGang,        true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.Tanneds,       true);
+            LockElement(ref m_SpecialSkills, (int)ETeam.Granates,     true);
 
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Cyber,  false); // First skill should be always unlocked
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Stripped,  false); // First skill should be always unlocked
             LockElement(ref m_DemoSpecialSkills, (int)ETeam.Count,  true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Bomber, true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Cat,    true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Pirate, true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Fish,   true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.UFO,    true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Yeti,   true);
-            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Zombie, true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.RollingPlayers, true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.EasternIceCubes,    true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Unibrownies, true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.IntentionalFoolers,   true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.PinkGang,    true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Tanneds,   true);
+            LockElement(ref m_DemoSpecialSkills, (int)ETeam.Granates, true);
         }
         private void InitializeLockedElementsForDribbles()
         {
-            LockElement(ref m_Dribbles, (int)ETeam.Cyber,   false); // First dribble should be always unlocked
+            LockElement(ref m_Dribbles, (int)ETeam.Stripped,   false); // First dribble should be always unlocked
             LockElement(ref m_Dribbles, (int)ETeam.Count,   true);
-            LockElement(ref m_Dribbles, (int)ETeam.Bomber,  true);
-            LockElement(ref m_Dribbles, (int)ETeam.Cat,     true);
-            LockElement(ref m_Dribbles, (int)ETeam.Pirate,  true);
-            LockElement(ref m_Dribbles, (int)ETeam.Fish,    true);
-            LockElement(ref m_Dribbles, (int)ETeam.UFO,     true);
-            LockElement(ref m_Dribbles, (int)ETeam.Yeti,    true);
-            LockElement(ref m_Dribbles, (int)ETeam.Zombie,  true);
+            LockElement(ref m_Dribbles, (int)ETeam.RollingPlayers,  true);
+            LockElement(ref m_Dribbles, (int)ETeam.EasternIceCubes,     true);
+            LockElement(ref m_Dribbles, (int)ETeam.Unibrownies,  true);
+            LockElement(ref m_Dribbles, (int)ETeam.IntentionalFoolers,    true);
+            LockElement(ref m_Dribbles, (int)ETeam.PinkGang,     true);
+            LockElement(ref m_Dribbles, (int)ETeam.Tanneds,    true);
+            LockElement(ref m_Dribbles, (int)ETeam.Granates,  true);
 
-            LockElement(ref m_DemoDribbles, (int)ETeam.Cyber,       false); // First dribble should be always unlocked
+            LockElement(ref m_DemoDribbles, (int)ETeam.Stripped,       false); // First dribble should be always unlocked
             LockElement(ref m_DemoDribbles, (int)ETeam.Count,       true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Bomber,      true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Cat,         true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Pirate,      true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Fish,        true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.UFO,         true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Yeti,        true);
-            LockElement(ref m_DemoDribbles, (int)ETeam.Zombie,      true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.RollingPlayers,      true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.EasternIceCubes,         true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.Unibrownies,      true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.IntentionalFoolers,        true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.PinkGang,         true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.Tanneds,        true);
+            LockElement(ref m_DemoDribbles, (int)ETeam.Granates,      true);
         }
         private void InitializeLockedElementsForSpirits()
         {
-            LockElement(ref m_Spirits, (int)ETeam.Cyber,    false); // First spirit should be always unlocked
+            LockElement(ref m_Spirits, (int)ETeam.Stripped,    false); // First spirit should be always unlocked
             LockElement(ref m_Spirits, (int)ETeam.Count,    false); // Count is never locked
-            LockElement(ref m_Spirits, (int)ETeam.Bomber,   true);
-            LockElement(ref m_Spirits, (int)ETeam.Cat,      true);
-            LockElement(ref m_Spirits, (int)ETeam.Pirate,   true);
-            LockElement(ref m_Spirits, (int)ETeam.Fish,     true);
-            LockElement(ref m_Spirits, (int)ETeam.UFO,      true);
-            LockElement(ref m_Spirits, (int)ETeam.Yeti,     true);
-            LockElement(ref m_Spirits, (int)ETeam.Zombie,   true);
+            LockElement(ref m_Spirits, (int)ETeam.RollingPlayers,   true);
+            LockElement(ref m_Spirits, (int)ETeam.EasternIceCubes,      true);
+            LockElement(ref m_Spirits, (int)ETeam.Unibrownies,   true);
+            LockElement(ref m_Spirits, (int)ETeam.IntentionalFoolers,     true);
+            LockElement(ref m_Spirits, (int)ETeam.PinkGang,      true);
+            LockElement(ref m_Spirits, (int)ETeam.Tanneds,     true);
+            LockElement(ref m_Spirits, (int)ETeam.Granates,   true);
 
-            LockElement(ref m_DemoSpirits, (int)ETeam.Cyber,        false); // First spirit should be always unlocked
+            LockElement(ref m_DemoSpirits, (int)ETeam.Stripped,        false); // First spirit should be always unlocked
             LockElement(ref m_DemoSpirits, (int)ETeam.Count,        false); // Count is never locked
-            LockElement(ref m_DemoSpirits, (int)ETeam.Bomber,       true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.Cat,          true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.Pirate,       true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.Fish,         true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.UFO,          true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.Yeti,         true);
-            LockElement(ref m_DemoSpirits, (int)ETeam.Zombie,       true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.RollingPlayers,       true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.EasternIceCubes,          true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.Unibrownies,       true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.IntentionalFoolers,         true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.PinkGang,          true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.Tanneds,         true);
+            LockElement(ref m_DemoSpirits, (int)ETeam.Granates,       true);
         }
         
         /// <summary>

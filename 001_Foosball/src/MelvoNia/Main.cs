@@ -5,20 +5,16 @@ using JalbeVio;
 using JalbeVio.Pause;
 using JalbeVio.Asset;
 using JalbeVio.XKInput;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.Ai;
-using MelvoNia.Constants.Ball;
-using MelvoNia.Constants.Field;
+using static MelvoNia.Constants.Game;
 using MelvoNia.View;
 using MelvoNia.Config;
 using Sports.Ai;
 using Sports.Camera;
-using Sports.Camera.Animation;
 using Sports.Game;
-using Sports.DataTransporter;
 using Sports.View;
 using Gui;
 using JalbeVio.Sound;
+using CameraManager = Sports.Camera.CameraManager;
 
 namespace MelvoNia
 {
@@ -366,7 +362,7 @@ namespace MelvoNia
 
         void InitializeAssetManager(List<IManager> mgrLst)
         {
-            Singleton<AssetManager>.GetInstance(out m_AssetManager);
+            Singleton<AssetManager>.GetInstance(ref m_AssetManager);
             if (m_AssetManager.IsValid("AssetManager"))
             {
                 m_AssetManager.AddFolder("Avatar", "Prefabs/Gameplay/Avatar");
@@ -386,7 +382,7 @@ namespace MelvoNia
         }
         void InitializeConfigManager(List<IManager> mgrLst)
         {
-            Singleton<ConfigManager>.GetInstance(out m_ConfigManager);
+            Singleton<ConfigManager>.GetInstance(ref m_ConfigManager);
             if (m_ConfigManager.IsValid("ConfigManager"))
             {
                 mgrLst.Add(m_ConfigManager);
@@ -411,14 +407,14 @@ namespace MelvoNia
         {
             // The main save is written binary-encoded under the name SolleriaGlobalParameters, and
             // it is made the current save right after registration.
-            SaveFile sf = new SaveFile(c_MainSave, SaveFile.EOutputMode.EncodeBinary);
+            SaveFile sf = new SaveFile(c_MainSave, SaveFile.EOutputMode.Binary);
             AddPatternEntries(sf);
             m_SaveManager.RegisterSave(c_MainSave, sf);
             m_SaveManager.SetCurrentSave(c_MainSave);
         }
         void InitializeSaveManager(List<IManager> mgrLst)
         {
-            Singleton<SaveManager>.GetInstance(out m_SaveManager);
+            Singleton<SaveManager>.GetInstance(ref m_SaveManager);
             if (m_SaveManager.IsValid("SaveManager"))
             {
                 m_SaveManager.MainSaveName = c_MainSave;
@@ -438,7 +434,7 @@ namespace MelvoNia
         }
         void InitializePauseManager(List<IManager> mgrLst)
         {
-            Singleton<PauseManager>.GetInstance(out m_PauseManager);
+            Singleton<PauseManager>.GetInstance(ref m_PauseManager);
             if (m_PauseManager.IsValid("PauseManager"))
             {
                 mgrLst.Add(m_PauseManager);
@@ -446,7 +442,7 @@ namespace MelvoNia
         }
         void InitializeCoroutineManager(List<IManager> mgrLst)
         {
-            Singleton<CoroutineManager>.GetInstance(out m_CoroutineManager);
+            Singleton<CoroutineManager>.GetInstance(ref m_CoroutineManager);
             if (m_CoroutineManager.IsValid("CoroutineManager"))
             {
                 mgrLst.Add(m_CoroutineManager);
@@ -454,7 +450,7 @@ namespace MelvoNia
         }
         void InitializePhysicManager(List<IManager> mgrLst)
         {
-            Singleton<PhysicManager>.GetInstance(out m_PhysicManager);
+            Singleton<PhysicManager>.GetInstance(ref m_PhysicManager);
             if (m_PhysicManager.IsValid("PhysicManager"))
             {
                 mgrLst.Add(m_PhysicManager);
@@ -462,7 +458,7 @@ namespace MelvoNia
         }
         void InitializeCameraManager(List<IManager> mgrLst)
         {
-            Singleton<CameraManager>.GetInstance(out m_CameraManager);
+            Singleton<CameraManager>.GetInstance(ref m_CameraManager);
             if (m_CameraManager.IsValid("CameraManager"))
             {
                 mgrLst.Add(m_CameraManager);
@@ -486,7 +482,7 @@ namespace MelvoNia
         }
         void InitializeNotifierManager(List<IManager> mgrLst)
         {
-            Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+            Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
             if (m_NotifierManager.IsValid("NotifierManager"))
             {
                 mgrLst.Add(m_NotifierManager);
@@ -494,7 +490,7 @@ namespace MelvoNia
         }
         void InitializeMeshMergerManager(List<IManager> mgrLst)
         {
-            Singleton<MeshMergerManager>.GetInstance(out m_MeshMergerManager);
+            Singleton<MeshMergerManager>.GetInstance(ref m_MeshMergerManager);
             if (m_MeshMergerManager.IsValid("MeshMergerManager"))
             {
                 mgrLst.Add(m_MeshMergerManager);
@@ -502,7 +498,7 @@ namespace MelvoNia
         }
         void InitializeInputManager(List<IManager> mgrLst)
         {
-            Singleton<InputManager>.GetInstance(out m_InputManager);
+            Singleton<InputManager>.GetInstance(ref m_InputManager);
             if (m_InputManager.IsValid("InputManager"))
             {
                 mgrLst.Add(m_InputManager);
@@ -510,7 +506,7 @@ namespace MelvoNia
         }
         void InitializeAiManager(List<IManager> mgrLst)
         {
-            Singleton<AiManager>.GetInstance(out m_AiManager);
+            Singleton<AiManager>.GetInstance(ref m_AiManager);
             if (m_AiManager.IsValid("AiManager"))
             {
                 mgrLst.Add(m_AiManager);
@@ -518,7 +514,7 @@ namespace MelvoNia
         }
         void InitializeWindManager(List<IManager> mgrLst)
         {
-            Singleton<WindManager>.GetInstance(out m_WindManager);
+            Singleton<WindManager>.GetInstance(ref m_WindManager);
             if (m_WindManager.IsValid("WindManager"))
             {
                 mgrLst.Add(m_WindManager);
@@ -526,7 +522,7 @@ namespace MelvoNia
         }
         void InitializeGuiManager(List<IManager> mgrLst)
         {
-            Singleton<GuiManager>.GetInstance(out m_GuiManager);
+            Singleton<GuiManager>.GetInstance(ref m_GuiManager);
             if (m_GuiManager.IsValid("GuiManager"))
             {
                 mgrLst.Add(m_GuiManager);
@@ -534,7 +530,7 @@ namespace MelvoNia
         }
         void InitializeLockTableManager(List<IManager> mgrLst)
         {
-            Singleton<LockTableManager>.GetInstance(out m_LockTableManager);
+            Singleton<LockTableManager>.GetInstance(ref m_LockTableManager);
             if (m_LockTableManager.IsValid("LockTableManager"))
             {
                 mgrLst.Add(m_LockTableManager);
@@ -546,7 +542,7 @@ namespace MelvoNia
         }
         void InitializeSoundManager(List<IManager> mgrLst)
         {
-            Singleton<SoundManager>.GetInstance(out m_SoundManager);
+            Singleton<SoundManager>.GetInstance(ref m_SoundManager);
             if (m_SoundManager.IsValid("SoundManager"))
             {
                 SoundConfig.InitSoundManager(m_SoundManager);
@@ -555,7 +551,7 @@ namespace MelvoNia
         }
         void InitializeMusicManager(List<IManager> mgrLst)
         {
-            Singleton<MusicManager>.GetInstance(out m_MusicManager);
+            Singleton<MusicManager>.GetInstance(ref m_MusicManager);
             if (m_MusicManager.IsValid("MusicManager"))
             {
                 mgrLst.Add(m_MusicManager);
@@ -564,7 +560,7 @@ namespace MelvoNia
         void InitializeGameFactorySet(List<IManager> mgrLst)
         {
             m_GameFactorySet = null;
-            Singleton<GameFactorySet>.GetInstance(out m_GameFactorySet);
+            Singleton<GameFactorySet>.GetInstance(ref m_GameFactorySet);
             if (m_GameFactorySet.IsValid("GameFactorySet"))
             {
                 mgrLst.Add(m_GameFactorySet);

@@ -5,7 +5,7 @@ using JalbeVio.Pause;
 using JalbeVio.Sound;
 
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace MelvoNia
 {
@@ -116,10 +116,10 @@ namespace MelvoNia
             // Register music/ambient clipsptah to play
             m_SoundManager.AddClipPath("Menu", "Sounds/Music/Menu");
 
-            // Registers keys such as "BomberMain", "BomberAlt" and "BomberAmbient". EnterInGame
-            // builds the same keys from m_CurrentTeam. Only teams from Bomber to Zombie in enum
-            // order get clips.
-            for (int i = (int)ETeam.Bomber; i <= (int)ETeam.Zombie; ++i)
+            // Registers keys such as "RollingPlayersMain", "RollingPlayersAlt" and
+            // "RollingPlayersAmbient". EnterInGame builds the same keys from m_CurrentTeam. Only
+            // teams from RollingPlayers to Granates in enum order get clips.
+            for (int i = (int)ETeam.RollingPlayers; i <= (int)ETeam.Granates; ++i)
             {
                 m_SoundManager.AddClipPath(((ETeam)i).ToString() +  "Main",     "Sounds/Music/" + (ETeam)i + "_Main");
                 m_SoundManager.AddClipPath(((ETeam)i).ToString() +  "Alt",      "Sounds/Music/" + (ETeam)i + "_Alt");
@@ -155,7 +155,7 @@ namespace MelvoNia
             {
                 Logger.Log("Sound", "EnterInMenu");
                 // Created on first entry and replayed on later entries.
-                m_MenuMusic = m_SoundManager.Play("Menu", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.System);
+                m_MenuMusic = m_SoundManager.Play("Menu", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.GUI);
             }
             else
             {
@@ -200,7 +200,7 @@ namespace MelvoNia
             if(m_MusicMain == null || m_MusicAlt == null || m_Ambient == null)
             {
                 // Play main music and then fadein
-                m_MusicMain = m_SoundManager.Play(m_CurrentTeam + "Main", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.System);
+                m_MusicMain = m_SoundManager.Play(m_CurrentTeam + "Main", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.GUI);
                 // Fades in only an element that Play actually returned.
                 if(m_MusicMain != null)
                 {
@@ -208,10 +208,10 @@ namespace MelvoNia
                 }
 
                 // Get alternative music but don't play it
-                m_MusicAlt = m_SoundManager.GetNewAudioElement(m_CurrentTeam + "Alt", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.System);
+                m_MusicAlt = m_SoundManager.GetNewAudioElement(m_CurrentTeam + "Alt", SoundConfig.EAudioGroup.Music, PauseManager.ELayer.GUI);
 
                 // Play ambient music and then fadein
-                m_Ambient = m_SoundManager.Play(m_CurrentTeam + "Ambient", SoundConfig.EAudioGroup.Ambient, PauseManager.ELayer.System, m_FadeDurationAmbient, m_FadeDurationAmbient);
+                m_Ambient = m_SoundManager.Play(m_CurrentTeam + "Ambient", SoundConfig.EAudioGroup.Ambient, PauseManager.ELayer.GUI, m_FadeDurationAmbient, m_FadeDurationAmbient);
                 if(m_Ambient != null)
                 {
                     m_SoundManager.FadeIn(m_Ambient, m_FadeDuration);

@@ -1,5 +1,4 @@
 using PanYQueso.Avatar;
-using PanYQueso.Gui;
 using PanYQueso.HumanPlayer;
 using Sports;
 using Sports.Game;

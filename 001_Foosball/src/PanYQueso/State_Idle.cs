@@ -1,5 +1,4 @@
 using PanYQueso.Avatar;
-using MelvoNia.Avatar;
 using MelvoNia.Constants;
 using JalbeVio;
 using JalbeVio.FSM;

@@ -2,12 +2,11 @@ using Sports.Actor;
 using JalbeVio;
 using JalbeVio.Pause;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using JalbeVio.DecoratableBehaviour;
 using PassToTen.Ball;
 using PassToTen.Observation;
-using MelvoNia.NTools;
 
 namespace PassToTen
 {

@@ -1,11 +1,6 @@
 using PassToTen.Ball;
 using MelvoNia;
-using MelvoNia.Constants.Config;
-using MelvoNia.Constants.Game;
-using MelvoNia.Tools;
-using MelvoNia.Tools.AI;
-using MelvoNia.Tools.Event;
-using Sports.Avatar.StateMachines;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using PassToTen.Observation;

@@ -1,10 +1,10 @@
 using System;
 using Sports.Actor;
 using Sports.Avatar;
-using Sports.Actor.ActorProxy;
 using JalbeVio.DecoratableBehaviour;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
+using MelvoNia.Constants.Debug;
+using static MelvoNia.Constants.Game;
 
 namespace PassToTen
 {

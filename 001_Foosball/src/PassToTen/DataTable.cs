@@ -3,7 +3,6 @@ using UnityEngine;
 using Sports.View;
 using Sports;
 using MelvoNia.HumanPlayer;
-using MelvoNia.ControllerInput;
 using MelvoNia.Constants;
 using PassToTen.Team;
 using PassToTen.HumanPlayer;

@@ -32,8 +32,8 @@ namespace Sports
 			base.Initialize ();
 			
 			// The rule registers with the pause manager on both layers.
-			Register(PauseManager.ELayer.Layer3);
-			Register(PauseManager.ELayer.Layer2);
+			Register(PauseManager.ELayer.Game);
+			Register(PauseManager.ELayer.Cutscenes);
 		}
 		
 		public override void Shutdown ()

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Zennetro;
-using Steamworks;
 using Constants = MelvoNia.Constants;
 
 public class Achievements : Zennetro.Achievements {}

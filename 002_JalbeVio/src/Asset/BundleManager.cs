@@ -210,7 +210,7 @@ namespace JalbeVio.Asset {
 		
 		void InitSingleton()
 		{
-			Singleton<CoroutineManager>.GetInstance(out m_CoroutineManager);
+			Singleton<CoroutineManager>.GetInstance(ref m_CoroutineManager);
 		}
 
 		void ComputeCachePath()

@@ -145,7 +145,7 @@ namespace JalbeVio.GameGeneric
         {
             // The asset manager is never added to mgrLst, so Main does not update it and
             // ClearManagers does not clear it; the same holds for the config manager.
-            AssetManager.GetInstance(out m_AssetManager);
+            AssetManager.GetInstance(ref m_AssetManager);
             if (m_AssetManager.IsValid("AssetManager")) {
                 // Overrides of InitializeAssetManagerFolders must keep the Save folder, which sits
                 // under Unity's per-platform persistentDataPath.
@@ -159,7 +159,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeConfigManager(List<IManager> mgrLst)
         {
-            ConfigManager.GetInstance(out m_ConfigManager);
+            ConfigManager.GetInstance(ref m_ConfigManager);
             if (m_ConfigManager.IsValid("ConfigManager")) {
                 RegisterConfigFiles();
             }
@@ -171,7 +171,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeSaveManager(List<IManager> mgrLst)
         {
-            SaveManager.GetInstance(out m_SaveManager);
+            SaveManager.GetInstance(ref m_SaveManager);
             if (m_SaveManager.IsValid("SaveManager")) {
                 // The save name and pattern entries must be set before CreateMainSave.
                 // OnLoadMainSave runs only when the save manager is valid.
@@ -191,7 +191,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializePhysicManager(List<IManager> mgrLst)
         {
-            PhysicManager.GetInstance(out m_PhysicManager);
+            PhysicManager.GetInstance(ref m_PhysicManager);
             if (m_PhysicManager.IsValid("PhysicManager")) {
                 mgrLst.Add(m_PhysicManager);
             }
@@ -203,7 +203,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializePauseManager(List<IManager> mgrLst)
         {
-            PauseManager.GetInstance(out m_PauseManager);
+            PauseManager.GetInstance(ref m_PauseManager);
             if (m_PauseManager.IsValid("PauseManager")) {
                 mgrLst.Add(m_PauseManager);
             }
@@ -215,8 +215,8 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeCoroutineManager(List<IManager> mgrLst)
         {
-            CoroutineManager coroMgr;
-            CoroutineManager.GetInstance(out coroMgr);
+            CoroutineManager coroMgr = null;
+            CoroutineManager.GetInstance(ref coroMgr);
             if (coroMgr.IsValid("CoroutineManager")) {
                 mgrLst.Add(coroMgr);
             }
@@ -228,7 +228,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeSoundManager(List<IManager> mgrLst)
         {
-            SoundManager.GetInstance(out m_SoundManager);
+            SoundManager.GetInstance(ref m_SoundManager);
             if (m_SoundManager.IsValid("SoundManager")) {
                 mgrLst.Add(m_SoundManager);
             }
@@ -240,7 +240,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeNotifierManager(List<IManager> mgrLst)
         {
-            NotifierManager.GetInstance(out m_NotifierManager);
+            NotifierManager.GetInstance(ref m_NotifierManager);
             if (m_NotifierManager.IsValid("NotifierManager")) {
                 mgrLst.Add(m_NotifierManager);
             }
@@ -252,8 +252,8 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeMeshMergerManager(List<IManager> mgrLst)
         {
-            MeshMergerManager meshMgr;
-            MeshMergerManager.GetInstance(out meshMgr);
+            MeshMergerManager meshMgr = null;
+            MeshMergerManager.GetInstance(ref meshMgr);
             if (meshMgr.IsValid("MeshMergerManager")) {
                 mgrLst.Add(meshMgr);
             }
@@ -265,7 +265,7 @@ namespace JalbeVio.GameGeneric
         /// <param name="mgrLst">The list to append the manager to if valid.</param>
         protected void InitializeCameraManager(List<IManager> mgrLst)
         {
-            CameraManager.GetInstance(out m_CameraManager);
+            CameraManager.GetInstance(ref m_CameraManager);
             if (m_CameraManager.IsValid("CameraManager")) {
                 // Subclass cameras are set up before the manager joins the update list.
                 InitializeCameras();

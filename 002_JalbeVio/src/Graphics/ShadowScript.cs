@@ -764,12 +764,12 @@ namespace JalbeVio.Graphics
 			if (m_RaycastLayer >= 0)
 			{
 				// Raycast restricted by layer, maybe a bit more "expensive" but more accurate in some rare cases
-				hasHit = Physics.Raycast(decalRay, out hitInfo, Mathf.Infinity, 1 << m_RaycastLayer);
+				hasHit = UnityEngine.Physics.Raycast(decalRay, out hitInfo, Mathf.Infinity, 1 << m_RaycastLayer);
 			}
 			else
 			{
 				// Less "expensive" raycast : raycast over all layers!
-				hasHit = Physics.Raycast(decalRay, out hitInfo);
+				hasHit = UnityEngine.Physics.Raycast(decalRay, out hitInfo);
 			}
 
 			if (hasHit)

@@ -83,7 +83,7 @@ namespace JalbeVio.Replay
         public override void Initialize()
         {
             // m_PauseManager must be set before Register, which calls into it.
-            Singleton<PauseManager>.GetInstance(out m_PauseManager);
+            Singleton<PauseManager>.GetInstance(ref m_PauseManager);
             Register(PauseManager.ELayer.Game);
         }
 

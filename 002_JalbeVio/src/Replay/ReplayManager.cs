@@ -126,9 +126,9 @@ namespace JalbeVio.Replay
 		public override void Initialize () {
 			base.Initialize();
 
-			Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
-			Singleton<RecorderManager>.GetInstance(out m_RecorderManager);
-			Singleton<Pause.PauseManager>.GetInstance(out m_PauseManager);
+			Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
+			Singleton<RecorderManager>.GetInstance(ref m_RecorderManager);
+			Singleton<Pause.PauseManager>.GetInstance(ref m_PauseManager);
 		}
 		
 		/// <summary>

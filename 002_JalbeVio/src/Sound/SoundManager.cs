@@ -59,11 +59,11 @@ namespace JalbeVio.Sound
 			go.AddComponent<AudioListenerInfoScript>();
 			
 			//get managers
-			Singleton<AssetManager>.GetInstance(out m_AssetManager);
+			Singleton<AssetManager>.GetInstance(ref m_AssetManager);
 			// The pause manager must be fetched before the layer registration below, which calls
 			// into it.
-			Singleton<PauseManager>.GetInstance(out m_PauseManager);
-			Singleton<SaveManager>.GetInstance(out m_SaveManager);
+			Singleton<PauseManager>.GetInstance(ref m_PauseManager);
+			Singleton<SaveManager>.GetInstance(ref m_SaveManager);
 			
 			//init volume
 			m_MasterVolume = 1.0f;
@@ -240,7 +240,7 @@ namespace JalbeVio.Sound
 		//================================
 		// Groups Methods
 		//================================
-		public void AddGroup(object reference, object pauseLayer)
+		public void AddGroup(object reference, object pauseLayer = null)
 		{
 			// Hashtable.Add throws ArgumentException on a duplicate reference.
 			m_AudioGroups.Add(reference,new AudioGroup(reference, m_GameObject.transform,pauseLayer));

@@ -22,7 +22,7 @@ namespace JalbeVio.Steering
 
 			// Sweeps a sphere of the vehicle's radius forward. With no hit there is no avoidance
 			// force.
-			if (Physics.SphereCast(ray, Vehicle.Radius, out hit, m_PredictionDistance, m_TestedLayers))
+			if (UnityEngine.Physics.SphereCast(ray, Vehicle.Radius, out hit, m_PredictionDistance, m_TestedLayers))
 			{
 				// Zeroing local z keeps only the sideways and vertical offset. Negating it below
 				// steers away from the hit object.

@@ -63,7 +63,7 @@ namespace JalbeVio.Steering
             // The cast length is speed times PredictionTime but never shorter than the radius, so
             // a stopped vehicle still probes one radius along transform.forward. Example: speed 4,
             // time 0.5, radius 1 gives 2.
-            if (Physics.SphereCast(ray, this.Vehicle.Radius, out raycastHit, Mathf.Max(this.Vehicle.Radius, this.Vehicle.Speed * m_PredictionTime), m_TestedLayers))
+            if (UnityEngine.Physics.SphereCast(ray, this.Vehicle.Radius, out raycastHit, Mathf.Max(this.Vehicle.Radius, this.Vehicle.Speed * m_PredictionTime), m_TestedLayers))
             {
                 // compute the direction from the obstacle center to the hit point
                 Vector3 pointToRay = raycastHit.point - raycastHit.collider.bounds.center;

@@ -183,7 +183,7 @@ namespace JalbeVio.Steering
 				    // accelerates with it.
 				    if ((rigidbody != null) && (!rigidbody.isKinematic) && (rigidbody.useGravity)) // Only Force when needed 
 					{
-						preditions[i] = PredictFuturePosition( prediction + i*prediction, Physics.gravity ) ;
+						preditions[i] = PredictFuturePosition( prediction + i*prediction, UnityEngine.Physics.gravity ) ;
 					}
 					else
 					{
@@ -450,7 +450,7 @@ namespace JalbeVio.Steering
 		/// <summary>
 		/// Calculate the seek steering force.
 		/// </summary>
-		public Vector3 GetSeekForce( Vector3 target, float sqrCatchDistance )
+		public Vector3 GetSeekForce( Vector3 target, float sqrCatchDistance = 0f )
 		{
 			// Filter axis if needed
 			Vector3 _ArrowToTarget = ApplyIgnorance( target - Position );

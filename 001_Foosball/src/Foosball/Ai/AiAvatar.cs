@@ -7,7 +7,7 @@ using JalbeVio.Pause;
 using JalbeVio.Steering;
 using JalbeVio.Performance;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Ai;
 using MelvoNia.Config;
 
@@ -24,6 +24,7 @@ using Foosball.Ai.Avatar;
 
 namespace Foosball.Ai
 {
+	using Camera = UnityEngine.Camera;
 	public class AiAvatar : AAiAvatar<IAvatar>, IPausable, IObjectObserver<AvatarActionEvent>
 	{
 		//##############################################################################
@@ -186,7 +187,7 @@ namespace Foosball.Ai
 			// start off either way.
 			Sleep();
 			Register(PauseManager.ELayer.Game);
-			Register(PauseManager.ELayer.Ai);
+			Register(PauseManager.ELayer.Game);
 		}
 		
 		public override void Shutdown()
@@ -761,7 +762,7 @@ namespace Foosball.Ai
 			ChangeState(new GoHome(inPlaceEvent, isFool));
 		}
 
-		public void EndAction(JalbeVio.Event.Event stoppedEvent, bool isEndGame, bool isFool)
+		public void EndAction(JalbeVio.Event.Event stoppedEvent, bool isEndGame = false, bool isFool = false)
 		{
 			Enable = true;
 			LockedByTeam = true;
@@ -806,7 +807,7 @@ namespace Foosball.Ai
 		
 		#region Receiving
 		
-		public void ReceivePass(float passTime, Vector3 position, Vector3 ballPosition, bool interception)
+		public void ReceivePass(float passTime, Vector3 position, Vector3 ballPosition, bool interception = false)
 		{
 			// While locked, a new receive is accepted only if a non-intercepting receive is
 			// current, so a fresh pass can replace it.
@@ -824,7 +825,7 @@ namespace Foosball.Ai
 			ChangeState(new ReceivePass(passTime, position, ballPosition, interception));
 		}
 
-		public void ReceiveCenter(float passTime, Vector3 position, Vector3 ballPosition, bool interception)
+		public void ReceiveCenter(float passTime, Vector3 position, Vector3 ballPosition, bool interception = false)
 		{
 			if (Locked && !IsReceivingPass())
 			{
@@ -1008,7 +1009,7 @@ namespace Foosball.Ai
 			}
 		}
 		
-		public void Passing(AiAvatar player, bool isCenter)
+		public void Passing(AiAvatar player, bool isCenter = false)
 		{
 			if (Locked)
 			{
@@ -1462,7 +1463,7 @@ namespace Foosball.Ai
 			// flagged by isParallel and within two vehicle radii (radius squared times 4) is
 			// returned.
 			for (int i = 1 ; i < OpponentTeam.Avatars.Length ; ++i) {
-				float	dst = Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, ref isParallel, ref distSqr, ref dummy);
+				float	dst = Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, out isParallel, out distSqr, out dummy);
 				if (isParallel && dst < AvatarControlled.Vehicle.Radius * AvatarControlled.Vehicle.Radius * 4) {
 					return AvatarControlled.Team.OpponentTeam.Avatars[i];
 				}
@@ -1524,7 +1525,7 @@ namespace Foosball.Ai
 			bool	isParallel = false;
 			float	dist = 0;
 			Vector3	dummy = new Vector3();
-			float	distSqr = Matht.GetSqrDistance(positionA, positionB, possibleObstacle, ref isParallel, ref dist, ref dummy);
+			float	distSqr = Matht.GetSqrDistance(positionA, positionB, possibleObstacle, out isParallel, out dist, out dummy);
 			
 			// An obstacle blocks only when GetSqrDistance sets isParallel and its squared distance
 			// is below SqrPassMargin.
@@ -2954,8 +2955,8 @@ namespace Foosball.Ai
 			m_ObstacleSteer.Weight = GetConstant("ForceBaseWeight") * 3;
 			m_ObstacleSteer.PredictionTime = 0.25f;
 			m_ObstacleSteer.Active = true;
-			m_ObstacleSteer.Tick.Mode = UpdateController.EControllerMode.Tick;
-			// Obstacle avoidance runs in tick mode with parameter 15.
+			m_ObstacleSteer.Tick.Mode = UpdateController.EControllerMode.Framerate;
+			// Obstacle avoidance ticks 15 times a second.
 			m_ObstacleSteer.Tick.Parameter = 15;
 			m_ObstacleSteer.TestedLayers = 1 << 20;//wall
 			

@@ -2,11 +2,9 @@ using UnityEngine;
 using System;
 using JalbeVio;
 using JalbeVio.FSM;
-using JalbeVio.Recorder;
 
 using Foosball.Game;
 using Foosball.Avatar;
-using Foosball.Physics;
 using Foosball.Observation;
 
 using Foosball.Team;
@@ -14,7 +12,7 @@ using Foosball.Ai.Avatar;
 using Foosball.Ai.GoalKeeper;
 using MelvoNia.Config;
 using JalbeVio.Physics;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Foosball.Ai
 {
@@ -181,12 +179,12 @@ namespace Foosball.Ai
       if (CurrentState == null || false == CurrentState.TypeName.Contains("Tackling"))
       {
         Log("Tackling");
-        ChangeState(new Tackling(target.AvatarControlled));
+        ChangeState(new GoalKeeper.Tackling(target.AvatarControlled));
       }
       else
       {
         Log("Tackling update");
-        Tackling TK = FindFirstStateOfType(typeof(Tackling).ToString()) as Tackling;
+        GoalKeeper.Tackling TK = FindFirstStateOfType(typeof(GoalKeeper.Tackling).ToString()) as GoalKeeper.Tackling;
         TK.Target = target.AvatarControlled;
       }
     }
@@ -261,7 +259,7 @@ namespace Foosball.Ai
 
       if (time > 0f)
       {
-        speed = Ball.PrecomputePassSpeed(direction, ballDestination, ref time, power, EPassType.Normal);
+        speed = Ball.PrecomputePassSpeed(direction, ballDestination, ref time, power, MelvoNia.Constants.Game.EPassType.Normal);
       }
 
       Vector3[] ballPositions = PhysicPrediction.PredictPhysic(Ball.Position, speed, MustInterceptBallCondition);
@@ -466,7 +464,7 @@ namespace Foosball.Ai
         {
           Vector3 position = evt.m_AvatarCaller.Position;
           Vector3 askDest = Vector3.zero;
-          EPassType temp = evt.m_PassType;
+          MelvoNia.Constants.Game.EPassType temp = evt.m_PassType;
           // Only time is wanted here. The other ref arguments are local copies, so the event
           // itself is not altered.
           evt.m_AvatarParam.AskedForPass(evt.m_AvatarCaller, evt.m_FloatParam1, ref time, ref position, ref askDest, ref temp);
@@ -491,7 +489,7 @@ namespace Foosball.Ai
     override protected void OnAction(Sports.Observation.AObservableObject<AvatarActionEvent> owner, AvatarActionEvent evt)
     {
       // Ended actions are ignored. Only starting or ongoing ones can trigger a reaction.
-      if (evt.m_Time == ETime.Ended)
+      if (evt.m_Time == AvatarActionEvent.ETime.End)
       {
         return;
       }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelvoNia.Utils;
 using JalbeVio.FSM;
 using JalbeVio;
 using MelvoNia.Constants.Event;
@@ -8,13 +7,11 @@ using Foosball.Team;
 using Foosball.Ai.Team;
 using Foosball.Field;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using JalbeVio.Performance;
 using Sports.Observation;
 using Foosball.Observation;
-using Foosball.Avatar.State;
-using JalbeVio.Math;
 using Foosball.Ball;
 
 namespace Foosball.Ai
@@ -889,7 +886,7 @@ namespace Foosball.Ai
 			if (CurrentState == null || !CurrentState.TypeName.Contains("TouchPhase"))
 			{
 				Log ("TouchPhase");
-				ChangeState ( new TouchPhase ( offensive ) );
+				ChangeState ( new Team.TouchPhase ( offensive ) );
 			}	
 		}
 		

@@ -5,9 +5,8 @@ using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Pause;
 using JalbeVio;
 using Foosball.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
-using MelvoNia.Values;
 using UnityEngine;
 using Foosball.Ball;
 
@@ -48,7 +47,7 @@ namespace Foosball.Avatar
       base.Initialize();
 
       // Registers only after base initialization has run.
-      Register( PauseManager.ELayer.Action );
+      Register( PauseManager.ELayer.Game );
     }
 
     /////////////////////////////////////////
@@ -337,7 +336,7 @@ namespace Foosball.Avatar
     public virtual void Resume( object[] param, object layer ) { }
 
     /// <summary>
-    /// Initialize calls this with PauseManager.ELayer.Action. An override that skips RegisterObject
+    /// Initialize calls this with PauseManager.ELayer.Game. An override that skips RegisterObject
     /// leaves the component outside the pause manager.
     /// </summary>
     public virtual void Register( object layer ) {

@@ -6,20 +6,15 @@ using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Sound;
 using JalbeVio.Pause;
-using Sports.Science;
-using Sports.Physic;
 using Sports.Observation;
 using Sports.Avatar;
-using Foosball.Actor;
 using Foosball.Ball;
 using Foosball.Ai;
-using Foosball.Input;
-using Foosball.Effects;
 using Foosball.Steering;
 using Foosball.Field;
 using Foosball.Team;
 using Foosball.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using MelvoNia.Constants.Debug;
 using MelvoNia.Constants.Event;
@@ -1677,7 +1672,7 @@ namespace Foosball.Avatar
                 {
 					soundNode = m_SoundManager.Play(clipName, 
 					                                SoundConfig.EAudioGroup.SFX, 
-					                                PauseManager.MAIN_SIMULATION_LAYER_1,
+					                                PauseManager.ELayer.Game,
 					                                0.0f,
 					                                0.0f,
 					                                pitch, 

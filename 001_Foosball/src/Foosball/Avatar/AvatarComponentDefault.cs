@@ -3,10 +3,8 @@ using Sports.Avatar;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio;
 using Foosball.Observation;
-using Foosball.Values;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
-using MelvoNia.Values;
 using UnityEngine;
 
 namespace Foosball.Avatar

@@ -3,14 +3,11 @@ using System;
 using System.Collections.Generic;
 using MelvoNia;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.Anim;
-using JalbeVio.Math;
-using JalbeVio.Debug;
-using MelvoNia.Time;
 using Foosball;
 using Foosball.Ai.Avatar;
 using Foosball.Ball;
@@ -492,7 +489,7 @@ namespace Foosball.Avatar
 				return false;
 			}
 			
-			if (Avatar.Post == EPost.Goal)
+			if (Avatar.Post == EPost.Goalkeeper)
 			{
 				return false;
 			}

@@ -7,7 +7,7 @@ namespace Foosball.Avatar
 
     using Foosball.Field;
 
-    using MelvoNia.Constants.Game;
+    using static MelvoNia.Constants.Game;
     using MelvoNia.Constants.Debug;
 
     /// <summary>

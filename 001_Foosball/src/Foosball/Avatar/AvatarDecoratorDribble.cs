@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 
 using Foosball.Observation;
@@ -16,10 +16,12 @@ namespace Foosball.Avatar
 	{
 		//Class constants
 		protected const int c_AnimatorDefaultLayer = 0;
+		// Animator tag of the dribble states
+		protected const string c_DribbleTag = "Dribble";
 		
 		//Required variables
 		protected JalbeVio.Anim.Mecanimator m_Animator = null;
-		protected ETeam m_Team = ETeam.NONE;
+		protected ETeam m_Team = ETeam.None;
 		protected GoalFB m_OpponentGoal = null;
 		protected GoalFB m_OwnGoal = null;
 		/// <summary>

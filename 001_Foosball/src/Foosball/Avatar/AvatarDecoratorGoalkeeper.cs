@@ -1,10 +1,8 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
-using JalbeVio.Debug;
+using static MelvoNia.Constants.Game;
 using Foosball;
 using Foosball.Avatar;
 using System.Collections.Generic;
-using JalbeVio.Utility;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Anim;
@@ -253,7 +251,7 @@ namespace Foosball.Avatar
         /// </summary>
         public override bool IsTackleDangerous()
         {
-            if (m_InterceptionType == EInterceptionType.Player)
+            if (m_InterceptionType == EInterceptionType.Tackle)
                 return base.IsTackleDangerous();
 
             if (IsTackling())
@@ -277,7 +275,7 @@ namespace Foosball.Avatar
 
         private bool ShouldExitTackle()
         {
-            if (m_InterceptionType == EInterceptionType.Player)
+            if (m_InterceptionType == EInterceptionType.Tackle)
                 return base.ControllerShouldExitState((int)AvatarDirector.EStatesId.Tackle);
 
             bool res = true;

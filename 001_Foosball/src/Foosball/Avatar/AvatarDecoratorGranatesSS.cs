@@ -1,9 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
-using JalbeVio.ECS;
-using JalbeVio.Input;
-using JalbeVio.Math;
-using JalbeVio.GameState.Context.ContextHandler;
+using static MelvoNia.Constants.Game;
 using JalbeVio.DecoratableBehaviour;
 
 namespace Foosball.Avatar

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using Foosball.Observation;
 

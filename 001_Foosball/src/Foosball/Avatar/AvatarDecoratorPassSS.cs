@@ -1,9 +1,8 @@
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Anim;
-using Foosball.Static;
 
 namespace Foosball.Avatar
 {

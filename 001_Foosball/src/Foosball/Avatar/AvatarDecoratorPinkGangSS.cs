@@ -1,7 +1,7 @@
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Anim;
 using Foosball.Avatar;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio;
@@ -29,7 +29,7 @@ public class AvatarDecoratorShootSS<SubclassType> : AvatarDecoratorSpecialSkill<
     #region CONSTRUCTOR
 
     public AvatarDecoratorShootSS( ETeam team
-                                 , IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent> internalComponent
+                                 , IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent> internalComponent
                                  )
                           :base(team, internalComponent)
     {

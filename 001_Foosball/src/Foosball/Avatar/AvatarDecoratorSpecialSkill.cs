@@ -1,6 +1,6 @@
 using UnityEngine;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
 
@@ -16,6 +16,10 @@ public class AvatarDecoratorSpecialSkill<SubclassType> : AAvatarDecoratorBase<Su
     #region CONSTANTS
 
     protected const int c_AnimatorDefaultLayer = 0;
+    // Animator tags of the special skill states
+    protected const string c_SSStartTag = "StartSpecialSkill";
+    protected const string c_SSTag = "SpecialSkill";
+    protected const string c_SSEndTag = "EndSpecialSkill";
 
     #endregion
 

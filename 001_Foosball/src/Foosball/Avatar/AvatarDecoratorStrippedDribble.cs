@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalbeVio.Math;
 using JalbeVio.DecoratableBehaviour;
 
 namespace Foosball.Avatar

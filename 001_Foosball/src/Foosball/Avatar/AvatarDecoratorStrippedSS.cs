@@ -1,8 +1,7 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Pools;
 
 namespace Foosball.Avatar
 {
@@ -14,7 +13,7 @@ namespace Foosball.Avatar
     {
         #region CONSTRUCTOR
 
-        public AvatarDecoratorStrippedSS(IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent> internalComponent) : base(ETeam.Stripped, internalComponent)
+        public AvatarDecoratorStrippedSS(IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent> internalComponent) : base(ETeam.Stripped, internalComponent)
         {
             //预制GFX与SFX
             Avatar.ActivateSkillObject(ESpecialSkillObject.FoosballStrippedSSFXEnd, true);
@@ -107,7 +106,7 @@ namespace Foosball.Avatar
             {
                 // The "as" cast gives null when the component is not of the expected interface
                 // type.
-                return new AvatarDecoratorStrippedSS(component as IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent>);
+                return new AvatarDecoratorStrippedSS(component as IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent>);
             }
 
             #endregion

@@ -1,8 +1,7 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Pools;
 using JalbeVio.Anim;
 using MelvoNia.Constants.Event;
 
@@ -31,7 +30,7 @@ namespace Foosball.Avatar
 
         #region CONSTRUCTOR
 
-        public AvatarDecoratorTannedsSS(IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent> internalComponent) : base(ETeam.Tanneds, internalComponent)
+        public AvatarDecoratorTannedsSS(IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent> internalComponent) : base(ETeam.Tanneds, internalComponent)
         {
             //预制GFX与SFX
             Avatar.ActivateSkillObject(ESpecialSkillObject.FoosballTannedsSSFXEnd , true);
@@ -161,7 +160,7 @@ namespace Foosball.Avatar
 
             public override AAvatarDecoratorBase<AvatarDecoratorTannedsSS> Build(IAvatarComponent component)
             {
-                return new AvatarDecoratorTannedsSS(component as IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent>);
+                return new AvatarDecoratorTannedsSS(component as IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent>);
             }
 
             #endregion

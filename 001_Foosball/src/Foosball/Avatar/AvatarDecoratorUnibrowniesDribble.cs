@@ -1,7 +1,6 @@
 using UnityEngine;
-using JalbeVio.Math;
 using JalbeVio.DecoratableBehaviour;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Anim;
 
 namespace Foosball.Avatar

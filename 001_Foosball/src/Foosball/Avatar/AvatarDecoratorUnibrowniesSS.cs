@@ -1,8 +1,7 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Pools;
 
 namespace Foosball.Avatar
 {
@@ -20,7 +19,7 @@ public class AvatarDecoratorUnibrowniesSS : AvatarDecoratorPassSS<AvatarDecorato
 
     #region CONSTRUCTOR
 
-    public AvatarDecoratorUnibrowniesSS( IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent> internalComponent)
+    public AvatarDecoratorUnibrowniesSS( IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent> internalComponent)
                                        : base(ETeam.Unibrownies, internalComponent)
     {
         //预制GFX与SFX
@@ -132,7 +131,7 @@ public class AvatarDecoratorUnibrowniesSS : AvatarDecoratorPassSS<AvatarDecorato
 
         public override AAvatarDecoratorBase<AvatarDecoratorUnibrowniesSS> Build(IAvatarComponent component)
         {
-            return new AvatarDecoratorUnibrowniesSS(component as IxteFenTypedComponentInterface<AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent>);
+            return new AvatarDecoratorUnibrowniesSS(component as IxteFenTypedComponentInterface<Avatar, IAvatarPrivate, IAvatarComponent>);
         }
 
         #endregion

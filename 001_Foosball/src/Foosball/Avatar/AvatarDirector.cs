@@ -10,6 +10,7 @@ using Foosball.Observation;
 
 namespace Foosball.Avatar
 {	
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Drives one player through an FSM of action states. Each action goes to the wrapped Avatar
 	/// and then to every attached actor, the ball included, and results are announced to observers
@@ -45,7 +46,11 @@ namespace Foosball.Avatar
 			Stun			= 16,
 			Curtsy			= 17,
 			PlayAnimation	= 18,
-			Count			= 19
+			Count			= 19,
+			// Named by the ControlBall and PrepareShoot exit checks, but no state of the director
+			// has them, so they sit after Count with no slot and no state ever reports them.
+			Defend			= 20,
+			Celebrate		= 21
 		}
 		
 		private ActorChangeOwnerObservable				m_ChangeOwnerObservable			= null;

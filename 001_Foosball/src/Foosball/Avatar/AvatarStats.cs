@@ -1,5 +1,5 @@
 using System;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using JalbeVio;
 using Foosball;

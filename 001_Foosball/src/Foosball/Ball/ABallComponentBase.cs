@@ -16,6 +16,8 @@ namespace Foosball.Ball
 	/// </summary>
 	public interface IBallComponent : IActorComponent
 	{
+		Ball Ball { get; }
+
 		void OnAnimatorMove();
 		void OnAnimatorIK(int layer);
 		

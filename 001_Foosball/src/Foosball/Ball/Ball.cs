@@ -2,7 +2,6 @@ namespace Foosball.Ball
 {
 	using System;
 	
-	using JalbeVio.Utilities;
 	
 	using Sports.Ball;
 	using Sports.Observation;
@@ -12,10 +11,10 @@ namespace Foosball.Ball
 	using Foosball.Observation;
 	
 	using MelvoNia.Constants;
+	using Layer = MelvoNia.Constants.Layer;
 	
 	using JalbeVio.Steering;
 
-	using Config;
 
 	using Foosball.Avatar;
 

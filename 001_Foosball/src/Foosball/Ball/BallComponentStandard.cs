@@ -1,9 +1,6 @@
 using MelvoNia.Constants;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Pointer;
-using JalbeVio.Sports;
-using JalbeVio.Sports.Referential;
 
 namespace Foosball.Ball
 {
@@ -255,7 +252,7 @@ namespace Foosball.Ball
 
             // Curved and missed passes keep only the heading of direction; the speed comes from
             // the pass-speed range and time is recomputed from it.
-            if (passType == MelvoNia.Constants.Game.EPassType.CurvePass ||
+            if (passType == MelvoNia.Constants.Game.EPassType.Normal ||
                 passType == MelvoNia.Constants.Game.EPassType.Missed)
             {
                 float overTime = time;
@@ -272,7 +269,7 @@ namespace Foosball.Ball
                 // below.
                 passSpeedVector /= velocityDecrease;
 
-                if (passType == MelvoNia.Constants.Game.EPassType.CurvePass)
+                if (passType == MelvoNia.Constants.Game.EPassType.Normal)
                 {
                     velocityDecrease = UnityEngine.Mathf.Clamp(velocityDecrease, Ball.Statistics.MinPassSpeed, Ball.Statistics.MaxPassSpeed);
                 }

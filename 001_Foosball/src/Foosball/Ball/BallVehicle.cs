@@ -1,8 +1,6 @@
 using UnityEngine;
 using MelvoNia;
-using MelvoNia.Assets;
-using MelvoNia.Constants.Game;
-using Foosball.GameManage;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Pause;
 using JalbeVio.Steering;
 using JalbeVio;

@@ -2,7 +2,6 @@ using JalbeVio;
 using JalbeVio.CameraBehaviour;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using JalbeVio.Utility;
 using Foosball.Avatar;
 using Sports.Camera;
 using UnityEngine;

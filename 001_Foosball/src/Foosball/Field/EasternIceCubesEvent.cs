@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JalbeVio;
 using UnityEngine;
 using JalbeVio.Sound;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Pause;
 using JalbeVio.Physics;
 using Foosball.Field.FieldEvent;
@@ -250,7 +250,7 @@ namespace Foosball.Field
                     m_IceSpikeNextRot[shardId] = new Vector3(Random.Range(275f, 280f), m_IceSpikeLastRot[shardId].y, 0);
                 }
 
-                AudioElement sound = m_SoundManager.Play("IceSpike_Impact", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Field);
+                AudioElement sound = m_SoundManager.Play("IceSpike_Impact", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
                 if (sound)
                 {
                     sound.GameObject.transform.position = m_IceShardSpikes[shardId].transform.position;
@@ -283,7 +283,7 @@ namespace Foosball.Field
 
                 // The integer Random.Range excludes its max, so this picks Freeze_1 or Freeze_2.
                 string randomSound = "Freeze_" + Random.Range(1, 3);
-                AudioElement sound = m_SoundManager.Play(randomSound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Field);
+                AudioElement sound = m_SoundManager.Play(randomSound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
                 if (sound)
                 {
                     sound.GameObject.transform.position = m_IceShardSpikes[shardId].transform.position;

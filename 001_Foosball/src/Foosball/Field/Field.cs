@@ -4,7 +4,7 @@ using Foosball.Avatar;
 using UnityEngine;
 using JalbeVio.Pause;
 using JalbeVio;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Field;
 
 namespace Foosball.Field

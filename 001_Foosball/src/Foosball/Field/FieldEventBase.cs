@@ -2,7 +2,7 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.Asset;
 using JalbeVio.Sound;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Foosball.Field
 {
@@ -28,9 +28,9 @@ namespace Foosball.Field
             m_DataTable = dataTable;
             m_Field = field;
 
-            Singleton<ConfigManager>.GetInstance(out m_ConfigManager);
-            Singleton<AssetManager>.GetInstance(out m_AssetManager);
-            Singleton<SoundManager>.GetInstance(out m_SoundManager);
+            Singleton<ConfigManager>.GetInstance(ref m_ConfigManager);
+            Singleton<AssetManager>.GetInstance(ref m_AssetManager);
+            Singleton<SoundManager>.GetInstance(ref m_SoundManager);
 
             // Field bounds are 2D and their y holds the world Z extent, hence the split into X and
             // Z limits.

@@ -2,7 +2,7 @@ using System;
 using JalbeVio;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using UnityEngine;
 
@@ -148,10 +148,10 @@ namespace Foosball.Field
 		public void Register(object layer)
 		{
 			m_PauseManager = Singleton<PauseManager>.Instance;
-			// The manager registers on both the Game and Global layers, whatever layer is passed
-			// in.
+			// The manager registers on the Game layer (its former Global layer is Game too),
+			// whatever layer is passed in.
 			m_PauseManager.RegisterObject(this, PauseManager.ELayer.Game);
-			m_PauseManager.RegisterObject(this, PauseManager.ELayer.Global);
+			m_PauseManager.RegisterObject(this, PauseManager.ELayer.Game);
 		}
 
 		public void Resume(object[] param, object layer)

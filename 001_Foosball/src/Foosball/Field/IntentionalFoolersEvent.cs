@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngineExtensions;
 using System.Collections.Generic;
 
 namespace Foosball.Field
@@ -212,7 +211,7 @@ namespace Foosball.Field
 
                 for (i = 0; i < avatars.Length; i++)
                 {
-                    if (avatars[i].Post != MelvoNia.Constants.Game.EAvatarPost.AP_Goalkeeper)
+                    if (avatars[i].Post != MelvoNia.Constants.Game.EPost.Goalkeeper)
                     {
                         availablePosts.Add(avatars[i]);
                     }
@@ -517,7 +516,7 @@ namespace Foosball.Field
 
                 for (int i = 0; i < avatars.Length; i++)
                 {
-                    if (avatars[i].Post != MelvoNia.Constants.Game.EAvatarPost.AP_Goalkeeper)
+                    if (avatars[i].Post != MelvoNia.Constants.Game.EPost.Goalkeeper)
                     {
                         availablePosts.Add(avatars[i]);
                     }
@@ -578,14 +577,14 @@ namespace Foosball.Field
             m_LoweringTimer = 0;
             m_NumberOfBlink = 3;
             m_Blink = false;
-            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play("TS_Appearing", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play("TS_Appearing", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
             if (sound.IsValid("Sound : TS_Appearing"))
             {
                 sound.GameObject.transform.parent = m_TargetSystem.transform;
                 sound.GameObject.transform.localPosition = Vector3.zero;
             }
             // Target sound
-            m_TargetingSound = m_SoundManager.Play("TS_Targeting", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX, 0, 0, 1, 64, true, false, true);
+            m_TargetingSound = m_SoundManager.Play("TS_Targeting", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game, 0, 0, 1, 64, true, false, true);
         }
 
         private void Coming()
@@ -693,7 +692,7 @@ namespace Foosball.Field
 
             // First movement sound
             string soundName = "TS_Move_2";
-            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
             if (sound.IsValid("Sound : " + soundName))
             {
                 sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -761,7 +760,7 @@ namespace Foosball.Field
                         {
                             soundName = "TS_Move_1";
                         }
-                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                         if (sound.IsValid("Sound : " + soundName))
                         {
                             sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -818,7 +817,7 @@ namespace Foosball.Field
 
                 // Change sound
                 m_SoundManager.FadeOut(m_TargetingSound, 1.0f);
-                m_LockedSound = m_SoundManager.Play("TS_Locked", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX, 0, 0, 1, 64, true, false, true);
+                m_LockedSound = m_SoundManager.Play("TS_Locked", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game, 0, 0, 1, 64, true, false, true);
             }
 
         }
@@ -903,7 +902,7 @@ namespace Foosball.Field
                 m_TubeState = EState.Locking;
 
                 // Change sound
-                m_LoweringSound = m_SoundManager.Play("TS_Lowering", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX, 0, 0, 1, 64, true, false, true);
+                m_LoweringSound = m_SoundManager.Play("TS_Lowering", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game, 0, 0, 1, 64, true, false, true);
             }
         }
 
@@ -995,7 +994,7 @@ namespace Foosball.Field
                     // ==> Stun and Avatars Suck up
                     string soundName = "TS_SuckItUp_" + Random.Range(1, 3);
                     // The name ends in 1 or 2, because the integer range excludes 3.
-                    JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                    JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                     if (sound.IsValid("Sound : " + soundName))
                     {
                         sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -1105,7 +1104,7 @@ namespace Foosball.Field
 
                 // First movement sound
                 string soundName = "TS_Move_2";
-                JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                 if (sound.IsValid("Sound : " + soundName))
                 {
                     sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -1140,7 +1139,7 @@ namespace Foosball.Field
                         {
                             soundName = "TS_Move_1";
                         }
-                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                         if (sound.IsValid("Sound : " + soundName))
                         {
                             sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -1237,7 +1236,7 @@ namespace Foosball.Field
 
                 // First movement sound
                 string soundName = "TS_Move_2";
-                JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                 if (sound.IsValid("Sound : " + soundName))
                 {
                     sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -1272,7 +1271,7 @@ namespace Foosball.Field
                         {
                             soundName = "TS_Move_1";
                         }
-                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                        JalbeVio.Sound.AudioElement sound = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                         if (sound.IsValid("Sound : " + soundName))
                         {
                             sound.GameObject.transform.parent = m_TargetSystem.transform;
@@ -1317,7 +1316,7 @@ namespace Foosball.Field
                 m_MoveCount = 0;
 
                 // Change sound
-                m_LoweringSound = m_SoundManager.Play("TS_Lowering", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX, 0, 0, 1, 64, true, false, true);
+                m_LoweringSound = m_SoundManager.Play("TS_Lowering", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game, 0, 0, 1, 64, true, false, true);
             }
         }
 
@@ -1411,7 +1410,7 @@ namespace Foosball.Field
                             m_Blink = false;
 
                             // Disappearing sound
-                            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play("TS_Appearing", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.AmbientFX);
+                            JalbeVio.Sound.AudioElement sound = m_SoundManager.Play("TS_Appearing", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.Game);
                             if (sound.IsValid("Sound : TS_Appearing"))
                             {
                                 sound.GameObject.transform.parent = m_TargetSystem.transform;

@@ -7,10 +7,10 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using MelvoNia.Pause;
 
 namespace Foosball.Field
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Out-of-bounds zone. The side it reports comes from its object name.
     /// </summary>
@@ -42,7 +42,7 @@ namespace Foosball.Field
                         m_SoundManager.Play(
                             SoundConfig.EMatchSound.OutWhistle + "_" + r, 
                             SoundConfig.EAudioGroup.SFX, 
-                            JalbeVio.Pause.PauseManager.ELayer.Menu,
+                            JalbeVio.Pause.PauseManager.ELayer.GUI,
                             0,
                             0,
                             1,

@@ -7,6 +7,7 @@ using JalbeVio;
 
 namespace Foosball.Field
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Stuns every avatar reported as poisoned and releases it with Reset once it has been stunned
     /// for m_AvatarDisabledDuration seconds.

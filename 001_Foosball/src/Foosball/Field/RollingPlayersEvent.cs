@@ -1,17 +1,14 @@
 using Foosball.Avatar;
 using Foosball.Field.FieldEvent;
-using Solleria.Gui;
 using MelvoNia.Constants;
-using MelvoNia.Utils;
-using MelvoNia.Notifier;
 using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Physics;
-using JalbeVio.Utils;
 
 namespace Foosball.Field
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Tilts the rain sideways for a while and scales each avatar's MoveEasinessCoef by how far it
     /// moves with or against the rain; sometimes also throws a can.

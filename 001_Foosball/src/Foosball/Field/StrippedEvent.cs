@@ -1,9 +1,6 @@
 using Foosball.Avatar;
 using Foosball.Field.FieldEvent;
-using Solleria.Gui;
 using MelvoNia.Constants;
-using MelvoNia.Notifier;
-using MelvoNia.Utils;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Physics;

@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using JalbeVio;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using JalbeVio.AssetBundles;
-using MelvoNia.Managers;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Foosball.Avatar;
 
 namespace Foosball.Field
@@ -401,7 +398,7 @@ namespace Foosball.Field
 
 			IAvatar avatar = (IAvatar)args[0];
 
-			if(avatar.Post == EPost.None)
+			if(avatar.Post == EPost.Count)
 			{
 				return;
 			}

@@ -1,10 +1,8 @@
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Pause;
-using MelvoNia.Constants.Config;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
-using JalbeVio.AssetBundles;
+using static MelvoNia.Constants.Game;
 using Foosball.Avatar;
 
 namespace Foosball.Field

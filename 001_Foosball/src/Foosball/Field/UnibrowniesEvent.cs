@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using JalbeVio;
 using JalbeVio.Sound;
 using JalbeVio.Pause;
-using MelvoNia.Managers;
-using MelvoNia.Constants.Matchmaking.FindParty.FindPartyScene;
 using MelvoNia.Constants.Sound;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Foosball.Avatar;
 using Foosball.Field.FieldEvent;
 
@@ -109,7 +106,7 @@ namespace Foosball.Field
                     {
                         sound_to_play = "BallLaunch_2";
                     }
-                    AudioElement a = m_SoundManager.Play(sound_to_play, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.LAYER3);
+                    AudioElement a = m_SoundManager.Play(sound_to_play, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
 
                 if ((TalreVia)a)
                 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using JalbeVio;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Foosball.Field.FieldEvent;
 
 namespace Foosball.Field

@@ -6,7 +6,6 @@ using Sports;
 using Sports.Actor;
 using Sports.Ai;
 using Sports.View;
-using Sports.Input;
 using Sports.Game;
 using Foosball.Avatar;
 using Foosball.Ball;
@@ -18,9 +17,8 @@ using Foosball.Team;
 using MelvoNia;
 
 using Foosball.Ai;
-using MelvoNia.Funky;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 using MelvoNia.Config;
 using MelvoNia.Formation;
@@ -50,7 +48,7 @@ namespace Foosball.Game
 		public override bool CanFactoryCreateGame(ExchangeTable exchangeTable) {
 			EGameMode mode = EGameMode.Foosball;
 			object temp = null;
-			bool exists = exchangeTable.GetElement(EMenu_Key.GameMode, out temp);
+			bool exists = exchangeTable.GetElement(EMenu_Key.GameMode, ref temp);
 			if (exists) {
 				mode = (EGameMode) ((int) temp);
 			}
@@ -126,7 +124,7 @@ namespace Foosball.Game
 			
 			float difficultyValue = 0;
 			object valueObj = null;
-			bool exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.DifficultyValue, out valueObj);
+			bool exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.DifficultyValue, ref valueObj);
 			// Without a selected difficulty, the debug override is used when Difficulty is Count.
 			// Otherwise the value comes from the config key formed from "Difficulty_" and the enum
 			// name, and it stays 0 if the config file is missing.
@@ -250,7 +248,7 @@ namespace Foosball.Game
 				teamEnums[i] = ETeam.Count;
 				
 				// The team selections are read from consecutive keys starting at Team1.
-				bool entryFound = DataTable.ExchangeTableReference.GetElement((ESelection_Key) ESelection_Key.Team1 + i, out obj);
+				bool entryFound = DataTable.ExchangeTableReference.GetElement((ESelection_Key) ESelection_Key.Team1 + i, ref obj);
 				if (!entryFound) {
 					Logger.Log("Error", "Cannot find TeamId in ExchangeTable.");
 					return false;
@@ -261,7 +259,7 @@ namespace Foosball.Game
 			
 			EVest [] vests = new EVest [2];	
 			ConfigVests configVests = ConfigManager.Instance.GetConfigFile(EConfigFile.Vests) as ConfigVests;
-			configVests.ConfigureMatchVests(teamEnums, out vests, m_StoryMode);
+			configVests.ConfigureMatchVests(teamEnums, ref vests, m_StoryMode);
 			
 			for (i = 0; i < 2; i++)	
 			{
@@ -300,7 +298,7 @@ namespace Foosball.Game
 				// Without a TeamAtHome entry, team 0 is at home. The home team always defends
 				// Goals[0].
 				int teamAtHome = -1;
-				bool exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.TeamAtHome, out obj);
+				bool exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.TeamAtHome, ref obj);
 				if (exists) {
 					teamAtHome = (int) obj;
 					team.IsAtHome = (teamAtHome == i);
@@ -320,7 +318,7 @@ namespace Foosball.Game
 					team.OpponentGoal = DataTable.Field.Goals[0];
 				}
 				
-				GameObject rootTransform = Finder.FindRoot("Game");
+				Transform rootTransform = Finder.FindRoot("Game");
 				Scene.SetParent(teamGO.transform, rootTransform, false);
 				
 				DataTable.AddTeam(team);
@@ -343,18 +341,18 @@ namespace Foosball.Game
 				ITeam _team = teams[teamIndex];
 				int avatarsMaxCount = 5;
 				
-				DataTable.ExchangeTableReference.GetElement(ESelection_Key.TeamsFromPanYQueso, out obj);
+				DataTable.ExchangeTableReference.GetElement(ESelection_Key.TeamsFromPanYQueso, ref obj);
 				((Foosball.Team.Team) _team).SetPanYQuesoBody((bool) obj);
 				
 				string panyquesoStats = null;	
-				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team1P1PanYQueso + teamIndex, out obj);
+				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team1P1PanYQueso + teamIndex, ref obj);
 				panyquesoStats = obj as string;	
 				((Foosball.Team.Team) _team).SetPanYQuesoTeamValues(panyquesoStats);
 				
 				Foosball.Avatar.Avatar[] avatars = _team.GenerateAvatars<Foosball.Avatar.Avatar>(m_AssetManager, m_ConfigManager, avatarsMaxCount);
 				
 				object[] Ultimate_Composition = null;
-				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team1Composition + teamIndex, out obj);
+				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team1Composition + teamIndex, ref obj);
 				Ultimate_Composition = obj as object[];
 				// For the Ultimate team the composition is always rebuilt from config, replacing
 				// anything in the exchange table.
@@ -547,7 +545,7 @@ namespace Foosball.Game
 			
 			bool exists = false;
 			object obj = null;
-			exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.Field, out obj);
+			exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.Field, ref obj);
 			if (exists) {
 				fieldEnum = (ETeam) ((int) obj);
 			} 
@@ -581,7 +579,7 @@ namespace Foosball.Game
 			// places avatars from them, so this must come first.
 			formationTable.TransformPositions(EGameMode.Foosball, fieldField.BottomLeftBound, fieldField.FieldSize);
 			
-			GameObject rootTransform = Finder.FindRoot("Game");
+			Transform rootTransform = Finder.FindRoot("Game");
 			
 			Scene.SetParent(fieldField.transform, rootTransform, false);
 			DataTable.AddField(fieldField);
@@ -590,7 +588,7 @@ namespace Foosball.Game
 			// field must be configured before the teams.
 			m_StoryMode = false;
 			
-			exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.IsStoryMode, out obj);
+			exists = DataTable.ExchangeTableReference.GetElement(ESelection_Key.IsStoryMode, ref obj);
 			m_StoryMode = exists && (bool) obj;
 			// ForceCutscene shows the cutscene even outside story mode.
 			if ((exists && m_StoryMode && !DebugComponent_Game.NoCutsceneInStoryMode) || DebugComponent_Game.ForceCutscene) {
@@ -660,7 +658,7 @@ namespace Foosball.Game
 			}
 			ball.FreeMove();
 			
-			GameObject rootTransform = Finder.FindRoot("Game");
+			Transform rootTransform = Finder.FindRoot("Game");
 			
 			Scene.SetParent(ball.transform, rootTransform, false);
 			

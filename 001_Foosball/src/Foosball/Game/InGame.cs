@@ -114,8 +114,8 @@ namespace Foosball.Game
             InitializeEvents();
 
             // Register itself to be pausable
-            Register(JalbeVio.Pause.PauseManager.ELayer.L3);
-            Register(JalbeVio.Pause.PauseManager.ELayer.L3Minus1);
+            Register(JalbeVio.Pause.PauseManager.ELayer.Game);
+            Register(JalbeVio.Pause.PauseManager.ELayer.Game);
 
             // List of functionality that must be done before entering inGame
             LaunchGame();
@@ -523,7 +523,7 @@ namespace Foosball.Game
                                 "_" +
                                 rand,
                                 SoundConfig.EAudioGroup.SFX,
-                                JalbeVio.Pause.PauseManager.ELayer.L3,
+                                JalbeVio.Pause.PauseManager.ELayer.Game,
                                 0.0f /* internal*/,
                                 0.0f /*start*/,
                                 1.0f /*volume*/,

@@ -11,6 +11,7 @@ using Event = MelvoNia.Constants.Event;
 
 namespace Foosball.HumanPlayer
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Base gamepad controller for one human player. It sits on two pause layers, listens for Foul
     /// events and filters every action through the m_AuthorizedAction bit mask.
@@ -22,10 +23,10 @@ namespace Foosball.HumanPlayer
             m_HumanPlayer = humanPlayer;
             m_HumanPlayer.IsValid(typeof(BaseController), "HumanPlayer");
 
-            // Registered on both the Foreground and HumanPlayer layers, so pausing either one
-            // disables the human player through Pause().
-            Register(PauseManager.ELayer.Foreground);
-            Register(PauseManager.ELayer.HumanPlayer);
+            // Registered on the Game layer (its former Foreground and HumanPlayer layers are both
+            // Game), so pausing it disables the human player through Pause().
+            Register(PauseManager.ELayer.Game);
+            Register(PauseManager.ELayer.Game);
 
             Singleton<Gui.GuiManager>.GetInstance(ref m_GuiManager);
 
@@ -210,7 +211,7 @@ namespace Foosball.HumanPlayer
                 }
                 // In debug goalkeeper mode, the sign of axis.z picks a strafe side along Forward.
                 // A zero z walks backwards with the raw axis.
-                if (DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == EPost.Goalkeeper)
+                if (DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == Game.EPost.Goalkeeper)
                 {
                     if (axis.z < 0)
                         m_Controllable.Move(m_Controllable.Forward, Game.EMoveType.StrafeRight);

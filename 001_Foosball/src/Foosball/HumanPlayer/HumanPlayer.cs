@@ -2,12 +2,12 @@ using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
 using Foosball.Team;
-using Foosball.Gui;
 using Sports;
 using Game = MelvoNia.Constants.Game;
 
 namespace Foosball.HumanPlayer
 {
+    using Game = MelvoNia.Constants.Game;
     public class HumanPlayer : MelvoNia.HumanPlayer.HumanPlayer<IAvatar, ITeam>
     {
         public enum EContext
@@ -40,6 +40,16 @@ namespace Foosball.HumanPlayer
 
             All = Dribble + MarkFoul + Move + Orient + Pass + Shoot + Special + Sprint + Swap + Tackle,
         }
+        /// <summary>
+        /// Which controller the rules light up: Player when the controlled avatar is without the
+        /// ball (defensive controller), Avatar when it holds or receives it (offensive controller).
+        /// The values are the controllers' slots.
+        /// </summary>
+        public enum ELightOn
+        {
+            Player = (int)MelvoNia.HumanPlayer.EHumanPlayerController.Defensive,
+            Avatar = (int)MelvoNia.HumanPlayer.EHumanPlayerController.Offensive,
+        }
 
         #region Constructor
         /// <summary>
@@ -57,6 +67,11 @@ namespace Foosball.HumanPlayer
             // An avatar counts as controlled when the data table maps any human player to it,
             // including this one.
             return ((m_DataTable as DataTable).GetHumanPlayer(controllable) != null);
+        }
+
+        public void ActivateController(ELightOn lightOn)
+        {
+            ActivateController((int)lightOn);
         }
 
         public bool AreActionsRestricted()

@@ -4,8 +4,8 @@ using Foosball.Avatar;
 using JalbeVio;
 using MelvoNia;
 using MelvoNia.Constants;
+using Constants = MelvoNia.Constants;
 
-using MelvoNia.Avatar;
 using MelvoNia.HumanPlayer;
 
 namespace Foosball.HumanPlayer

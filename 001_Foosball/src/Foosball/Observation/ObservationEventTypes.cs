@@ -5,6 +5,7 @@ using UnityEngine;
 using JalbeVio;
 
 namespace Foosball.Observation {
+    using Game = MelvoNia.Constants.Game;
     public class CatchBallEvent : AObservationEventType<CatchBallEvent> {
         private CatchBallEvent() { 
         }

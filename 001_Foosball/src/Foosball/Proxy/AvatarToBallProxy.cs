@@ -1,8 +1,9 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Foosball.Avatar;
 using Foosball.Ball;
 using Sports.Ball;
+using IBall = Foosball.Ball.IBall;
 
 
 namespace Foosball.Proxy

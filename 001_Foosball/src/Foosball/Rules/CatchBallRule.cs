@@ -1,12 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using Foosball.Avatar;
 using Foosball.Ai;
 using Foosball.Ball;
-using Foosball.Data;
 using Foosball.Observation;
 using Foosball.HumanPlayer;
 using MelvoNia.Constants;
@@ -747,7 +746,7 @@ namespace Foosball.Rules
 				
 				// Get a smaller Sqr Distance if the avatarPoint is not between the segment
 				float newSqrDistance = Matht.GetSqrDistance(avatar.Position,avatarPoint,
-					m_Ball.Position, ref tmp1, ref tmp2, ref tmp3);
+					m_Ball.Position, out tmp1, out tmp2, out tmp3);
 				
 				// The squared distance is compared with 0.25, so the ball must lie within 0.5 m of
 				// the segment. The clamp above uses the same constant as a plain length of 0.25 m.
@@ -765,7 +764,7 @@ namespace Foosball.Rules
 				
 				// Get a smaller Sqr Distance if the avatarPoint is not between the segment
 				float newSqrDistance = Matht.GetSqrDistance(avatar.Position,avatarPoint,
-					m_Ball.Position, ref tmp1, ref tmp2, ref tmp3);
+					m_Ball.Position, out tmp1, out tmp2, out tmp3);
 				
 				result |= newSqrDistance < c_CatchDistanceThreshold;
 				result &= tmp1;

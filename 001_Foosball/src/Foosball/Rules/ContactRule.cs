@@ -4,11 +4,14 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
 using MelvoNia.Constants;
+using Layer = MelvoNia.Constants.Layer;
+using Event = MelvoNia.Constants.Event;
 using Foosball.Avatar;
 using Foosball.Observation;
 
 namespace Foosball.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Take avatar's actions and modifies the scene.
     /// </summary>

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using Foosball.Ai;
 using Foosball.HumanPlayer;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
 using Foosball.Team;
-using Foosball.Main;
-using Foosball.Config;
 using Foosball.Field;
 using Foosball.Ball;
 using Sports.Observation;
@@ -207,7 +205,7 @@ namespace Foosball.Rules
 			}
 
 
-            if(passType == EPassType.Short) {
+            if(passType == EPassType.Normal) {
                 aiControlledDestination.ReceivePass(passTime, passPosition, ballPosition, false);
             } else if(passType == EPassType.Center) {
                 aiControlledDestination.ReceiveCenter(passTime, passPosition, ballPosition, false);

@@ -1,13 +1,11 @@
 using Foosball.Ai;
 using Foosball.HumanPlayer;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
 using Foosball.Team;
-using Foosball.Main;
-using Foosball.Config;
 using Foosball.Field;
 using Foosball.Ball;
 using Sports.Observation;

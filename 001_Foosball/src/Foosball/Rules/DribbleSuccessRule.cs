@@ -3,7 +3,7 @@ namespace Foosball.Rules
 using Foosball.Avatar;
 using Foosball.Observation;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Observation;
 using System.Collections.Generic;
 using Vector3 = UnityEngine.Vector3;
@@ -35,7 +35,7 @@ public class
 		foreach (Foosball.Team.ITeam team in m_DataTable.Teams)
 			{ AddActionResultObserver(team); }
 
-		Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+		Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 		}
 
 

@@ -1,7 +1,7 @@
 namespace Foosball.Rules
 {
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Vector3 = UnityEngine.Vector3;
 using JalbeVio;
 
@@ -147,7 +147,7 @@ public class
 
 			//Play Sound
 			m_SoundManager.Play(
-				SoundConfig.EMatchSound.FoulWhistle, SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.Interface,
+				SoundConfig.EMatchSound.FoulWhistle, SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.GUI,
 				0.0f, 0.0f, 1f, 64, false, false, true);
 
 			m_ActionResult.Event.Action =

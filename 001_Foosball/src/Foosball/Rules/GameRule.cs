@@ -30,7 +30,7 @@ public class
 
 		///////////////////////////////////////////////////////////////////
 		// Get a reference to the notifier object.
-		JalbeVio.Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+		JalbeVio.Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 
 		///////////////////////////////////////////////////////////////////
 		// Register to the events this rule is interested in: _Goal.
@@ -151,7 +151,7 @@ public class
 
 		m_SoundManager.Play
 			((SoundConfig.EMatchSound.StartWhistle)+"_"+startWhistle,
-			 SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.Interface,
+			 SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.GUI,
 			 0.0f, 0.0f, 1f, 64, false, false, true);
 
 		// With 5 rounds to reach, floor(5 * 0.7) is 3, so the music intensifies when a team scores

@@ -44,7 +44,7 @@ public class
 			m_FallDirection[avatar] = avatar.Forward;
 			}
 
-		JalbeVio.Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+		JalbeVio.Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 
 		m_ActionResult = new ActionResultObservable();
 		foreach (Foosball.Team.ITeam team in m_DataTable.Teams)

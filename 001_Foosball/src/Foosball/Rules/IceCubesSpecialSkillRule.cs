@@ -4,19 +4,14 @@ using UnityEngine;
 using Foosball.Avatar;
 using Foosball.Team;
 using Foosball.Observation;
-using Foosball.Controller;
 
-using Sports.Core;
 using Sports.Observation;
-using Sports.Physics;
 
 using pG = MelvoNia.Constants;
 
 using JalbeVio;
 using JalbeVio.Asset;
 using JalbeVio.Graphics;
-using JalbeVio.NewGUI;
-using JalbeVio.NewGUI.Sprites;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
 
@@ -398,7 +393,7 @@ namespace Foosball.Rules
             }
 
             //Sonido de la ventisca
-            m_BlizzardSound = m_SoundManager.Play("EasternIceCubes_SpecialSkill_Effect_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Gameplay, 0.25f, 0.25f, 1.0f, 64, true, false, true);
+            m_BlizzardSound = m_SoundManager.Play("EasternIceCubes_SpecialSkill_Effect_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0.25f, 0.25f, 1.0f, 64, true, false, true);
             if (m_BlizzardSound)
             {
                 // Parenting the sound to the catcher makes it follow that avatar.
@@ -439,9 +434,9 @@ namespace Foosball.Rules
             switch (evt.m_Action)
             {
                 case AvatarActionEvent.EValue.SpecialSkill:
-                    // This reacts only to the Eastern Ice Cubes team, and only on the Update phase
+                    // This reacts only to the Eastern Ice Cubes team, and only on the Event phase
                     // of the action.
-                    if ((evt.m_AvatarCaller.SpecialSkillAvailable() == pG.Game.ETeam.EasternIceCubes) && (evt.m_Time == AvatarActionEvent.ETime.Update))
+                    if ((evt.m_AvatarCaller.SpecialSkillAvailable() == pG.Game.ETeam.EasternIceCubes) && (evt.m_Time == AvatarActionEvent.ETime.Event))
                     {
                         ProceedSpecialSkill(evt.m_AvatarCaller);
                     }

@@ -5,7 +5,6 @@ using Foosball.Avatar;
 using Foosball.Observation;
 using Foosball.Team;
 
-using Sports.Core;
 using Sports.Observation;
 
 using pG = MelvoNia.Constants;
@@ -237,11 +236,11 @@ namespace Foosball.Rules
             switch (evt.m_Action)
             {
                 case AvatarActionEvent.EValue.SpecialSkill:
-                    // This reacts only to the Intentional Foolers team. The Update phase starts
+                    // This reacts only to the Intentional Foolers team. The Event phase starts
                     // the skill and the End phase finishes it.
                     if (evt.m_AvatarCaller.SpecialSkillAvailable() == pG.Game.ETeam.IntentionalFoolers)
                     {
-                        if (evt.m_Time == AvatarActionEvent.ETime.Update)
+                        if (evt.m_Time == AvatarActionEvent.ETime.Event)
                         {
                             ProceedStartEvent(evt.m_AvatarCaller);
                         }

@@ -4,22 +4,19 @@ using Foosball.Avatar;
 using Foosball.Observation;
 using Foosball.Team;
 
-using Sports.Core;
 using Sports.Observation;
 
 using MelvoNia.Constants;
 
 using JalbeVio;
-using JalbeVio.NewGUI;
-using JalbeVio.NewGUI.Icons;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using JalbeVio.Stats;
 
 using System;
 
 namespace Foosball.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// A pass is judged when its time runs out: it succeeds only if the intended receiver then has
     /// the ball. Teams and statistics are told the result.
@@ -121,7 +118,7 @@ namespace Foosball.Rules
         {
             // The same event object is reused and overwritten for every result.
             m_ActionResult.Event.Action = Game.EAction.Pass;
-            m_ActionResult.Event.Value = (success == true) ? ActionResultEvent.EValue.Success : ActionResultEvent.EValue.Failed;
+            m_ActionResult.Event.Value = (success == true) ? ActionResultEvent.EValue.Success : ActionResultEvent.EValue.Fail;
             m_ActionResult.Event.Avatar = m_Passer;
             m_ActionResult.NotifyObserversOnEvent();
 

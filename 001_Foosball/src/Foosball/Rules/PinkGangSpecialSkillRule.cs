@@ -1,6 +1,5 @@
 using Foosball.Avatar;
 using Foosball.Avatar.Tools;
-using Foosball.Data;
 using Foosball.Observation;
 using Foosball.Team;
 using Sports.Observation;
@@ -169,7 +168,7 @@ namespace Foosball.Rules
 		}
 
 		/// <summary>
-		/// Ignores null or empty arguments; only an Invalid time as the first argument ends the
+		/// Ignores null or empty arguments; only an End time as the first argument ends the
 		/// trail.
 		/// </summary>
 		private void EndSpecialSkill(object[] args)
@@ -179,7 +178,7 @@ namespace Foosball.Rules
 				return;
 			}
 
-			if (args[0].GetType() == typeof(AvatarActionEvent.ETime) && (AvatarActionEvent.ETime)args[0] == AvatarActionEvent.ETime.Invalid)
+			if (args[0].GetType() == typeof(AvatarActionEvent.ETime) && (AvatarActionEvent.ETime)args[0] == AvatarActionEvent.ETime.End)
 			{
 				m_PerfumeTriggered = false;
 				m_Caller = null;

@@ -1,4 +1,3 @@
-using Foosball.Data;
 using Sports;
 using JalbeVio;
 using JalbeVio.Sound;

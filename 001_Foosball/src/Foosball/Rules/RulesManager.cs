@@ -1,4 +1,3 @@
-using Foosball.Data;
 using Sports;
 using System.Collections.Generic;
 using JalbeVio;

@@ -1,5 +1,4 @@
 using Foosball.Avatar;
-using Foosball.Data;
 using Foosball.Observation;
 using Foosball.Team;
 using Sports.Observation;

@@ -1,5 +1,5 @@
 using Foosball.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Pause;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace Foosball.Team {

@@ -1,9 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.HumanPlayer;
 using MelvoNia.Config;
 using MelvoNia.HumanPlayer;
 using MelvoNia.Formation;
@@ -101,12 +100,12 @@ namespace Foosball.Team
 			base.Start();
 
 			// The team is paused on both of these layers.
-			Register(PauseManager.ELayer.UI_AtBack);
-			Register(PauseManager.ELayer.Movement);
+			Register(PauseManager.ELayer.GUI);
+			Register(PauseManager.ELayer.Game);
 
 			m_PauseManager = Singleton<PauseManager>.Instance;
 
-			Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+			Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 			// These events toggle m_BallInPlay, and the gauge only moves while the ball is in
 			// play.
 			m_NotifierManager.RegisterDelegate(new NotifierManager.EventReceiver(BallOutOfPlay), EEvent.Goal_Validated);

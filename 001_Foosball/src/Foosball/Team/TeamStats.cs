@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using JalbeVio;
 

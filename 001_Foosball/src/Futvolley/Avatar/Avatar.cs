@@ -15,7 +15,6 @@ using MelvoNia;
 
 using Futvolley.Team;
 using Futvolley.Ball;
-using Futvolley.Match;
 
 namespace Futvolley.Avatar
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-using MelvoNia.Constants.Game;
-using MelvoNia.Util;
+using static MelvoNia.Constants.Game;
 
 namespace Futvolley.Field
 {

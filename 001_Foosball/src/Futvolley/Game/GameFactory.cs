@@ -26,7 +26,6 @@ using Futvolley.Ai;
 using Futvolley.Rules;
 using Futvolley.HumanPlayer;
 
-using FishingPoint;
 
 #endregion
 

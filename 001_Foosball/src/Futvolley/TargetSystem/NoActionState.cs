@@ -1,7 +1,6 @@
 using JalbeVio;
 using Futvolley.Ball;
 using UnityEngine;
-using Futvolley.Constants;
 
 namespace Futvolley.TargetSystem
 {

@@ -1,9 +1,7 @@
 using Futvolley.Ball;
 using Futvolley.Field;
-using Futvolley.Goal;
 using JalbeVio;
 using JalbeVio.Asset;
-using JalbeVio.RuleSet;
 using UnityEngine;
 using Futvolley.Avatar;
 

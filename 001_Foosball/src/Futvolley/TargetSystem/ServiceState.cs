@@ -1,11 +1,9 @@
 using JalbeVio;
 using Futvolley.Ball;
-using JalbeVio.RuleSet;
 using UnityEngine;
 using Futvolley.Avatar;
 using Futvolley.Field;
 using JalbeVio.Asset;
-using Futvolley.Constants;
 
 namespace Futvolley.TargetSystem
 {

@@ -2,7 +2,6 @@ using JalbeVio;
 using JalbeVio.Asset;
 using Futvolley.Ball;
 using UnityEngine;
-using Futvolley.Constants;
 
 namespace Futvolley.TargetSystem
 {

@@ -1,6 +1,6 @@
 using Futvolley.Avatar;
 using Futvolley.Team;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.HumanPlayer;
 using Sports.Team;
 using JalbeVio;

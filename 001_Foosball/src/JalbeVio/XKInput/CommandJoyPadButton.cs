@@ -1,7 +1,5 @@
 using System.IO;
 
-using JalbeVio.Lib;
-using JalbeVio.Collections;
 
 using UnityEngine;
 using JalbeVio.Data;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 
-using JalbeVio.Lib;
-using JalbeVio.Collections;
 
 using UnityEngine;
 using JalbeVio.Data;

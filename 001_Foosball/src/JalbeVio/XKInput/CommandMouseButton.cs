@@ -86,8 +86,8 @@ namespace JalbeVio.XKInput
 
 		public override void UnSerializeS( string buffer, ref int idx )	{ base.UnSerializeS(buffer, ref idx);
 			int		_Value = 0;
-			StringSerializer.UnSerializeS( buffer, ref idx, ref _Value );	m_ButtonId = (EMouseButton)_Value;
-			StringSerializer.UnSerializeS( buffer, ref idx, ref _Value );	m_Mode = (EButtonMode)_Value;
+			StringSerializer.UnSerializeS( buffer, ref idx, out _Value );	m_ButtonId = (EMouseButton)_Value;
+			StringSerializer.UnSerializeS( buffer, ref idx, out _Value );	m_Mode = (EButtonMode)_Value;
 		}
 	
 		#endregion

@@ -100,9 +100,9 @@ namespace JalbeVio.XKInput
 
 			int		_Value = 0;
 
-			StringSerializer.UnSerializeS( buffer, ref idx, ref _Value );	m_Pad = (EPadIndex)_Value;
-			StringSerializer.UnSerializeS( buffer, ref idx, ref _Value );	m_ButtonName = (EPlayStationButton)_Value;
-			StringSerializer.UnSerializeS( buffer, ref idx, ref _Value );	m_Mode = (EButtonMode)_Value;
+			StringSerializer.UnSerializeS( buffer, ref idx, out _Value );	m_Pad = (EPadIndex)_Value;
+			StringSerializer.UnSerializeS( buffer, ref idx, out _Value );	m_ButtonName = (EPlayStationButton)_Value;
+			StringSerializer.UnSerializeS( buffer, ref idx, out _Value );	m_Mode = (EButtonMode)_Value;
 		}
 	
 		#endregion

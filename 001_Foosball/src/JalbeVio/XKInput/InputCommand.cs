@@ -147,7 +147,7 @@ namespace JalbeVio.XKInput
 		/// </summary>
 		public virtual string SerializeS()							{ return StringSerializer.SerializeS(m_Name); }
 
-		public virtual void UnSerializeS( string buffer, ref int idx )	{ StringSerializer.UnSerializeS( buffer, ref idx, ref m_Name ); }
+		public virtual void UnSerializeS( string buffer, ref int idx )	{ StringSerializer.UnSerializeS( buffer, ref idx, out m_Name ); }
 	
 		#endregion
 	}

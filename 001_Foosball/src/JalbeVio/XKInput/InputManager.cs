@@ -168,7 +168,7 @@ namespace JalbeVio.XKInput
 			else
 			{
 				AssetManager	_AM = null;
-				Singleton<AssetManager>.GetInstance( out _AM );
+				Singleton<AssetManager>.GetInstance( ref _AM );
 
 				if( _AM != null )
 				{

@@ -1,5 +1,4 @@
 using Jokgu.Team;
-using MelvoNia.Constants.Pause;
 using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;

@@ -10,7 +10,6 @@ using Sports.Avatar;
 
 using Jokgu.Ball;
 using Jokgu.Field;
-using Jokgu.Input;
 using Jokgu.TargetSystem;
 
 namespace Jokgu.Avatar

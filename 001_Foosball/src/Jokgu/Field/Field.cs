@@ -8,7 +8,6 @@ using MelvoNia.Constants;
 
 
 
-using Garlatro;
 
 
 

@@ -11,7 +11,7 @@ using Jokgu.TargetSystem;
 
 using MelvoNia.Constants;
 using MelvoNia.Constants.ExchangeTable;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using MelvoNia.HumanPlayer;
 using MelvoNia.Game;

@@ -2,7 +2,6 @@ namespace Jokgu.Game
 {
 
 	using Jokgu.HumanPlayer;
-	using Jokgu.InputDevice;
 
 	using MelvoNia;
 	using MelvoNia.Constants;
@@ -10,7 +9,6 @@ namespace Jokgu.Game
 
 	using Sports.Actor;
 	using Sports.Ai;
-	using Sports.Audio;
 	using Sports.Camera;
 	using Sports.Game;
 	using Sports.HumanPlayer;
@@ -18,7 +16,6 @@ namespace Jokgu.Game
 	using UnityEngine;
 
 	using JalbeVio;
-	using JalbeVio.Managers;
 	using JalbeVio.Pause;
 
 

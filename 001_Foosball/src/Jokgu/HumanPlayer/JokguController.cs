@@ -9,11 +9,8 @@ namespace Jokgu.HumanPlayer
 
 	using UnityEngine;
 
-	using JalbeVio.Animation;
-	using JalbeVio.Managers;
 	using Sports.HumanPlayer;
 	using JalbeVio;
-	using Sports.Audio;
 	
 	using Gui;
 

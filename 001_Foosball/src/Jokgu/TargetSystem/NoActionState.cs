@@ -3,14 +3,9 @@ using UnityEngine;
 using XInputDotNetPure;
 using MelvoNia;
 using MelvoNia.Constants;
-using Jokgu.Animation;
 using Jokgu.Avatar;
 using Jokgu.Ball;
-using Jokgu.Common;
-using Jokgu.Cursor;
 using Jokgu.Field;
-using Jokgu.Service;
-using JalbeVio.Serialization;
 
 namespace Jokgu.TargetSystem
 {

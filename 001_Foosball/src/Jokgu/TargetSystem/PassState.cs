@@ -6,16 +6,11 @@ using UnityEngine;
 using XInputDotNetPure;
 using MelvoNia;
 using MelvoNia.Constants;
-using Jokgu.Animation;
 using Jokgu.Avatar;
 using Jokgu.Ball;
-using Jokgu.Common;
-using Jokgu.Cursor;
 using Jokgu.Field;
-using Jokgu.Service;
 using JalbeVio;
 using JalbeVio.Asset;
-using JalbeVio.Serialization;
 
 namespace Jokgu.TargetSystem
 {

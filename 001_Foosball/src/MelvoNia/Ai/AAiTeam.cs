@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Sports;
 using Sports.Ai;
 using Sports.Avatar;
 using Sports.Team;

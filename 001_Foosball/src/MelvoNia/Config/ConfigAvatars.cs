@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Xml;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace MelvoNia.Config

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace MelvoNia.Config

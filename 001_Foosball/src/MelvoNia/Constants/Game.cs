@@ -54,6 +54,14 @@ namespace MelvoNia.Constants
 
 		public const int c_GamePhaseUsingGravityPoint = 2;
 
+		public static class Effects
+		{
+			/// <summary>
+			/// The top walking speed of an avatar; above it, the avatar sprints.
+			/// </summary>
+			public const float c_MaximumDisplacementThreshold = 1.0f;
+		}
+
 		#endregion
 
 		#region Enumerators
@@ -244,7 +252,13 @@ namespace MelvoNia.Constants
 			PassToTen,
 			MetegolEntra,
 			PanYQueso,
-			Count
+			Count,
+			/// <summary>
+			/// Story is declared after Count, so it is not one of the modes counted by Count; None
+			/// is -1, out of the 0 to Count-1 range.
+			/// </summary>
+			Story,
+			NONE = -1,
 		}
 
 		public enum EGamePhase
@@ -302,6 +316,17 @@ namespace MelvoNia.Constants
 		{
 			Tackle = 0,
 			Goalkeeper,
+		}
+
+		/// <summary>
+		/// The layers of the ball and of the out-of-field triggers, as compared with
+		/// GameObject.layer; the same numbers as in Layer.ELayer.
+		/// </summary>
+		public enum ELayerMask
+		{
+			Ball = (int)Layer.ELayer.Ball,
+			BallTrigger = (int)Layer.ELayer.BallTrigger,
+			InfiniteTrigger = (int)Layer.ELayer.InfiniteTrigger,
 		}
 
 		public enum ELockable
@@ -431,6 +456,22 @@ namespace MelvoNia.Constants
 			FoosballIntentionalFoolersSSFX,
 			FoosballPinkGangSSFX,
 			FoosballEasternIceCubesSSFXPlaneMan,
+			FoosballUnibrowniesSSFXPaper,
+			FoosballUnibrowniesSSFXTrail,
+			FoosballUnibrowniesSSFXMiddle,
+			FoosballFridaysSSFXEnd,
+			FoosballSweetDishesSSFX,
+			FoosballRelaxedRatsSSFX,
+			FoosballRelaxedRatsSSFXPopcorn,
+			FoosballTannedsSSFXMain,
+			FoosballPunksSSFX,
+			FoosballVioletteSSFX,
+			FoosballRepressedTorpedSSFXStart,
+			FoosballRepressedTorpedSSFXMiddle,
+			FoosballRepressedFocusSSFX,
+			FoosballRollingPlayerRollerSSFX,
+			FoosballRollingPlayersSSFX,
+			FoosballPradoPlayersSSFX,
 			Count
 		}
 
@@ -446,6 +487,12 @@ namespace MelvoNia.Constants
 			Fortress,
 			Ultimate,
 			Count,
+			/// <summary>
+			/// Spirits after Count are still valid names, but Count does not include them.
+			/// </summary>
+			Charisma,
+			Physical,
+			Playmaker,
 		}
 		
 		public enum ETeam
@@ -468,6 +515,18 @@ namespace MelvoNia.Constants
 			Common,
 			Unibrownies_Test,
 			Massilia,
+			FatherAndSon,
+			MixedTeam,
+			Rookies,
+			Shorties,
+			Losers,
+			Vegetables,
+			PanYQueso,
+			WarCaps,
+			/// <summary>
+			/// No team. -1 keeps None out of any 0 to Count-1 range.
+			/// </summary>
+			None = -1,
 		}
 		
 		public enum EVest
@@ -505,7 +564,7 @@ namespace MelvoNia.Constants
 
 		#region Methods
 
-		public static Color GetControllerColor(EController idx)
+		public static Color GetControllerColor(this EController idx)
 		{
 			// Keyboard1Only has no entry of its own, so it shares Keyboard1's colour (index 4).
 			if (idx == EController.Keyboard1Only)

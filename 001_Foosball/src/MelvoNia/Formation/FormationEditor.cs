@@ -1,5 +1,5 @@
 using System;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 

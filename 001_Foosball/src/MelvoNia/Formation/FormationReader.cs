@@ -6,7 +6,7 @@ using System.Xml;
 using JalbeVio;
 using Logger = JalbeVio.Logger;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace MelvoNia.Formation
 {

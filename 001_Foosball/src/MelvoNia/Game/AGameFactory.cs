@@ -16,25 +16,10 @@ namespace MelvoNia.Game{
 	
 	using JalbeVio;
 	
-	using Gear = Sports.Gear;
 	using Ai = Sports.Ai;
-	using Animation = Sports.Animation;
 	using Avatar = Sports.Avatar;
-	using Config = Sports.Config;
-	using Event = Sports.Event;
-	using FieldState = Sports.Field.FieldState;
 	using Game = Sports.Game;
-	using HumanController = Sports.HumanController;
 	using HumanPlayer = Sports.HumanPlayer;
-	using IO = Sports.IO;
-	using Map = Sports.Map;
-	using Marker = Sports.Marker;
-	using Motion = Sports.Motion;
-	using MotionPath = Sports.MotionPath;
-	using Player = Sports.Player;
-	using Position = Sports.Field.Position;
-	using PosThread = Sports.PosThread;
-	using Score = Sports.Score;
 	using View = Sports.View;
 
 	/// <summary>

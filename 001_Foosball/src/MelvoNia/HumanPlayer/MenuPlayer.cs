@@ -177,6 +177,16 @@ namespace MelvoNia.HumanPlayer
             m_MenuCtrl.AllowTimers();
         }
 
+        /// <summary>
+        /// A click on a footer hint: the button is pressed and released, as the menu acts on the
+        /// release.
+        /// </summary>
+        public void ButtonA() { ButtonA(true, true); ButtonA(false, true); }
+        public void ButtonB() { ButtonB(true, true); ButtonB(false, true); }
+        public void ButtonX() { ButtonX(true, true); ButtonX(false, true); }
+        public void ButtonY() { ButtonY(true, true); ButtonY(false, true); }
+        public void ButtonBack() { ButtonBack(true, true); ButtonBack(false, true); }
+
         public MenuController GetMenuController { get { return m_MenuCtrl; } }
 
         /// <summary>

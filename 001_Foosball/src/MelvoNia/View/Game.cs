@@ -15,7 +15,7 @@ using Sports.Camera;
 using Sports.Ai;
 
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 
 using Gui;
@@ -330,7 +330,7 @@ namespace MelvoNia.View
 			m_GuiManager.PauseController(this);
 			
 			// Only the Fooseling HUD is reset; the references are dropped below either way.
-			if ((EGameMode)DebugComponent_Game.GameMode == EGameMode.Fooseling)
+			if ((EGameMode)DebugComponent_Game.GameMode == EGameMode.Foosball)
 				m_FoosballingameHUD.ResetHUD(false);
 
 		    // The scene is cleared before the exchange table is restored and the GUI states are

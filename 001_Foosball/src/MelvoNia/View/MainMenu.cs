@@ -225,7 +225,7 @@ namespace MelvoNia.View
 		private void							ApplySaveParameters()
 		{
 			CameraManager cameraManager = null;
-			Singleton<CameraManager>.GetInstance(out cameraManager);
+			Singleton<CameraManager>.GetInstance(ref cameraManager);
 			if (cameraManager != null)
 			{
 				bool postProcess = (bool)m_SaveManager.GetValue("PostProcess");

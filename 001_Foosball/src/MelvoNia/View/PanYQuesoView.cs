@@ -1,5 +1,5 @@
 using UnityEngine;
-using Utils;
+using ExchangeTable = MelvoNia.Constants.ExchangeTable;
 using Gui;
 using MelvoNia.Constants;
 using JalbeVio;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Utils;
+using ExchangeTable = MelvoNia.Constants.ExchangeTable;
 using Gui;
 using MelvoNia.Constants;
 using JalbeVio;

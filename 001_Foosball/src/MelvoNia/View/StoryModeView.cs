@@ -517,8 +517,9 @@ namespace MelvoNia.View
                 Constants.Game.EGameMode teamMiniGame = m_UnlockTable.GetUnlockGameMode(m_LookingTeam);
 
                 // The mini-game block is hidden when the debug feature disables mini-games or when
-                // the team unlocks no game mode.
-                if (!DebugComponent_GUI.NoMiniGamesBuildFeature && teamMiniGame != Constants.Game.EGameMode.DefaultGameMode)
+                // the team unlocks no game mode (the unlock table then gives the zero value,
+                // Foosball).
+                if (!DebugComponent_GUI.NoMiniGamesBuildFeature && teamMiniGame != Constants.Game.EGameMode.Foosball)
                 {
                     string nameMiniGame = Localization.GetLocalizedText(teamMiniGame.ToString());
                     string minigameText = Localization.GetLocalizedText("UnlockMiniGame") + "\n" + nameMiniGame;

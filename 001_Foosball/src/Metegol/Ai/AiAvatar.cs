@@ -18,14 +18,14 @@ using JalbeVio;
 using JalbeVio.FSM;
 using JalbeVio.Performance;
 using JalbeVio.Pause;
-using JalbeVio.RetroComponent;
 using JalbeVio.Steering;
-using JalbeVio.Utility;
-using Metegol.Ai.Handler;
 using Logger = JalbeVio.Logger;
 
 namespace Metegol.Ai
 {
+    using Game = MelvoNia.Constants.Game;
+    using Camera = UnityEngine.Camera;
+    using Layer = MelvoNia.Constants.Layer;
     public class AiAvatar : AAiAvatar<IAvatar>,
         IPausable,
         IObjectObserver<AvatarActionEvent>
@@ -573,7 +573,7 @@ namespace Metegol.Ai
             // name contains the word counts as already active.
             if (CurrentState == null || CurrentState.TypeName.Contains("Attack") == false)
             {
-                ChangeState(new Attack());
+                ChangeState(new Avatar.Attack());
             }
         }
 
@@ -591,7 +591,7 @@ namespace Metegol.Ai
 
             if (CurrentState == null || CurrentState.TypeName.Contains("Defend") == false)
             {
-                ChangeState(new Defend());
+                ChangeState(new Avatar.Defend());
             }
         }
 
@@ -1449,7 +1449,7 @@ namespace Metegol.Ai
                         continue;
                     }
 
-                    float dist2 = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, DataTable.Avatars[i].Position, ref intercepted, ref distance, ref intersect);
+                    float dist2 = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, DataTable.Avatars[i].Position, out intercepted, out distance, out intersect);
                     if (intercepted == true && dist2 < AvatarControlled.Vehicle.Radius * AvatarControlled.Vehicle.Radius * 4f)
                     {
                         return DataTable.Avatars[i];
@@ -1465,7 +1465,7 @@ namespace Metegol.Ai
                         continue;
                     }
 
-                    float dist2 = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, DataTable.Avatars[i].Position, ref intercepted, ref distance, ref intersect);
+                    float dist2 = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, DataTable.Avatars[i].Position, out intercepted, out distance, out intersect);
                     if (intercepted == true && dist2 < AvatarControlled.Vehicle.Radius * AvatarControlled.Vehicle.Radius * 4f)
                     {
                         return DataTable.Avatars[i];
@@ -1560,7 +1560,7 @@ namespace Metegol.Ai
             bool intersection = false;
             float dist = 0f;
             Vector3 intersect = Vector3.zero;
-            float dist2 = JalbeVio.Matht.GetSqrDistance(positionA, positionB, possibleObstacle, ref intersection, ref dist, ref intersect);
+            float dist2 = JalbeVio.Matht.GetSqrDistance(positionA, positionB, possibleObstacle, out intersection, out dist, out intersect);
 
             if (intersection == true && dist2 < GetConstant("SqrPassMargin"))
             {
@@ -2943,9 +2943,9 @@ namespace Metegol.Ai
             m_ObstacleSteer.Weight = GetConstant("ForceBaseWeight") * 3f;
             m_ObstacleSteer.PredictionTime = 0.25f;
             m_ObstacleSteer.Active = true;
-            // Obstacle avoidance ticks in FrameJump mode with parameter 15 and only tests the
+            // Obstacle avoidance ticks in Framerate mode with parameter 15 and only tests the
             // Obstacle layer.
-            m_ObstacleSteer.Tick.Mode = UpdateController.EControllerMode.FrameJump;
+            m_ObstacleSteer.Tick.Mode = UpdateController.EControllerMode.Framerate;
             m_ObstacleSteer.Tick.Parameter = 15;
             m_ObstacleSteer.TestedLayers = (int)Layer.ELayers.Obstacle;
 

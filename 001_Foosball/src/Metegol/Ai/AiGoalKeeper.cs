@@ -8,13 +8,12 @@ using Metegol.Observation;
 using Metegol.Avatar;
 using Metegol.Ai.Avatar;
 using Metegol.Ai.GoalKeeper;
-using Metegol.Ai.Midfielder;
-using Metegol.Physical;
 using MelvoNia.Constants;
 using MelvoNia.Config;
 
 namespace Metegol.Ai
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Goalkeeper brain. DefaultState picks between dispatching, idling and keeping the goal.
     /// Opponent shot and pass events make it place for a dive or dive.

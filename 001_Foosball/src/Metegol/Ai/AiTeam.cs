@@ -1,6 +1,6 @@
 namespace Metegol.Ai
 {
-    using MelvoNia.Constants.Game;
+    using static MelvoNia.Constants.Game;
     using UnityEngine;
     using JalbeVio;
     using JalbeVio.Performance;
@@ -385,7 +385,7 @@ namespace Metegol.Ai
         #region Difficulty
         private void CreateConstants()
         {
-            JalbeVio.Config.Config brut = Singleton<ConfigManager>.Instance.GetConfigFile(MelvoNia.Constants.Game.EConfigFile.Ai);
+            JalbeVio.ConfigFileBase brut = Singleton<ConfigManager>.Instance.GetConfigFile(MelvoNia.Constants.Game.EConfigFile.Ai);
             MelvoNia.Config.ConfigAi config = brut as MelvoNia.Config.ConfigAi;
 
             // The Ai config file must be a ConfigAi. The as-cast otherwise yields null and the
@@ -574,7 +574,7 @@ namespace Metegol.Ai
                 Vector3 start = evt.m_AvatarCaller.Position;
                 Vector3 target = Vector3.zero;
                 EPassType passType = evt.m_PassType;
-                evt.m_AvatarParam.AskedForPass(evt.m_AvatarCaller, evt.m_FloatParam1, out vz, out start, out target, out passType);
+                evt.m_AvatarParam.AskedForPass(evt.m_AvatarCaller, evt.m_FloatParam1, ref vz, ref start, ref target, ref passType);
                 //Wont care if the target is on goal line
                 if ((Ball.Position - target).sqrMagnitude < 16)
                 {
@@ -616,7 +616,7 @@ namespace Metegol.Ai
                 Vector3 start = evt.m_AvatarCaller.Position;
                 Vector3 target = Vector3.zero;
                 EPassType passType = evt.m_PassType;
-                evt.m_AvatarParam.AskedForPass(evt.m_AvatarCaller, evt.m_FloatParam1, out vz, out start, out target, out passType);
+                evt.m_AvatarParam.AskedForPass(evt.m_AvatarCaller, evt.m_FloatParam1, ref vz, ref start, ref target, ref passType);
 
                 foreach (AiAvatar aiPlayer in m_AvatarsAi)
                 {
@@ -825,7 +825,7 @@ namespace Metegol.Ai
         //Evaluates the sliderValue from the difficulty manager, and applys it on every different values
         public void ModulateDifficulty(float difficultySlider)
         {
-            JalbeVio.Config.Config brut = Singleton<ConfigManager>.Instance.GetConfigFile(MelvoNia.Constants.Game.EConfigFile.Ai);
+            JalbeVio.ConfigFileBase brut = Singleton<ConfigManager>.Instance.GetConfigFile(MelvoNia.Constants.Game.EConfigFile.Ai);
             MelvoNia.Config.ConfigAi config = brut as MelvoNia.Config.ConfigAi;
 
             SetConstant("Difficulty", difficultySlider);

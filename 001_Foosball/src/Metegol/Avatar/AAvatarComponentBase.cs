@@ -1,15 +1,13 @@
 namespace Metegol.Avatar
 {
     using System;
-    using Metegol.Animation;
     using Metegol.Ball;
     using Metegol.Observation;
     using Metegol.Team;
     using MelvoNia.Constants.Debug;
-    using MelvoNia.Constants.Game;
+    using static MelvoNia.Constants.Game;
     using UnityEngine;
     using JalbeVio;
-    using Sports.Internal;
     using Sports.Actor;
     using JalbeVio.DecoratableBehaviour;
     using JalbeVio.Pause;

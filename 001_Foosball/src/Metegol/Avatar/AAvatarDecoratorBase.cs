@@ -1,10 +1,8 @@
 using UnityEngine;
-using Metegol.Attacker;
-using Sports.ControlsComponent;
 using Metegol.Ball;
 using Metegol.Observation;
 using Sports.Actor;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using JalbeVio.DecoratableBehaviour;
 

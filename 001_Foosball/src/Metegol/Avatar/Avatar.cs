@@ -5,7 +5,7 @@ using Metegol.Observation;
 using Metegol.Team;
 using Metegol.Steering;
 using MelvoNia.Constants.Debug;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using Sports.Actor;
 using Sports.Avatar;
@@ -15,8 +15,6 @@ using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Sound;
 using JalbeVio.Pause;
-using JalbeVio.Utils;
-using Metegol.Deprecated;
 using MelvoNia.Constants.Event;
 using Sports.Observation;
 
@@ -31,7 +29,7 @@ namespace Metegol.Avatar
                                         Avatar,
                                         IAvatarPrivate,
                                         IAvatarComponent
-                                      >, IAvatar
+                                      >, IAvatar, IAvatarPrivate, ISounds
     {   
         private const float c_Acceleration = 2;
 

@@ -3,15 +3,13 @@ using MelvoNia;
 using MelvoNia.Constants;
 using MelvoNia.Constants.Debug;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.UI;
+using static MelvoNia.Constants.Game;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using XInputDotNetPure;
 using JalbeVio;
 using JalbeVio.Anim;
-using JalbeVio.Sys;
 
 namespace Metegol.Avatar
 {

@@ -3,6 +3,7 @@ using UnityEngine;
  
 namespace Metegol.Avatar
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Base for skills started as an action. Dribble always counts as a skill here. The mirror flag
 	/// m_IsSpecialSkillActive stays true for the whole use; see PrepareSpecialSkillAction.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using JalbeVio.Anim;
 using Metegol.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;

@@ -1,11 +1,11 @@
 using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Math;
 using MelvoNia.Constants;
 using UnityEngine;
  
 namespace Metegol.Avatar
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Dribble for RollingPlayers. Invincibility and exit both read base layer 0 and need a state
 	/// tagged "Dribble". On exit the avatar turns toward the last dribble direction.

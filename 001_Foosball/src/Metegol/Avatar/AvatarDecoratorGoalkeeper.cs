@@ -1,13 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
-using MelvoNia.Data;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using JalbeVio.Anim;
-using JalbeVio.Chrono;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Math;
 
 namespace Metegol.Avatar
 {

@@ -1,6 +1,6 @@
 using JalbeVio;
 using JalbeVio.Anim;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 
 namespace Metegol.Avatar

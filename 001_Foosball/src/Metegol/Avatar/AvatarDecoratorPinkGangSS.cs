@@ -2,8 +2,7 @@ using System;
 using JalbeVio;
 using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Input;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Metegol.Observation;
 using UnityEngine;
 

@@ -2,9 +2,7 @@ using UnityEngine;
 
 using Sports.Actor;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.Action;
-using MelvoNia.Constants.Communications;
+using static MelvoNia.Constants.Game;
 using Metegol.Field;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Anim;

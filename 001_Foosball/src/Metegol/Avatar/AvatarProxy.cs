@@ -3,17 +3,11 @@ namespace Metegol.Avatar
     using System;
     using UnityEngine;
     using Sports.Avatar;
-    using MelvoNia.Constants.Game;
+    using static MelvoNia.Constants.Game;
     using MelvoNia.Constants.Debug;
     using JalbeVio;
-    using Sports.Internal;
-    using Metegol.Table;
-    using Metegol.Match;
-    using Metegol.Animation;
     using Metegol.Ball;
-    using Metegol.Sound;
     using Metegol.Team;
-    using Metegol.Input;
 
     // L'avatar proxy est la décoratrice de l'avatar pour permettre de l'influencer.
     public class AvatarProxy<ToProxyInterface> : AAvatarProxy<IAvatarPrivate, ToProxyInterface>, IAvatarPrivate where ToProxyInterface : Sports.Actor.IActorBase

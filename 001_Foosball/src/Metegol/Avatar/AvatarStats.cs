@@ -1,14 +1,10 @@
 namespace Metegol.Avatar
 {
     using System;
-    using MelvoNia.Constants.Game;
+    using static MelvoNia.Constants.Game;
     using UnityEngine;
     using JalbeVio;
-    using Metegol.Financial;
-    using Metegol.Decoratable;
-    using Sports.Decoratable;
     using MelvoNia.Config;
-    using Metegol.Table;
 
     /// <summary>
     /// Per-avatar stats. Their setters keep efficienty, tiredness, teamplay, aggressivity and moral

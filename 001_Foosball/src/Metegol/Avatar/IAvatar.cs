@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using Sports.Actor;
 using Sports.Observation;
@@ -103,7 +103,7 @@ namespace Metegol.Avatar
         /// arrivalTime goes with ballFinalPosition. nextAction names the action to chain after
         /// control.
         /// </summary>
-        void ControlBall(Vector3 ballPosition, Vector3 ballFinalPosition, float arrivalTime, bool fromPass, EAction nextAction);
+        void ControlBall(Vector3 ballPosition, Vector3 ballFinalPosition, float arrivalTime, bool fromPass, EAction nextAction = EAction.None);
         
         // finisher :
         void MarkTheFoul();
@@ -131,7 +131,7 @@ namespace Metegol.Avatar
         void Curtsy();
         bool IsCurtsying();
         void PlayAnimation(EAnimatorState animState);
-        bool IsPlayingAnimation(string animationClipName, int indexLayer);
+        bool IsPlayingAnimation(string animationClipName, int indexLayer = 0);
         /// <summary>
         /// ComponentClass must derive from AAvatarComponentBase of itself, so the builder produces
         /// exactly that component type.

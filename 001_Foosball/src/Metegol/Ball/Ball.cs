@@ -2,10 +2,9 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.Steering;
 using Sports.Ball;
-using MelvoNia.Engine;
 using MelvoNia.Constants.Layer;
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Metegol.Observation;
 using Sports.Observation;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using JalbeVio.DecoratableBehaviour;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
 
 namespace Metegol.Ball

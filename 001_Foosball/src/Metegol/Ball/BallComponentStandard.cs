@@ -1,10 +1,8 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Collections;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
-using JalbeVio.Animation;
 using System.Linq;
 using Metegol.Avatar;
 using JalbeVio.Physics;
@@ -96,7 +94,7 @@ namespace Metegol.Ball
             m_DontGoThroungThings.LayerMask = Layers.AvatarsMask + Layers.MixedMask + Layers.MixedMask;
 
             // Subscribes EjectBall to the global EjectBall event. The finalizer unregisters it.
-            Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+            Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
             m_NotifierManager.RegisterDelegate(new NotifierManager.EventReceiver(EjectBall), EEvent.EjectBall);
         }
 

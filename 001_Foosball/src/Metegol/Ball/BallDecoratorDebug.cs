@@ -6,17 +6,12 @@ using JalbeVio.DecoratableBehaviour;
 
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Utils;
-using Metegol.Ball.Event;
-using Metegol.KeyboardMapping;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 
 using XInputDotNetPure;
-using JalbeVio.Animation;
 using JalbeVio.Physics;
-using Metegol.Ball.SFX;
 using Metegol.Avatar;
 
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Layer;
 using Sports.Actor;
 using Sports.Ball;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
 
 namespace Metegol.Ball

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Metegol.Avatar;
 
 namespace Metegol.Field

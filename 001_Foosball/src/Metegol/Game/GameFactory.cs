@@ -7,19 +7,16 @@ using Sports.Game;
 using JalbeVio;
 
 using Sports.Ai;
-using Sports.Rules;
-using JalbeVio.SM;
 using MelvoNia;
 using MelvoNia.Config;
 using MelvoNia.HumanPlayer;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 
 using Sports.View;
 using Sports.Team;
 using Sports.Actor;
-using Metegol.Profiles;
 using Metegol.Rules;
 using Metegol.Field;
 using Metegol.Team;
@@ -30,14 +27,13 @@ using Metegol.Ai;
 using Metegol.HumanPlayer;
 
 using Sports.HumanPlayer;
-using Sports.ControllerDevice;
 
 using JalbeVio.DecoratableBehaviour;
 
 
 namespace Metegol.Game
 {
-    public class GameFactory : AGameFactory<GameFactory, DataTable>
+    public class GameFactory : MelvoNia.Game.AGameFactory<GameFactory, DataTable>
     {
         private GameFactory()
         {

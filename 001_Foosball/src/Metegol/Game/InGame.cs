@@ -25,6 +25,7 @@ using Metegol.Ai;
 
 namespace Metegol.Game
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// The INGAME state is the main state of FSM_Game. it is supposed to handle 
     /// the entire gameplay, delegating some tasks to substates
@@ -532,7 +533,7 @@ namespace Metegol.Game
                     SoundConfig.EMatchSound.StartWhistle + "_" + i,
                     SoundConfig.EAudioGroup.SFX,
                     PauseManager.ELayer.Game,
-                    0.0f, 0.0f, 1.0f);
+                    0.0f, 0.0f, 1.0f, 64, false, false, true);
             }
         }
 
@@ -918,7 +919,7 @@ namespace Metegol.Game
                 {
                     if (m_DataTable.BallHolder != null)
                     {
-                        m_DataTable.BallHolder.PreparePass(null, 0.1f);
+                        m_DataTable.BallHolder.PreparePass(null, 0.1f, false);
                         m_DataTable.BallHolder.Pass();
                     }
                 }

@@ -1,12 +1,9 @@
 using UnityEngine;
 using Sports;
-using MelvoNia.Constants.Game;
-using MelvoNia.Metegol;
+using static MelvoNia.Constants.Game;
 using MelvoNia.HumanPlayer;
 using Metegol.Avatar;
 using Metegol.Ball;
-using Metegol.Goal;
-using Metegol.Participant;
 
 namespace Metegol.HumanPlayer
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Metegol.Avatar;
-using Metegol.Constants.HumanPlayer;
+using static Metegol.HumanPlayer.HumanPlayer;
 using MelvoNia.HumanPlayer;
 using Metegol.Ai.Avatar;
 

@@ -2,7 +2,7 @@ using Sports.Observation;
 
 using JalbeVio;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using Metegol.Avatar;
 

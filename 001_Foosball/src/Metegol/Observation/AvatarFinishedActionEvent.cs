@@ -3,7 +3,7 @@ using Sports.Observation;
 using JalbeVio;
 
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Metegol.Avatar;
 
 namespace Metegol.Observation

@@ -1,17 +1,13 @@
 using UnityEngine;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Unibrown;
 
 using JalbeVio;
 
 using Sports.Actor;
-using Sports.Player;
-using Sports.Controller;
 using Sports.Observation;
 using Sports.Avatar;
-using Sports.Track;
 using Sports.Ball;
 
 using Metegol.Avatar;

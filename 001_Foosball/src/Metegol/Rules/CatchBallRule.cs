@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using Metegol.Observation;
@@ -859,7 +859,7 @@ namespace Metegol.Rules
                 bool intersectSegment = false;
                 float u = 0f;
                 Vector3 p = Vector3.zero;
-                float d = Matht.GetSqrDistance(avatar.Position, catchSphere, m_Ball.Position, ref intersectSegment, ref u, ref p);
+                float d = Matht.GetSqrDistance(avatar.Position, catchSphere, m_Ball.Position, out intersectSegment, out u, out p);
 
                 result |= d < c_CatchDistanceThreshold;
                 result &= intersectSegment;
@@ -874,7 +874,7 @@ namespace Metegol.Rules
                 bool intersectSegment = false;
                 float u = 0f;
                 Vector3 p = Vector3.zero;
-                float d = Matht.GetSqrDistance(avatar.Position, catchSphere, m_Ball.Position, ref intersectSegment, ref u, ref p);
+                float d = Matht.GetSqrDistance(avatar.Position, catchSphere, m_Ball.Position, out intersectSegment, out u, out p);
 
                 result |= d < c_CatchDistanceThreshold;
                 result &= intersectSegment;

@@ -1,12 +1,8 @@
 using UnityEngine;
-using Sports.Constants;
 using Metegol.Avatar;
 using Metegol.Ball;
 using Metegol.Team;
-using Default.Gameplay.Rules;
-using Metegol.Actions;
 using MelvoNia.Constants;
-using Metegol.Common.Constants;
 using System.Collections;
 using Metegol.Observation;
 using Sports.Observation;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using JalbeVio;
 
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using Metegol.Team;
 using Metegol.Ai;
@@ -14,7 +14,6 @@ using Metegol.HumanPlayer;
 using Metegol.Observation;
 
 using Sports.Observation;
-using DriverSdk;
 
 namespace Metegol.Rules
 {

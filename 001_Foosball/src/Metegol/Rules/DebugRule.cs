@@ -5,9 +5,8 @@ using Metegol.Ball;
 using Metegol.Team;
 using Metegol.Ai;
 using Metegol.HumanPlayer;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
-using DriverSdk;
 using Metegol.Observation;
 
 namespace Metegol.Rules

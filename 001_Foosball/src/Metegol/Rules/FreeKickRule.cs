@@ -6,6 +6,7 @@ using Metegol.Avatar;
 using JalbeVio;
 using JalbeVio.Pause;
 using Metegol.Observation;
+using Sports.Observation;
 using Metegol.Team;
 using MelvoNia.Constants;
 using Event = MelvoNia.Constants.Event;

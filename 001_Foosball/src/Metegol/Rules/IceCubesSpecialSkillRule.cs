@@ -4,20 +4,13 @@ using Metegol.Observation;
 using Metegol.Team;
 using MelvoNia.Constants;
 using Sports.Observation;
-using Sports.Observation.Structs;
 using UnityEngine;
-using Metegol.GameResult;
-using JalbeVio.Logger;
-using JalbeVio.Resource;
 using JalbeVio.Asset;
 using JalbeVio.FSM;
 using Metegol.Ball;
 using JalbeVio;
-using Metegol.Action.Pass.Arrow;
 using Metegol.Field;
 using Sports.Camera;
-using Sports.Tween;
-using JalbeVio.DebugBuiltInFunctions;
 using JalbeVio.Sound;
 
 namespace Metegol.Rules

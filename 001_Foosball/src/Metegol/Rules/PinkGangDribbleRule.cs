@@ -7,6 +7,7 @@ using MelvoNia.Constants;
 
 namespace Metegol.Rules
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Listens to every avatar's actions. When a PinkGang dribble reaches its Event step, nearby
 	/// opponents curtsy and are stunned. At End, one Dribble or DodgeTackle success is reported to

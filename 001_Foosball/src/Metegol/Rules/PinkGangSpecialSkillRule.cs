@@ -9,6 +9,7 @@ using JalbeVio.Asset;
 
 namespace Metegol.Rules
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// While a PinkGang special skill runs, drops perfume triggers along the caller's path.
 	/// Opponents hit by a trigger are stunned through VanishAvatar.

@@ -6,6 +6,7 @@ using Sports.Observation;
 
 namespace Metegol.Rules
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// After a shot ends, announces it with Value None. The first Goal, OutOfField or CatchBall
 	/// that follows then decides success or failure, and is reported once.

@@ -7,6 +7,7 @@ using Sports.Observation;
 
 namespace Metegol.Rules
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Judges each tackle. The result goes to the teams when the ball is caught, and again when the
 	/// tackler's tackle ends.

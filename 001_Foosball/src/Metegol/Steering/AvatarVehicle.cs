@@ -1,11 +1,8 @@
 using UnityEngine;
 using JalbeVio;
 using Sports.Steering;
-using JalbeVio.Inflection;
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
-using JalbeVio.Budgeting;
-using JalbeVio.Param;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Pause;
 
 namespace Metegol.Steering

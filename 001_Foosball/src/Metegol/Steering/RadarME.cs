@@ -1,11 +1,9 @@
 using UnityEngine;
-using JalbeVio.Steering.Obstacles;
 using Metegol.Avatar;
-using JalbeVio.Steering.Group;
 using JalbeVio;
 using JalbeVio.Steering;
 using JalbeVio.Steering.Radars;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Metegol.Steering
 {

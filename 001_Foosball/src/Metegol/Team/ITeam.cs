@@ -1,6 +1,6 @@
 using UnityEngine;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.HumanPlayer;
 using Sports.Observation;
 using Metegol.Ai;

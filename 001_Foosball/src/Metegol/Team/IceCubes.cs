@@ -1,7 +1,7 @@
 using UnityEngine;
 using JalbeVio;
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 
 namespace Metegol.Team

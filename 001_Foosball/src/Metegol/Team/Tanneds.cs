@@ -1,8 +1,7 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Param;
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Metegol.Team
 {

@@ -6,7 +6,7 @@ using JalbeVio.Asset;
 using JalbeVio.Pause;
 using MelvoNia;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using MelvoNia.HumanPlayer;
 using Sports.Observation;

@@ -1,7 +1,7 @@
 using JalbeVio;
 using Sports.Field;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Pause;
 
 namespace PanYQueso.Field

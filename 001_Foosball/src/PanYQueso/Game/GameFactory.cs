@@ -6,7 +6,7 @@ using JalbeVio.Asset;
 
 using MelvoNia;
 using MelvoNia.Game;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 
 using Sports;

@@ -1,12 +1,9 @@
 using JalbeVio;
 using JalbeVio.Pause;
-using JalbeVio.Addendum;
 using JalbeVio.Sound;
 
 using UnityEngine;
-using UnityEngineExtensions;
 
-using Sports.Constants.Game;
 using Sports.Observation;
 using Sports.View;
 

@@ -1,5 +1,4 @@
 using JalbeVio;
-using Sports.Constants.Game;
 using Foosball.Avatar;
 using Foosball.Team;
 using Foosball.Field;

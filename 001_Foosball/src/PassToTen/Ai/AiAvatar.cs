@@ -3,12 +3,10 @@ using PassToTen.Steering;
 using PassToTen.Ai.Team;
 using PassToTen.Avatar;
 using PassToTen.Field;
-using PassToTen.Constants.Game;
 using PassToTen.Ball;
 using PassToTen.Team;
 using PassToTen.Ai.Avatar;
 
-using MelvoNia.Constants.Match;
 using MelvoNia.Config;
 
 using UnityEngine;
@@ -21,6 +19,7 @@ using System.Collections.Generic;
 
 namespace PassToTen.Ai
 {
+  using Camera = UnityEngine.Camera;
   public class AiAvatar : MelvoNia.Ai.AAiAvatar<IAvatar>
                         , JalbeVio.Pause.IPausable
                         , IObjectObserver<AvatarActionEvent>
@@ -150,8 +149,8 @@ namespace PassToTen.Ai
       SteersOff();
       Sleep();
 
-      Register(JalbeVio.Pause.PauseManager.ELayer.MATCH);
-      Register(JalbeVio.Pause.PauseManager.ELayer.CHANGE_TEAM);
+      Register(JalbeVio.Pause.PauseManager.ELayer.Game);
+      Register(JalbeVio.Pause.PauseManager.ELayer.GUI);
     }
 
     public override void Shutdown()

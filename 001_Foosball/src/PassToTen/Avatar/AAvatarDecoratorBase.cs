@@ -2,7 +2,7 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
 using PassToTen.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using Sports.Actor;
 

@@ -2,22 +2,18 @@ using PassToTen.Ai;
 using PassToTen.Ball;
 using PassToTen.Field;
 using PassToTen.Observation;
-using PassToTen.Selection;
 using PassToTen.Steering;
 using PassToTen.Team;
 using MelvoNia.Config;
 using MelvoNia.Constants.Debug;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Observation;
 using System.Reflection;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Anim;
-using JalbeVio.Curve;
 using JalbeVio.DecoratableBehaviour;
-using JalbeVio.Input;
 using JalbeVio.Pause;
-using JalbeVio.Testing;
 using JalbeVio.Sound;
 
 namespace PassToTen.Avatar
@@ -28,7 +24,7 @@ namespace PassToTen.Avatar
 	/// avatar itself owns stats loading, effect lookup, ground constraints and sound selection.
 	/// </summary>
 	public class Avatar : Sports.Avatar.AAvatarTyped<Avatar, IAvatarPrivate, IAvatarComponent>, IAvatar, IAvatarPrivate, 
-		IObjectObserver<CatchBallEvent>, IObjectObserver<ActorChangeOwnerEvent>
+		IObjectObserver<CatchBallEvent>, IObjectObserver<ActorChangeOwnerEvent>, ISounds
 	{
 		private const float c_Acceleration = 2.0f;
         public const float c_ShootStrengthMax = 20.0f;
@@ -485,7 +481,7 @@ namespace PassToTen.Avatar
 			//Play Sound
 			if(  m_SoundManager.GetClipNoLog(soundToPlay)!=null )
 			{
-				playingSound = m_SoundManager.Play( soundToPlay,SoundConfig.EAudioGroup.SFX,PauseManager.ELayer.Actor,0.0f,0.0f,pitch,64,false,false,true );
+				playingSound = m_SoundManager.Play( soundToPlay,SoundConfig.EAudioGroup.SFX,PauseManager.ELayer.Game,0.0f,0.0f,pitch,64,false,false,true );
 
 				if(playingSound && playingSound.GameObject)
 				{

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
-using PassToTen.Utils;
 using MelvoNia;
 using PassToTen.Ai.Avatar;
 using PassToTen.Field;
-using PassToTen.Squad;
 using PassToTen.Ball;
 using UnityEngine;
 using XInputDotNetPure;

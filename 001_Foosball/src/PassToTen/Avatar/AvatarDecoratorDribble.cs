@@ -3,7 +3,7 @@ using UnityEngine;
 using JalbeVio.Anim;
 using JalbeVio.DecoratableBehaviour;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using PassToTen.Observation;
 

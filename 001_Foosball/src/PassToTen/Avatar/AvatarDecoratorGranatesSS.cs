@@ -1,10 +1,8 @@
 using UnityEngine;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Anim;
-using XKPlatform;
 
-using MelvoNia.Constants.Game;
-using PassToTen.Constants;
+using static MelvoNia.Constants.Game;
 using PassToTen.Avatar.Tools;
 using PassToTen.Observation;
 using PassToTen.Avatar.Tools;

@@ -1,8 +1,7 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Graphics;
 using UnityEngine;
 using JalbeVio.Anim;
-using JalbeVio.Camera;
 using JalbeVio.DecoratableBehaviour;
 
 

@@ -1,10 +1,9 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Graphics;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Anim;
-using JalbeVio.Camera;
 
 
 namespace PassToTen.Avatar

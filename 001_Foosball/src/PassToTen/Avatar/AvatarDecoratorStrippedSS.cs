@@ -1,4 +1,4 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Graphics;
 using UnityEngine;
 using JalbeVio;

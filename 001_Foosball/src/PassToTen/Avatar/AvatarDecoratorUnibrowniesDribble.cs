@@ -2,8 +2,7 @@ using UnityEngine;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio.Anim;
 
-using MelvoNia.Constants.Game;
-using PassToTen.Constants;
+using static MelvoNia.Constants.Game;
 
 namespace PassToTen.Avatar
 {

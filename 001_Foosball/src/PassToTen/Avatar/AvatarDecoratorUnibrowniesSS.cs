@@ -1,7 +1,7 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
-using UnityExtensions;
 using JalbeVio;
+using DecoratableBehaviour = JalbeVio.DecoratableBehaviour;
 
 namespace PassToTen.Avatar
 {

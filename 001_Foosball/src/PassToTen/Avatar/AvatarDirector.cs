@@ -2,14 +2,12 @@ using System;
 using PassToTen.Ai;
 using PassToTen.Avatar.States;
 using PassToTen.Ball;
-using PassToTen.Manager;
 using PassToTen.Observation;
 using PassToTen.Steering;
 using PassToTen.Team;
 using MelvoNia.Constants.Debug;
-using MelvoNia.Constants.Display;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
 using Sports.Avatar;
 using Sports.Observation;
@@ -17,7 +15,6 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.Anim;
 using JalbeVio.FSM;
-using JalbeVio.XML;
 
 namespace PassToTen.Avatar
 {
@@ -27,7 +24,7 @@ namespace PassToTen.Avatar
     /// Through m_AvatarActionObservable it tells listeners when actions start, progress and end.
     /// </summary>
     public class AvatarDirector : AAvatarDirectorTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>,
-        IAvatar,
+        IAvatar, IAvatarPrivate,
         IObjectObserver<CatchBallEvent>,
         IObjectObserver<ActorChangeOwnerEvent>
     {

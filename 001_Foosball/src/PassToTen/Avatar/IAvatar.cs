@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Debug;
 using Sports.Actor;
 using Sports.Observation;

@@ -1,9 +1,8 @@
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
-using MelvoNia.Player;
 
 namespace PassToTen.Ball
 {

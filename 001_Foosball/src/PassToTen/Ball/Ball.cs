@@ -1,6 +1,6 @@
-using MelvoNia.Collections;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
+using Layer = MelvoNia.Constants.Layer;
 using PassToTen.Observation;
 using PassToTen.Avatar;
 
@@ -13,7 +13,6 @@ using Sports.Actor;
 
 using JalbeVio;
 using Logger = JalbeVio.Logger;
-using Sports.Game.Data;
 
 namespace PassToTen.Ball
 {

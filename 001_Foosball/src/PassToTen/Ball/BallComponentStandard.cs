@@ -1,6 +1,6 @@
 using MelvoNia.Constants.Event;
 using PassToTen.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
 using UnityEngine;
 using JalbeVio;

@@ -2,7 +2,7 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.DecoratableBehaviour;
 using Sports.Actor;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.Physics;
 
 namespace PassToTen.Ball

@@ -1,18 +1,12 @@
 using Sports.Actor;
 using Sports.Field;
-using Sports.Goal;
-using Sports.Networks.State;
 using UnityEngine;
 
 using PassToTen.Avatar;
 using PassToTen.Avatar.States;
-using PassToTen.ManagerGenerics;
 using PassToTen.Observation;
 
-using MelvoNia.Collections;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.Visual;
-using Collections = MelvoNia.Collections;
+using static MelvoNia.Constants.Game;
 
 using JalbeVio;
 

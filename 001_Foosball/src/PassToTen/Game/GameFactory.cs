@@ -21,7 +21,7 @@ using Sports.HumanPlayer;
 using Sports.View;
 using MelvoNia;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 #endregion
 
 namespace PassToTen.Game

@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
-using PassToTen.Actor;
-using PassToTen.Ai.Ball;
+using static MelvoNia.Constants.Game;
 using PassToTen.Ai.Avatar;
 using PassToTen.Avatar;
 using PassToTen.Observation;
 using PassToTen.Rules;
-using PassToTen.UserInput;
-using PassToTen.TestFactory;
 using PassToTen.Team;
 using JalbeVio;
 using JalbeVio.Pause;
@@ -20,20 +16,20 @@ using MelvoNia;
 using PassToTen.Ai;
 using Sports;
 using Sports.Actor;
-using Sports.Controller;
 using Sports.Game;
 using Sports.HumanPlayer;
 using Sports.Observation;
 using Sports.Ai;
-using Sports.Utils;
 using Sports.Camera;
 
 using ConfigNames = MelvoNia.Constants.Game.EConfigFile;
 using Event       = MelvoNia.Constants.Event.EEvent;
 using BallEvent   = MelvoNia.Constants.Game.EBallEvent;
+using CameraManager = Sports.Camera.CameraManager;
 
 namespace PassToTen.Game
 {
+	using Camera = UnityEngine.Camera;
 	public class InGame : GameState, IPausable, IObjectObserver<ActorChangeOwnerEvent>
 	{
 		private PauseManager	m_PauseManager;
@@ -105,11 +101,11 @@ namespace PassToTen.Game
 			InitializeEvents();
 
 			Register(PauseManager.ELayer.Game);
-			Register(PauseManager.ELayer.Player);
+			Register(PauseManager.ELayer.Game);
 			// Launch Game
 			LaunchGame();
 
-			if (m_Master.m_PassToTenInGameHUD == null) m_Master.m_PassToTenInGameHUD = new PassToTen.Gui.GuiInGameHUD_PassToTen(m_GameFSM);
+			if (m_Master.m_PassToTenInGameHUD == null) m_Master.m_PassToTenInGameHUD = new Gui.GuiInGameHUD_PassToTen(m_GameFSM);
 
 			m_GuiManager.GetGuiFSM.ActivateState(m_Master.m_PassToTenInGameHUD);
 

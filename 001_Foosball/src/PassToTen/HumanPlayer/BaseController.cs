@@ -49,10 +49,10 @@ namespace PassToTen.HumanPlayer
         {
             m_HumanPlayer = humanPlayer;
             UnityEngineExtensions.IsValid(m_HumanPlayer, "BaseController.HumanPlayer");
-            // Registering on both the Gameplay and User layers lets a pause on either layer
+            // Registering on both the Game and GUI layers lets a pause on either layer
             // disable input. Shutdown's Unregister removes the controller from every layer.
-            Register(PauseManager.ELayer.Gameplay);
-            Register(PauseManager.ELayer.User);
+            Register(PauseManager.ELayer.Game);
+            Register(PauseManager.ELayer.GUI);
 
             Singleton<Gui.GuiManager>.GetInstance(ref m_GuiManager);
 

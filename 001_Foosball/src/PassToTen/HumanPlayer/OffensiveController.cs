@@ -3,7 +3,7 @@ using UnityEngine;
 using PassToTen;
 using PassToTen.Avatar;
 using PassToTen.Team;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using MelvoNia.HumanPlayer;
 

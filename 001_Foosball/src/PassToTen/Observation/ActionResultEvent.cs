@@ -3,7 +3,7 @@ using System;
 using PassToTen.Avatar;
 using PassToTen.Team;
 using Sports.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace PassToTen.Observation
 {

@@ -2,16 +2,14 @@ using System.Resources;
 using PassToTen.Avatar;
 using PassToTen.Ball;
 using PassToTen.Team;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports;
-using Sports.Displacement;
 using Sports.Ball;
 using Sports.Actor;
-using Sports.DataBase;
 using Sports.Observation;
-using Sports.Displacement.GenericMover;
 using UnityEngine;
 using JalbeVio;
+using IBall = PassToTen.Ball.IBall;
 
 namespace PassToTen.Proxy
 {

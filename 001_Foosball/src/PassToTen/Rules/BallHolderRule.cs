@@ -5,8 +5,7 @@ using PassToTen.Team;
 using PassToTen.Observation;
 using Sports.Actor;
 using Sports.Observation;
-using MelvoNia.Constants.Game;
-using JalbeVio.MatchManager;
+using static MelvoNia.Constants.Game;
 
 namespace PassToTen.Rules
 {

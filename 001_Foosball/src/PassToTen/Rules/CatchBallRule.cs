@@ -256,7 +256,7 @@ namespace PassToTen.Rules {
 			}
 
 			m_BallStack.Enqueue(new BallState(newState, stateParam));
-			if(Constants.Debug.DebugComponent_Rules.CatchBallRuleEventLog){
+			if(DebugComponent_Rules.CatchBallRuleEventLog){
 				if(m_BallStack.Peek().StateParam != null)
 				{
 					Logger.Log(m_BallStack.Peek().State + " " + m_BallStack.Peek().StateParam.Name);
@@ -367,7 +367,7 @@ namespace PassToTen.Rules {
         private void MakeCatchTheBall(PassToTen.Avatar.IAvatar catcher) {
             if (m_DataTable.BallHolder != null) {
                 if (catcher == m_DataTable.BallHolder) {
-					if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+					if(DebugComponent_Rules.CatchBallRuleLog)
 						JalbeVio.Logger.LogYellow("BallHolder already has The ball");
 					return;
 				}
@@ -386,7 +386,7 @@ namespace PassToTen.Rules {
 					{
 						if(state.StateParam == catcher)
 						{
-							if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+							if(DebugComponent_Rules.CatchBallRuleLog)
 								Logger.LogYellow("Error", "MakeCatchTheBall Deny to " + catcher.Name + " from Team" + catcher.Team.TeamIdentifier + " because he " + state.State.ToString() + " the ball.");
 							return;
 						}
@@ -501,7 +501,7 @@ namespace PassToTen.Rules {
 				}
 			}
 
-			if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+			if(DebugComponent_Rules.CatchBallRuleLog)
 				JalbeVio.Logger.LogYellow("player is able to catch ball 0" + avatar.Team.TeamIdentifier + " " + avatar.Name);
 			Vector3 avatarToBall = m_Ball.Position - avatar.Position;
 			avatarToBall.y = 0.0f;
@@ -512,7 +512,7 @@ namespace PassToTen.Rules {
 			float avatarAngleOnBall = Vector3.Dot(avatar.Forward, avatarToBall);
 
 			condition &= avatarAngleOnBall >= c_BallVisibility || avatar.AiBrain.IsReceivingPass() || avatar.AiBrain.IsTakingBall() || avatar.IsControllingBall();
-			if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+			if(DebugComponent_Rules.CatchBallRuleLog)
 				JalbeVio.Logger.LogYellow("player condition 2 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			if(this.DataTable.BallHolder != null) {
 				Vector3 ballHolderToAvatar = this.DataTable.BallHolder.Position - avatar.Position;
@@ -526,7 +526,7 @@ namespace PassToTen.Rules {
 				float ballBetweenAvatars = Vector3.Dot(avatarToBall, ballHolderToAvatar);
 				condition &= avatar.AiBrain.IsReceivingPass() || (avatarToBallDistance < ballHolderDistance || ballBetweenAvatars < c_BallBetweenAvatars || avatar.IsControllingBall());
 				
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 3 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			}
 
@@ -535,14 +535,14 @@ namespace PassToTen.Rules {
 			// Goalkeepers have no height limit.
 			condition &= m_Ball.Position.y <= avatar.Position.y + avatar.Height + m_Ball.Radius || avatar.Post == MelvoNia.Constants.Game.EPost.Goalkeeper;
 
-			if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+			if(DebugComponent_Rules.CatchBallRuleLog)
 				JalbeVio.Logger.LogYellow("player condition 4 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			return condition;
 		}
 		
 		private bool CatchingEvaluation(PassToTen.Avatar.IAvatar avatar) {
 			if(!IsAbleToCatchBall(avatar)) {
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player not able to catch ball" + avatar.Team.TeamIdentifier + " " + avatar.Name);
 				return false;
 			}
@@ -561,7 +561,7 @@ namespace PassToTen.Rules {
 				condition |= avatar.AiBrain.IsTakingBall();
 				condition |= avatar.IsControllingBall();
                 condition |= (avatar.CurrentSpeed <= 1.0f && m_Ball.RigidBody.velocity.sqrMagnitude < c_BallSqrSpeedThreshold);
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 0 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 
             }
@@ -572,24 +572,24 @@ namespace PassToTen.Rules {
 				// within 0.5 units of the ball.
 				condition &= avatarBallSqrDistance <= c_CatchDistanceThreshold;
 
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 				// A dot product of 0 or more means the stealer is within 90 degrees of the
 				// holder's forward direction.
 				condition &= avatarAngleOnHolder >= 0.0f;
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 
 				condition &= ballHolder.Post != MelvoNia.Constants.Game.EPost.Goalkeeper;
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 
 				condition &= !ballHolder.IsPerformingAction();
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 
 				condition &= !ballHolder.Team.AiBrain.IsInPhase();
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 
 				condition &= !ballHolder.IsTackling();
@@ -603,13 +603,13 @@ namespace PassToTen.Rules {
                     condition &= avatar.CurrentSpeed >= 1f;
                 }
 
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 1 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			}
 			else {
 				// A teammate never takes the ball from the holder through this rule.
 				condition = false;
-				if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+				if(DebugComponent_Rules.CatchBallRuleLog)
 					JalbeVio.Logger.LogYellow("player condition 2 " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			}
 			return condition;
@@ -670,7 +670,7 @@ namespace PassToTen.Rules {
 			condition &= !avatar.IsStunned();
 			condition &= !avatar.AiBrain.LockedByTeam;
 
-			if(Constants.Debug.DebugComponent_Rules.CatchBallRuleLog)
+			if(DebugComponent_Rules.CatchBallRuleLog)
 				JalbeVio.Logger.LogYellow("player TryCatchBy " + avatar.Team.TeamIdentifier + " " + avatar.Name + " " + condition);
 			return condition;
 		}

@@ -6,7 +6,7 @@ using UnityEngine;
 using Sports.Observation;
 using PassToTen.Observation;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Layer;
 using PassToTen.Avatar;
 using PassToTen.Ball;

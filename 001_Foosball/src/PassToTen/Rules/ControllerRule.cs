@@ -7,7 +7,7 @@ using PassToTen.Observation;
 using PassToTen.HumanPlayer;
 using PassToTen.Team;
 using PassToTen.Ai;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 
 namespace PassToTen.Rules

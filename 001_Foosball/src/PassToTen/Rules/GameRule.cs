@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalbeVio;
 using PassToTen.Avatar;
-using PassToTen.Pitch;
 using MelvoNia.Constants.Event;
 
 namespace PassToTen.Rules
@@ -22,7 +21,7 @@ namespace PassToTen.Rules
 			: base(dataTable)
 		{
 			// Goals are subscribed in the constructor; Shutdown removes the subscription.
-			Singleton<NotifierManager>.GetInstance(out m_NotifierManager);
+			Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 			m_NotifierManager.RegisterDelegate(Goal, EEvent.Goal_Validated);
 			m_DataTable.RoundTime = m_RoundTime;
 			m_DataTable.RoundCount = 1;

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Knocks down nearby opponents when an avatar whose GetDribble() is EasternIceCubes performs a
     /// dribble, then slides each downed opponent every frame until its fall ends.

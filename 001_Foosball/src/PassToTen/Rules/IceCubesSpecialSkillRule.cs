@@ -1,6 +1,5 @@
 using PassToTen.Avatar;
 using PassToTen.Observation;
-using PassToTen.Room;
 using MelvoNia.Constants;
 
 using Sports.Observation;
@@ -20,6 +19,7 @@ using Object = UnityEngine.Object;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Runs the blizzard while the caller's team has its special skill enabled. Opponents are
     /// slowed for the whole time, and the effects are scaled from the team's gauge as it drains.
@@ -300,7 +300,7 @@ namespace PassToTen.Rules
             m_BlizzardSound = m_SoundManager.Play(
                 "EasternIceCubes_SpecialSkill_Effect_1",
                 SoundConfig.EAudioGroup.SFX,
-                PauseManager.ELayer.GAME,
+                PauseManager.ELayer.Game,
                 0.25f, 0.25f);
 
             if (m_BlizzardSound)

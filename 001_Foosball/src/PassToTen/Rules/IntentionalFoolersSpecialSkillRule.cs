@@ -13,6 +13,7 @@ using System.Collections.Generic;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// While a fooler's skill runs, between its Event and End phases, opponents near and in front
     /// of the fooler are knocked down every frame. Downed avatars slide the same way as in the

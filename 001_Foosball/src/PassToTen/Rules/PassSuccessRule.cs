@@ -7,6 +7,7 @@ using JalbeVio;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     using No = PassToTen.Observation.ActionResultEvent.EValue;
 
     /// <summary>

@@ -4,11 +4,11 @@ using JalbeVio;
 using Sports.Observation;
 using MelvoNia.Constants;
 using PassToTen.Avatar;
-using JalbeVio.Particle;
 using PassToTen.Observation;
 
 namespace PassToTen.Rules
 {
+    using Event = MelvoNia.Constants.Event;
     // Scripted rule that allow to get 10 points in a row
     public class PassToTenRule : Ruler
     {

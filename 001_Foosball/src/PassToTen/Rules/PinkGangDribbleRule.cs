@@ -6,11 +6,12 @@ using JalbeVio;
 using Sports.Observation;
 using MelvoNia.Constants;
 using PassToTen.Avatar;
-using JalbeVio.Particle;
 using PassToTen.Observation;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
+    using Event = MelvoNia.Constants.Event;
     /// <summary>
     /// Description of PinkGangDribbleRule.
     /// </summary>

@@ -7,12 +7,12 @@ using Sports.Observation;
 using MelvoNia.Constants;
 using PassToTen.Avatar;
 using JalbeVio.Asset;
-using JalbeVio.Particle;
 using PassToTen.Observation;
 using JalbeVio.Sound;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Description of PinkGangSpecialSkillRule.
     /// </summary>

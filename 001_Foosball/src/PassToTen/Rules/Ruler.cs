@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalbeVio.Input;
 using Sports;
 using JalbeVio;
 using Sports.Observation;

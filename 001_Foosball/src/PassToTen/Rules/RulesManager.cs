@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
+using Sports;
 using PassToTen.Team;
 
 namespace PassToTen.Rules

@@ -5,11 +5,11 @@ using JalbeVio;
 using Sports.Observation;
 using MelvoNia.Constants;
 using PassToTen.Avatar;
-using JalbeVio.Particle;
 using PassToTen.Observation;
 
 namespace PassToTen.Rules
 {
+    using Game = MelvoNia.Constants.Game;
     /// <summary>
     /// Description of TackleSuccessRule.
     /// </summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using JalbeVio;
 using JalbeVio.Pause;
 using PassToTen.Avatar;
-using PassToTen.Converter;
 using Sports.Steering;
 
 
@@ -32,9 +31,9 @@ namespace PassToTen.Steering
 
         protected void OnCollisionEnter(Collision collisionInfo)
         {
-            // While the Goal layer is paused, contacts must not push the player. Both velocities
+            // While the Game layer is paused, contacts must not push the player. Both velocities
             // are zeroed when contact starts and on every frame it lasts.
-            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Goal))
+            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
             {
                 rigidbody.velocity = Vector3.zero;
                 rigidbody.angularVelocity = Vector3.zero;
@@ -43,7 +42,7 @@ namespace PassToTen.Steering
 
         protected void OnCollisionStay(Collision collisionInfo)
         {
-            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Goal))
+            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
             {
                 rigidbody.velocity = Vector3.zero;
                 rigidbody.angularVelocity = Vector3.zero;

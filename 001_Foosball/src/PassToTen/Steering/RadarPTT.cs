@@ -1,9 +1,7 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Sports;
 using JalbeVio.Steering;
 using JalbeVio.Steering.Radars;
-using JalbeVio.Time;
 using PassToTen.Avatar;
 
 namespace PassToTen.Steering

@@ -5,7 +5,7 @@ using PassToTen.Avatar;
 using PassToTen.Observation;
 using MelvoNia.Config;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.HumanPlayer;
 using Sports.Observation;
 using Sports.Team;
@@ -19,7 +19,7 @@ namespace PassToTen.Team {
     /// A team on the pitch: builds its avatars with kit, stats and captain bonus, and runs the team
     /// special-skill gauge from match events and per-frame updates.
     /// </summary>
-    public class Team : ATeam<Team, ITeam, ITeamComponent, IAvatar>, IPausable, IObjectObserver<ActionResultEvent> {
+    public class Team : ATeam<Team, ITeam, ITeamComponent, IAvatar>, ITeam, IPausable, IObjectObserver<ActionResultEvent> {
         protected ETeam m_TeamEnum = ETeam.Count;
         protected ESpirit m_TeamSpirit = ESpirit.Count;
         protected EVest m_VestEnum = EVest.Home;
@@ -80,8 +80,8 @@ namespace PassToTen.Team {
         /// </summary>
         protected override void Start() {
             base.Start();
-            Register(PauseManager.ELayer.All);
-            Register(PauseManager.ELayer.Ai);
+            Register(PauseManager.ELayer.Default);
+            Register(PauseManager.ELayer.Game);
             m_PauseManager = JalbeVio.Singleton<JalbeVio.Pause.PauseManager>.Instance;
             JalbeVio.Singleton<JalbeVio.NotifierManager>.GetInstance(ref m_NotifierManager);
             m_NotifierManager.RegisterDelegate(BallOutOfPlay, EEvent.Goal_Validated);

@@ -1,7 +1,7 @@
 using System;
 using PassToTen.Ai;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 

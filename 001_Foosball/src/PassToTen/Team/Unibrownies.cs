@@ -1,5 +1,5 @@
 using PassToTen.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace PassToTen.Team

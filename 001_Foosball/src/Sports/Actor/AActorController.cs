@@ -131,6 +131,50 @@ namespace Sports.Actor
 		}
 
         /// <summary>
+        /// Where the controlled actor is, and the names of its object : a controller stands for
+        /// its actor.
+        /// </summary>
+        public Vector3 Position
+        {
+            get
+            {
+                return Actor.Position;
+            }
+        }
+
+        public Vector3 Forward
+        {
+            get
+            {
+                return Actor.Forward;
+            }
+        }
+
+        public Transform Transform
+        {
+            get
+            {
+                return Actor.Transform;
+            }
+        }
+
+        public GameObject GameObject
+        {
+            get
+            {
+                return Actor.GameObject;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return Actor.Name;
+            }
+        }
+
+        /// <summary>
         /// Reports RealType here. The typed controller reports ActorInterface instead.
         /// </summary>
         public Type InterfaceType
@@ -265,6 +309,50 @@ namespace Sports.Actor
             {
                 // Throws NullReferenceException before any state has been entered.
                 return m_InternalFSM.CurrentState.TypeNameClean;
+            }
+        }
+
+        /// <summary>
+        /// Where the controlled actor is, and the names of its object : a controller stands for
+        /// its actor.
+        /// </summary>
+        public Vector3 Position
+        {
+            get
+            {
+                return Actor.Position;
+            }
+        }
+
+        public Vector3 Forward
+        {
+            get
+            {
+                return Actor.Forward;
+            }
+        }
+
+        public Transform Transform
+        {
+            get
+            {
+                return Actor.Transform;
+            }
+        }
+
+        public GameObject GameObject
+        {
+            get
+            {
+                return Actor.GameObject;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return Actor.Name;
             }
         }
 

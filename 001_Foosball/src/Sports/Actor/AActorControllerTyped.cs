@@ -121,6 +121,14 @@ namespace Sports.Actor
                 }
             }
 
+            public string Name
+            {
+                get
+                {
+                    return ActorControllerTyped.Name;
+                }
+            }
+
             public delegate bool ChangeStateConditionDelegate();
             public delegate bool ChangeStateConditionDelegateWithParam(object param);
             public delegate bool SetNextStateConditionDelegate(ActorControllerState toState);

@@ -18,10 +18,10 @@ namespace Sports.Ai
         #region Singleton
         private AiManager()
         {
-            // Registered on both the AI and animation layers; pausing either one stops every
+            // Registered on both the game and cutscene layers; pausing either one stops every
             // agent.
-            Register(PauseManager.ELayer.AI);
-            Register(PauseManager.ELayer.ANIMATION);
+            Register(PauseManager.ELayer.Game);
+            Register(PauseManager.ELayer.Cutscenes);
         }
 
         public static TalreVia CreateInstance()

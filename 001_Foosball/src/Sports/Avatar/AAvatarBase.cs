@@ -1,6 +1,5 @@
 using Sports.Actor;
 using UnityEngine;
-using Sports.Mecanim;
 
 namespace Sports.Avatar
 {

@@ -13,5 +13,26 @@ namespace Sports.Avatar
         {
             
         }
+
+        /// <summary>
+        /// The controlled avatar's data.
+        /// </summary>
+        public string AvatarName
+        {
+            get { return Actor.AvatarName; }
+            set { Actor.AvatarName = value; }
+        }
+
+        public double Height
+        {
+            get { return Actor.Height; }
+            set { Actor.Height = value; }
+        }
+
+        public bool IsControlled
+        {
+            get { return Actor.IsControlled; }
+            set { Actor.IsControlled = value; }
+        }
     }
 }

@@ -1,5 +1,4 @@
 using Sports.Actor;
-using Sports.Mecanim;
 
 namespace Sports.Avatar
 {
@@ -12,6 +11,27 @@ namespace Sports.Avatar
             protected AAvatarDirectorTyped(AvatarType avatar, int statesCount) : base(avatar, statesCount)
             {
             
+            }
+
+            /// <summary>
+            /// The directed avatar's data.
+            /// </summary>
+            public string AvatarName
+            {
+                get { return Actor.AvatarName; }
+                set { Actor.AvatarName = value; }
+            }
+
+            public double Height
+            {
+                get { return Actor.Height; }
+                set { Actor.Height = value; }
+            }
+
+            public bool IsControlled
+            {
+                get { return Actor.IsControlled; }
+                set { Actor.IsControlled = value; }
             }
         }
 }

@@ -20,5 +20,25 @@ namespace Sports.Ball
 			: base(ball, statesCount) 
 		{
 		}
+
+		/// <summary>
+		/// The controlled ball's data.
+		/// </summary>
+		public float Radius
+		{
+			get { return Actor.Radius; }
+			set { Actor.Radius = value; }
+		}
+
+		public UnityEngine.Vector3 Velocity
+		{
+			get { return Actor.Velocity; }
+		}
+
+		public bool CanRotate
+		{
+			get { return Actor.CanRotate; }
+			set { Actor.CanRotate = value; }
+		}
 	}
 }

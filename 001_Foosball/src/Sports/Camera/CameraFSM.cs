@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Foosball.Camera;
 using Futvolley.Camera;
-using FlipFlap.Camera;
 using Jokgu.Camera;
 using Metegol.Camera;
 using PanYQueso.Camera;
@@ -24,10 +23,10 @@ namespace Sports.Camera
 	
 		public CameraFSM() : base()
 		{
-			Singleton<CameraManager>.GetInstance(out m_CameraManager);
+			Singleton<CameraManager>.GetInstance(ref m_CameraManager);
 			
-			Register(PauseManager.ELayer.Camera);
-			Register(PauseManager.ELayer.Physics);
+			Register(PauseManager.ELayer.Game);
+			Register(PauseManager.ELayer.Physic);
 		}
 		
 		public override void Update ()

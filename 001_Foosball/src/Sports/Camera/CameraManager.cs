@@ -5,10 +5,8 @@ using System;
 using UnityEngine;
 
 using Foosball;
-using Foosball.Settings;
 using Foosball.Camera;
 using Futvolley.Camera;
-using FlipFlap.Camera;
 using Jokgu.Camera;
 using Metegol.Camera;
 using PanYQueso.Camera;
@@ -60,7 +58,7 @@ namespace Sports.Camera
 			
 			// The engine-level camera manager is initialized here, before Initialize creates the
 			// state machine.
-			Singleton<JalbeVio.CameraManager>.GetInstance(out m_RealCameraManager);
+			Singleton<JalbeVio.CameraManager>.GetInstance(ref m_RealCameraManager);
 			m_RealCameraManager.Initialize();
 		}
 		

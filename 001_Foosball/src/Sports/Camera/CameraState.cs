@@ -40,8 +40,8 @@ namespace Sports.Camera
 			m_PauseManager = Singleton<PauseManager>.Instance;
 			
 			// Register uses m_PauseManager, so it must come after the assignment above.
-			Register(PauseManager.ELayer.Camera);
-			Register(PauseManager.ELayer.Physics);
+			Register(PauseManager.ELayer.Game);
+			Register(PauseManager.ELayer.Physic);
 			
 			Logger.Log("CameraFSM", "Enter: " + TypeName);
 		}

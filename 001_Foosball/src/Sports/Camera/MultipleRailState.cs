@@ -1,5 +1,4 @@
 using JalbeVio;
-using JalbeVio.Time;
 using JalbeVio.FSM;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.DecoratableBehaviour;
 using Sports.Avatar.Helpers;
 using JalbeVio;

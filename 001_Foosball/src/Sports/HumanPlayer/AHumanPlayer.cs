@@ -1,6 +1,5 @@
 using JalbeVio;
 using JalbeVio.FSM;
-using MelvoNia.Constants.Input;
 using Sports.Avatar;
 using UnityEngine;
 

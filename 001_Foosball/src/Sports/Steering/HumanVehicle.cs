@@ -2,7 +2,6 @@ using UnityEngine;
 using JalbeVio.Steering;
 using JalbeVio.DecoratableBehaviour;
 using JalbeVio;
-using MelvoNia.Constants.Math;
 
 namespace Sports.Steering
 {

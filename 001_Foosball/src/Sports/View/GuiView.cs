@@ -17,11 +17,11 @@ namespace Sports.View {
 		//! Name of the view
 		protected string m_Name;
 		//! Previous gui page
-		protected ExchangeTable.EGuiPagesId m_PreviousView;
+		protected MelvoNia.Constants.ExchangeTable.EGuiPagesId m_PreviousView;
 		//! Current gui view
-		protected ExchangeTable.EGuiPagesId m_PageView;
+		protected MelvoNia.Constants.ExchangeTable.EGuiPagesId m_PageView;
 		//! Next gui view
-		protected ExchangeTable.EGuiPagesId m_NextView;
+		protected MelvoNia.Constants.ExchangeTable.EGuiPagesId m_NextView;
 		//! Background GameObject
 		protected GameObject m_BackGround;
 		//! Last pressed button GameObject
@@ -85,7 +85,7 @@ namespace Sports.View {
         /// </summary>
         /// <param name="previousView">Previous view.</param>
         /// <param name="name">Name.</param>
-        public GuiView(ExchangeTable.EGuiPagesId previousView, string name) {
+        public GuiView(MelvoNia.Constants.ExchangeTable.EGuiPagesId previousView, string name) {
 			// This constructor leaves m_IsStoryMode at its initial false.
 			m_Name = name;
 			m_PreviousView = previousView;

@@ -89,7 +89,7 @@ namespace Foosball.Ai.Avatar
 					{
 						m_LastTimeToWait -= m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
 					}
-					else if (AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Bad)
+					else if (AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Useless)
 					{
 						m_LastTimeToWait += m_LastTimeToWait * Brain.GetConstant("ActionWaitTime"); 
 					}					

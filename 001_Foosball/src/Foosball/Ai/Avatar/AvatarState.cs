@@ -7,7 +7,6 @@ using Foosball.Avatar;
 using Foosball.Ball;
 using Foosball.Field;
 using Foosball.Team;
-using Foosball.GameType;
 
 using JalbeVio.Steering;
 using JalbeVio.Event;
@@ -141,7 +140,7 @@ namespace Foosball.Ai.Avatar
 					}
 										
 					
-					if (AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peaceful)
+					if (AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peacefull)
 					{
 						if (CanTackle(AiBallHolder))
 						{
@@ -181,7 +180,7 @@ namespace Foosball.Ai.Avatar
 			}
 			
 			// Peaceful players still tackle near their own goal or against a shot.
-			trigger &= AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peaceful
+			trigger &= AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peacefull
 					|| (BallHolder.Position - Goal.Position).sqrMagnitude < Brain.GetConstant("PeacefullSqrGoalDist")
 					|| (AiBallHolder.CurrentState != null && AiBallHolder.CurrentState is Shooting);
 
@@ -204,7 +203,7 @@ namespace Foosball.Ai.Avatar
 			if (trigger || BallHolder.IsStunned() || BallHolder.IsVanished())
 			{
 				float trueChoice = Brain.GetConstant("TackleChoice");
-				if (AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Peaceful)
+				if (AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Peacefull)
 				{
 					// For example, TackleChoice 0.5 and influence 0.2 give 0.4 when Peaceful and
 					// 0.6 when Aggressive.

@@ -5,10 +5,9 @@ using UnityEngine;
 
 using Foosball.Avatar;
 using Foosball.Ai.Team;
-using Foosball.Managers;
-using Foosball.Steering.RadarFB;
+using static Foosball.Steering.RadarFB;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Foosball.Ai.Avatar
 {
@@ -370,7 +369,7 @@ namespace Foosball.Ai.Avatar
                 // influence of 0.25 becomes 0.3 or 0.5, and pass specialists then multiply by
                 // 1.25. Any value of 1 or more makes the pass certain.
                 float PassChoice = Brain.GetConstant("PassChoice");
-                if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Tactician)
+                if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Selfish)
                 {
                     PassChoice -= (PassChoice * Brain.GetConstant("TeamplayPassOverShootInfluence"));
                 }
@@ -414,7 +413,7 @@ namespace Foosball.Ai.Avatar
                 if (BestCenter != null)
                 {
                     float PassChoice = Brain.GetConstant("CenterChoice");
-                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Tactician)
+                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Selfish)
                     {
                         PassChoice -= (PassChoice * Brain.GetConstant("TeamplayPassOverShootInfluence"));
                     }
@@ -507,7 +506,7 @@ namespace Foosball.Ai.Avatar
                 if (BestPass != null)
                 {
                     float PassOverShootChoice = Brain.GetConstant("PassOverShootChoice");
-                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Tactician)
+                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Selfish)
                     {
                         PassOverShootChoice -= (PassOverShootChoice * Brain.GetConstant("TeamplayPassOverShootInfluence"));
                     }
@@ -567,7 +566,7 @@ namespace Foosball.Ai.Avatar
             {
                 DribbleOverPassChoice -= (DribbleOverPassChoice * Brain.GetConstant("MoralPassOverDribbleInfluence"));
             }
-            else if(AvatarControlled.Stats.GetMoral() == Foosball.Avatar.AvatarStats.EMoral.Worried)
+            else if(AvatarControlled.Stats.GetMoral() == Foosball.Avatar.AvatarStats.EMoral.Loser)
             {
                 DribbleOverPassChoice += (DribbleOverPassChoice * Brain.GetConstant("MoralPassOverDribbleInfluence"));
             }

@@ -4,8 +4,7 @@ using UnityEngine;
 
 using Foosball.Avatar;
 using Foosball.Ai.Team;
-using Foosball.Ai.Team.Strategy;
-using Foosball.Steering.RadarFB;
+using static Foosball.Steering.RadarFB;
 
 namespace Foosball.Ai.Avatar
 {

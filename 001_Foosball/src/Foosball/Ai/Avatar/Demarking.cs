@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
-using UnityEngineExtension;
 using JalbeVio.Steering;
 using Foosball.Ai.Team;
 using Foosball.Avatar;

@@ -3,9 +3,8 @@ using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
 using JalbeVio.Steering;
-using UnityEngineExtension;
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
+using static Foosball.Steering.RadarFB;
 using MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar

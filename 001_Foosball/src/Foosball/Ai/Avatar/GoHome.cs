@@ -2,14 +2,14 @@ using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
 using JalbeVio.Steering;
-using UnityEngineExtension;
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
-using Foosball.Manager.Notifier;
+using static Foosball.Steering.RadarFB;
 using MelvoNia.Constants;
+using Constants = MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Walks back home, turns to the look target, fires the in-place event and goes idle. Teleports
     /// if off-screen or below the floor. Stops walking once it has stood still longer than

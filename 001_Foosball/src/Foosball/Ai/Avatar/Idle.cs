@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Foosball.Avatar;
 using Foosball.Ai.Team;
-using Foosball.Ai.Team.Strategy;
 
 namespace Foosball.Ai.Avatar
 {

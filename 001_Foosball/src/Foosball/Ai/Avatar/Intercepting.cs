@@ -1,11 +1,9 @@
 using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
-using UnityEngineExtension;
 
 using Foosball.Ai.Team;
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
 using MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar

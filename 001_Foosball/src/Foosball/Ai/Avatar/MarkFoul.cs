@@ -5,6 +5,7 @@ using Xk = JalbeVio;
 using Foosball.Avatar;
 using Foosball.Ai.Team;
 using MelvoNia.Constants;
+using Constants = MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar
 {

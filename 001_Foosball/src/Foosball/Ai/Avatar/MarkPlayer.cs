@@ -1,10 +1,8 @@
 using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
-using UnityEngineExtension;
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
-using Foosball.Manager.Notifier;
+using static Foosball.Steering.RadarFB;
 using MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar

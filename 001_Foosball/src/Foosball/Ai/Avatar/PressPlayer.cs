@@ -2,10 +2,8 @@ using System;
 using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
-using UnityEngineExtension;
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
-using Foosball.Manager.Notifier;
+using static Foosball.Steering.RadarFB;
 using MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar

@@ -350,7 +350,7 @@ namespace Foosball.Ai.Avatar
                 }
                 else hp = passTarget.Team.HumanPlayers[0] as HumanPlayer.HumanPlayer;
 
-                HumanPlayer.OffensiveController offV = hp.GetControllers()[(int)MelvoNia.Constants.InputConstants.EControllerGroup.Offensive] as HumanPlayer.OffensiveController;
+                HumanPlayer.OffensiveController offV = hp.GetControllers()[(int)MelvoNia.HumanPlayer.EHumanPlayerController.Offensive] as HumanPlayer.OffensiveController;
 
                 Foosball.Avatar.IAvatar hisTarget = offV.PossiblePassTarget(passTarget);
 
@@ -489,7 +489,7 @@ namespace Foosball.Ai.Avatar
                     // fraction. E.g. 0.5 with influence 0.2 gives 0.4 greedy and 0.6 selfless.
                     float proba = Brain.GetConstant("PassOverShootChoice");
 
-                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Greedy)
+                    if (AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Selfish)
                         proba -= proba * Brain.GetConstant("TeamplayPassOverShootInfluence");
                     else if(AvatarControlled.Stats.GetTeamPlay() == Foosball.Avatar.AvatarStats.ETeamPlay.Selfless)
                         proba += proba * Brain.GetConstant("TeamplayPassOverShootInfluence");

@@ -3,7 +3,6 @@ using UnityEngine;
 using JalbeVio;
 using Xk = JalbeVio;
 using JalbeVio.Steering;
-using UnityEngineExtension;
 using Foosball.Avatar;
 using Foosball.Ai.Team;
 using MelvoNia.Constants;

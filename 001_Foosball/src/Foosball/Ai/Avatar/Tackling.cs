@@ -159,7 +159,7 @@ namespace Foosball.Ai.Avatar
 
       // A non-keeper pacifist near its own goal holds back unless the carrier's state is Shooting.
       // A null state does not hold it back.
-      if (!this.Brain.IsGoal && this.AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Pacifist &&
+      if (!this.Brain.IsGoal && this.AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Peacefull &&
         (this.m_Target.Position - this.Goal.Position).sqrMagnitude < this.Brain.GetConstant("PeacefullSqrGoalDist"))
       {
         AiAvatar bigmama = this.m_Target.AiBrain;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Math;
 using MelvoNia.Constants;
 
 namespace Foosball.Ai.Avatar

@@ -2,12 +2,11 @@ using System;
 using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
-using Foosball.Physics;
 
 using Foosball.Team;
 using Foosball.Ai.Avatar;
 using Foosball.Observation;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 
 namespace Foosball.Ai.GoalKeeper
@@ -90,7 +89,7 @@ namespace Foosball.Ai.GoalKeeper
           {
             m_LastTimeToWait -= m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
           }
-          else if (AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Poor)
+          else if (AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Useless)
           {
             m_LastTimeToWait += m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
           }

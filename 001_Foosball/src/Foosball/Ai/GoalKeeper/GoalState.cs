@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
-using Foosball.Physics;
 
 using Foosball.Team;
 using Foosball.Ai.Avatar;

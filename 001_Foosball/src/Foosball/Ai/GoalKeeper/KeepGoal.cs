@@ -1,6 +1,5 @@
 using UnityEngine;
 using Foosball.Avatar;
-using Foosball.Match;
 using JalbeVio;
 
 namespace Foosball.Ai.GoalKeeper

@@ -1,7 +1,4 @@
-using Foosball.AiSensoryMemory;
 using Foosball.Observation;
-using Foosball.Sport;
-using Foosball.Match;
 using UnityEngine;
 using Sports.Observation;
 using JalbeVio;

@@ -1,16 +1,13 @@
 using UnityEngine;
 using Foosball.Avatar;
-using Foosball.Physics;
 using Foosball.HumanPlayer;
 using Foosball.Observation;
 using Foosball.Ai.Avatar;
-using Foosball.Config;
 using JalbeVio.FSM;
-using JalbeVio.Notifier;
 using Foosball.Team;
 using JalbeVio.Physics;
 using JalbeVio.Steering;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using MelvoNia.Constants.Event;
 

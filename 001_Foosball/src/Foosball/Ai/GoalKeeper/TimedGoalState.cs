@@ -1,14 +1,13 @@
 using UnityEngine;
 using JalbeVio;
 using Foosball.Avatar;
-using Foosball.Physics;
 
 using Foosball.Team;
 using Foosball.Ai.Avatar;
 using Foosball.Observation;
 using MelvoNia.Config;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.FSM;
 
 namespace Foosball.Ai.GoalKeeper

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MelvoNia.Constants.Game;
-using Xk.GamesRivals.Core.Avatars.Ai.Attacker;
-using Xk.GamesRivals.Core.Avatars.Ai.Common;
+using static MelvoNia.Constants.Game;
 using System;
 
 namespace Foosball.Ai.Team

@@ -1,10 +1,8 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using System.Collections.Generic;
 using JalbeVio;
-using Xk.GamesRivals.Core.Avatars.Ai.Attacker;
-using Xk.GamesRivals.Core.Avatars.Ai.Common;
 
 namespace Foosball.Ai.Team
 {

@@ -1,8 +1,6 @@
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
-using Xk.GamesRivals.Core.Avatars.Ai.Attacker;
-using Xk.GamesRivals.Core.Avatars.Ai.Common;
 
 namespace Foosball.Ai.Team
 {
@@ -27,7 +25,7 @@ namespace Foosball.Ai.Team
 			base.Enter();
 			foreach (AiAvatar avatar in AvatarsAi)
 			{
-				avatar.EndAction();
+				avatar.EndAction(null, true);
 			}
 		}
 		

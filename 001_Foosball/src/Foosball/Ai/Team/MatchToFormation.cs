@@ -1,10 +1,9 @@
 using MelvoNia.Config;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Formation;
 using System.Collections.Generic;
 using UnityEngine;
-using Xft;
 using JalbeVio;
 
 namespace Foosball.Ai.Team
@@ -92,7 +91,7 @@ namespace Foosball.Ai.Team
         protected override void SetFormationToAI(ref List<AiAvatar> avatars, int index)
         {
             var player = Team.GetAvatarFormation(index);
-            Vector3 pos = player.GetFieldPosition(Team.IsLeftSide);
+            Vector3 pos = player.GetFieldPosition(Team.IsLeftSide, 0f);
             AiAvatar candidate = null;
             // A slot marked as ball holder gets no avatar, because the taker is placed separately.
             if (!player.IsBallHolderAtStart)
@@ -193,7 +192,7 @@ namespace Foosball.Ai.Team
             }
 
             var player = Team.GetAvatarFormation(0);
-            Vector3 pos = player.GetFieldPosition(Team.IsLeftSide);
+            Vector3 pos = player.GetFieldPosition(Team.IsLeftSide, 0f);
             AiAvatar candidate = null;
             if (!player.IsBallHolderAtStart)
                 candidate = GetMatchingAvatar(ref avatars, pos, player.Post);

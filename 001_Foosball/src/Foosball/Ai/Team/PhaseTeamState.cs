@@ -1,5 +1,3 @@
-using Xk.GamesRivals.Core.Avatars.Ai.Attacker;
-using Xk.GamesRivals.Core.Avatars.Ai.Common;
 
 namespace Foosball.Ai.Team
 {

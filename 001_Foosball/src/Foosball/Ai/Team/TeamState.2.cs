@@ -1,10 +1,9 @@
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Formation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Xft;
 using JalbeVio;
 
 namespace Foosball.Ai.Team

@@ -1,16 +1,13 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio.FSM;
 using System.Collections.Generic;
 using Foosball.Avatar;
 using Foosball.Ball;
 using Foosball.Field;
-using Foosball.Formation;
 using Foosball.Team;
 using JalbeVio;
 using MelvoNia.Config;
-using Xk.GamesRivals.Core.Avatars.Ai.Attacker;
-using Xk.GamesRivals.Core.Avatars.Ai.Common;
 
 namespace Foosball.Ai.Team
 {

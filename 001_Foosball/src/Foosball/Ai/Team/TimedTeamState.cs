@@ -1,7 +1,7 @@
 using UnityEngine;
 using JalbeVio;
 using MelvoNia.Config;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Foosball.Ai.Team
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Foosball.Avatar.States
 {
@@ -7,7 +7,7 @@ namespace Foosball.Avatar.States
 	/// Controller state in which the avatar receives and controls the ball. StateEnter and
 	/// StateUpdate read the ball data and next action, so callers set them beforehand.
 	/// </summary>
-	internal class AvatarDirectorControlBall : Sports.Actor.AActorControllerTyped<AvatarDirector, AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState
+	internal class AvatarDirectorControlBall : Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState
 	{
 		#region PRIVATE ATTRIBUTES
 		
@@ -55,7 +55,7 @@ namespace Foosball.Avatar.States
             m_ControlMissed = false;
         }
 
-        public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, AvatarDecorator.Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
+        public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
         {
             bool result = true;
 

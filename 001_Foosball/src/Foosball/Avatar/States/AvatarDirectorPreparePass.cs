@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using Sports.Actor;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 /// <summary>
 /// Avatar Director State : prepare pass state

@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Sports.Actor;
 
 /// <summary>

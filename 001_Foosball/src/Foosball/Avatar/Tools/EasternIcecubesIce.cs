@@ -8,7 +8,6 @@ namespace Foosball.Avatar.Tools
 	using JalbeVio;
 	using JalbeVio.Pause;
 	using JalbeVio.Steering;
-	using JalbeVio.Utilities;
 	using XInputDotNetPure;
 
 	using Foosball.Ball;
@@ -16,7 +15,6 @@ namespace Foosball.Avatar.Tools
 	using Foosball.Observation;
 
 	using MelvoNia.Constants;
-	using MelvoNia.DataManagement;
 
 	/// <summary>
 	/// Timed ice plane. The material cutoff falls from 1 to 0.15, holds for m_StayTime seconds,

@@ -4,7 +4,6 @@ namespace Foosball.Avatar.Tools
 	
 	using JalbeVio;
 	using JalbeVio.Steering;
-	using JalbeVio.Utilities;
 	using XInputDotNetPure;
 	
 	using Foosball.Ball;

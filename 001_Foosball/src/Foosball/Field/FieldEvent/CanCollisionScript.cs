@@ -1,7 +1,8 @@
 using UnityEngine;
 using Foosball.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
+using MelvoNia.Constants.Layer;
 using JalbeVio.Sound;
 using JalbeVio.Pause;
 using JalbeVio;

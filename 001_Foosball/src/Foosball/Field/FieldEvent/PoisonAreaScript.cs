@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalbeVio;
-using MelvoNia.Constants.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 
 namespace Foosball.Field.FieldEvent

@@ -1,6 +1,6 @@
 using UnityEngine;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using Foosball.Avatar;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.Pause;
@@ -51,7 +50,7 @@ namespace Foosball.Field.FieldEvent
 		protected override void Start()
 		{
 			base.Start();
-			Register(PauseManager.ELayer.Fixture);
+			Register(PauseManager.ELayer.Game);
 			GameObject buble;
 			buble = Finder.FindGameObject(this.transform, "Buble");
 			if(buble.IsValid("Buble"))
@@ -103,7 +102,7 @@ namespace Foosball.Field.FieldEvent
 				AudioElement splurtSound = m_SoundManager.Play(
 					"PinkGangPoison",
 					SoundConfig.EAudioGroup.AmbientFX,
-					PauseManager.ELayer.Fixture);
+					PauseManager.ELayer.Game);
 				if(splurtSound != null)
 				{
 					// The sound is placed at the flower so it comes from there.
@@ -219,7 +218,7 @@ namespace Foosball.Field.FieldEvent
 		public void Register(object layer)
 		{
 			m_PauseManager = Singleton<PauseManager>.Instance;
-			m_PauseManager.RegisterObject(this, PauseManager.ELayer.Fixture);
+			m_PauseManager.RegisterObject(this, PauseManager.ELayer.Game);
 		}
 		
 		public void Resume(object[] param, object layer)

@@ -1,6 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.Pause;
@@ -35,7 +34,7 @@ namespace Foosball.Field.FieldEvent
 		protected override void Start()
 		{
 			base.Start();
-			Register(PauseManager.ELayer.Fixture);
+			Register(PauseManager.ELayer.Game);
 			this.name = "SmallIceShard";
 			
 			Transform particles = this.transform.FindChild("EasternIceCubes_MiniIceSpikeParticle");
@@ -118,7 +117,7 @@ namespace Foosball.Field.FieldEvent
 			AudioElement sound = Singleton<SoundManager>.Instance.Play(
 					"MiniIceSpike_Impact",
 					SoundConfig.EAudioGroup.AmbientFX,
-					PauseManager.ELayer.Fixture);
+					PauseManager.ELayer.Game);
 			if(sound)
 			{
 				sound.GameObject.transform.position = this.transform.position;

@@ -1,6 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.Pause;
@@ -38,7 +37,7 @@ namespace Foosball.Field.FieldEvent
 		protected override void Start()
 		{
 			base.Start();
-			Register(PauseManager.ELayer.Fixture);
+			Register(PauseManager.ELayer.Game);
 			Singleton<SoundManager>.GetInstance(ref m_SoundManager);
 			// The first interval is drawn now, but the timer only runs once GameStarted has been
 			// called.
@@ -64,7 +63,7 @@ namespace Foosball.Field.FieldEvent
 				{
 					ambientSound = "AmbientSound_2";
 				}
-				m_SoundManager.Play(ambientSound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Fixture);
+				m_SoundManager.Play(ambientSound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace Foosball.Field.FieldEvent
 			if(m_PauseManager == null)
 			{
 				Singleton<PauseManager>.GetInstance(ref m_PauseManager);
-				Register(PauseManager.ELayer.Fixture);
+				Register(PauseManager.ELayer.Game);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Foosball.Field.FieldEvent
 						AudioElement impactSound = m_SoundManager.Play(
 							collideSound,
 							SoundConfig.EAudioGroup.AmbientFX,
-							PauseManager.ELayer.Fixture);
+							PauseManager.ELayer.Game);
 						if(impactSound)
 						{
 							// The sound is parented to the ball so it follows it.
@@ -172,7 +172,7 @@ namespace Foosball.Field.FieldEvent
 					AudioElement impactSound = m_SoundManager.Play(
 						"BallFieldImpact",
 						SoundConfig.EAudioGroup.AmbientFX,
-						PauseManager.ELayer.Fixture);
+						PauseManager.ELayer.Game);
 					if(impactSound)
 					{
 						impactSound.GameObject.transform.parent = this.transform;
@@ -191,7 +191,7 @@ namespace Foosball.Field.FieldEvent
 			if(m_PauseManager == null)
 			{
 				Singleton<PauseManager>.GetInstance(ref m_PauseManager);
-				Register(PauseManager.ELayer.Fixture);
+				Register(PauseManager.ELayer.Game);
 			}
 			m_InitialPos = initialPos;
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
-using MelvoNia.Constants.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.Event;
 using JalbeVio;
 using JalbeVio.Pause;
@@ -35,7 +34,7 @@ namespace Foosball.Field.FieldEvent
 			base.Start();
 			Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
 			Singleton<PauseManager>.GetInstance(ref m_PauseManager);
-			Register(PauseManager.ELayer.Fixture);
+			Register(PauseManager.ELayer.Game);
 		}
 
 		protected override void Update()

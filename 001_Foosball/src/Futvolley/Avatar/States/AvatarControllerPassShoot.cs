@@ -2,7 +2,6 @@ namespace Futvolley.Avatar.States
 {
 	using UnityEngine;
 	
-	using JalbeVio.Math;
 	using JalbeVio.Physics;
 
 	/// <summary>

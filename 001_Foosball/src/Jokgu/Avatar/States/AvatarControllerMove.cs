@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Linq;
 
 using JalbeVio;
-using Sports.FSM;
 using Sports.Ball;
-using Sports.Sound;
 
 using Jokgu.Avatar;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using JalbeVio;
-using Sports.FSM;
-using Sports.Sound;
 
 using Jokgu.Avatar;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using JalbeVio;
-using Sports.FSM;
 using Sports.Ball;
-using Sports.Sound;
 
 using Jokgu.Avatar;
 

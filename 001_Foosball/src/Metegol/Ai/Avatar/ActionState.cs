@@ -3,10 +3,7 @@ using System;
 using Metegol;
 using Metegol.Avatar;
 using JalbeVio.Event;
-using JalbeVio.PathFinding;
 using JalbeVio.Steering;
-using JalbeVio.Debugging;
-using JalbeVio.Event.Animation;
 
 namespace Metegol.Ai.Avatar
 {
@@ -107,7 +104,7 @@ namespace Metegol.Ai.Avatar
 					if(AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Perfect)
 						m_LastTimeToWait -= m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
 					// wait wait more if low stat.
-					else if(AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Lost)
+					else if(AvatarControlled.Stats.GetEfficienty() == AvatarStats.EEfficienty.Useless)
 						m_LastTimeToWait += m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
 					
 					if(m_ActionTimer > m_LastTimeToWait)

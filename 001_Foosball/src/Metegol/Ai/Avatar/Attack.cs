@@ -1,10 +1,9 @@
 using UnityEngine;
 using JalbeVio.Event;
-using JalbeVio.PathFinding;
 using JalbeVio.Steering;
 using Metegol;
 using Metegol.Ai;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using MelvoNia.Config;
 using Metegol.Ai.Avatar;

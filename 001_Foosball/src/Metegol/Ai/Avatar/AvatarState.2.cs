@@ -1,17 +1,13 @@
 using Metegol.Observation;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
-using MelvoNia.Extensions;
+using static MelvoNia.Constants.Game;
 using Sports.Observation;
 using System;
 using System.Linq;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Extensions;
-using JalbeVio.Extensions.Numeric;
 using JalbeVio.Physics;
 using JalbeVio.Steering;
-using JalbeVio.Time;
 
 namespace Metegol.Ai.Avatar
 {

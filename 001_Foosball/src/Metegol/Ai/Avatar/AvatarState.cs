@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using JalbeVio.Event;
-using JalbeVio.Event.Animation;
 using JalbeVio.FSM;
-using JalbeVio.PathFinding;
 using JalbeVio.Steering;
 using Metegol;
 using Metegol.Steering;
@@ -11,13 +9,9 @@ using Metegol.Ai.Avatar;
 using Metegol.Ai;
 using Metegol.Avatar;
 using Metegol.Ball;
-using Metegol.Ball.State;
 using Metegol.Field;
 using Metegol.Team;
-using Metegol.Team.State;
-using Metegol.Match.State;
-using Metegol.Store.AvatarPart;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Event = JalbeVio.Event.Event;
 
 namespace Metegol.Ai.Avatar
@@ -152,7 +146,7 @@ namespace Metegol.Ai.Avatar
 							ChooseHowToDefendOnBallHolder();
 					
 						// do not tackle on cooldown.
-						if(AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Low &&
+						if(AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peacefull &&
 							 CanTackle(AiBallHolder))
 						{
 							// (for example an opponent can be stunned, even if I don't have the clock, I can tackle)
@@ -194,7 +188,7 @@ namespace Metegol.Ai.Avatar
 			
 			// A low-aggressivity player stays in range only near its own goal (squared
 			// PeacefullSqrGoalDist) or when the holder is shooting.
-			ballOwnerInRange &= AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Low ||
+			ballOwnerInRange &= AvatarControlled.Stats.GetAggressivity() != AvatarStats.EAggressivity.Peacefull ||
 													(BallHolder.Position - Goal.Position).sqrMagnitude < Brain.GetConstant("PeacefullSqrGoalDist")
 															|| (AiBallHolder.CurrentState != null && AiBallHolder.CurrentState as Shooting != null);
 			
@@ -215,7 +209,7 @@ namespace Metegol.Ai.Avatar
 				tackleChoice = Brain.GetConstant("TackleChoice");
 				
 				// modulate the tackleChoice by the aggressivity: low == less tackle choice.
-				if(AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Low)
+				if(AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Peacefull)
 				{
 					// With TackleChoice 0.4 and influence 0.5, low gives 0.2 and aggressive gives
 					// 0.6. A choice of 1 or more always tackles, and 0 or less never does.

@@ -4,11 +4,8 @@ namespace Metegol.Ai.Avatar
 
 	using JalbeVio;
 
-	using Metegol.Manager;
 	using Metegol.Avatar;
 
-	using JalbeVio.NetworkTools.Messaging.Protocol;
-	using Metegol.Protocol.Avatar;
 	using Metegol.Steering;
 
 
@@ -422,7 +419,7 @@ namespace Metegol.Ai.Avatar
 			{
 				passOverDribbleChoice -= passOverDribbleChoice * Brain.GetConstant("MoralPassOverDribbleInfluence");
 			}
-			else if (AvatarControlled.Stats.GetMoral() == AvatarStats.EMoral.DownTheDrain)
+			else if (AvatarControlled.Stats.GetMoral() == AvatarStats.EMoral.Loser)
 			{
 				passOverDribbleChoice += passOverDribbleChoice * Brain.GetConstant("MoralPassOverDribbleInfluence");
 			}

@@ -1,4 +1,3 @@
-using Metegol.Order;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Steering;

@@ -3,7 +3,6 @@ using UnityEngine;
 using JalbeVio;
 
 using Metegol.Avatar;
-using Metegol.Order;
 using Metegol.Steering;
 
 using MelvoNia.Constants.Event;

@@ -42,7 +42,7 @@ namespace Metegol.Ai.Avatar
             // only when ahead of the mirrored goal z and the 7-unit path check returns null.
             if (m_Duration > Brain.GetConstant("ClearMaxDuration"))
             {
-                if (AvatarVehicle.isAhead(-Goal.Position.Z()) && Brain.HaveNothingBetweenMeAnd(Position + AvatarControlled.Forward * 7.0f) == null)
+                if (AvatarVehicle.isAhead(new Vector3(0f, 0f, -Goal.Position.Z())) && Brain.HaveNothingBetweenMeAnd(Position + AvatarControlled.Forward * 7.0f) == null)
                 {
                     m_ActionStarted = true;
                     return true;

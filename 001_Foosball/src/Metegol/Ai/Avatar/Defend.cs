@@ -7,7 +7,6 @@ using JalbeVio;
 using JalbeVio.Steering;
 
 using Metegol.Avatar;
-using Metegol.Order;
 using Metegol.Steering;
 
 

@@ -2,7 +2,6 @@ using System;
 using Metegol.Avatar;
 using Metegol.Steering;
 using UnityEngine;
-using UnityEngine.VR;
 using JalbeVio;
 using JalbeVio.Event;
 using JalbeVio.Steering;

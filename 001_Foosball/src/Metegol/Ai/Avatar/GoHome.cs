@@ -1,14 +1,12 @@
-using Metegol.Constants.Game;
 using Metegol.Steering;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
-using UnityEngine.VR;
 using JalbeVio;
-using JalbeVio.Debug;
 using JalbeVio.Event;
 
 namespace Metegol.Ai.Avatar
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Returns the player to HomePosition, faces the ball or the team, and fires the in-place event
     /// once before going Idle.

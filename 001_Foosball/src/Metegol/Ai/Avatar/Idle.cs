@@ -3,10 +3,7 @@ using UnityEngine;
 using JalbeVio;
 
 using Metegol;
-using Metegol.Manager;
 using Metegol.Avatar;
-using Metegol.Order;
-using Metegol.Protocol.Avatar;
 
 
 namespace Metegol.Ai.Avatar

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using JalbeVio;
 
-using Metegol.Order;
 
 using MelvoNia.Constants.Event;
 

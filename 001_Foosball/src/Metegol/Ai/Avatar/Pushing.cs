@@ -1,12 +1,8 @@
 using UnityEngine;
-using Metegol.Constants.Game;
-using JalbeVio.Debug;
 using JalbeVio.Steering;
 using JalbeVio;
-using Metegol.Constants;
 using Metegol.Steering;
 using JalbeVio.Event;
-using Metegol.Steering.BallAssigner;
 
 namespace Metegol.Ai.Avatar
 {

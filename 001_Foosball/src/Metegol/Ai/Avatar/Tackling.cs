@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
 using Sports.Observation;
-using JalbeVio.Geometry;
 using JalbeVio.Steering;
 using Metegol.Avatar;
 using Metegol.Observation;
-using Metegol.Ai.Entity;
 
 namespace Metegol.Ai.Avatar
 {
@@ -176,7 +174,7 @@ namespace Metegol.Ai.Avatar
 		{
 			var ballPosition = Ball.Position + m_Prediction;
 			
-			Brain.Tackle(dir: (ballPosition - Position).NormalizedSafe());
+			Brain.Tackle(direction: (ballPosition - Position).NormalizedSafe());
 			
 			m_ActionDone = true;
 			// Resetting the team clock spaces out tackles across the whole team.

@@ -1,7 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Artificial.FiniteState;
-using JalbeVio.AudioSystem;
 using JalbeVio.Steering;
 using System;
 using Metegol.Avatar;

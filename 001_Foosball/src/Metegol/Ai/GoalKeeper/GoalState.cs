@@ -4,7 +4,6 @@ using JalbeVio.FSM;
 using JalbeVio.Steering;
 using JalbeVio.Physics;
 using Metegol.Ai.Avatar;
-using Metegol.Physical;
 
 namespace Metegol.Ai.GoalKeeper
 {
@@ -80,7 +79,7 @@ namespace Metegol.Ai.GoalKeeper
                     {
                         m_LastTimeToWait -= m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
                     }
-                    else if (AvatarControlled.Stats.GetEfficienty() == Metegol.Avatar.AvatarStats.EEfficienty.Worst)
+                    else if (AvatarControlled.Stats.GetEfficienty() == Metegol.Avatar.AvatarStats.EEfficienty.Useless)
                     {
                         m_LastTimeToWait += m_LastTimeToWait * Brain.GetConstant("ActionWaitTime");
                     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Artificial.FiniteState;
 using JalbeVio.Steering;
 
 namespace Metegol.Ai.GoalKeeper

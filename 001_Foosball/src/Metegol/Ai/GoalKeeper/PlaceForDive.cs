@@ -3,8 +3,6 @@ using Metegol.Observation;
 using Sports.Observation;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Artificial.FiniteState;
-using JalbeVio.Extensions;
 
 namespace Metegol.Ai.GoalKeeper
 {

@@ -1,4 +1,4 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
 using JalbeVio;
 using UnityEngine;
@@ -128,7 +128,7 @@ namespace Metegol.Ai.Team
         {
             for (int i = 0; i < AvatarsAi.Count; i++)
             {
-                if (Team.TeamIdentifier == (int)ETeam.Left)
+                if (Team.TeamIdentifier == (int)EGoal.Left)
                 {
                     AvatarsAi[i].HomePosition = new Vector3(-1, 0, -1 + i).NormalizedSafe() * 7;
                 }

@@ -1,6 +1,6 @@
 using Metegol.Avatar;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using UnityEngine;
 
@@ -87,7 +87,7 @@ namespace Metegol.Ai.Team
 
                 // Only the left team's state sends the restart event, so one side sends it, not
                 // both.
-                if (Team.TeamIdentifier == (int)ETeam.Left)
+                if (Team.TeamIdentifier == (int)EGoal.Left)
                 {
                     ExitPhase();
                 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using Metegol.Field;
 using JalbeVio.FSM;
 using Metegol.Team;
@@ -223,7 +223,7 @@ namespace Metegol.Ai.Team
 
                 // A squared distance under 9 means closer than 3 units to the holder-goal line.
                 // When contained, the spot is moved to 3 units from the closest point p.
-                if (Matht.GetSqrDistance(BallHolder.Position, Goal.Position, formationPosition, ref contain, ref dist, ref p) < 9 && contain)
+                if (Matht.GetSqrDistance(BallHolder.Position, Goal.Position, formationPosition, out contain, out dist, out p) < 9 && contain)
                 {
                     formationPosition = p + (formationPosition - p).NormalizedSafe() * 3;
                 }

@@ -1,5 +1,5 @@
 using Metegol.Avatar;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using UnityEngine;
 using MelvoNia.Config;

@@ -2,10 +2,7 @@ using UnityEngine;
 
 using Sports.Actor;
 using MelvoNia.Constants;
-using MelvoNia.Constants.Game;
-using MelvoNia.Constants.Action;
-using MelvoNia.Constants.Communications;
-using MelvoNia.Constants.Communications.Event;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 //-----------------------------------------------------------------------------

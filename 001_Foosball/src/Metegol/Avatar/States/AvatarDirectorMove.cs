@@ -5,6 +5,7 @@ using MelvoNia.Constants;
 
 namespace Metegol.Avatar.States
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Moving state. It asks to go to Idle once MoveDirection is zero, and allows leaving for any
 	/// state.

@@ -6,6 +6,7 @@ using MelvoNia.Constants;
 
 namespace Metegol.Avatar.States
 {
+	using Game = MelvoNia.Constants.Game;
 	/// <summary>
 	/// Preparation for the special skill named by SpecialSkill. It moves on to SpecialSkill once
 	/// the controller agrees.

@@ -157,7 +157,7 @@ namespace Metegol.Avatar.Tools
 		
 		public virtual void Register(object layer)
 		{
-			Singleton<PauseManager>.GetInstance(out this.m_PauseManager);
+			Singleton<PauseManager>.GetInstance(ref this.m_PauseManager);
 			this.m_PauseManager.RegisterObject(this, layer);
 		}
 		

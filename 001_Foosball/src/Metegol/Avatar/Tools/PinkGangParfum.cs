@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using Metegol.Constants.Avatar;
 using Metegol.Rules;
 using Metegol.Avatar;
 

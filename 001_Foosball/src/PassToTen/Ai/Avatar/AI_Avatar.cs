@@ -1,25 +1,18 @@
 using System;
 
-using JalbeVio.Avatar;
-using JalbeVio.Observing;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
 using JalbeVio.Steering;
-using JalbeVio.Time;
 
-using PassToTen.Constants.Avatar;
 using PassToTen.Observation;
 using PassToTen.Steering;
 using PassToTen.Avatar;
 
-using Sports.Match;
-using Sports.Constants.Game;
 using Sports.Observation;
 using Sports.Team;
 using Sports.View;
 
 using UnityEngine;
-using UnityEngineExtensions;
 
 namespace PassToTen.Ai.Avatar
 {

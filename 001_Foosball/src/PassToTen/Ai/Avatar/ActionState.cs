@@ -82,14 +82,14 @@ namespace PassToTen.Ai.Avatar
         if (PrepareAction())
         {
           // The wait is rebuilt from the constant on each priming frame. With a constant of 0.5,
-          // Perfect waits 0.5 - 0.5*0.5 = 0.25 s and Slow waits 0.5 + 0.25 = 0.75 s.
+          // Perfect waits 0.5 - 0.5*0.5 = 0.25 s and Useless waits 0.5 + 0.25 = 0.75 s.
           m_LastTimeToWait = Brain.GetConstant("ActionWaitTime");
           // modulates the time to wait according to the avatar's efficiency
           if (AvatarControlled.Stats.GetEfficienty() == PassToTen.Avatar.AvatarStats.EEfficienty.Perfect)
           {
             m_LastTimeToWait -= m_LastTimeToWait*Brain.GetConstant("ActionWaitTime");
           }
-          else if (AvatarControlled.Stats.GetEfficienty() == PassToTen.Avatar.AvatarStats.EEfficienty.Slow)
+          else if (AvatarControlled.Stats.GetEfficienty() == PassToTen.Avatar.AvatarStats.EEfficienty.Useless)
           {
             m_LastTimeToWait += m_LastTimeToWait*Brain.GetConstant("ActionWaitTime");
           }

@@ -8,11 +8,10 @@ namespace PassToTen.Ai.Avatar
   using PassToTen.Avatar;
   using PassToTen.Ball;
   using PassToTen.Field;
-  using PassToTen.Match.Events;
   using PassToTen.Team;
   using PassToTen.Steering;
   using MelvoNia.Config;
-  using MelvoNia.Constants.Game;
+  using static MelvoNia.Constants.Game;
   using Event = JalbeVio.Event.Event;
 
 
@@ -134,7 +133,7 @@ namespace PassToTen.Ai.Avatar
             ChooseHowToDefendOnBallHolder();
           }
 
-          if (AvatarControlled.Stats.GetAggressivity() != PassToTen.Avatar.AvatarStats.EAggressivity.Passive)
+          if (AvatarControlled.Stats.GetAggressivity() != PassToTen.Avatar.AvatarStats.EAggressivity.Peacefull)
           {
             // try to make a tackle
             if (CanTackle())
@@ -172,7 +171,7 @@ namespace PassToTen.Ai.Avatar
 
       // Passive avatars still consider a tackle when the holder could pass or is in the Shooting
       // state.
-      tryToTackle &= AvatarControlled.Stats.GetAggressivity() != PassToTen.Avatar.AvatarStats.EAggressivity.Passive || (AiBallHolder.CouldPass() || (AiBallHolder.CurrentState != null && AiBallHolder.CurrentState as Foosball.Ai.Avatar.Shooting != null));
+      tryToTackle &= AvatarControlled.Stats.GetAggressivity() != PassToTen.Avatar.AvatarStats.EAggressivity.Peacefull || (AiBallHolder.CouldPass() || (AiBallHolder.CurrentState != null && AiBallHolder.CurrentState as Foosball.Ai.Avatar.Shooting != null));
       float range = Brain.GetConstant("TackleSlidedLaunchDistance");
       // A nearly stationary holder (speed below 1) uses StartTacklingDist instead of the slide
       // launch distance.
@@ -190,7 +189,7 @@ namespace PassToTen.Ai.Avatar
       if (tryToTackle || BallHolder.IsStunned() || BallHolder.IsVanished())
       {
         float tackleChance = Brain.GetConstant("TackleChoice");
-        if (AvatarControlled.Stats.GetAggressivity() == PassToTen.Avatar.AvatarStats.EAggressivity.Passive)
+        if (AvatarControlled.Stats.GetAggressivity() == PassToTen.Avatar.AvatarStats.EAggressivity.Peacefull)
         {
           // With TackleChoice 0.4 and influence 0.5, Passive gives 0.2 and Aggressive gives 0.6.
           tackleChance -= tackleChance*Brain.GetConstant("AggressivityTackleInfluence");

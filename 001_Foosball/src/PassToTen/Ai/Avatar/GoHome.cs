@@ -3,12 +3,13 @@ using UnityEngine;
 using PassToTen.Avatar;
 using PassToTen.Steering;
 
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using JalbeVio.Event;
 
 namespace PassToTen.Ai.Avatar
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Brings the avatar back to HomePosition by walking or teleporting. It faces the right way,
     /// fires the in-place event once and goes idle.

@@ -5,7 +5,7 @@ using PassToTen.Avatar;
 using PassToTen.Steering;
 using JalbeVio.Steering;
 using JalbeVio.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace PassToTen.Ai.Avatar
 {

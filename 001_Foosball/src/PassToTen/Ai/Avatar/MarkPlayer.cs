@@ -2,7 +2,6 @@ using PassToTen.Steering;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Event;
-using JalbeVio.Math;
 
 
 namespace PassToTen.Ai.Avatar

@@ -2,7 +2,7 @@ namespace PassToTen.Ai.Avatar
 {
   using UnityEngine;
   using PassToTen.Steering;
-  using MelvoNia.Constants.Game;
+  using static MelvoNia.Constants.Game;
 
   class Marking : AvatarState
   {

@@ -11,7 +11,6 @@ using PassToTen.Observation;
 
 using MelvoNia.Constants;
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Animation;
 
 namespace PassToTen.Ai.Avatar
 {

@@ -2,8 +2,7 @@ namespace PassToTen.Ai.Avatar
 {
   using UnityEngine;
   using MelvoNia.Config;
-  using MelvoNia.Constants.Game;
-  using utils;
+  using static MelvoNia.Constants.Game;
   using JalbeVio;
 
 

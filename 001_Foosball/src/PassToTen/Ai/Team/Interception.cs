@@ -2,8 +2,7 @@ using PassToTen.Ai.Avatar;
 using PassToTen.Ball;
 using PassToTen.Field;
 
-using MelvoNia.Helper;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using System.Linq;
 using JalbeVio.FSM;

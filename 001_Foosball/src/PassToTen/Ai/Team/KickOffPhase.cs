@@ -1,5 +1,4 @@
 using PassToTen.Ai.Avatar;
-using MelvoNia.Helper;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,7 +1,6 @@
 using PassToTen.Ai.Avatar;
 using MelvoNia.Config;
-using MelvoNia.Helper;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Event;
@@ -129,7 +128,7 @@ namespace PassToTen.Ai.Team
 
             if (m_Phase == EGamePhase.Attack)
             {
-                avatarToCatch = AiTeam.GetClosestAvatar(m_BallPosition);
+                avatarToCatch = AiTeam.GetClosestAvatar(m_BallPosition, null);
                 avatarToCatch.HomePosition = m_BallPosition;
                 m_BallHolder = avatarToCatch;
             }

@@ -1,5 +1,5 @@
 using MelvoNia.Constants.Event;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace PassToTen.Ai.Team

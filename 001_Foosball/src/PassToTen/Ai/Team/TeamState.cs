@@ -4,14 +4,12 @@ using PassToTen.Avatar;
 using PassToTen.Field;
 using PassToTen.Ai.Avatar;
 
-using UnityEngineExtensions = MelvoNia.Helper.UnityEngineExtensions;
 
 using PassToTen.Team;
 using JalbeVio.FSM;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 using PassToTen.Ball;
-using JalbeVio.Pattern;
 
 namespace PassToTen.Ai.Team
 {

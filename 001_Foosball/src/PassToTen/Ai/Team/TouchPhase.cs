@@ -5,8 +5,7 @@ using PassToTen.HumanPlayer;
 
 using MelvoNia.Config;
 
-using MelvoNia.Helper;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 using UnityEngine;
 

@@ -1,11 +1,9 @@
 using JalbeVio;
 using UnityEngine;
-using Collections = MelvoNia.Collections;
 
 using Sports.Avatar.Helpers;
 using Sports.Field;
 using Sports.Game;
-using Sports.Math;
 
 namespace PassToTen.Avatar.Helpers
 {

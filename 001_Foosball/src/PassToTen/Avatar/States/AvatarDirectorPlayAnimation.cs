@@ -1,4 +1,4 @@
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 using JalbeVio;
 
 namespace PassToTen.Avatar.States

@@ -2,7 +2,7 @@ using JalbeVio;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MelvoNia.Constants.Game;
+using static MelvoNia.Constants.Game;
 
 namespace Sports.Avatar.Helpers
 {

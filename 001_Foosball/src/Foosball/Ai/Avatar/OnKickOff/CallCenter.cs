@@ -3,9 +3,8 @@ using UnityEngine;
 using JalbeVio;
 
 using Foosball.Avatar;
-using Foosball.Steering.RadarFB;
 
-namespace Foosball.Ai.Avatar.OnKickOff
+namespace Foosball.Ai.Avatar
 {
     /// <summary>
     /// Timed kick-off state. The player runs to the opponent penalty spot to call for a cross and

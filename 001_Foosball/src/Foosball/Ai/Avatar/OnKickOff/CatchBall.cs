@@ -4,10 +4,9 @@ using UnityEngine;
 
 using Foosball.Avatar;
 using Foosball.Ai.Team;
-using Foosball.Ai.Team.Strategy;
-using Foosball.Steering.RadarFB;
+using static Foosball.Steering.RadarFB;
 
-namespace Foosball.Ai.Avatar.OnKickOff
+namespace Foosball.Ai.Avatar
 {
     /// <summary>
     /// Timed state for chasing a loose ball. The player is registered as the team's BallCatcher

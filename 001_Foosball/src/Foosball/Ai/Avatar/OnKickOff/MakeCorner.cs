@@ -9,7 +9,7 @@ using Foosball.Observation;
 using Sports.Observation;
 using MelvoNia.Constants.Event;
 
-namespace Foosball.Ai.Avatar.OnKickOff
+namespace Foosball.Ai.Avatar
 {
     /// <summary>
     /// Timed state for the corner taker. The player stands still facing a chosen receiver, waits,

@@ -9,7 +9,7 @@ using Foosball.Observation;
 using Sports.Observation;
 using MelvoNia.Constants.Event;
 
-namespace Foosball.Ai.Avatar.OnKickOff
+namespace Foosball.Ai.Avatar
 {
     /// <summary>
     /// Throw-in counterpart of MakeCorner. It waits for CanPassTo rather than a demarked receiver,

@@ -1,0 +1,7 @@
+/// <summary>
+/// Debug switch of the Foosball mode.
+/// </summary>
+public static class DebugComponent_Foosball
+{
+	public static bool ControllerDebugModeAvailable = false;
+}

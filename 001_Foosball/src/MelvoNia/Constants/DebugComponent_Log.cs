@@ -1,0 +1,8 @@
+/// <summary>
+/// Debug switches of the Logger, read once at start-up.
+/// </summary>
+public static class DebugComponent_Log
+{
+	public static bool ErrorLogEnabled = false;
+	public static bool WarningLogEnabled = false;
+}

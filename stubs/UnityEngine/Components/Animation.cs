@@ -1,0 +1,235 @@
+// Stand-in for the Unity engine: legacy animation and the Mecanim animator. No pose is computed: they hold
+// their clips, states, parameters and weights, and play time runs on the game clock.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AnimationClip : Object
+	{
+		// Seconds; a clip that is not shipped is empty.
+		internal float m_Length;
+	}
+
+	#region Legacy animation
+	public class AnimationState
+	{
+		float m_Time, m_SyncedAt;
+		float m_Speed = 1f;
+		internal bool m_Enabled;
+
+		internal AnimationState(string name, AnimationClip clip)
+		{
+			this.name = name;
+			this.clip = clip;
+		}
+
+		internal string name { get; private set; }
+		internal AnimationClip clip { get; private set; }
+		float Length { get { return clip != null ? clip.m_Length : 0f; } }
+		float Elapsed { get { Sync(); return m_Time; } }
+
+		public float speed { get { return m_Speed; } set { Sync(); m_Speed = value; } }
+
+		// Play time over length; an empty clip is at its end.
+		public float normalizedTime { get { return Length > 0f ? Elapsed / Length : 1f; } }
+
+		// Time runs while the state plays.
+		void Sync()
+		{
+			if (m_Enabled) m_Time += (Time.time - m_SyncedAt) * m_Speed;
+			m_SyncedAt = Time.time;
+		}
+
+		internal void Start() { Sync(); m_Time = 0f; m_Enabled = true; }
+		internal void Halt() { Sync(); m_Enabled = false; m_Time = 0f; }
+		internal bool Running { get { return m_Enabled && Elapsed < Length; } }
+	}
+
+	public class Animation : Behaviour, IEnumerable
+	{
+		List<AnimationState> m_States = new List<AnimationState>();
+
+		public AnimationClip clip { get; set; }
+
+		// The state of that name; the clips are not shipped, so every name asked for stands for an empty one.
+		public AnimationState this[string name]
+		{
+			get
+			{
+				foreach (AnimationState state in m_States)
+					if (state.name == name) return state;
+				AnimationClip empty = new AnimationClip();
+				empty.name = name;
+				AnimationState added = new AnimationState(name, empty);
+				m_States.Add(added);
+				return added;
+			}
+		}
+
+		public bool isPlaying
+		{
+			get
+			{
+				foreach (AnimationState state in m_States)
+					if (state.Running) return true;
+				return false;
+			}
+		}
+
+		// The default clip.
+		public bool Play()
+		{
+			if (clip == null) return false;
+			return Play(clip.name);
+		}
+
+		public bool Play(string animation)
+		{
+			AnimationState target = this[animation];
+			foreach (AnimationState state in m_States)
+				if (state != target) state.Halt();
+			target.Start();
+			return true;
+		}
+
+		public void Stop()
+		{
+			foreach (AnimationState state in m_States) state.Halt();
+		}
+
+		public IEnumerator GetEnumerator() { return m_States.ToArray().GetEnumerator(); }
+
+		internal override Component CloneFor(GameObject owner)
+		{
+			Animation copy = (Animation)base.CloneFor(owner);
+			copy.m_States = new List<AnimationState>();
+			foreach (AnimationState state in m_States) copy.m_States.Add(new AnimationState(state.name, state.clip));
+			return copy;
+		}
+	}
+	#endregion
+
+	#region Mecanim
+	public struct AnimatorStateInfo
+	{
+		int m_TagHash;
+		float m_NormalizedTime;
+
+		internal AnimatorStateInfo(int tagHash, float normalizedTime) { m_TagHash = tagHash; m_NormalizedTime = normalizedTime; }
+
+		public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_TagHash; }
+		public float normalizedTime { get { return m_NormalizedTime; } }
+	}
+
+	public struct AnimatorTransitionInfo
+	{
+		int m_UserNameHash;
+		float m_NormalizedTime;
+
+		internal AnimatorTransitionInfo(int userNameHash, float normalizedTime) { m_UserNameHash = userNameHash; m_NormalizedTime = normalizedTime; }
+
+		public bool IsUserName(string name) { return Animator.StringToHash(name) == m_UserNameHash; }
+		public float normalizedTime { get { return m_NormalizedTime; } }
+	}
+
+	public struct AnimationInfo
+	{
+		AnimationClip m_Clip;
+
+		internal AnimationInfo(AnimationClip clip) { m_Clip = clip; }
+
+		public AnimationClip clip { get { return m_Clip; } }
+	}
+
+	// No controller graph is shipped: every layer stays in its empty entry state (no tag, no clip, one
+	// second long) and no transition runs; parameters, weights, IK goals and root values are held.
+	public class Animator : Behaviour
+	{
+		Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+		Dictionary<int, int> m_Integers = new Dictionary<int, int>();
+		Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+		Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+		Dictionary<AvatarIKGoal, Vector3> m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>();
+		Dictionary<AvatarIKGoal, Quaternion> m_IKRotations = new Dictionary<AvatarIKGoal, Quaternion>();
+		Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
+		Dictionary<AvatarIKGoal, float> m_IKRotationWeights = new Dictionary<AvatarIKGoal, float>();
+		float m_StateTime, m_SyncedAt;
+		float m_Speed = 1f;
+
+		public bool applyRootMotion { get; set; } = true;
+		public Vector3 rootPosition { get; set; }
+		public Quaternion rootRotation { get; set; } = Quaternion.identity;
+		public Vector3 deltaPosition { get { return Vector3.zero; } }
+		public Quaternion deltaRotation { get { return Quaternion.identity; } }
+
+		public float speed { get { return m_Speed; } set { Sync(); m_Speed = value; } }
+
+		// The id of a name: its CRC-32, as the engine computes it.
+		public static int StringToHash(string name) { return (int)Crc32.Compute(System.Text.Encoding.UTF8.GetBytes(name)); }
+
+		#region Parameters
+		static T Get<T>(Dictionary<int, T> table, int id) { T v; table.TryGetValue(id, out v); return v; }
+
+		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+		public float GetFloat(int id) { return Get(m_Floats, id); }
+		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+		public void SetFloat(int id, float value) { m_Floats[id] = value; }
+		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+		public int GetInteger(int id) { return Get(m_Integers, id); }
+		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
+		public void SetInteger(int id, int value) { m_Integers[id] = value; }
+		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+		public bool GetBool(int id) { return Get(m_Bools, id); }
+		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+		public void SetBool(int id, bool value) { m_Bools[id] = value; }
+		#endregion
+
+		#region Layers and states
+		public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
+
+		void Sync()
+		{
+			if (enabled) m_StateTime += (Time.time - m_SyncedAt) * m_Speed;
+			m_SyncedAt = Time.time;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			Sync();
+			return new AnimatorStateInfo(StringToHash(""), m_StateTime);
+		}
+
+		public void ForceStateNormalizedTime(float normalizedTime) { Sync(); m_StateTime = normalizedTime; }
+
+		public bool IsInTransition(int layerIndex) { return false; }
+
+		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return new AnimatorTransitionInfo(); }
+
+		// The clips of the current state: the empty state has none.
+		public AnimationInfo[] GetCurrentAnimationClipState(int layerIndex) { return new AnimationInfo[0]; }
+		#endregion
+
+		#region IK
+		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { m_IKPositions[goal] = goalPosition; }
+		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { m_IKRotations[goal] = goalRotation; }
+		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { m_IKPositionWeights[goal] = value; }
+		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { m_IKRotationWeights[goal] = value; }
+		#endregion
+
+		internal override Component CloneFor(GameObject owner)
+		{
+			Animator copy = (Animator)base.CloneFor(owner);
+			copy.m_Floats = new Dictionary<int, float>(m_Floats);
+			copy.m_Integers = new Dictionary<int, int>(m_Integers);
+			copy.m_Bools = new Dictionary<int, bool>(m_Bools);
+			copy.m_LayerWeights = new Dictionary<int, float>(m_LayerWeights);
+			copy.m_IKPositions = new Dictionary<AvatarIKGoal, Vector3>(m_IKPositions);
+			copy.m_IKRotations = new Dictionary<AvatarIKGoal, Quaternion>(m_IKRotations);
+			copy.m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>(m_IKPositionWeights);
+			copy.m_IKRotationWeights = new Dictionary<AvatarIKGoal, float>(m_IKRotationWeights);
+			return copy;
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,99 @@
+using JalbeVio;
+using UnityEngine;
+using Xunit;
+
+public class ConfigTests : ResourcesFolder
+{
+	[Fact]
+	public void AConfigFileReadsItsPropertiesAsTypes()
+	{
+		WriteResource("Config/Test/Game.xml", "<Config><Property Name=\"Speed\" Value=\"1.5\"/><Property Name=\"Count\" Value=\"4\"/><Property Name=\"Name\" Value=\"Cup\"/></Config>");
+
+		ConfigFile file = new ConfigFile("Config/Test/Game");
+		ConfigManager.Instance.AddConfig("Game", file);
+
+		Assert.Same(file, ConfigManager.Instance.GetConfigFile("Game"));
+		Assert.Equal(1.5f, file.GetPropertyAsFloat("Speed"));
+		Assert.Equal(4, file.GetPropertyAsInt("Count"));
+		Assert.Equal("Cup", file.GetProperty("Name"));
+		Assert.Equal("", file.GetProperty("Missing"));
+		Assert.Equal(0, file.GetPropertyAsInt("Name"));
+	}
+
+	public override void Dispose()
+	{
+		Singleton<ConfigManager>.KillInstance();
+		base.Dispose();
+	}
+}
+
+public class LocalizationTests : ResourcesFolder
+{
+	[Fact]
+	public void ALanguageIsLoadedAndAMissingOneFallsBackToEnglish()
+	{
+		WriteResource("Localization/English.xml", "<Texts><Text Id=\"Play\" Value=\"Play\"/><Text Id=\"Quit\" Value=\"Quit\"/></Texts>");
+		WriteResource("Localization/French.xml", "<Texts><Text Id=\"Play\" Value=\"Jouer\"/></Texts>");
+
+		Assert.True(Localization.LoadLanguage("French"));
+		Assert.Equal("Jouer", Localization.GetLocalizedText("Play"));
+		Assert.Equal("", Localization.GetLocalizedText("Quit"));
+		Assert.Equal(SystemLanguage.French, Localization.GetLanguageAsSystemLanguage());
+
+		Assert.True(Localization.LoadLanguage("Klingon"));
+		Assert.Equal("English", Localization.GetLanguage());
+		Assert.Equal("Quit", Localization.GetLocalizedText("Quit"));
+	}
+}
+
+public class SaveTests : StandInScene
+{
+	static SaveFile Pattern(int revision)
+	{
+		SaveFile file = new SaveFile("Profile", SaveFile.EOutputMode.Binary, revision);
+		file.AddPatternEntry("Goals", 0);
+		file.AddPatternEntry("Player", "NoPlayer");
+		return file;
+	}
+
+	[Fact]
+	public void ASaveIsWrittenAndReadBack()
+	{
+		SaveManager saves = Singleton<SaveManager>.Instance;
+		saves.RegisterSave("Profile", Pattern(1));
+		saves.SetCurrentSave("Profile");
+		saves.SetValue("Goals", 12);
+		saves.SetValue("Player", "Ana");
+		saves.WriteSaves();
+		Singleton<SaveManager>.KillInstance();
+
+		saves = Singleton<SaveManager>.Instance;
+		saves.RegisterSave("Profile", Pattern(1));
+		saves.SetCurrentSave("Profile");
+		Assert.Equal(12, saves.GetValue("Goals"));
+		Assert.Equal("Ana", saves.GetValue("Player"));
+	}
+
+	[Fact]
+	public void ANewFileRevisionResetsTheSave()
+	{
+		SaveManager saves = Singleton<SaveManager>.Instance;
+		saves.RegisterSave("Profile", Pattern(1));
+		saves.SetCurrentSave("Profile");
+		saves.SetValue("Goals", 12);
+		saves.WriteSaves();
+		Singleton<SaveManager>.KillInstance();
+
+		saves = Singleton<SaveManager>.Instance;
+		saves.RegisterSave("Profile", Pattern(2));
+		saves.SetCurrentSave("Profile");
+		Assert.Equal(0, saves.GetValue("Goals"));
+		Assert.False(saves.SetCurrentSave("Nobody"));
+	}
+
+	public override void Dispose()
+	{
+		Singleton<SaveManager>.KillInstance();
+		base.Dispose();
+	}
+}

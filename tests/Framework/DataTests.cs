@@ -1,0 +1,58 @@
+using System.Collections;
+using System.Collections.Generic;
+using JalbeVio.Data;
+using UnityEngine;
+using Xunit;
+
+public class DataTests
+{
+	[Fact]
+	public void AHashtableComesBackFromItsBinaryForm()
+	{
+		Hashtable table = new Hashtable { { "Rev", 3 }, { "Name", "Solleria" }, { "Volume", 0.5f }, { "On", true }, { "Inner", new Hashtable { { "Value", 7 } } } };
+
+		Hashtable back = table.ToBinary(false).HashtableFromBinary();
+
+		Assert.Equal(3, (int)back["Rev"]);
+		Assert.Equal("Solleria", back["Name"]);
+		Assert.Equal(0.5f, (float)back["Volume"]);
+		Assert.True((bool)back["On"]);
+		Assert.Equal(7, (int)((Hashtable)back["Inner"])["Value"]);
+	}
+
+	[Fact]
+	public void JsonThatIsNotAnObjectGivesNoHashtable()
+	{
+		Assert.Null("[1, 2]".HashtableFromJson());
+		Assert.Null("{ broken".HashtableFromJson());
+		Assert.Equal(2, "[1, 2]".ArrayListFromJson().Count);
+	}
+
+	[Fact]
+	public void VectorsAndNumbersRoundTripThroughTheStringSerializer()
+	{
+		string text = new Vector3(1.5f, -2f, 3.5f).SerializeS();
+		int idx = 0;
+		Vector3 v;
+		text.UnSerializeS(ref idx, out v);
+		Assert.Equal(new Vector3(1.5f, -2f, 3.5f), v);
+
+		Assert.Equal(Quaternion.identity, Str.FromString("", Quaternion.identity));
+	}
+
+	[Fact]
+	public void BinaryValuesReadBackInOrder()
+	{
+		List<byte> buffer = new List<byte>();
+		buffer.AddRange(42.SerializeB());
+		buffer.AddRange("two".SerializeB());
+		int idx = 0;
+		int i;
+		string s;
+		buffer.UnSerializeB(ref idx, out i);
+		buffer.UnSerializeB(ref idx, out s);
+		Assert.Equal(42, i);
+		Assert.Equal("two", s);
+		Assert.Equal(buffer.Count, idx);
+	}
+}
