@@ -40,7 +40,7 @@ public class BallLauncher : IxteFen
         m_PredictionComponent.Predict = true;
         // Refreshed every FixedUpdate, so the predicted path follows rotation changes.
         m_PredictionComponent.WantedVelocity = transform.forward * m_Power;
-        m_PredictionComponent.DefaultEndCondition = PhysicPredictionComponent.EDefaultEndCondition.YZeroXTargetPosX;
+        m_PredictionComponent.DefaultEndCondition = PhysicPredictionComponent.EDefaultEndCondition.YUnderZero;
         // Requires a SphereCollider. The ball counts as grounded when y is at or below this
         // radius.
         m_Radius = (collider as SphereCollider).radius;

@@ -10,7 +10,7 @@ public class ModifyUVBeltIllumFast : ModifyOffsetUV
     {
         // Scrolls _Illum by 0.4 along U, faster than the slow belt's 0.3.
         m_OffsetModifier = new Vector3(0.4f, 0.0f, 0.0f);
-        m_Style = EStyle.Continuous;
+        m_Style = EStyle.Linear;
         m_TextureName = "_Illum";
     }
 }

@@ -10,7 +10,7 @@ public class ModifyUVBeltIllumSlow : ModifyOffsetUV
     {
         // Scrolls _Illum by 0.3 along U, slower than the fast belt's 0.4.
         m_OffsetModifier = new Vector3(0.3f, 0.0f, 0.0f);
-        m_Style = EStyle.Continuous;
+        m_Style = EStyle.Linear;
         m_TextureName = "_Illum";
     }
 }

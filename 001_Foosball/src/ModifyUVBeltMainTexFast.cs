@@ -16,7 +16,7 @@ public class ModifyUVBeltMainTexFast : ModifyOffsetUV {
 
 	private ModifyUVBeltMainTexFast() {
 		m_OffsetModifier = new Vector3(0.4f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

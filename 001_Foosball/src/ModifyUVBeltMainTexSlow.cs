@@ -14,7 +14,7 @@ public class ModifyUVBeltMainTexSlow : ModifyOffsetUV {
 	private ModifyUVBeltMainTexSlow() {
 		// Slow belt variant: only x is nonzero, so movement is along one axis.
 		m_OffsetModifier = new Vector3(0.3f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

@@ -14,7 +14,7 @@ public class ModifyUVGoalLeftIllum : ModifyOffsetUV {
 	private ModifyUVGoalLeftIllum() {
 		// Same 2.5 x as ModifyUVGoalLeftTex; change both together to match.
 		m_OffsetModifier = new Vector3(2.5f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_Illum";
 	}
 

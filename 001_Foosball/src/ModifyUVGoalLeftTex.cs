@@ -14,7 +14,7 @@ public class ModifyUVGoalLeftTex : ModifyOffsetUV {
 	private ModifyUVGoalLeftTex() {
 		// Matches ModifyUVGoalLeftIllum's 2.5; change both together to keep the layers aligned.
 		m_OffsetModifier = new Vector3(2.5f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

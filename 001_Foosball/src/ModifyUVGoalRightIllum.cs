@@ -14,7 +14,7 @@ public class ModifyUVGoalRightIllum : ModifyOffsetUV {
 	private ModifyUVGoalRightIllum() {
 		// Negative x runs opposite to the left goal; glow uses -2.3 here.
 		m_OffsetModifier = new Vector3(-2.3f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_Illum";
 	}
 

@@ -14,7 +14,7 @@ public class ModifyUVGoalRightTex : ModifyOffsetUV {
 	private ModifyUVGoalRightTex() {
 		// Mirror of the left goal's 2.5: same size, opposite sign on x.
 		m_OffsetModifier = new Vector3(-2.5f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

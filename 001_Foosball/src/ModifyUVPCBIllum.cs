@@ -14,7 +14,7 @@ public class ModifyUVPCBIllum : ModifyOffsetUV {
 	private ModifyUVPCBIllum() {
 		// Smallest step in this set, 0.04 on x, shared with ModifyUVPCBMainTex.
 		m_OffsetModifier = new Vector3(0.04f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

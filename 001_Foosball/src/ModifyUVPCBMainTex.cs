@@ -14,7 +14,7 @@ public class ModifyUVPCBMainTex : ModifyOffsetUV {
 	private ModifyUVPCBMainTex() {
 		// Same 0.04 x as ModifyUVPCBIllum, so both PCB layers share one rate.
 		m_OffsetModifier = new Vector3(0.04f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_Illum";
 	}
 

@@ -14,7 +14,7 @@ public class ModifyUVTargetHaloIllum : ModifyOffsetUV {
 	private ModifyUVTargetHaloIllum() {
 		// Same 0.5 x as ModifyUVTargetHaloMainTex; keep the two halo layers equal.
 		m_OffsetModifier = new Vector3(0.5f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_Illum";
 	}
 

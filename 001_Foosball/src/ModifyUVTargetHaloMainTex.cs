@@ -14,7 +14,7 @@ public class ModifyUVTargetHaloMainTex : ModifyOffsetUV {
 	private ModifyUVTargetHaloMainTex() {
 		// 0.5 on x, matching ModifyUVTargetHaloIllum so both halo layers stay aligned.
 		m_OffsetModifier = new Vector3(0.5f, 0f, 0f);
-		m_Style = EStyle.CONTINUAL;
+		m_Style = EStyle.Linear;
 		m_TextureName = "_MainTex";
 	}
 

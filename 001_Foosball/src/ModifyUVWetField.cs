@@ -14,7 +14,7 @@ public class ModifyUVWetField : ModifyOffsetUV
     private ModifyUVWetField()
     {
         m_OffsetModifier = new Vector3(0, 2, 0);
-        m_Style = EStyle.Time;
+        m_Style = EStyle.Linear;
 
         m_TextureName = "_BumpMap";
     }

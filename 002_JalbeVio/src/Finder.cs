@@ -246,7 +246,7 @@ namespace JalbeVio
 			}
 		}
 
-		public static GameObject FindGameObjectC( Transform rootParent, string objName, bool considerRoot )
+		public static GameObject FindGameObjectC( Transform rootParent, string objName, bool considerRoot = false )
 		{
 			Transform trsf = FindObjectC( rootParent, objName, considerRoot );
 
@@ -260,12 +260,12 @@ namespace JalbeVio
 			}
 		}
 		
-		public static Transform FindTransformC( Transform rootParent, string objName, bool considerRoot )
+		public static Transform FindTransformC( Transform rootParent, string objName, bool considerRoot = false )
 		{
 			return FindObjectC( rootParent, objName, considerRoot );
 		}
 		
-		public static GameObject FindGameObjectUpwardStraightC( GameObject rootParent, string objName, bool considerRoot )
+		public static GameObject FindGameObjectUpwardStraightC( GameObject rootParent, string objName, bool considerRoot = false )
 		{
 			Transform rootParentTransform = ( rootParent != null )? rootParent.transform : null;
 			Transform trsf = FindObjectUpwardStraightC( rootParentTransform, objName, considerRoot );

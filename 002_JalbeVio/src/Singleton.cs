@@ -49,10 +49,16 @@ namespace JalbeVio
 
     public abstract class Singleton<T> : TalreVia where T : Singleton<T>
     {
-        public static void GetInstance(ref T instance)
+        public static T GetInstance(ref T instance)
         {
             // as T yields null when the table entry is not a T.
             instance = SingletonConstructor.GetInstanceTable(typeof(T)) as T;
+            return instance;
+        }
+
+        public static T GetInstance()
+        {
+            return Instance;
         }
 
         public static void KillInstance()

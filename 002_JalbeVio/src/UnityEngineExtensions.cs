@@ -44,6 +44,15 @@ public static class UnityEngineExtensions
 	}
 
 	/// <summary>
+	/// IsValid made by an owner on one of its objects: an invalid obj is logged under the owner's
+	/// class name and the reference.
+	/// </summary>
+	public static bool IsValid( this object owner, object obj, string reference )
+	{
+		return IsValid( obj, owner.GetType().Name + "." + reference );
+	}
+
+	/// <summary>
 	/// Keeps only the last dotted segment of a type name, so "JalbeVio.WindManager" becomes "WindManager".
 	/// </summary>
 	public static string ClassNameClean( this string typeName )

@@ -169,17 +169,17 @@ namespace Jokgu {
 
       if ( result ) {
 
-        m_Difficulty = (Game.EDifficulty)(int)value;
+        m_Difficulty = (MelvoNia.Constants.Game.EDifficulty)(int)value;
 
       }
 
       // Both AI sides share one difficulty. If any lookup failed, this is the enum's default
       // value.
-      m_AiDifficulty = new Game.EDifficulty[2] { m_Difficulty, m_Difficulty };
+      m_AiDifficulty = new MelvoNia.Constants.Game.EDifficulty[2] { m_Difficulty, m_Difficulty };
 
       #endregion
 
-      m_StatsTable = new StatsTable();
+      m_StatsTable = new Futvolley.StatsTable();
 
       return result;
 
@@ -518,7 +518,7 @@ namespace Jokgu {
 
 
 
-    public Game.EDifficulty[] AiDifficulty {
+    public MelvoNia.Constants.Game.EDifficulty[] AiDifficulty {
 
       get {
 
@@ -530,7 +530,7 @@ namespace Jokgu {
 
 
 
-    public StatsTable StatsTable {
+    public Futvolley.StatsTable StatsTable {
 
       get { return m_StatsTable; }
 
@@ -582,15 +582,15 @@ namespace Jokgu {
 
     private int m_RoundCount = 1;
 
-    private StatsTable m_StatsTable;
+    private Futvolley.StatsTable m_StatsTable;
 
     // For Ai
 
     private Dictionary<AvatarController, AiAvatar> m_AiAgents;
 
-    private Game.EDifficulty[] m_AiDifficulty;
+    private MelvoNia.Constants.Game.EDifficulty[] m_AiDifficulty;
 
-    private Game.EDifficulty m_Difficulty;
+    private MelvoNia.Constants.Game.EDifficulty m_Difficulty;
 
   }
 

@@ -1,4 +1,5 @@
 using PanYQueso.Avatar;
+using Gui;
 using PanYQueso.HumanPlayer;
 using Sports;
 using Sports.Game;

@@ -418,7 +418,7 @@ namespace JalbeVio.Sound
 			return Play(clipReference,groupReference,layer,vol,fadeIn,fadeOut,1,128,loop, unloadClipOnStop, destroySourceOnStop);
 		}
 		
-		public AudioElement Play(object clipReference, object groupReference, object layer, float fadeIn, float fadeOut, float pitch, int priority, bool loop, bool unloadClipOnStop, bool destroySourceOnStop)
+		public AudioElement Play(object clipReference, object groupReference, object layer, float fadeIn = 0f, float fadeOut = 0f, float pitch = 1f, int priority = 128, bool loop = false, bool unloadClipOnStop = false, bool destroySourceOnStop = true)
 		{
 			AudioGroup group = groupReference != null ? (AudioGroup)m_AudioGroups[groupReference] : null;
 			float vol = 1;
@@ -453,7 +453,7 @@ namespace JalbeVio.Sound
 			}
 		}
 		
-		public void Play(AudioElement element, float fadeIn, float fadeOut, bool loop, bool unloadClipOnStop, bool destroySourceOnStop)
+		public void Play(AudioElement element, float fadeIn = 0f, float fadeOut = 0f, bool loop = false, bool unloadClipOnStop = false, bool destroySourceOnStop = true)
 		{
 			AudioGroup group = element.Group;
 			float vol = 1;

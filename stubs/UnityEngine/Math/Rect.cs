@@ -15,6 +15,8 @@ namespace UnityEngine
 			m_XMin = left; m_YMin = top; m_Width = width; m_Height = height;
 		}
 
+		public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
+
 		public float x      { get { return m_XMin; } set { m_XMin = value; } }
 		public float y      { get { return m_YMin; } set { m_YMin = value; } }
 		public float width  { get { return m_Width; } set { m_Width = value; } }

@@ -258,7 +258,7 @@ namespace Futvolley.Ai
 
 			// Registered on both the game and debug layers, so a pause in either stops this AI.
 			Register(PauseManager.ELayer.Game);
-			Register(PauseManager.ELayer.Debug);
+			Register(PauseManager.ELayer.Default);
 		}
 		/// <summary>
 		/// Picks a target position from the current state. Service, Counter and any state without a

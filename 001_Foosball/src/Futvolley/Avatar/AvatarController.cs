@@ -10,6 +10,7 @@ using JalbeVio.Sound;
 using JalbeVio.FSM;
 using Futvolley.Avatar.States;
 using Futvolley.Team;
+using Futvolley.Constants;
 using Futvolley.Ball;
 using Futvolley.Game;
 using Futvolley.TargetSystem;

@@ -10,6 +10,8 @@ using MelvoNia;
 using MelvoNia.HumanPlayer;
 using MelvoNia.Constants;
 using MelvoNia.Config;
+using MelvoNia.Game;
+using static MelvoNia.Constants.Game;
 
 using Sports;
 using Sports.Ai;
@@ -68,7 +70,7 @@ namespace Futvolley.Game {
 			EGameMode gameMode = EGameMode.Futvolley;
 			object data = null;
 			// Answers false when the exchange table has no game mode.
-			bool result = exchangeTable.GetElement(ExchangeTable.EMenu_Key.GameMode,out data);
+			bool result = exchangeTable.GetElement(MelvoNia.Constants.ExchangeTable.EMenu_Key.GameMode, ref data);
 			if( result ) {
 				gameMode = (EGameMode)(int)data;
 			}
@@ -222,7 +224,7 @@ namespace Futvolley.Game {
 				// lookup fails, the method returns early.
 				teamsEnum[index] = ETeam.Count;
 				// Assumes the selection key for team index n is TeamRed + n in the key enum.
-				bool result = DataTable.ExchangeTableReference.GetElement(ExchangeTable.ESelection_Key.TeamRed + index, out data);
+				bool result = DataTable.ExchangeTableReference.GetElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.TeamRed + index, ref data);
 				if( !result ) {
 					Logger.Log("Error","Cannot find TeamId in ExchangeTable.");
 					return false;
@@ -232,7 +234,7 @@ namespace Futvolley.Game {
 
 			EVest[] vests = new EVest[teamCount];
 			ConfigVests vestConfig = JalbeVio.ConfigManager.Instance.GetConfigFile(EConfigFile.Vests) as ConfigVests;
-			vestConfig.ConfigureMatchVests(teamsEnum, out vests);
+			vestConfig.ConfigureMatchVests(teamsEnum, ref vests);
 
 			for ( index = 0; index < teamCount; ++index ) {
 
@@ -412,7 +414,7 @@ namespace Futvolley.Game {
 		private bool ConfigureField() {
 			ETeam teamsEnum = DebugComponent_Game.Field;
 			object data = null;
-			bool result = m_DataTable.ExchangeTableReference.GetElement(ExchangeTable.ESelection_Key.Field,out data);
+			bool result = m_DataTable.ExchangeTableReference.GetElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.Field, ref data);
 			if( !Scene.CheckAssertion(result,"Field key not found in exchange table") ) {
 				return false;
 			}
@@ -580,7 +582,7 @@ namespace Futvolley.Game {
 			if( !targetSystem.IsValid("Prefabs/Gameplay/Target/Target.prefab") ) {
 				return false;
 			}
-			TargetSystem targetSystemComponent = targetSystem.AddComponent<TargetSystem>();
+			TargetSystem.TargetSystem targetSystemComponent = targetSystem.AddComponent<TargetSystem.TargetSystem>();
 			if (targetSystemComponent == null) {
 				Logger.Log("Error","Cannot add TargetSystem.TargetSystem Component.");
 				return false;

@@ -33,7 +33,7 @@ namespace Futvolley.Game
         #region Private Attributes
         private MelvoNia.View.Game m_Master;
         private DataTable m_DataTable;
-        private CameraManager m_CameraManager;
+        private Sports.Camera.CameraManager m_CameraManager;
         private AiManager m_AiManager;
         private IGameFactory m_GameFactory;
         /// <summary>
@@ -82,10 +82,10 @@ namespace Futvolley.Game
             base.Enter();
 
             // Inscribe to the pause manager
-            Register(PauseManager.ELayer.InGame);
+            Register(PauseManager.ELayer.Game);
             // Registered on both the InGame and Menu layers; Update, FixedUpdate and LateUpdate
             // skip all work while the pause manager reports this object paused.
-            Register(PauseManager.ELayer.Menu);
+            Register(PauseManager.ELayer.GUI);
 
             JalbeVio.Singleton<PauseManager>.GetInstance(ref m_PauseManager);
             JalbeVio.Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
@@ -99,7 +99,7 @@ namespace Futvolley.Game
             m_DataTable = (DataTable)GameFSM.DataTable;
             m_GameFactory = (m_GameFSM.GameMaster as MelvoNia.View.Game).GameFactory;
 
-            JalbeVio.Singleton<CameraManager>.GetInstance(ref m_CameraManager);
+            JalbeVio.Singleton<Sports.Camera.CameraManager>.GetInstance(ref m_CameraManager);
 
             // Prepare the camera target
             m_CameraManager.FutvolleyMainState(m_DataTable.Ball.transform);

@@ -59,7 +59,7 @@ namespace Futvolley.TargetSystem
 
         public Color Color
         {
-            get { return AvatarController.TELRENIAColor; }
+            get { return AvatarController.GGIColor; }
         }
 
         //Transform

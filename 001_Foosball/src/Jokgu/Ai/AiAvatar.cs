@@ -198,7 +198,7 @@ namespace Jokgu.Ai
             m_NetShootPos.x += 3.5f * -sideMultiplier;
             m_InitialCPUPos = m_InitialPos;
 
-            Register(EPause.Game);
+            Register(PauseManager.ELayer.Game);
         }
 
         public virtual UnityEngine.Vector3 ComputeBestPos()

@@ -326,8 +326,8 @@ namespace Jokgu.Avatar
 
             // The avatar is registered on both the UI and Normal pause layers, so either one
             // freezes its animation.
-            Register(PauseManager.ELayer.UI);
-            Register(PauseManager.ELayer.Normal);
+            Register(PauseManager.ELayer.GUI);
+            Register(PauseManager.ELayer.Game);
         }
 
         protected override void OnDestroy()
@@ -838,7 +838,7 @@ namespace Jokgu.Avatar
             {
                 element = m_SoundManager.Play(soundToPlay,
                     SoundConfig.EAudioGroup.SFX,
-                    PauseManager.ELayer.UI,
+                    PauseManager.ELayer.GUI,
                     pitch: pitch,
                     priority: 64,
                     is3D: true

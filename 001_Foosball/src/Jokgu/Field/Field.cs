@@ -109,7 +109,7 @@ namespace Jokgu.Field {
         trans = trans.parent;
 
         // The net's parent gets a render queue override, except on the RollingPlayers field.
-        if ( UnityEngineExtensions.IsValid( trans, "JokguNet" ) && this.FieldEnum != Game.ETeam.RollingPlayers ) {
+        if ( UnityEngineExtensions.IsValid( trans, "JokguNet" ) && this.FieldEnum != MelvoNia.Constants.Game.ETeam.RollingPlayers ) {
 
           JalbeVio.Graphics.ShaderRenderQueueScript renderQueue = trans.gameObject.AddComponent<JalbeVio.Graphics.ShaderRenderQueueScript>();
 
@@ -163,7 +163,7 @@ namespace Jokgu.Field {
     /// Props on the listed fields are only deactivated, not destroyed. Any other field value leaves
     /// the scene unchanged.
     /// </summary>
-    public void RemoveCumbersomeObjects( Game.ETeam field ) {
+    public void RemoveCumbersomeObjects( MelvoNia.Constants.Game.ETeam field ) {
 
       Transform transform = null;
 
@@ -171,9 +171,9 @@ namespace Jokgu.Field {
 
       switch ( field ) {
 
-        case Game.ETeam.Granates:
+        case MelvoNia.Constants.Game.ETeam.Granates:
 
-        case Game.ETeam.Ultimate:
+        case MelvoNia.Constants.Game.ETeam.Ultimate:
 
           transform = Finder.FindTransform( this.transform, "FX_Water_Hose" );
 
@@ -195,7 +195,7 @@ namespace Jokgu.Field {
 
           break;
 
-        case Game.ETeam.IntentionalFoolers:
+        case MelvoNia.Constants.Game.ETeam.IntentionalFoolers:
 
           TerminatorConveyor[] conveyors = this.GetComponentsInChildren<TerminatorConveyor>();
 

@@ -44,14 +44,14 @@ namespace Jokgu.Game
 
 			// Registered on both the Menu and HUD layers, so a pause on either layer stops Update,
 			// FixedUpdate and LateUpdate below.
-			Register(PauseManager.ELayer.Menu);
-			Register(PauseManager.ELayer.HUD);
+			Register(PauseManager.ELayer.GUI);
+			Register(PauseManager.ELayer.Game);
 
 			m_Master = m_GameMaster as MelvoNia.View.Game;
 			m_DataTable = (DataTable)GameFSM.DataTable;
 			m_GameFactory = (GameFSM.GameMaster as MelvoNia.View.Game).GameFactory;
 
-			Singleton<CameraManager>.GetInstance(ref m_CameraManager);
+			Singleton<Sports.Camera.CameraManager>.GetInstance(ref m_CameraManager);
             m_CameraManager.JokguMainState(m_DataTable.Ball);
 			
 			Singleton<AiManager>.GetInstance(ref m_AiManager);
@@ -364,7 +364,7 @@ namespace Jokgu.Game
 		//---------------------------
 		MelvoNia.View.Game m_Master;
 		DataTable m_DataTable;
-		CameraManager m_CameraManager;
+		Sports.Camera.CameraManager m_CameraManager;
 		AiManager m_AiManager;
 		IGameFactory m_GameFactory;
 		System.Collections.Generic.HashSet<Sports.Actor.IActorBase> m_ActCtrlsToUpdate;

@@ -10,6 +10,8 @@ using JalbeVio;
 
 namespace MelvoNia.HumanPlayer
 {
+    using Game = MelvoNia.Constants.Game;
+
     /// <summary>
     /// Menu-side controller. Every button handler acts only on the release edge (pressed false,
     /// transit true) and dispatches on the type of the current GuiState. When there is no state, it

@@ -13,6 +13,7 @@ using Sports.Game;
 
 using Sports.Camera;
 using Sports.Ai;
+using CameraManager = Sports.Camera.CameraManager;
 
 using MelvoNia.Constants;
 using static MelvoNia.Constants.Game;

@@ -154,7 +154,7 @@ namespace MelvoNia.View
                 // Remove drops the first seven characters without checking them. For "Button_Foo"
                 // this parses "Foo", and Enum.Parse throws if no member matches.
                 string           szGameMode = teamButton.name.Remove(0, "Button_".Length);
-                Game.EGameMode   gameMode = (Game.EGameMode) Enum.Parse(typeof(Game.EGameMode), szGameMode);
+                Constants.Game.EGameMode   gameMode = (Constants.Game.EGameMode) Enum.Parse(typeof(Constants.Game.EGameMode), szGameMode);
                 
                 MenuButton mb = teamButton.GetComponent<MenuButton>();
                 if (mb != null)
@@ -227,7 +227,7 @@ namespace MelvoNia.View
             string[]        parts  = name.Split('_');
             string          szGameMode = parts[parts.Length - 1];
             
-            Game.EGameMode  gameMode = (Game.EGameMode) Enum.Parse(typeof(Game.EGameMode), szGameMode);
+            Constants.Game.EGameMode  gameMode = (Constants.Game.EGameMode) Enum.Parse(typeof(Constants.Game.EGameMode), szGameMode);
             string spriteKey = gameMode.ToString();
             string iconKey = "Icon_" + spriteKey;
             // Keys follow the mode name: "FooDescription" text, "Icon_Foo" icon, and "Foo" preview

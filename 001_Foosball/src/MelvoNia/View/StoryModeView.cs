@@ -258,7 +258,7 @@ namespace MelvoNia.View
                 // "LaunchNextGame".
                 string teamName = teamButton.name.Remove(0, "Button_".Length);
 
-                JalbeVio.Menu.MenuButton button = teamButton.GetComponent<JalbeVio.Menu.MenuButton>();
+                MenuButton button = teamButton.GetComponent<MenuButton>();
                 if (button != null)
                 {
                     // The demo version greys the button and routes it to the shop popup. This
@@ -743,7 +743,7 @@ namespace MelvoNia.View
             // Nothing unlocked ?
             if (!starAchieved)
             {
-                m_LockTableManager.ProcessUnlockRequests(false, new HumanPlayer.LockTableManager.UnlockEvent(this.UnlockPopup));
+                m_LockTableManager.ProcessUnlockRequests(false, new LockTableManager.UnlockEvent(this.UnlockPopup));
                 m_LockTableManager.SaveLockTable();
                 int actualMatchIndex = (int)m_SaveManager.GetValue("StoryMatchIndex");
                 m_SaveManager.SetValue("StoryMatchIndex", actualMatchIndex + 1);
@@ -924,7 +924,7 @@ namespace MelvoNia.View
 
             // Here the unlock requests are processed on the current save's table, with UnlockPopup
             // collecting the popup lines.
-            m_LockTableManager.ProcessUnlockRequests(false, new HumanPlayer.LockTableManager.UnlockEvent(this.UnlockPopup));
+            m_LockTableManager.ProcessUnlockRequests(false, new LockTableManager.UnlockEvent(this.UnlockPopup));
             m_LockTableManager.SaveLockTable();
 
             int actualMatchIndex = (int)m_SaveManager.GetValue("StoryMatchIndex");

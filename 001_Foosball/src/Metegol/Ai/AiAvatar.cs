@@ -59,6 +59,17 @@ namespace Metegol.Ai
         }
 
         /// <summary>
+        /// First indices of the scans over DataTable.Avatars in HaveNothingBetweenMeAnd. The table
+        /// holds the field players first and the goalkeeper last, so both scans start at the
+        /// first avatar: the goalkeeper then skips only itself, a field player its own team.
+        /// </summary>
+        public enum EAvatar
+        {
+            GKFriend = 0,
+            GKEnnemy = 0,
+        }
+
+        /// <summary>
         /// Bit flags: bit 0 is the friendly goal, bits 1 to 4 are teammates, bit 5 is the enemy
         /// goal and bits 6 to 9 are enemies. AllPlayer is 1023, so Count is 1024, the number of
         /// possible masks.
@@ -180,9 +191,9 @@ namespace Metegol.Ai
             Sleep();
 
             // Register pausable behaviour.
-            Register(PauseManager.ELayer.AI);
+            Register(PauseManager.ELayer.Game);
             // Registered on both layers, so either one pausing suspends this brain.
-            Register(PauseManager.ELayer.Application);
+            Register(PauseManager.ELayer.GUI);
         }
 
         public override void Shutdown()

@@ -1334,7 +1334,7 @@ namespace Metegol.Avatar
             // off-camera avatars stay silent and the method returns null for them.
             if (m_SoundManager.GetClipNoLog(soundName) != null && m_BodyRenderer != null && m_BodyRenderer.isVisible == true)
             {
-                element = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.GameSFX, 0f, 0f, pitch, 64, false, false, true);
+                element = m_SoundManager.Play(soundName, SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0f, 0f, pitch, 64, false, false, true);
 
                 if (element && element.GameObject)
                 {

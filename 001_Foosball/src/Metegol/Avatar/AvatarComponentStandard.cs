@@ -382,7 +382,7 @@ namespace Metegol.Avatar
             if (m_TurnBack)
                 return false;
 
-            if (Avatar.Post == AiBrain.EBehaviourPost.Goalkeeper)
+            if (Avatar.Post == EPost.Goalkeeper)
                 return false;
 
             if (m_Animator.IsInTransition(0))

@@ -258,7 +258,7 @@ namespace Metegol.Avatar
 
         public override bool IsTackleDangerous()
         {
-            if (m_InterceptionType == EInterceptionType.Normal)
+            if (m_InterceptionType == EInterceptionType.Tackle)
             {
                 return base.IsTackleDangerous();
             }
@@ -285,7 +285,7 @@ namespace Metegol.Avatar
 
         private bool ShouldExitTackle()
         {
-            if (m_InterceptionType == EInterceptionType.Normal)
+            if (m_InterceptionType == EInterceptionType.Tackle)
             {
                 return base.ControllerShouldExitState((int)AvatarDirector.EStatesId.Tackle);
             }

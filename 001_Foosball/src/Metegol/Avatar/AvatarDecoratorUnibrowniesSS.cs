@@ -109,11 +109,11 @@ namespace Metegol.Avatar
 
 			public static TalreVia CreateInstance()
 			{
-				if( typeof(Builder).ContainsInstance() )
+				if( SingletonConstructor.ContainsInstance(typeof(Builder)) )
 				{
-					return typeof(Builder).GetInstanceTable();
+					return SingletonConstructor.GetInstanceTable(typeof(Builder));
 				}
-				else if( typeof(Builder).ContainsConstructor() == false )
+				else if( SingletonConstructor.ContainsConstructor(typeof(Builder)) == false )
 				{
 					Logger.Log( "Warning", "Builder.CreateInstance() was called without being defined in SingletonCreator tables. This function is not meant to be used directly!" );
 					SingletonConstructor.PushCreatorTable( typeof(Builder), CreateInstance );

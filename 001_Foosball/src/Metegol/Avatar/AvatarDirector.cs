@@ -55,7 +55,13 @@ namespace Metegol.Avatar
             /// <summary>
             /// Count sizes the state array and must stay last.
             /// </summary>
-            Count
+            Count,
+
+            /// <summary>
+            /// Named by the ControlBall exit check, but no state of the director has it, so it
+            /// sits after Count with no slot and no state ever reports it.
+            /// </summary>
+            Familiarize
         }
 
         private ActorChangeOwnerObservable m_ChangeOwnerObservable = null;

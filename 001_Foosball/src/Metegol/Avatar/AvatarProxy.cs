@@ -59,6 +59,12 @@ namespace Metegol.Avatar
         {}
 
 		/// <summary>
+		/// The director hands the caught ball to each attached actor; a proxy ignores it.
+		/// </summary>
+		public virtual void CatchBall(Metegol.Ball.IBall ball)
+        {}
+
+		/// <summary>
 		/// Drop the ball by the avatar.
 		/// </summary>
 		public virtual void DropBall(Metegol.Ball.IBall ball)

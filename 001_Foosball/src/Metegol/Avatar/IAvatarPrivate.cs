@@ -21,6 +21,7 @@ namespace Metegol.Avatar
         /// IAvatarComponent.CatchBallInto.
         /// </summary>
         void CatchBall(ref Transform inTransform, ref float animationTime, ref bool canRotate);
+        void CatchBall(IBall ball);
         void DropBall(IBall ball);
         void PrepareShoot(float angleBetweenDirAndGoalCenter, float gaugePercent);
         void Shoot();

@@ -91,7 +91,7 @@ namespace Metegol.Ball
 
 
             m_DontGoThroungThings = ball.gameObject.AddComponent<DontGoThroughThings>();
-            m_DontGoThroungThings.LayerMask = Layers.AvatarsMask + Layers.MixedMask + Layers.MixedMask;
+            m_DontGoThroungThings.LayerMask = 14;
 
             // Subscribes EjectBall to the global EjectBall event. The finalizer unregisters it.
             Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);

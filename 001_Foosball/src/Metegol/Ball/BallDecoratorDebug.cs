@@ -33,7 +33,7 @@ namespace Metegol.Ball
             m_PredictionComponent = Ball.GameObject.AddComponent<PhysicPredictionComponent>();
             m_PredictionComponent.DrawGizmo = true;
             m_PredictionComponent.Predict = true;
-            m_PredictionComponent.DefaultEndCondition = JalbeVio.Physics.PhysicPredictionComponent.EDefaultEndCondition.EPositionY;
+            m_PredictionComponent.DefaultEndCondition = JalbeVio.Physics.PhysicPredictionComponent.EDefaultEndCondition.YUnderOriginY;
         }
 
         public override void OnControllerStateFixedUpdate(int stateIdentifier)

@@ -97,7 +97,7 @@ namespace Metegol.Field
       m_Animations = GetComponentsInChildren<Animation>();
 
       // Registered last, so a failed setup never reaches the pause manager.
-      Register(PauseManager.ELayer.Match);
+      Register(PauseManager.ELayer.Game);
       return true;
     }
 

@@ -27,7 +27,7 @@ namespace Metegol.Field
               // Random.Range with ints excludes the max, so the variant runs from 1 to count and
               // the sound name is like OutWhistle_2.
               int rSound = Random.Range(0, rSoundCount) + 1;
-              m_SoundManager.Play(SoundConfig.EMatchSound.OutWhistle + "_" + rSound, SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.Match, 0, 0, 1.0f, 64, false, false, true);
+              m_SoundManager.Play(SoundConfig.EMatchSound.OutWhistle + "_" + rSound, SoundConfig.EAudioGroup.SFX, JalbeVio.Pause.PauseManager.ELayer.GUI, 0, 0, 1.0f, 64, false, false, true);
               m_Field.OutFieldTriggered(this);
             }
           }

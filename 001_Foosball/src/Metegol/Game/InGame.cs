@@ -122,7 +122,7 @@ namespace Metegol.Game
             InitializeEvents();
 
             Register(PauseManager.ELayer.Game);
-            Register(PauseManager.ELayer.Hud);
+            Register(PauseManager.ELayer.GUI);
 
             LaunchGame();
 
@@ -533,7 +533,7 @@ namespace Metegol.Game
                     SoundConfig.EMatchSound.StartWhistle + "_" + i,
                     SoundConfig.EAudioGroup.SFX,
                     PauseManager.ELayer.Game,
-                    0.0f, 0.0f, 1.0f, 64, false, false, true);
+                    0.0f, 0.0f, 1.0f);
             }
         }
 

@@ -141,9 +141,9 @@ namespace Metegol.HumanPlayer
             m_HumanPlayer = humanPlayer;
             UnityEngineExtensions.IsValid(m_HumanPlayer, "BaseController.HumanPlayer");
 
-            // Registered under both Loading and Menu, so input is cut during either kind of pause.
-            Register(JalbeVio.Pause.PauseManager.ELayer.Loading);
-            Register(JalbeVio.Pause.PauseManager.ELayer.Menu);
+            // Registered under both Game and GUI, so input is cut during either kind of pause.
+            Register(JalbeVio.Pause.PauseManager.ELayer.Game);
+            Register(JalbeVio.Pause.PauseManager.ELayer.GUI);
 
             JalbeVio.Singleton<Gui.GuiManager>.GetInstance(ref m_GuiManager);
             m_NotifierManager = JalbeVio.Singleton<JalbeVio.NotifierManager>.Instance;
@@ -328,7 +328,7 @@ namespace Metegol.HumanPlayer
                 }
 
                 // Goal Keeper debug mode
-                if (DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == EPost.GoalKeeper)
+                if (DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == EPost.Goalkeeper)
                 {
                     // Negative z strafes right and positive z strafes left. With zero z the axis
                     // is passed to Backwalk.

@@ -166,7 +166,7 @@ namespace Metegol.Rules
                 m_SoundManager.Play(
                                     SoundConfig.EMatchSound.FoulWhistle,
                                     SoundConfig.EAudioGroup.SFX,
-                                    PauseManager.ELayer.Sinfonia,
+                                    PauseManager.ELayer.GUI,
                                     0f,
                                     0f,
                                     1f

@@ -105,7 +105,7 @@ namespace Metegol.Rules
             m_SoundManager.Play(
                                 SoundConfig.EMatchSound.StartWhistle + "_" + i,
                                 SoundConfig.EAudioGroup.SFX,
-                                JalbeVio.Pause.PauseManager.ELayer.Sinfonia,
+                                JalbeVio.Pause.PauseManager.ELayer.GUI,
                                 0f,
                                 0f,
                                 1f

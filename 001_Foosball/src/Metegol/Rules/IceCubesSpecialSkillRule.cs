@@ -53,7 +53,7 @@ namespace Metegol.Rules
 			}
 			
 			AssetManager assetMgr = Singleton<AssetManager>.Instance;
-			Transform parent = Singleton<CameraManager>.Instance.cameraManager.Camera3D.transform;
+			Transform parent = Singleton<Sports.Camera.CameraManager>.Instance.cameraManager.Camera3D.transform;
 			
 			//Blizzard particles
 			m_BlizzardParticles = assetMgr.InstantiatePrefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX");
@@ -243,7 +243,7 @@ namespace Metegol.Rules
 			}
 			m_BlizzardSound = m_SoundManager.Play ("EasternIceCubes_SpecialSkill_Effect_1",
 													SoundConfig.EAudioGroup.SFX,
-													JalbeVio.Pause.PauseManager.ELayer.Gameplay,
+													JalbeVio.Pause.PauseManager.ELayer.Game,
 													0.25f, 0.25f, 1.0f,
 													64,
 													true, false, true
@@ -285,7 +285,7 @@ namespace Metegol.Rules
 					// Only a Begin event from an avatar whose SpecialSkillAvailable() reports
 					// Eastern Ice Cubes starts the skill.
 					if(	( evt.m_AvatarCaller.SpecialSkillAvailable()==MelvoNia.Constants.Game.ETeam.EasternIceCubes ) &&
-						(evt.m_Time == AvatarActionEvent.ETime.Begin)
+						(evt.m_Time == AvatarActionEvent.ETime.Start)
 					  )
 					{
 						ProceedSpecialSkill(evt.m_AvatarCaller);

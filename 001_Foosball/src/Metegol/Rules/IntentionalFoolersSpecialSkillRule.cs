@@ -185,7 +185,7 @@ namespace Metegol.Rules
 				{
 					if ( evt.m_AvatarCaller.SpecialSkillAvailable()==MelvoNia.Constants.Game.ETeam.IntentionalFoolers)
 					{
-						if (evt.m_Time == AvatarActionEvent.ETime.Begin)
+						if (evt.m_Time == AvatarActionEvent.ETime.Start)
 						{
 							ProceedStartEvent(evt.m_AvatarCaller);
 						}

@@ -100,7 +100,7 @@ namespace Metegol.Rules
 		private void SendResult(bool success)
 		{
 			m_ActionResult.Event.Action= MelvoNia.Constants.Game.EAction.Pass;
-			m_ActionResult.Event.Value = success?ActionResultEvent.EValue.Sucess:ActionResultEvent.EValue.Failure;
+			m_ActionResult.Event.Value = success?ActionResultEvent.EValue.Success:ActionResultEvent.EValue.Fail;
 			m_ActionResult.Event.Avatar= m_Passer;
 			m_ActionResult.NotifyObserversOnEvent();
 			

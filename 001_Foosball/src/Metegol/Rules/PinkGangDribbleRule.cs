@@ -258,7 +258,7 @@ namespace Metegol.Rules
 				// Only dribbles whose GetDribble returns PinkGang are handled.
 				if( evt.m_AvatarCaller.GetDribble() == Game.ETeam.PinkGang )
 				{
-					if( evt.m_Time == AvatarActionEvent.ETime.Begin )
+					if( evt.m_Time == AvatarActionEvent.ETime.Start )
 					{
 						// Cleared at Begin so that a dribble which never reached End cannot carry
 						// its flags into this one.

@@ -223,7 +223,7 @@ namespace Metegol.Rules
 				// The skill is taken only when SpecialSkillAvailable returns PinkGang.
 				if( evt.m_AvatarCaller.SpecialSkillAvailable() == Game.ETeam.PinkGang )
 				{
-					if( evt.m_Time == AvatarActionEvent.ETime.Begin )
+					if( evt.m_Time == AvatarActionEvent.ETime.Start )
 					{
 						m_Caller = evt.m_AvatarCaller;
 						m_PerfumeTriggered = true;

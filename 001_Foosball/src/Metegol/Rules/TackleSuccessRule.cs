@@ -161,7 +161,7 @@ namespace Metegol.Rules
 			{
 			case AvatarActionEvent.EValue.Tackle:
                 // Every Tackle phase other than Begin is passed to CheckEnd.
-                if( evt.m_Time == AvatarActionEvent.ETime.Begin )
+                if( evt.m_Time == AvatarActionEvent.ETime.Start )
 				{
 					RegisterTackle(evt.m_AvatarCaller);
 				}

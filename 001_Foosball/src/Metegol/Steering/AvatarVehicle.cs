@@ -41,7 +41,7 @@ namespace Metegol.Steering
         {
             // While the Avatar pause layer is active, contacts zero the body's motion so
             // collisions cannot push a paused player.
-            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Avatar))
+            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
             {
                 rigidbody.velocity = Vector3.zero;
                 rigidbody.angularVelocity = Vector3.zero;
@@ -50,7 +50,7 @@ namespace Metegol.Steering
 
         protected void OnCollisionStay(Collision collisionInfo)
         {
-            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Avatar))
+            if (m_PauseManager.IsLayerPaused(PauseManager.ELayer.Game))
             {
                 rigidbody.velocity = Vector3.zero;
                 rigidbody.angularVelocity = Vector3.zero;

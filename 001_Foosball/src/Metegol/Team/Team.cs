@@ -104,10 +104,10 @@ namespace Metegol.Team
 		{
 			base.Start ();
 		
-			// The team is paused on both the art and gameplay layers, and UpdateSpecialSkillGauge
+			// The team is paused on both the GUI and game layers, and UpdateSpecialSkillGauge
 			// checks that pause state before moving the gauge.
-			Register( PauseManager.ELayer.Art )																						;
-			Register( PauseManager.ELayer.GamePlay )																				;
+			Register( PauseManager.ELayer.GUI )																						;
+			Register( PauseManager.ELayer.Game )																				;
 			
 			m_PauseManager = Singleton<PauseManager>.Instance																		;
 			Singleton<NotifierManager>.GetInstance(ref m_NotifierManager)															;
@@ -252,7 +252,7 @@ namespace Metegol.Team
 				captain 																											= m_Datas[2].Captain					;
 			}
 			
-			ConfigAvatars.SAvatarDatas captainStats																					= null									;
+			ConfigAvatars.SAvatarDatas captainStats																					= new ConfigAvatars.SAvatarDatas()	;
 			// The captain bonus applies only to the matching id, and only when the avatars file
 			// has "Captain" reference stats. It is applied before the team modifier.
 			if( captain == id && avatarsFile.GetReferenceStats( "Captain", out captainStats ) == true ) 

@@ -29,7 +29,7 @@ namespace PanYQueso.Game
 	public class InGame : GameState, IPausable, IObjectObserver<ActorChangeOwnerEvent>
     {
         // Camera
-        private CameraManager m_CameraManager;
+        private Sports.Camera.CameraManager m_CameraManager;
 
         // Sound
         private SoundManager m_SoundManager;
@@ -114,7 +114,7 @@ namespace PanYQueso.Game
             }
 
             // Camera panyqueso mainstate
-            Singleton<CameraManager>.GetInstance(ref m_CameraManager);
+            Singleton<Sports.Camera.CameraManager>.GetInstance(ref m_CameraManager);
             m_CameraManager.PanYQuesoMainState( fieldOrigin.transform );
 
             // Sound
@@ -694,7 +694,7 @@ namespace PanYQueso.Game
                 {
                     JalbeVio.Logger.Log("Error", "GuiInGameHUD_PanYQueso not found");
                 }
-                m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.Cancel, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.StopManager);
+                m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.Cancel, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI);
                 m_HUD.ActivateTeamSelectors(false);
 
                 // With fewer players than the side index (for example one player and side 1),
@@ -712,7 +712,7 @@ namespace PanYQueso.Game
             }
             else
             {
-                m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.ChangeSelection, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.StopManager);
+                m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.ChangeSelection, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI);
             }
         }
 
@@ -1039,7 +1039,7 @@ namespace PanYQueso.Game
             // StartFoosBallAfterFade runs only when that fade completes.
             yield return new WaitForSeconds(1.0f);
 
-            m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.Achievement2, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.StopManager);
+            m_SoundManager.Play(Gui.GuiAudio.EMenuSounds.Achievement2, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI);
 
             yield return new WaitForSeconds(2.0f);
             ScreenFader.Instance.StartFade(ScreenFader.EFade.FadeIn, StartFoosBallAfterFade);

@@ -1057,7 +1057,7 @@ namespace PassToTen.Ai
 
       for(int i = 1; i < OpponentTeam.Avatars.Length; ++i)
       {
-        float currentSqrDist = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, ref isBetween, out minimumSqrDistance, out closestPointOnSegment);
+        float currentSqrDist = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, out isBetween, out minimumSqrDistance, out closestPointOnSegment);
 
         // Radius * Radius * 4 is (2 * Radius)^2. An opponent whose projection lands on the segment
         // blocks the lane when closer than two vehicle radii to it.
@@ -1127,7 +1127,7 @@ namespace PassToTen.Ai
       float minimumSqrDistance;
       Vector3 closestPointOnSegment;
 
-      float currentSqrDist = JalbeVio.Matht.GetSqrDistance(positionA, positionB, possibleObstacle, ref isBetween, out minimumSqrDistance, out closestPointOnSegment);
+      float currentSqrDist = JalbeVio.Matht.GetSqrDistance(positionA, positionB, possibleObstacle, out isBetween, out minimumSqrDistance, out closestPointOnSegment);
 
       if(isBetween && currentSqrDist < GetConstant("SqrPassMargin"))
       {
@@ -1402,7 +1402,7 @@ namespace PassToTen.Ai
       }
 
       IAvatar targetAvatar = target.AvatarControlled;
-      AvatarControlled.PreparePass(ref targetAvatar, passPower, isCenter ? MelvoNia.Constants.Game.EPassType.Center : MelvoNia.Constants.Game.EPassType.Pass);
+      AvatarControlled.PreparePass(ref targetAvatar, passPower, isCenter ? MelvoNia.Constants.Game.EPassType.Center : MelvoNia.Constants.Game.EPassType.Normal);
     }
 
     public void Pass()
@@ -2061,7 +2061,7 @@ namespace PassToTen.Ai
       m_WanderSteer.Weight = GetConstant("ForceBaseWeight") * 0.33f;
       m_WanderSteer.WanderDistance = 3.0f;
       m_WanderSteer.WanderRadius = 0.5f;
-      m_WanderSteer.Tick.Mode = JalbeVio.Performance.UpdateController.EControllerMode.LOW_FREQUENCY;
+      m_WanderSteer.Tick.Mode = JalbeVio.Performance.UpdateController.EControllerMode.Framerate;
       m_WanderSteer.Tick.Parameter = 4.0f;
 
       m_DirectionSteer = AvatarControlled.GameObject.AddComponent<JalbeVio.Steering.SteerForDirection>();
@@ -2104,7 +2104,7 @@ namespace PassToTen.Ai
       m_ObstacleSteer.Weight = GetConstant("ForceBaseWeight") * 3.0f;
       m_ObstacleSteer.PredictionTime = 0.25f;
       m_ObstacleSteer.Active = true;
-      m_ObstacleSteer.Tick.Mode = JalbeVio.Performance.UpdateController.EControllerMode.LOW_FREQUENCY;
+      m_ObstacleSteer.Tick.Mode = JalbeVio.Performance.UpdateController.EControllerMode.Framerate;
       m_ObstacleSteer.Tick.Parameter = 15.0f;
       // Only objects on physics layer 20 count as obstacles.
       m_ObstacleSteer.TestedLayers = 1 << 20;

@@ -405,8 +405,8 @@ namespace PassToTen.Ai
 					// not the nearest one. The limit grows with difficulty: 0.5 + 3 * 1 = 3.5 at
 					// difficulty 1.
 					if( Matht.GetSqrDistance( Ball.Position.NoY(), targetPosition.NoY(),
-						avatar.AvatarControlled.CatchPosition.NoY(), ref isOnLine, ref factor,
-						ref closestPosition ) <
+						avatar.AvatarControlled.CatchPosition.NoY(), out isOnLine, out factor,
+						out closestPosition ) <
 						difficulty + dulta * Constants["Difficulty"] )
 					{
 						// Only a factor strictly between 0.2 and 0.8 counts. The same factor
@@ -451,8 +451,8 @@ namespace PassToTen.Ai
 					// Crosses use a tighter limit than passes (0.5 + 1.5 * difficulty) and only a
 					// factor above 0.6.
 					if( Matht.GetSqrDistance( Ball.Position.NoY(), targetPosition.NoY(),
-						avatar.AvatarControlled.CatchPosition.NoY(), ref isOnLine, ref factor,
-						ref closestPosition ) <
+						avatar.AvatarControlled.CatchPosition.NoY(), out isOnLine, out factor,
+						out closestPosition ) <
 						difficulty + dulta * Constants["Difficulty"] )
 					{
 						if( isOnLine && factor > 0.6f )
@@ -560,14 +560,14 @@ namespace PassToTen.Ai
 			if(CurrentState == null || !CurrentState.TypeName.Contains("TouchPhase"))
 			{
 				Log("TouchPhase");
-				ChangeState( new TouchPhase( offensive ) );
+				ChangeState( new PassToTen.Ai.Team.TouchPhase( offensive ) );
 			}
 		}
 		
 		public bool IsInPhase()
 		{
 			// Only TouchPhase counts here; KickOffPhase does not.
-			return (CurrentState != null && CurrentState is TouchPhase );
+			return (CurrentState != null && CurrentState is PassToTen.Ai.Team.TouchPhase );
 		}
 		
 		public bool IsDefending()

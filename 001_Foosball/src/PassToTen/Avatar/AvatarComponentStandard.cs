@@ -590,7 +590,7 @@ namespace PassToTen.Avatar
 			}
 
 			// Goalkeepers never turn back.
-			if (this.Avatar.Post == EAIPost.StandardGK)
+			if (this.Avatar.Post == EPost.Goalkeeper)
 			{
 				return false;
 			}
@@ -706,8 +706,8 @@ namespace PassToTen.Avatar
 				}
 				else
 				{
-					this.Avatar.AiBrain.DataTable.Teams[(int)ETeam.PinkGang].AvatarWithBall = null;
-					this.Avatar.AiBrain.DataTable.Teams[(int)ETeam.OrangeBlue].AvatarWithBall = null;
+					this.Avatar.AiBrain.DataTable.Teams[0].AvatarWithBall = null;
+					this.Avatar.AiBrain.DataTable.Teams[1].AvatarWithBall = null;
 				}
 			}
 

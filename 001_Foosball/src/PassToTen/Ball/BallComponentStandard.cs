@@ -126,7 +126,7 @@ namespace PassToTen.Ball
 
             switch (passType)
             {
-                case EPassType.ToTeammate:
+                case EPassType.Normal:
                 case EPassType.Missed:
                     float t = time;
 
@@ -139,7 +139,7 @@ namespace PassToTen.Ball
 
                     vel /= fMaxDistance;
 
-                    if (passType == EPassType.ToTeammate)
+                    if (passType == EPassType.Normal)
                         fMaxDistance = Mathf.Clamp(fMaxDistance, Ball.Statistics.MinPassSpeed, Ball.Statistics.MaxPassSpeed);
                     else
                         fMaxDistance = Ball.Statistics.MinPassSpeed * 0.75f;
@@ -155,8 +155,8 @@ namespace PassToTen.Ball
                         time = direction.magnitude / fMaxDistance;
                     }
                     break;
-                case EPassType.Shoot:
-                case EPassType.ShootScore:
+                case EPassType.Air:
+                case EPassType.Center:
                 default:
                     // Ballistic launch that covers direction in time seconds, with gravity scaled
                     // by mass. Mass 1, d = (10,0,0), t = 1 gives (10, 4.905, 0).

@@ -21,7 +21,7 @@ namespace PassToTen.Ball
             m_PredictionComponent = Ball.GameObject.AddComponent<PhysicPredictionComponent>();
             m_PredictionComponent.DrawGizmo = true;
             m_PredictionComponent.Predict = true;
-            m_PredictionComponent.DefaultEndCondition = PhysicPredictionComponent.EDefaultEndCondition.TimeReached;
+            m_PredictionComponent.DefaultEndCondition = PhysicPredictionComponent.EDefaultEndCondition.DefinedTime;
         }
 
         public override void OnControllerStateFixedUpdate(int stateIdentifier)

@@ -226,7 +226,7 @@ namespace PassToTen.HumanPlayer
             
                 // With the goalkeeper debug flag set, negative z strafes right, positive z strafes
                 // left, and zero z walks backwards.
-                if ( DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == Team.ITeam.ERole.GoalKeeper )
+                if ( DebugComponent_Actor.DebugGoalKeeper && m_Controllable.Post == MelvoNia.Constants.Game.EPost.Goalkeeper )
                 {   
                     if ( axis.z < 0.0f )
                     {

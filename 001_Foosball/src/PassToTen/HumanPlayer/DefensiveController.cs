@@ -126,7 +126,7 @@ namespace PassToTen.HumanPlayer
                 //  * We don't let the user to control the goalkeeper
                 //  * We discard the player that has the ball
                 //  * We discard if player is controller by other human or not
-                if (avatar.Post == Team.ITeam.ERole.GoalKeeper) { continue; }
+                if (avatar.Post == MelvoNia.Constants.Game.EPost.Goalkeeper) { continue; }
                 if (avatar.HasTheBall()) { continue; }
                 // The currently controlled avatar stays in the list, while avatars driven by
                 // another human are skipped.

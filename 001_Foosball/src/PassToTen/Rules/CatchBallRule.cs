@@ -462,10 +462,10 @@ namespace PassToTen.Rules {
 				{
 					avatarHumanPlayer.RestrictToContext(HumanPlayer.HumanPlayer.EContext.AllInput);
 					if(avatar.HasTheBall()) {
-						avatarHumanPlayer.ActivateController(HumanPlayer.HumanPlayer.IHumanPlayerController.EControllerType.AvatarWithBall);
+						avatarHumanPlayer.ActivateController((int)MelvoNia.Constants.Game.EPlayerController.Offensive);
 					}
 					else {
-						avatarHumanPlayer.ActivateController(HumanPlayer.HumanPlayer.IHumanPlayerController.EControllerType.Avatar);
+						avatarHumanPlayer.ActivateController((int)MelvoNia.Constants.Game.EPlayerController.Defensive);
 					}
 				}
 			}

@@ -104,7 +104,7 @@ namespace PassToTen.Rules
 			}
 			if (human != null)
 			{
-				human.ActivateController(EController.Ball);
+				human.ActivateController((int)EPlayerController.Offensive);
 				// Full input opens only when the AI gave the avatar up; a refused TryDisable
 				// leaves the AI in charge.
 				if (ai.TryDisable())
@@ -122,7 +122,7 @@ namespace PassToTen.Rules
 
 			human = DataTable.GetHumanPlayer(dropper) as HumanPlayer.HumanPlayer;
 			if (human != null)
-				human.ActivateController(EController.Avatar);
+				human.ActivateController((int)EPlayerController.Defensive);
 		}
 
 		private void	ProceedFallOnContact(IAvatar faller)
@@ -137,7 +137,7 @@ namespace PassToTen.Rules
 			if (human != null && human.Controllable.HasTheBall() == false && ai.TryDisable())
 			{
 				human.RestrictToContext(HumanPlayer.HumanPlayer.EContext.AllInput);
-				human.ActivateController(EController.Avatar);
+				human.ActivateController((int)EPlayerController.Defensive);
 			}
 		}
 
@@ -202,12 +202,12 @@ namespace PassToTen.Rules
 			if (humanDestination != null)
 			{
 				humanDestination.SetControllable(passDestination);
-				humanDestination.ActivateController(EController.Ball);
+				humanDestination.ActivateController((int)EPlayerController.Offensive);
 				humanDestination.RestrictToContext(HumanPlayer.HumanPlayer.EContext.ReceivePass);
 			}
-			// Low and air passes use the same receive call, centres use ReceiveCenter; any other
+			// Normal and air passes use the same receive call, centres use ReceiveCenter; any other
 			// pass type leaves the receiver's AI untouched.
-			if (passType == MelvoNia.Constants.Game.EPassType.Low)
+			if (passType == MelvoNia.Constants.Game.EPassType.Normal)
 				aiDestination.ReceivePass(passTime, passPosition, ballPosition, false);
 			else if (passType == MelvoNia.Constants.Game.EPassType.Air)
 				aiDestination.ReceivePass(passTime, passPosition, ballPosition, false);
@@ -227,7 +227,7 @@ namespace PassToTen.Rules
 			if (ai.StopReceivingPass() && human != null && ai.AvatarControlled.HasTheBall() == false && ai.TryDisable())
 			{
 				human.RestrictToContext(HumanPlayer.HumanPlayer.EContext.AllInput);
-				human.ActivateController(EController.Avatar);
+				human.ActivateController((int)EPlayerController.Defensive);
 			}
 		}
 
@@ -248,9 +248,9 @@ namespace PassToTen.Rules
 			{
 				human.RestrictToContext(HumanPlayer.HumanPlayer.EContext.AllInput);
 				if (hasTheBall == false)
-					human.ActivateController(EController.Avatar);
+					human.ActivateController((int)EPlayerController.Defensive);
 				else
-					human.ActivateController(EController.Ball);
+					human.ActivateController((int)EPlayerController.Offensive);
 			}
 		}
 
@@ -268,7 +268,7 @@ namespace PassToTen.Rules
 			ai.DefaultState();
 			if (human != null)
 			{
-				human.ActivateController(EController.Avatar);
+				human.ActivateController((int)EPlayerController.Defensive);
 				human.ButtonA(true, true);
 			}
 		}
@@ -284,7 +284,7 @@ namespace PassToTen.Rules
 				m_NotifierManager.SendEvent(EBallEvent.DropFromStun, stunned as IAvatar);
 			ai.DefaultState();
 			if (human != null)
-				human.ActivateController(EController.Avatar);
+				human.ActivateController((int)EPlayerController.Defensive);
 		}
 
 		/// <summary>
@@ -424,7 +424,7 @@ namespace PassToTen.Rules
 						continue;
 					human.SetControllable(dictionary.Values[0].AvatarControlled);
 					dictionary.RemoveAt(0);
-					human.ActivateController(EController.Avatar);
+					human.ActivateController((int)EPlayerController.Defensive);
 				}
 			}
 			if (m_DataTable.BallHolder.Team.OpponentTeam.HumanPlayers != null && m_DataTable.BallHolder.Team.OpponentTeam.HumanPlayers.Length != 0)
@@ -434,7 +434,7 @@ namespace PassToTen.Rules
 				{
 					human.SetControllable(dictionary.Values[0].AvatarControlled);
 					dictionary.RemoveAt(0);
-					human.ActivateController(EController.Avatar);
+					human.ActivateController((int)EPlayerController.Defensive);
 				}
 			}
 		}

@@ -79,7 +79,7 @@ namespace PassToTen.Team {
             if (SpecialSkill < 1f) {
                 // Keep rate plus base rate per second, scaled by smoothDeltaTime unlike the other
                 // updates.
-                SpecialSkill += (m_SpecialSkillValues[(int)EAction.Keep] * Time.smoothDeltaTime) + (m_IncreaseSpecialSkillValue * Time.smoothDeltaTime);
+                SpecialSkill += (m_SpecialSkillValues[(int)EAction.KeepBall] * Time.smoothDeltaTime) + (m_IncreaseSpecialSkillValue * Time.smoothDeltaTime);
             }
         }
 
@@ -184,7 +184,7 @@ namespace PassToTen.Team {
             m_SpecialSkillValues[(int)EAction.MakeArrest] = stats.MakeArrestSpecialSkillValue;
             m_SpecialSkillValues[(int)EAction.RetakeBall] = stats.RetakeBallSpecialSkillValue;
             // Keep is used as a rate per second while holding the ball, not as a one-off bonus.
-            m_SpecialSkillValues[(int)EAction.Keep] = stats.KeepBallSpecialSkillValue;
+            m_SpecialSkillValues[(int)EAction.KeepBall] = stats.KeepBallSpecialSkillValue;
         }
 
         public void SetOwner(PassToTen.Team.ITeam owner) {

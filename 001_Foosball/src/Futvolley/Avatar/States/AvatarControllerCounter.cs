@@ -59,7 +59,7 @@ namespace Futvolley.Avatar.States
 		private float m_StepT;
 		
 		private int m_FrameCount;
-        public AvatarControllerCounter() : base((uint)EAvatarControllerStates.Counter) { }
+        public AvatarControllerCounter() : base((int)AvatarController.EStatesId.Counter) { }
 
         /// <summary>
         /// When InTheWind is set, the snap progress is kept rather than reset, and StateFixedUpdate

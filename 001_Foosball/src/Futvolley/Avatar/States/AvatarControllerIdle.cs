@@ -15,7 +15,7 @@ namespace Futvolley.Avatar.States
             set { m_IdleDirection = value; }
         }
 
-        public AvatarControllerIdle() : base((uint)EAvatarControllerStates.Idle)
+        public AvatarControllerIdle() : base((int)AvatarController.EStatesId.Idle)
         { }
         
         protected override void StateEnter()

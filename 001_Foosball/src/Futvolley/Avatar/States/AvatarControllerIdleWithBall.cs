@@ -11,7 +11,7 @@ namespace Futvolley.Avatar.States
         }
         private Vector3 m_Target = Vector3.zero;
 
-        public AvatarControllerIdleWithBall() : base((uint)EAvatarControllerStates.IdleWithBall)
+        public AvatarControllerIdleWithBall() : base((int)AvatarController.EStatesId.IdleWithBall)
         { }
         
         protected override void StateEnter()

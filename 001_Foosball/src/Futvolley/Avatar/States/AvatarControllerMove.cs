@@ -21,7 +21,7 @@ namespace Futvolley.Avatar.States
         }
         private bool m_MoveBackward = false;
 
-        public AvatarControllerMove() : base((uint)EAvatarControllerStates.Move)
+        public AvatarControllerMove() : base((int)AvatarController.EStatesId.Move)
         {
             m_MoveDirection = Vector3.zero;
             m_MoveBackward = false;

@@ -5,7 +5,7 @@ namespace Futvolley.Avatar.States
 	/// </summary>
 	internal class AvatarControllerNoAction : Sports.Actor.AActorControllerBase<AvatarController, Avatar>.ActorControllerState
 	{
-		public AvatarControllerNoAction() : base((uint)EAvatarControllerStates.NoAction)
+		public AvatarControllerNoAction() : base((int)AvatarController.EStatesId.NoAction)
 		{ }
 		
 		protected override void StateEnter()

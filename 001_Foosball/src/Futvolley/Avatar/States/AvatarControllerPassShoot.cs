@@ -98,7 +98,7 @@ namespace Futvolley.Avatar.States
 		private Vector3 m_InitialVelocity = Vector3.zero;
 		
 		public AvatarControllerPassShoot()
-				: base((uint)EAvatarControllerStates.PassShoot)
+				: base((int)AvatarController.EStatesId.PassShoot)
 		{
 		}
 		

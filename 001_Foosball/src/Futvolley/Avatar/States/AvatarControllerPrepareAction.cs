@@ -14,7 +14,7 @@ namespace Futvolley.Avatar.States
 		}
 		private Vector3 m_MoveDirection = Vector3.zero;
 		
-		public AvatarControllerPrepareAction() : base((uint)EAvatarControllerStates.PrepareAction)
+		public AvatarControllerPrepareAction() : base((int)AvatarController.EStatesId.PrepareAction)
 		{
 			m_MoveDirection = Vector3.zero;
 		}

@@ -22,7 +22,7 @@ namespace Futvolley.Avatar.States
         }
         private Vector3 m_ServiceTarget = Vector3.zero;
 		
-		public AvatarControllerService() : base((uint)EAvatarControllerStates.Service){}
+		public AvatarControllerService() : base((int)AvatarController.EStatesId.Service){}
 
         protected override void StateEnter()
         {

@@ -39,7 +39,7 @@ namespace Futvolley.Avatar.States
 		
 		private int m_FrameCount;
 
-		public AvatarControllerSmash() : base((uint)EAvatarControllerStates.Smash) { }
+		public AvatarControllerSmash() : base((int)AvatarController.EStatesId.Smash) { }
 
         protected override void   StateEnter()
         {

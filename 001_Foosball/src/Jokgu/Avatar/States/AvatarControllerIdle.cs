@@ -16,7 +16,7 @@ namespace Jokgu.Avatar.States
         /// </summary>
         private Vector3 m_IdleDirection = Vector3.forward;
 
-        public AvatarControllerIdle() : base((int)AvatarController.AvatarState.STATE_IDLE)
+        public AvatarControllerIdle() : base((int)AvatarController.EStatesId.Idle)
         {
             
         }

@@ -11,7 +11,7 @@ namespace Jokgu.Avatar.States
     {
         private Vector3 m_Target = Vector3.zero;
 
-        public AvatarControllerIdleWithBall() : base((int)AvatarController.AvatarState.STATE_IDLE_WITH_BALL)
+        public AvatarControllerIdleWithBall() : base((int)AvatarController.EStatesId.IdleWithBall)
         {
             
         }

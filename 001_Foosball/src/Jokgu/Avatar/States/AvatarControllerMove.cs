@@ -13,7 +13,7 @@ namespace Jokgu.Avatar.States
         private bool m_MoveBackward;
         private Vector3 m_MoveDirection = Vector3.zero;
 
-        public AvatarControllerMove() : base((int)AvatarController.AvatarState.STATE_MOVE)
+        public AvatarControllerMove() : base((int)AvatarController.EStatesId.Move)
         {
             m_MoveDirection = Vector3.zero;
             m_MoveBackward = false;
@@ -53,7 +53,7 @@ namespace Jokgu.Avatar.States
         protected override int OnRequestTransition()
         {
             // Leaving MOVE always hands over to NO_ACTION.
-            return (int)AvatarController.AvatarState.STATE_NO_ACTION;
+            return (int)AvatarController.EStatesId.NoAction;
         }
 
         public Vector3 MoveDirection

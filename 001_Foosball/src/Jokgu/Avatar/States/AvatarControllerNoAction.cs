@@ -11,7 +11,7 @@ namespace Jokgu.Avatar.States
     /// </summary>
     class AvatarControllerNoAction : Sports.Actor.AActorControllerBase<AvatarController, Avatar>.ActorControllerState
     {
-        public AvatarControllerNoAction() : base((int)AvatarController.AvatarState.STATE_NO_ACTION)
+        public AvatarControllerNoAction() : base((int)AvatarController.EStatesId.NoAction)
         {
 
         }

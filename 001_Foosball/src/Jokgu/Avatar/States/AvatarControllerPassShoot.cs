@@ -23,7 +23,7 @@ namespace Jokgu.Avatar.States
         private Vector3 m_InitialBallPos = Vector3.zero;
         private Vector3 m_InitialVelocity = Vector3.zero;
 
-        public AvatarControllerPassShoot() : base((int)AvatarController.AvatarState.STATE_SHOOT_PASS)
+        public AvatarControllerPassShoot() : base((int)AvatarController.EStatesId.PassShoot)
         {
             
         }

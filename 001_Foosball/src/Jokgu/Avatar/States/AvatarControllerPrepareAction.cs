@@ -10,7 +10,7 @@ namespace Jokgu.Avatar.States
     {
         private Vector3 m_MoveDirection = Vector3.zero;
 
-        public AvatarControllerPrepareAction() : base((int)AvatarController.AvatarState.STATE_PREPARE_ACTION)
+        public AvatarControllerPrepareAction() : base((int)AvatarController.EStatesId.PrepareAction)
         {
             m_MoveDirection = Vector3.zero;
         }

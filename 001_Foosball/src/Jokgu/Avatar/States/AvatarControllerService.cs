@@ -12,7 +12,7 @@ namespace Jokgu.Avatar.States
         private Vector3 m_ServiceDirection = Vector3.zero;
         private Vector3 m_ServiceTarget = Vector3.zero;
         
-        public AvatarControllerService() : base((int)AvatarController.AvatarState.STATE_SERVICE)
+        public AvatarControllerService() : base((int)AvatarController.EStatesId.Service)
         {
             
         }

@@ -36,7 +36,7 @@ namespace Metegol.Avatar.Tools
 		protected override void Start()
 		{
 			base.Start();
-			this.Register(PauseManager.ELayer.eElementsCube);
+			this.Register(PauseManager.ELayer.Game);
 			
 			this.Initialize();
 			

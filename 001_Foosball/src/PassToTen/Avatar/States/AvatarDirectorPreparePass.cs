@@ -11,7 +11,7 @@ namespace PassToTen.Avatar.States
         private bool m_ImmediatePass = false;
         private float m_GaugePercent = 0;
         private IAvatar m_PassDestination = null;
-        private EPassType m_PassType = EPassType.Ground;
+        private EPassType m_PassType = EPassType.Normal;
 
         public AvatarDirectorPreparePass()
 			: base((int)AvatarDirector.EStatesId.PreparePass)

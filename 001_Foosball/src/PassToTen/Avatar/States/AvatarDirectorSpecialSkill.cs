@@ -59,26 +59,26 @@ namespace PassToTen.Avatar.States {
 		}
 
 		/// <summary>
-		/// When the skill ends by itself it always asks for Return.
+		/// When the skill ends by itself it always asks for FinishSpecialSkill.
 		/// </summary>
 		protected override int OnRequestTransition()
 		{
-			return (int)AvatarDirector.EStatesId.Return;
+			return (int)AvatarDirector.EStatesId.FinishSpecialSkill;
 		}
 
 		/// <summary>
-		/// Only Reset leaves unconditionally; Return still needs the base check, and every other
+		/// Only FallOnContact leaves unconditionally; FinishSpecialSkill still needs the base check, and every other
 		/// target, PrepareShoot and PreparePass included, is refused here.
 		/// </summary>
 		public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
 		{
-			// Exit state : Reset.
-			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Reset)
+			// Exit state : FallOnContact.
+			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.FallOnContact)
 			{
 				return true;
 			}
 
-			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Return)
+			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.FinishSpecialSkill)
 			{
 				return base.CanExitStateTo(state);
 			}

@@ -52,22 +52,22 @@ namespace PassToTen.Avatar.States {
 		}
 
 		/// <summary>
-		/// Reset always passes. Idle and Wait also require that no next state is queued, and every
+		/// FallOnContact always passes. Idle and Move also require that no next state is queued, and every
 		/// target, those two included, must then pass the base check.
 		/// </summary>
 		public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
 		{
 			bool canExit = true;
 
-			// Exit state : Reset.
-			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Reset)
+			// Exit state : FallOnContact.
+			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.FallOnContact)
 			{
 				return (true);
 			}
 
 			// On general exit : try to verify that no player want to change.
 			if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Idle
-				|| state.StateIdentifier == (int)AvatarDirector.EStatesId.Wait)
+				|| state.StateIdentifier == (int)AvatarDirector.EStatesId.Move)
 			{
 				canExit &= (m_ContextFSM.NextState == null);
 			}
