@@ -160,7 +160,7 @@ public class ScreenFader : MonoBehaviourPersistantSingleton<ScreenFader>
         yield return m_CortoutineManager.StartCoroutine(coFade(fade, c_FadeDuration, function, m_Origin, true, forceFade), this, true);
     }
     
-    public IEnumerator coFader(EFade fade, float fadeDuration, Callback function)
+    public IEnumerator coFader(EFade fade, float fadeDuration, Callback function = null)
     {
         m_IsFading = true;
         yield return m_CortoutineManager.StartCoroutine(coFade(fade, fadeDuration, function, m_Origin, true, false), this, true);

@@ -216,7 +216,7 @@ namespace JalbeVio
         /// are put back instead. Example: local (1, 0, 0) under an unrotated, unscaled parent at
         /// (5, 0, 0) ends at world (6, 0, 0).
         /// </summary>
-        public static void SetParent(Transform t, Transform parent, bool keepLocalTransformations)
+        public static void SetParent(Transform t, Transform parent, bool keepLocalTransformations = false)
         {
             if (keepLocalTransformations)
             {

@@ -629,7 +629,7 @@ namespace Gui
 			// Reset after the end-of-round state has been built from the copy.
 			m_GameRule.ResetScore(); // Reset the GameRule's score
 			
-			StatsTable statTable = Singleton<Jokgu.Game.GameFactory>.Instance.DataTable.StatsTable as StatsTable;
+			Futvolley.StatsTable statTable = Singleton<Jokgu.Game.GameFactory>.Instance.DataTable.StatsTable;
 			statTable.ResetStats();
 			
 			// Make notation go away if still displayed

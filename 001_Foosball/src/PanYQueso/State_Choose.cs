@@ -92,7 +92,7 @@ namespace PanYQueso
             if (m_WorkingCaptain.animator.GetCurrentAnimatorStateInfo(0).IsTag("BigLaugh") && !m_Laughing)
 			{
 				m_Laughing = true;
-                SoundManager.Instance.Play("Common_PYQBigLaugh", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GAME);			
+                SoundManager.Instance.Play("Common_PYQBigLaugh", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);			
 			}
 			
 			

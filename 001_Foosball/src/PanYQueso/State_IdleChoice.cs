@@ -50,13 +50,13 @@ namespace PanYQueso
                 // PinkGang always gets the whistle, never the spoken call.
                 if (m_Avatar.Team == MelvoNia.Constants.Game.ETeam.PinkGang)
                 {
-                    Singleton<SoundManager>.Instance.Play(SoundConfig.EMatchSound.OutWhistle + "_1", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                    Singleton<SoundManager>.Instance.Play(SoundConfig.EMatchSound.OutWhistle + "_1", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                 }
                 else
                 {
                     // Random.Range with ints excludes the max, so the index is 0 or 1 and covers
                     // both entries.
-                    Singleton<SoundManager>.Instance.Play(callSounds[UnityEngine.Random.Range(0, 2)], SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                    Singleton<SoundManager>.Instance.Play(callSounds[UnityEngine.Random.Range(0, 2)], SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                 }
 
                 selectedAvatar.SetState(new State_Choose(selectedAvatar, m_InGame));

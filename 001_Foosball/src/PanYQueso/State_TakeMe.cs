@@ -70,7 +70,7 @@ namespace PanYQueso
                         // cast straight to EAnimatorSubState and rely on those numbers.
                         int randAnim = UnityEngine.Random.Range(31, 38);
 
-                        if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeWantLeft)
+                        if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeHimLeft)
                         {
                             // A left or right gesture with no neighbour on that side is skipped.
                             // The action still counts as done, so the figure just returns to idle.
@@ -80,7 +80,7 @@ namespace PanYQueso
                             }
                         }
 
-                        if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeWantRight)
+                        if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeHimRight)
                         {
                             if (m_InGame.GetAvatarJustRightTo(m_Avatar) == null)
                             {
@@ -93,12 +93,12 @@ namespace PanYQueso
                             Logger.Log("PanYQueso", m_Avatar.Team + " " + m_Avatar.AvatarId + " Update State_TakeMe: playAnim:" + (Avatar.Avatar.EAnimatorSubState)randAnim);
                             m_Avatar.SetAnimatorSubState((Avatar.Avatar.EAnimatorSubState)randAnim);
 
-                            if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeWantWave || randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeWantWhistle)
+                            if (randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeChoose1 || randAnim == (int)Avatar.Avatar.EAnimatorSubState.TakeMeChoose2)
                             {
                                 //Sound -> hey woman
                                 if (m_Avatar.Team == MelvoNia.Constants.Game.ETeam.PinkGang)
                                 {
-                                    Singleton<SoundManager>.Instance.Play("Common_HeyWoman", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                                    Singleton<SoundManager>.Instance.Play("Common_HeyWoman", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                                 }
                             }
                         }

@@ -57,11 +57,11 @@ namespace PanYQueso
                 string[] endSounds = new[] { "GoalKeeper_StopBall_Voice_2", "Common_Fall_Voice_1", "Common_GiveBall_1" };
                 if (m_Avatar.Team == MelvoNia.Constants.Game.ETeam.PinkGang)
                 {
-                    Singleton<SoundManager>.Instance.Play("Common_VoiceWoman", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                    Singleton<SoundManager>.Instance.Play("Common_VoiceWoman", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                 }
                 else
                 {
-                    Singleton<SoundManager>.Instance.Play(endSounds[UnityEngine.Random.Range(0, 2)], SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                    Singleton<SoundManager>.Instance.Play(endSounds[UnityEngine.Random.Range(0, 2)], SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                 }
             }
 
@@ -72,7 +72,7 @@ namespace PanYQueso
             {
                 if (!m_StepSoundPlayed)
                 {
-                    Singleton<SoundManager>.Instance.Play("Common_FootStep", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.UI, distanceToPlayer: 64, loop: false, isRandomPitch: true);
+                    Singleton<SoundManager>.Instance.Play("Common_FootStep", SoundConfig.EAudioGroup.AmbientFX, JalbeVio.Pause.PauseManager.ELayer.GUI, priority: 64, loop: false, destroySourceOnStop: true);
                 }
 
                 m_StepSoundPlayed = true;

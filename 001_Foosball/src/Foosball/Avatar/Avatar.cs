@@ -1676,7 +1676,7 @@ namespace Foosball.Avatar
 					                                0.0f,
 					                                0.0f,
 					                                pitch, 
-					                                (int)SoundManager.SMGroup.UseDopplerSO, false, false, true);
+					                                (int)ESoundPriority.NORMAL, false, false, true);
                 }
                 
                 // The sound object is moved under the given transform with a zero local offset, so

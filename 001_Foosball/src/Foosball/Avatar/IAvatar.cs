@@ -29,6 +29,9 @@ namespace Foosball.Avatar
         float CurrentSpeed { get; }
         Vector3 CatchPosition { get; }
         bool CanMarkTheFoul { get; }
+        /// <summary>
+        /// The Avatar gives its base visibility here through an explicit implementation.
+        /// </summary>
         bool Visible { get; }
         float MoveEasinessCoef { set; }
         float MoveMalus { set; }
@@ -113,7 +116,7 @@ namespace Foosball.Avatar
         bool IsPerformingAction();
         bool IsHuman();
         /// <summary>
-        /// Puts the avatar back for a new kick-off after a goal.
+        /// Takes its own and the opponent goal again, once the teams have switched sides.
         /// </summary>
         void ResetGoal();
         #endregion

@@ -21,7 +21,7 @@ namespace Foosball.Ball
             m_PredictionComponent = Ball.GameObject.AddComponent<JalbeVio.Physics.PhysicPredictionComponent>();
             m_PredictionComponent.DrawGizmo = true;
             m_PredictionComponent.Predict = true;
-            m_PredictionComponent.DefaultEndCondition = JalbeVio.Physics.PhysicPredictionComponent.EDefaultEndCondition.SphereCast;
+            m_PredictionComponent.DefaultEndCondition = JalbeVio.Physics.PhysicPredictionComponent.EDefaultEndCondition.YUnderZero;
         }
 
         #region Events Methods

@@ -165,6 +165,25 @@ namespace Foosball.Field
 		}
 
 //-----------------------------------------------------------------------------
+		/// <summary>
+		/// The Unibrownies field event plays the field's water animations while a ball is launched.
+		/// </summary>
+		public void AnimWaterEvent(bool play)
+		{
+			for(int index = 0; index < m_Animations.Length; ++index)
+			{
+				if(!m_Animations[index].name.Contains("Water")) continue;
+				if(play) m_Animations[index].Play();
+				else m_Animations[index].Stop();
+			}
+		}
+
+		/// <summary>
+		/// Set when the launched ball rolls in front of the camera; nothing sets it in this game.
+		/// </summary>
+		public bool BallUnibrowniesForeground { get; set; }
+
+//-----------------------------------------------------------------------------
 		public void RegisterGoal(GoalFB goal, EGoal goalId)
 		{
 			if (m_Goals == null)

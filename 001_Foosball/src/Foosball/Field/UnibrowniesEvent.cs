@@ -97,7 +97,7 @@ namespace Foosball.Field
             // 50/50 and attached to the ball so it follows it.
             if (m_Field.BallUnibrowniesForeground)
             {
-                audio = m_SoundManager.Play(EventSoundsKeys.UnibrowniesBFMPass, SoundConfig.EAudioGroup.Main, AudioGroup.ELayer.Layer1, 0, 0);
+                audio = m_SoundManager.Play(EventSoundsKeys.UnibrowniesBFMPass, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game, 0, 0);
             }
             else
             {

@@ -22,6 +22,7 @@ using static MelvoNia.Constants.Game;
 using MelvoNia.Constants.ExchangeTable;
 using MelvoNia.Config;
 using MelvoNia.Formation;
+using MelvoNia.Cinema;
 
 namespace Foosball.Game
 {
@@ -247,8 +248,8 @@ namespace Foosball.Game
 			{
 				teamEnums[i] = ETeam.Count;
 				
-				// The team selections are read from consecutive keys starting at Team1.
-				bool entryFound = DataTable.ExchangeTableReference.GetElement((ESelection_Key) ESelection_Key.Team1 + i, ref obj);
+				// The team selections are read from consecutive keys starting at Team0.
+				bool entryFound = DataTable.ExchangeTableReference.GetElement((ESelection_Key) ESelection_Key.Team0 + i, ref obj);
 				if (!entryFound) {
 					Logger.Log("Error", "Cannot find TeamId in ExchangeTable.");
 					return false;
@@ -769,8 +770,8 @@ namespace Foosball.Game
 			
 			Foosball.HumanPlayer.DefensiveController controlador_Defensivo = new Foosball.HumanPlayer.DefensiveController(player);
 			Foosball.HumanPlayer.OffensiveController controlador_Ofensivo = new Foosball.HumanPlayer.OffensiveController(player);
-			player.AddController((int) MelvoNia.HumanPlayer.EHumanPlayerController.Defensive,	controlador_Defensivo);
-			player.AddController((int) MelvoNia.HumanPlayer.EHumanPlayerController.Offensive,	controlador_Ofensivo);
+			player.AddController((int) MelvoNia.Constants.Game.EPlayerController.Defensive,	controlador_Defensivo);
+			player.AddController((int) MelvoNia.Constants.Game.EPlayerController.Offensive,	controlador_Ofensivo);
 			
 			DataTable.AddPlayer(player);
 			
@@ -793,7 +794,7 @@ namespace Foosball.Game
 			// index 4.
 			player.SetControllable(player.Team.Avatars[player.Team.Avatars.Length - 1 - index]);	
 			
-			player.ActivateController((int) MelvoNia.HumanPlayer.EHumanPlayerController.Defensive);
+			player.ActivateController((int) MelvoNia.Constants.Game.EPlayerController.Defensive);
 	
 			return true;
 		}

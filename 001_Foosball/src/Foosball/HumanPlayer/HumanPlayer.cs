@@ -47,8 +47,8 @@ namespace Foosball.HumanPlayer
         /// </summary>
         public enum ELightOn
         {
-            Player = (int)MelvoNia.HumanPlayer.EHumanPlayerController.Defensive,
-            Avatar = (int)MelvoNia.HumanPlayer.EHumanPlayerController.Offensive,
+            Player = (int)MelvoNia.Constants.Game.EPlayerController.Defensive,
+            Avatar = (int)MelvoNia.Constants.Game.EPlayerController.Offensive,
         }
 
         #region Constructor

@@ -937,7 +937,7 @@ namespace Futvolley.Avatar
 			if (m_SoundManager.GetClipNoLog(audioClip) != null && BodyRenderer != null && BodyRenderer.isVisible == true)
 			{
 				// Played on the unpausable simulation layer.
-				ret = m_SoundManager.Play(audioClip, SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.SimulationUnpausable, 0f, 0f, pitch);
+				ret = m_SoundManager.Play(audioClip, SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.GUI, 0f, 0f, pitch);
 					
 				// parent it to its transform
 				if (ret && ret.GameObject != null)
@@ -979,8 +979,8 @@ namespace Futvolley.Avatar
 			base.Start();
 			
 			// Registered on both pause layers, so Pause and Resume can arrive from either.
-			Register(PauseManager.ELayer.SimulationUnpausable);
-			Register(PauseManager.ELayer.Simulation);
+			Register(PauseManager.ELayer.GUI);
+			Register(PauseManager.ELayer.Game);
 			
 			Singleton<SoundManager>.GetInstance(ref m_SoundManager);
 		}

@@ -201,7 +201,7 @@ namespace Futvolley.Ball
 
                 m_SoundManager.Play("Common_RunWithBall_1",
                                     SoundConfig.EAudioGroup.SFX,
-                                    PauseManager.ELayer.Gameplay);
+                                    PauseManager.ELayer.Game);
             }
             else if (collision.collider.gameObject.layer == 27)
             {
@@ -212,7 +212,7 @@ namespace Futvolley.Ball
 
                 m_SoundManager.Play("Common_RunWithBall_1",
                                     SoundConfig.EAudioGroup.SFX,
-                                    PauseManager.ELayer.Gameplay);
+                                    PauseManager.ELayer.Game);
             }
             else if (collision.collider.gameObject.layer == 14)
             {
@@ -235,7 +235,7 @@ namespace Futvolley.Ball
 
                 m_SoundManager.Play("Common_RunWithBall_1",
                                     SoundConfig.EAudioGroup.SFX,
-                                    PauseManager.ELayer.Gameplay);
+                                    PauseManager.ELayer.Game);
             }
 
         }

@@ -83,7 +83,7 @@ namespace Futvolley.HumanPlayer
             Singleton<NotifierManager>.Instance.RegisterDelegate(this.PassDone, Event.EEvent.PassDone);
             Singleton<NotifierManager>.Instance.RegisterDelegate(this.ShootZoneDetermined, Event.EEvent.ShootZoneDetermined);
 
-            Register(PauseManager.ELayer.InGame);
+            Register(PauseManager.ELayer.Game);
 
             JalbeVio.Singleton<Gui.GuiManager>.GetInstance(ref m_GuiManager);
         }

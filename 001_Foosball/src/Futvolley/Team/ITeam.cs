@@ -5,18 +5,17 @@ using Futvolley.Avatar;
 namespace Futvolley.Team
 {
     /// <summary>
-    /// A team of AvatarControllers, holding its side, home flag, opponent team and human players.
+    /// A team of AvatarControllers, holding its side, vest, opponent team and human players.
     /// </summary>
     public interface ITeam : Sports.Team.ITeam<AvatarController>
     {
         #region Setter/Getter
-        ETeam TeamEnum { get; set; }
-        EVest VestEnum { get; set; }
-        int TeamIdentifier { get; set; }
+        ETeam TeamEnum { get; }
+        EVest VestEnum { get; }
+        int TeamIdentifier { get; }
         ITeam OpponentTeam { get; set; }
-        HumanPlayer<AvatarController, ITeam>[] HumanPlayer { get; set; }
-        bool IsLeftSide { get; set; }
-        bool IsAtHome { get; set; }
+        HumanPlayer<AvatarController, ITeam>[] HumanPlayer { get; }
+        bool IsLeftSide { get; }
         #endregion
     }
 }

@@ -15,7 +15,7 @@ namespace Jokgu.Ai
         #region Fields
         protected AiAvatar m_Ai;
         protected AvatarController m_Avatar;
-        protected Jokgu.Ai.DataTable m_DataTable;
+        protected Jokgu.DataTable m_DataTable;
         #endregion
         
         #region Construction / Destruction
@@ -23,7 +23,7 @@ namespace Jokgu.Ai
         /// AvatarController is read once here. The state keeps this reference for its whole
         /// lifetime.
         /// </summary>
-        protected BaseState(AiAvatar ai, Jokgu.Ai.DataTable dt)
+        protected BaseState(AiAvatar ai, Jokgu.DataTable dt)
         {
             m_Ai = ai;
             m_Avatar = ai.AvatarController;

@@ -11,6 +11,7 @@ using Sports.Avatar;
 using Jokgu.Ball;
 using Jokgu.Team;
 using MelvoNia;
+using Assert = UnityEngineExtensions;
 
 namespace Jokgu.Avatar
 {
@@ -841,7 +842,7 @@ namespace Jokgu.Avatar
                     PauseManager.ELayer.GUI,
                     pitch: pitch,
                     priority: 64,
-                    is3D: true
+                    destroySourceOnStop: true
                 );
 
                 // Parenting at local zero makes the 3D sound follow the given transform.

@@ -205,7 +205,7 @@ namespace Jokgu.Ball
 				infos.InTheCourt = true;
 				infos.LastShootingTeam = m_LastShootingTeam;
                 m_NotifierManager.SendEvent(MelvoNia.Constants.Event.EEvent.BallHitTheGround, infos);
-                m_SoundManager.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0, 0, 1, ESoundPriority.FIRSTCLASS); // JOK-67 - Changement du son sur le coup final
+                m_SoundManager.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0, 0, 1, (int)ESoundPriority.FIRSTCLASS); // JOK-67 - Changement du son sur le coup final
 
                 // The physics bounce is replaced by the velocity that BallTrajectory predicted
                 // this frame, so the real bounce follows the drawn bounce path.
@@ -224,7 +224,7 @@ namespace Jokgu.Ball
                 infos.InTheCourt = false;
                 infos.LastShootingTeam = m_LastShootingTeam;
                 m_NotifierManager.SendEvent(MelvoNia.Constants.Event.EEvent.BallHitTheGround, infos);
-                m_SoundManager.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0, 0, 1, ESoundPriority.FIRSTCLASS); // JOK-67 - Changement du son sur le coup final
+                m_SoundManager.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.SFX, PauseManager.ELayer.Game, 0, 0, 1, (int)ESoundPriority.FIRSTCLASS); // JOK-67 - Changement du son sur le coup final
 
                 // The same override applies on bounds, so an out-of-court bounce also follows the
                 // predicted bounce.

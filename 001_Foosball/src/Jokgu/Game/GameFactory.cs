@@ -19,6 +19,7 @@ using MelvoNia.Game;
 using Jokgu.Rules;
 using Jokgu.HumanPlayer;
 
+using Sports;
 using Sports.View;
 using UnityEngine;
 using JalbeVio;
@@ -596,7 +597,7 @@ namespace Jokgu.Game
 			p.RegisterControls();
 
 			JokguController jokguController = new JokguController (p);
-			p.AddController((int)MelvoNia.HumanPlayer.EControllerId.JokguController, jokguController);
+			p.AddController((int)EPlayerController.Offensive, jokguController);
 
 			m_DataTable.AddPlayer(p);
 
@@ -617,7 +618,7 @@ namespace Jokgu.Game
 				p.AddPlayerInTeam(p.Team.HumanPlayer[iP]);
 			}
 			p.SetControllable(p.Team.Avatars[teamAvatarIdx]);
-			p.ActivateController((int)MelvoNia.HumanPlayer.EControllerId.JokguController);
+			p.ActivateController((int)EPlayerController.Offensive);
 
 			// All avatars on a team with a human are marked non-CPU, including the ones no human
 			// controls.

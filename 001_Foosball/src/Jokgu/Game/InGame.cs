@@ -5,6 +5,7 @@ namespace Jokgu.Game
 
 	using MelvoNia;
 	using MelvoNia.Constants;
+	using Event = MelvoNia.Constants.Event;
 	using MelvoNia.HumanPlayer;
 
 	using Sports.Actor;

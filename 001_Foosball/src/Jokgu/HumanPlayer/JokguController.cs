@@ -4,6 +4,7 @@ namespace Jokgu.HumanPlayer
 	using Jokgu.Avatar;
 	using MelvoNia.HumanPlayer;
 	using MelvoNia.Constants;
+	using Event = MelvoNia.Constants.Event;
 	using MelvoNia;
 	using MelvoNia.View;
 

@@ -6,6 +6,7 @@ namespace Jokgu.Rules
 
 	using MelvoNia;
 	using MelvoNia.Constants;
+	using Event = MelvoNia.Constants.Event;
 
 	using Sports;
 

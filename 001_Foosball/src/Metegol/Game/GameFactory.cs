@@ -309,9 +309,9 @@ namespace Metegol.Game
             for (i = 0; i < 2; i++)
             {
                 teamEnums[i] = ETeam.Count;
-                // Team keys are consecutive enum values, so Team1 + 1 reads the second team. A
+                // Team keys are consecutive enum values, so Team0 + 1 reads the second team. A
                 // missing key aborts before any team object is created.
-                bool status = DataTable.ExchangeTableReference.GetElement((ESelection_Key)((int)ESelection_Key.Team1 + i), ref result);
+                bool status = DataTable.ExchangeTableReference.GetElement((ESelection_Key)((int)ESelection_Key.Team0 + i), ref result);
 
                 if (!status)
                 {

@@ -336,7 +336,7 @@ namespace PanYQueso.Avatar
             m_Animator.ApplyRootMotion = true;
             SetBlendValue(m_GaugeProgress);
 
-            SoundManager.Instance.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GAME);
+            SoundManager.Instance.Play("Common_RunWithBall_1", SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
 
             // Feet alternate: after IdleLeft the right foot steps; from any other state the left
             // one does.
@@ -445,7 +445,7 @@ namespace PanYQueso.Avatar
             base.Awake();
                         
             // Lets Pause/Resume freeze this animator along with the game layer.
-            Register(PauseManager.ELayer.GAME);
+            Register(PauseManager.ELayer.Game);
 
             //Animator stuff                
             m_Animator = gameObject.GetComponent<Mecanimator>();            
@@ -557,7 +557,7 @@ namespace PanYQueso.Avatar
             }
 
             if (!string.IsNullOrEmpty(sound))
-                SoundManager.Instance.Play(sound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GAME);
+                SoundManager.Instance.Play(sound, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Game);
         
         }
 

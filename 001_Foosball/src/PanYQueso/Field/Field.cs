@@ -36,7 +36,7 @@ namespace PanYQueso.Field
             m_ParticleSystems = GetComponentsInChildren<ParticleSystem>();
             m_Animations = GetComponentsInChildren<Animation>();
 
-            Register(PauseManager.ELayer.Camera);
+            Register(PauseManager.ELayer.Game);
 
             return true;
         }

@@ -8,6 +8,7 @@ using MelvoNia;
 using MelvoNia.Game;
 using static MelvoNia.Constants.Game;
 using MelvoNia.Config;
+using EControllerType = PassToTen.Game.EHumanSource;
 
 using Sports;
 using Sports.HumanPlayer;
@@ -424,7 +425,7 @@ namespace PanYQueso.Game
 						index < avatarsCount;
 						index++)
 				{
-					newAvatars[index] = GenerateAvatarFromId<AvatarBehaviour>(assetManager, configManager, teamId, (EAvatarId)(EAvatarId.Generic0 + index), teamIndex);
+					newAvatars[index] = GenerateAvatarFromId<AvatarBehaviour>(assetManager, configManager, teamId, (EAvatarId)(EAvatarId.GoalKeeper + index), teamIndex);
 				}
 			}
 			else

@@ -29,8 +29,8 @@ namespace PanYQueso.HumanPlayer
 
 		public BaseController()
 		{
-			Register(PauseManager.ELayer.Controllers);
-			Register(PauseManager.ELayer.Iaas);
+			Register(PauseManager.ELayer.GUI);
+			Register(PauseManager.ELayer.Game);
 			
 			Singleton<GuiManager>.GetInstance(ref m_GuiManager);
 			m_NotifierManager = Singleton<NotifierManager>.Instance;
@@ -294,7 +294,7 @@ namespace PanYQueso.HumanPlayer
 						hud.SetPlayerPlaced(side, true);
 					else
 						Logger.Log("Error", "GuiInGameHUD_PanYQueso not found");
-					Singleton<SoundManager>.Instance.Play(GuiAudio.EMenuSounds.Cancel, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.Controllers);
+					Singleton<SoundManager>.Instance.Play(GuiAudio.EMenuSounds.Cancel, SoundConfig.EAudioGroup.AmbientFX, PauseManager.ELayer.GUI);
 
 					// The captain slot comes from the current cursor index. It is recorded before
 					// CaptainPlaced is set, and that flag keeps this branch from running twice.

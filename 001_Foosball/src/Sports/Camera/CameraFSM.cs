@@ -86,6 +86,13 @@ namespace Sports.Camera
         {
 			m_IsPaused = false;
 		}
+		/// <summary>
+		/// Unfreezes the machine whatever layer paused it.
+		/// </summary>
+		public void Resume()
+		{
+			Resume(null, null);
+		}
 		
 	}
 }

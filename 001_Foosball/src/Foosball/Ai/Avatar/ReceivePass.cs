@@ -350,7 +350,7 @@ namespace Foosball.Ai.Avatar
                 }
                 else hp = passTarget.Team.HumanPlayers[0] as HumanPlayer.HumanPlayer;
 
-                HumanPlayer.OffensiveController offV = hp.GetControllers()[(int)MelvoNia.HumanPlayer.EHumanPlayerController.Offensive] as HumanPlayer.OffensiveController;
+                HumanPlayer.OffensiveController offV = hp.GetControllers()[(int)MelvoNia.Constants.Game.EPlayerController.Offensive] as HumanPlayer.OffensiveController;
 
                 Foosball.Avatar.IAvatar hisTarget = offV.PossiblePassTarget(passTarget);
 
