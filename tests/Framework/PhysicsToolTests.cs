@@ -1,5 +1,4 @@
 using JalbeVio;
-using JalbeVio.Pause;
 using JalbeVio.Physics;
 using UnityEngine;
 using Xunit;
@@ -14,7 +13,8 @@ public class PhysicsToolTests : ManagerScene
 
 	public PhysicsToolTests()
 	{
-		// One fixed step a frame, so that FixedUpdate's Time.deltaTime is the fixed step.
+		// One fixed step a frame: the stand-in leaves Time.deltaTime at the frame's delta inside
+		// FixedUpdate, where the engine gives the fixed step.
 		PlayerLoop.FrameTime = Time.fixedDeltaTime;
 	}
 

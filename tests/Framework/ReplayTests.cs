@@ -19,7 +19,8 @@ public class ReplayTests : ManagerScene
 
 	public ReplayTests()
 	{
-		// One fixed step a frame, so that FixedUpdate's Time.deltaTime is the fixed step.
+		// One fixed step a frame: the stand-in leaves Time.deltaTime at the frame's delta inside
+		// FixedUpdate, where the engine gives the fixed step.
 		PlayerLoop.FrameTime = Time.fixedDeltaTime;
 		m_Recorder = Singleton<RecorderManager>.Instance;
 		m_Replay = Singleton<ReplayManager>.Instance;

@@ -54,7 +54,7 @@ public class SingletonTests : ManagerScene
 	}
 
 	[Fact]
-	public void AMonoBehaviourSingletonKeepsTheFirstComponentAndRemovesLaterOnes()
+	public void AMonoBehaviourSingletonRemovesADuplicateComponentAndIsMadeOnDemand()
 	{
 		Solo placed = new GameObject("Placed").AddComponent<Solo>();
 		Assert.Same(placed, Solo.Instance);
@@ -70,6 +70,13 @@ public class SingletonTests : ManagerScene
 		Assert.NotSame(placed, made);
 		Assert.Equal(typeof(Solo).ToString(), made.name);
 		Assert.Throws<UnityException>(() => new GameObject("Late").AddComponent<Solo>());
+	}
+
+	public override void Dispose()
+	{
+		Singleton<Probe>.KillInstance();
+		Singleton<Nothing>.KillInstance();
+		base.Dispose();
 	}
 }
 

@@ -91,7 +91,7 @@ namespace JalbeVio.Event
             while (m_TimedEvents.ContainsKey(Time)) {
                 i--;
                 if (i < 0) return;
-                Time += float.MinValue;
+                Time = System.MathF.BitIncrement(Time);
             }
 
             Event.SetHolder(this);

@@ -71,7 +71,7 @@ namespace JalbeVio.FSM {
 		public void Update()
 		{
 			if(States != null && States.Count != 0)
-				States.First.Value.FixedUpdate();
+				States.First.Value.Update();
 		}
 		
 		/// <summary>

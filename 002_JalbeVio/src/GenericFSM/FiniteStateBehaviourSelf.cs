@@ -80,7 +80,7 @@ namespace JalbeVio.GenericFSM
 			// Process the current state only when there are any running
 			if ( States != null && States.Count != 0 )
 			{
-				States.First.Value.FixedUpdate();
+				States.First.Value.Update();
 			}
 		}
 		

@@ -240,7 +240,7 @@ namespace JalbeVio.Pause
             if (pausables == null) return;
 
             int idx = m_PauseControllerIds.Count - 1;
-            if (idx > 0)
+            if (idx >= 0)
                 m_PauseControllerIds.RemoveAt(idx);
 
             m_LayerPaused.Remove(layer);

@@ -202,8 +202,12 @@ namespace JalbeVio.Spline
 		/// </summary>
 		private void InitializeControlPoints()
 		{
-			m_ControlPoints.Clear ();
-			m_ControlPointRotation.Clear();
+			// A given collection is the curve's own input: only the other sources are rebuilt here.
+			if(m_SplineIsFrom != EControlPoints.GivenCollection)
+			{
+				m_ControlPoints.Clear ();
+				m_ControlPointRotation.Clear();
+			}
 			
 			if(m_SplineIsFrom == EControlPoints.None || 
 			   (m_SplineIsFrom == EControlPoints.ChildsOfTransform && m_Spline == null))

@@ -141,7 +141,7 @@ namespace UnityEngine
 			catch (TargetInvocationException e)
 			{
 				Debug.LogException(e.InnerException);
-				if (PlayerLoop.ThrowExceptions) throw e.InnerException;
+				if (PlayerLoop.ThrowExceptions) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				return null;
 			}
 		}

@@ -66,14 +66,20 @@ namespace UnityEngine
 
 				StartPending();
 				s_FixedAccumulator += Time.deltaTime;
+				float frameDelta = Time.deltaTime, frameTime = Time.time;
 				while (Time.fixedDeltaTime > 0f && s_FixedAccumulator >= Time.fixedDeltaTime)
 				{
+					// Inside the fixed step the clock reads the fixed step's values, as in the engine.
 					s_FixedAccumulator -= Time.fixedDeltaTime;
 					Time.fixedTime += Time.fixedDeltaTime;
+					Time.deltaTime = Time.fixedDeltaTime;
+					Time.time = Time.fixedTime;
 					ForEachBehaviour("FixedUpdate");
 					Physics.Simulate(Time.fixedDeltaTime);
 					ResumeCoroutines(c => c.m_Waiting is WaitForFixedUpdate);
 				}
+				Time.deltaTime = frameDelta;
+				Time.time = frameTime;
 				StartPending();
 				ForEachBehaviour("Update");
 				ResumeCoroutines(c => c.m_YieldFrame < Time.frameCount && ReadyToResume(c.m_Waiting));

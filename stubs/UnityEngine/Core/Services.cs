@@ -170,7 +170,8 @@ namespace UnityEngine
 				return asset;
 			}
 			// A folder that ships holds data files: what is not there is missing, as in the engine.
-			if (systemTypeInstance == typeof(TextAsset) || Directory.Exists(Path.GetDirectoryName(Path.Combine(RootPath, path)))) return null;
+			string folder = Path.GetDirectoryName(path.Replace('\\', '/'));
+			if (systemTypeInstance == typeof(TextAsset) || (folder != "" && Directory.Exists(Path.Combine(RootPath, folder)))) return null;
 			// Art (prefabs, materials, textures, clips) is not shipped: a blank placeholder of the asked type.
 			string key = systemTypeInstance.FullName + ":" + path;
 			Object placeholder;

@@ -3,6 +3,6 @@
 /// </summary>
 public static class DebugComponent_Log
 {
-	public static bool ErrorLogEnabled = false;
-	public static bool WarningLogEnabled = false;
+	public static bool ErrorLogEnabled = true;
+	public static bool WarningLogEnabled = true;
 }

@@ -103,7 +103,7 @@ namespace MelvoNia.Formation {
 		
 		//To use vector4 I force Z to be 1-X and W to be 1-Y. Otherwise vector4 would be useless
 		//This is an array of [GamePhase][GravityPoint]
-		private Vector4[,] m_GravityPoints = new Vector4[2, (int)Constants.Game.EGravityPoint.Count];
+		private Vector4[,] m_GravityPoints = new Vector4[(int)Constants.Game.EGamePhase.Count, (int)Constants.Game.EGravityPoint.Count];
 		//Triangle between all gravity points
 		private List<Triangle> m_Triangles = new List<Triangle>();
 		/// <summary>
@@ -119,7 +119,7 @@ namespace MelvoNia.Formation {
 				m_Formations[i] = new List<Formation>();
 			}
 
-			// The first dimension of m_GravityPoints is 2, so EGamePhase.Count must not exceed 2.
+			// Every game phase has its row of gravity points.
 			for (int i = 0; i < (int)Constants.Game.EGamePhase.Count; ++i)
 			{
 				for (int j = 0; j < (int)Constants.Game.EGravityPoint.Count; ++j)
