@@ -2,16 +2,24 @@
 // component (the scene's defaults are Main's own: Zennetro connection, no demo) and what of the scene
 // the code looks up by name: the two cameras that Main registers, the orthographic one of the menus
 // with its screen anchors (named after Gui.GuiManager.Anchors) and the perspective one of the fields.
-// The scene itself is engine data and is not written here. Then it runs the player loop for the number of frames given on the command line (300 by default). An exception thrown by
-// a script ends the run with it, so a start that throws fails.
+// The scene itself is engine data and is not written here. Then it runs the player loop for the
+// number of frames given on the command line (300 by default). An exception thrown by a script ends
+// the run with it, so a start that throws fails.
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static void Main(string[] args)
 	{
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
 		PlayerLoop.ThrowExceptions = true;
+		LoadFirstScene();
+		PlayerLoop.RunFrames(frames);
+		Debug.Log("Host: ran " + Time.frameCount + " frames");
+	}
+
+	public static global::Main LoadFirstScene()
+	{
 		Camera gui = new GameObject("Camera2D").AddComponent<Camera>();
 		gui.isOrthoGraphic = true;
 		Transform anchors = new GameObject(Gui.GuiManager.Anchors.CameraAnchors.ToString(), typeof(CameraAnchors)).transform;
@@ -20,9 +28,6 @@ static class Program
 			if (anchor != Gui.GuiManager.Anchors.CameraAnchors) new GameObject(anchor.ToString()).transform.parent = anchors;
 		Camera field = new GameObject("Camera3D").AddComponent<Camera>();
 		field.tag = "MainCamera";
-		GameObject scene = new GameObject("Main");
-		scene.AddComponent<global::Main>();
-		PlayerLoop.RunFrames(frames);
-		Debug.Log("Host: ran " + Time.frameCount + " frames");
+		return new GameObject("Main").AddComponent<global::Main>();
 	}
 }

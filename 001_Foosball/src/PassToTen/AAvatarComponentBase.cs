@@ -16,7 +16,7 @@ namespace PassToTen
          * @brief      Abstract implementation of IAvatarComponent.
          */
         public abstract class AAvatarComponentBase<SubclassType>
-            : IxteFenTypedComponentBase<Avatar, IAvatarPrivate, SubclassType, IAvatarComponent>, IAvatarComponent
+            : IxteFenTypedComponentBase<Avatar, IAvatarPrivate, SubclassType, IAvatarComponent>, IPausable, IAvatarComponent
             where SubclassType : IxteFenTypedComponentBase<Avatar, IAvatarPrivate, SubclassType, IAvatarComponent>, IAvatarComponent
         {
             /// <summary>

@@ -91,7 +91,7 @@ namespace UnityEngine
 		// Awake (once) and OnEnable for every active behaviour of this hierarchy that is now active.
 		internal void AwakeHierarchy()
 		{
-			if (!activeInHierarchy) return;
+			if (!activeInHierarchy || !m_InScene) return;
 			List<Behaviour> list = new List<Behaviour>();
 			foreach (Component c in GetComponentsInChildren<Component>(false))
 				if (c is Behaviour) list.Add((Behaviour)c);
@@ -112,7 +112,8 @@ namespace UnityEngine
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			Behaviour b = c as Behaviour;
-			if (b != null && activeInHierarchy)
+			// A prefab's scripts wake only in its copies in the scene.
+			if (b != null && activeInHierarchy && m_InScene)
 			{
 				b.CallAwake();
 				if (b.enabled && !c.m_Destroyed) b.OnActiveChanged(true);

@@ -143,15 +143,17 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_Placeholders = new Dictionary<string, Object>();
 		static string s_Root;
 
-		// The game's Resources folder: UNITY_RESOURCES, else the nearest 001_Foosball/Resources above this program.
+		// The game's Resources folder: UNITY_RESOURCES, else the nearest 001_Foosball/Resources above this program
+		// or the current folder.
 		public static string RootPath
 		{
 			get
 			{
 				if (s_Root != null) return s_Root;
 				s_Root = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
-				for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); s_Root == null && d != null; d = d.Parent)
-					if (Directory.Exists(Path.Combine(d.FullName, "001_Foosball", "Resources"))) s_Root = Path.Combine(d.FullName, "001_Foosball", "Resources");
+				foreach (string start in new string[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+					for (DirectoryInfo d = new DirectoryInfo(start); s_Root == null && d != null; d = d.Parent)
+						if (Directory.Exists(Path.Combine(d.FullName, "001_Foosball", "Resources"))) s_Root = Path.Combine(d.FullName, "001_Foosball", "Resources");
 				return s_Root ?? "Resources";
 			}
 			set { s_Root = value; }

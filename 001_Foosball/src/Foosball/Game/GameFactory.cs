@@ -346,7 +346,7 @@ namespace Foosball.Game
 				((Foosball.Team.Team) _team).SetPanYQuesoBody((bool) obj);
 				
 				string panyquesoStats = null;	
-				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team1P1PanYQueso + teamIndex, ref obj);
+				DataTable.ExchangeTableReference.GetElement(ESelection_Key.Team0Keys + teamIndex, ref obj);
 				panyquesoStats = obj as string;	
 				((Foosball.Team.Team) _team).SetPanYQuesoTeamValues(panyquesoStats);
 				

@@ -40,6 +40,9 @@ namespace JalbeVio.XKInput
 	public enum EPadIndex
 	{
 		Pad0		= 350,		// KeyCode.Joystick1Button0
+		Pad1		= 370,		// KeyCode.Joystick2Button0
+		Pad2		= 390,		// KeyCode.Joystick3Button0
+		Pad3		= 410,		// KeyCode.Joystick4Button0
 	}
 
 	/// <summary>
@@ -90,6 +93,9 @@ namespace JalbeVio.XKInput
 	public enum EKeyAxis
 	{
 		ArrowsHorizontal,
+		ArrowsVertical,
+		ZQSDHorizontal,
+		ZQSDVertical,
 	}
 
 	/// <summary>
@@ -98,6 +104,10 @@ namespace JalbeVio.XKInput
 	public enum EJoyPadAxis
 	{
 		DPad_X,
+		LeftStick_X,
+		LeftStick_Y,
+		LeftTrigger,
+		RightTrigger,
 	}
 	#endregion
 }

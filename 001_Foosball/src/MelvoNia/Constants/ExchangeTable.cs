@@ -47,8 +47,6 @@ namespace MelvoNia.Constants.ExchangeTable
 		TeamsFromPanYQueso,
 		Team0Keys,
 		Team1Keys,
-		Team1P1PanYQueso,
-		Team2P1PanYQueso,
 		Team1Composition,
 		Team2Composition,
 		UltimateComposition1,
