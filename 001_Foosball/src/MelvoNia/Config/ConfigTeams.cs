@@ -309,7 +309,7 @@ namespace MelvoNia.Config
 							}
 							else
 							{
-								m_TeamsDatas[teamId][iVest].Captain = id;
+								m_TeamsDatas[teamId][iVest].Captain = (EAvatarId)Enum.Parse(typeof(EAvatarId), node2.Attributes["Value"].Value);
 							}
 						}
 					}
