@@ -24,20 +24,20 @@ namespace Metegol.Rules
             // Field initializers run before this body, so the table receives 90 s and 1 round.
             this.m_DataTable.RoundCount = m_RoundCount;
 
-            m_DataTable.TeamsScore[(int)Constants.Game.ETeam.EasternIceCubes] = 0;
+            m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team1] = 0;
 
-            m_DataTable.TeamsScore[(int)Constants.Game.ETeam.PinkGang] = 0;
+            m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team2] = 0;
 
-            // A positive handicap gives PinkGang a head start. Zero or negative gives
-            // EasternIceCubes -Handicap, for example -2 gives them 2 goals, and 0 leaves both
+            // A positive handicap gives the second team a head start. Zero or negative gives
+            // the first team -Handicap, for example -2 gives them 2 goals, and 0 leaves both
             // teams at 0.
             if (m_DataTable.Handicap > 0)
             {
-                m_DataTable.TeamsScore[(int)Constants.Game.ETeam.PinkGang] = m_DataTable.Handicap;
+                m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team2] = m_DataTable.Handicap;
             }
             else
             {
-                m_DataTable.TeamsScore[(int)Constants.Game.ETeam.EasternIceCubes] = -m_DataTable.Handicap;
+                m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team1] = -m_DataTable.Handicap;
             }
         }
 
@@ -136,7 +136,7 @@ namespace Metegol.Rules
             {
                 // Ends only when a team's AchievedRounds equals m_RoundCount exactly. A count of 0
                 // turns this check off.
-                end |= m_DataTable.Teams[(int)Constants.Game.ETeam.EasternIceCubes].AchievedRounds == m_RoundCount || m_DataTable.Teams[(int)Constants.Game.ETeam.PinkGang].AchievedRounds == m_RoundCount;
+                end |= m_DataTable.Teams[(int)Constants.Team.ETeam.Team1].AchievedRounds == m_RoundCount || m_DataTable.Teams[(int)Constants.Team.ETeam.Team2].AchievedRounds == m_RoundCount;
             }
 
             if (m_RoundTime > 0)
@@ -160,7 +160,7 @@ namespace Metegol.Rules
             {
                 // Once the limit is reached, end stays true every update, so during sudden death
                 // the first goal that breaks the tie ends the match straight from Goal.
-                if (m_DataTable.TeamsScore[(int)Constants.Game.ETeam.EasternIceCubes] != m_DataTable.TeamsScore[(int)Constants.Game.ETeam.PinkGang])
+                if (m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team1] != m_DataTable.TeamsScore[(int)Constants.Team.ETeam.Team2])
                 {
                     // Launch EndGame sequence
                     object[] sendParams = new object[] { m_DataTable, m_DataTable.GoldGoal };

@@ -1,0 +1,156 @@
+using System.Linq;
+using Foosball.Avatar;
+using Foosball.Observation;
+using Foosball.Rules;
+using Foosball.Team;
+using MelvoNia.Constants.Event;
+using UnityEngine;
+using Xunit;
+using static MelvoNia.Constants.Game;
+using Action = Foosball.Observation.AvatarActionEvent.EValue;
+using Time_ = Foosball.Observation.AvatarActionEvent.ETime;
+
+/// <summary>
+/// The rules that judge the avatars' actions (pass, shot, tackle, dribble) and hand the ball
+/// from one to another, in a match built by the factory.
+/// </summary>
+public class FoosballActionTests : FoosballMatchScene
+{
+	ITeam Home { get { return m_DataTable.Teams[0]; } }
+	ITeam Away { get { return m_DataTable.Teams[1]; } }
+	readonly FoosballResults m_Results = new FoosballResults();
+	readonly FoosballReports m_Reports;
+
+	public FoosballActionTests()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		m_Reports = new FoosballReports();
+	}
+
+	/// <summary>
+	/// The rule hears the reports as it hears the avatars, and its results are recorded as the
+	/// teams receive them.
+	/// </summary>
+	T Judge<T>(string name) where T : Ruler, Sports.Observation.IObjectObserver<AvatarActionEvent>
+	{
+		T rule = Rule<T>(name);
+		m_Reports.AddObserver(rule);
+		typeof(T).GetMethod("AddActionResultObserver").Invoke(rule, new object[] { m_Results });
+		return rule;
+	}
+
+	AvatarDirector Avatar(ITeam team, int index)
+	{
+		return (AvatarDirector)team.Avatars[index];
+	}
+
+	[Fact]
+	public void APassSucceedsWhenItsReceiverHasTheBallInTimeAndFailsToItselfOrWhenAnotherCatchesIt()
+	{
+		Judge<PassSuccessRule>("PassSuccessRule");
+		var stats = Listen(EEvent.Stats_Pass);
+
+		m_Reports.Report(Action.Pass, Time_.End, Avatar(Home, 2), Avatar(Home, 3), 0.1f);
+		Avatar(Home, 3).CatchBall(m_DataTable.Ball);
+		Frame();
+		Assert.Empty(m_Results.m_Heard);
+		Frames(6);
+		m_Reports.Report(Action.Pass, Time_.End, Avatar(Home, 3), Avatar(Home, 3), 1);
+		m_Reports.Report(Action.Pass, Time_.End, Avatar(Home, 3), Avatar(Home, 1), 1);
+		Avatar(Away, 2).CatchBall(m_DataTable.Ball);
+
+		Assert.Equal(new[] { "Pass Success 0.2", "Pass Fail 0.3", "Pass Fail 0.3" }, m_Results.m_Heard);
+		Assert.Equal(new object[] { true, true }, stats[0]);
+		Assert.Equal(new object[] { false, true }, stats[1]);
+	}
+
+	[Fact]
+	public void AShotIsTakenThenSettledOnceByTheFirstGoalOutOrCatchAndOnlyItsOwnTeamsGoalIsASuccess()
+	{
+		Judge<ShootSuccessRule>("ShootSuccessRule");
+		object[] touch = { EGameEvent.Touch, EOut.MiddleTop, 1, new Vector3(0, 0, 10) };
+
+		m_Reports.Report(Action.Shoot, Time_.End, Avatar(Home, 3), Avatar(Home, 3), 0);
+		Notifier.SendEvent(EEvent.Goal, 0);
+		m_Reports.Report(Action.Shoot, Time_.End, Avatar(Home, 3), Avatar(Home, 3), 0);
+		Notifier.SendEvent(EEvent.Goal, 1);
+		m_Reports.Report(Action.Shoot, Time_.End, Avatar(Away, 4), Avatar(Away, 4), 0);
+		Notifier.SendEvent(EEvent.OutOfField, touch);
+		Notifier.SendEvent(EEvent.Goal, 1);
+		m_Reports.Report(Action.Shoot, Time_.End, Avatar(Away, 4), Avatar(Away, 4), 0);
+		Avatar(Home, 0).CatchBall(m_DataTable.Ball);
+		Notifier.SendEvent(EEvent.Goal, 1);
+
+		Assert.Equal(new[] { "Shoot None 0.3", "Shoot Success 0.3", "Shoot None 0.3", "Shoot Fail 0.3",
+			"Shoot None 1.4", "Shoot Fail 1.4", "Shoot None 1.4", "Shoot Fail 1.4" }, m_Results.m_Heard);
+	}
+
+	[Fact]
+	public void ATackleSucceedsWhenTheTacklerEndsWithTheBallItTookFromTheHolder()
+	{
+		Judge<TackleSuccessRule>("TackleSuccessRule");
+		Avatar(Away, 4).CatchBall(m_DataTable.Ball);
+
+		Avatar(Home, 3).EnterInTackle(Vector3.right);
+		Avatar(Home, 3).ExitFromTackle();
+		Avatar(Home, 2).EnterInTackle(Vector3.right);
+		Notifier.SendEvent(EBallEvent.CatchFromTackle, Avatar(Home, 2));
+
+		Assert.Same(Avatar(Home, 2), m_DataTable.BallHolder);
+		Assert.False(Avatar(Away, 4).HasTheBall());
+		// A late drop by the former holder leaves the ball where it is.
+		Avatar(Away, 4).DropBall(m_DataTable.Ball);
+		Assert.Same(Avatar(Home, 2), m_DataTable.BallHolder);
+		Assert.Equal(new[] { "Tackle Fail 0.3 on 1.4", "Tackle Success 0.2 on 1.4" }, m_Results.m_Heard);
+	}
+
+	[Fact]
+	public void ADribbleSucceedsWhileItsTeamKeepsTheBallAndPastATacklerCloseByItDodgesTheTackle()
+	{
+		Judge<DribbleSuccessRule>("DribbleSuccessRule");
+		var dodges = Listen(EEvent.Stats_Dodge);
+		AvatarDirector dribbler = Avatar(Home, 2), tackler = Avatar(Away, 3), mate = Avatar(Home, 3);
+		dribbler.CatchBall(m_DataTable.Ball);
+
+		mate.Transform.position = dribbler.Position + new Vector3(1, 0, 0);
+		mate.EnterInTackle(Vector3.left);
+		dribbler.EnterInDribble(Vector3.right);
+		dribbler.ExitFromDribble();
+		tackler.Transform.position = dribbler.Position + new Vector3(2.5f, 0, 0);
+		tackler.EnterInTackle(Vector3.left);
+		dribbler.EnterInDribble(Vector3.right);
+		dribbler.ExitFromDribble();
+		tackler.Transform.position = dribbler.Position + new Vector3(2, 0, 0);
+		dribbler.EnterInDribble(Vector3.right);
+		dribbler.ExitFromDribble();
+		tackler.ExitFromTackle();
+		dribbler.EnterInDribble(Vector3.right);
+		Notifier.SendEvent(EBallEvent.DropFromEvent, dribbler);
+		dribbler.ExitFromDribble();
+
+		Assert.Equal(new[] { "Dribble Success 0.2", "Dribble Success 0.2", "DodgeTackle Success 0.2", "Dribble Fail 0.2" }, m_Results.m_Heard);
+		Assert.Same(dribbler, dodges.Single()[0]);
+	}
+
+	[Fact]
+	public void ThePasserCannotTakeBackItsPassATeleportHandsTheBallAndATackleTakesIt()
+	{
+		AvatarDirector passer = Avatar(Home, 2), mate = Avatar(Home, 3), opponent = Avatar(Away, 2);
+		passer.CatchBall(m_DataTable.Ball);
+
+		Notifier.SendEvent(EBallEvent.DropFromPass, passer);
+		Assert.Null(m_DataTable.BallHolder);
+		Notifier.SendEvent(EBallEvent.CatchFromTackle, passer);
+		Assert.Null(m_DataTable.BallHolder);
+		Assert.False(passer.HasTheBall());
+
+		Notifier.SendEvent(EBallEvent.TeleportTo, new Vector3(3, 0, 4), mate);
+		Assert.Same(mate, m_DataTable.BallHolder);
+		Assert.True(mate.HasTheBall() && Home.HasTheBall());
+		// The ball's record of the teleport is forgotten after 0.3 s.
+		Frames(20);
+		Notifier.SendEvent(EBallEvent.CatchFromTackle, opponent);
+		Assert.Same(opponent, m_DataTable.BallHolder);
+		Assert.False(mate.HasTheBall() || Home.HasTheBall());
+	}
+}

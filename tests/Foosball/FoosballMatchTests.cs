@@ -1,0 +1,224 @@
+using System.Linq;
+using Foosball.Ai;
+using Foosball.Avatar;
+using Foosball.Field;
+using Foosball.Rules;
+using Foosball.Team;
+using MelvoNia.Constants.Event;
+using UnityEngine;
+using Xunit;
+using static MelvoNia.Constants.Game;
+
+/// <summary>
+/// The match as the Foosball factory builds it, and the rules of the game's flow: goal, out,
+/// corner, 6 m, touch, foul and free kick, kick-off, end of round, with the AI teams' phases.
+/// </summary>
+public class FoosballMatchTests : FoosballMatchScene
+{
+	ITeam Home { get { return m_DataTable.Teams[0]; } }
+	ITeam Away { get { return m_DataTable.Teams[1]; } }
+
+	/// <summary>
+	/// The ball's own collider, on the ball's layer, entering a zone of the field: the trigger
+	/// message physics sends.
+	/// </summary>
+	void BallEnters(Component zone)
+	{
+		Collider ball = m_DataTable.Ball.GameObject.GetComponent<Collider>();
+		ball.gameObject.layer = (int)ELayerMask.Ball;
+		zone.gameObject.SendMessage("OnTriggerEnter", ball);
+	}
+
+	[Fact]
+	public void TheFactoryBuildsTheFieldTheBallTwoFacingTeamsTheirRulesAndTheirControllers()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1, 2);
+
+		Assert.Same(Away, Home.OpponentTeam);
+		Assert.Same(Home, Away.OpponentTeam);
+		Assert.Same(m_DataTable.Field.Goals[0], Home.OwnGoal);
+		Assert.Same(Home, Home.OwnGoal.GoalOwner);
+		Assert.Same(Away.OwnGoal, Home.OpponentGoal);
+		Assert.True(Home.IsLeftSide && !Away.IsLeftSide);
+		Assert.Equal(new[] { 0, 2 }, m_DataTable.TeamsScore);
+		// Five avatars a team, the first the goalkeeper, 2 units out of its goal.
+		Assert.Equal(Home.Avatars.Concat(Away.Avatars), m_DataTable.Avatars);
+		Assert.Equal(new Vector3(-18, 0, 0), Home.Avatars[0].Position);
+		Assert.Equal(EPost.Goalkeeper, Away.Avatars[0].Post);
+		Assert.IsType<AiGoalKeeper>(Away.Avatars[0].AiBrain);
+		Assert.IsType<AiAvatar>(Away.Avatars[1].AiBrain);
+		// The ball rests on its spot, out of play.
+		Assert.False(m_DataTable.Ball.GameObject.activeSelf);
+		Assert.Equal(new Vector3(0, m_DataTable.Ball.Radius, 0), m_DataTable.Ball.Position);
+		Assert.Equal(new[] { "CatchBall", "BallHolderRule", "GameRule", "Contact", "ControllerRule", "PassSuccessRule",
+			"ShootSuccessRule", "TackleSuccessRule", "DribbleSuccessRule", "FreeKickRule", "DebugRule", "IceCubesDribbleRule",
+			"IceCubesSpecialSkillRule", "IntentionalFoolersSpecialSkillRule", "PinkGangDribbleRule", "PinkGangSpecialSkillRule" },
+			JalbeVio.Singleton<RulesManager>.Instance.RulesListWithName().Keys);
+		// The one human player drives the last avatar of its team; the AI teams wait.
+		Assert.Same(m_DataTable.Players[0], m_DataTable.GetHumanPlayer(Home.Avatars[4]));
+		Assert.True(Home.IsControlled && !Away.IsControlled);
+		Assert.Equal("Waiting", Away.AiBrain.CurrentState.TypeNameClean);
+	}
+
+	[Fact]
+	public void ABallInAGoalScoresOnceForTheAttackersAndSendsBothTeamsToTheirKickOffPlaces()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		var goals = Listen(EEvent.Goal_Validated);
+
+		BallEnters(Home.OwnGoal);
+		BallEnters(Home.OwnGoal);
+
+		Assert.Equal(new[] { 0, 1 }, m_DataTable.TeamsScore);
+		Assert.Single(goals);
+		Assert.Equal(1, goals[0][0]);
+		Assert.Equal(EGamePhase.KickOff, Home.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.KickOffVersus, Away.AiBrain.CurrentPhase);
+		// Back in the field the goals count again.
+		BallEnters(m_DataTable.Field.GameObject.GetComponentInChildren<InFieldFB>());
+		BallEnters(Away.OwnGoal);
+		Assert.Equal(new[] { 1, 1 }, m_DataTable.TeamsScore);
+	}
+
+	[Fact]
+	public void AFullRoundEndingInATieGoesToAGoldenGoalAndTheNextGoalEndsTheMatch()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		var golden = Listen(EEvent.GoldGoal);
+		var end = Listen(EEvent.StartEndGame);
+		GameRule rule = Rule<GameRule>("GameRule");
+
+		m_DataTable.ElapsedTime = 179;
+		rule.Update();
+		Assert.Empty(golden);
+		rule.ForceEndRound();
+		rule.Update();
+		rule.Update();
+		Assert.Single(golden);
+		Assert.Empty(end);
+
+		Notifier.SendEvent(EEvent.Goal, 1);
+		Assert.Equal(new[] { 0, 1 }, m_DataTable.TeamsScore);
+		Assert.True(m_DataTable.IsGameOver());
+		Assert.Single(end);
+		Assert.Same(m_DataTable, end[0][0]);
+		Assert.Equal(true, end[0][1]);
+		// Only the end of the game goes through now.
+		Assert.False(Notifier.SendEvent(EEvent.Goal_Validated, 0));
+		Assert.Equal("EndGame", Home.AiBrain.CurrentState.TypeNameClean);
+	}
+
+	[Fact]
+	public void ABallOutOverAGoalLineIsACornerOrA6mByWhoTouchedItLastAndOverASideLineATouch()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		var outs = Listen(EEvent.OutOfField_Validated);
+		Foosball.Field.Field field = (Foosball.Field.Field)m_DataTable.Field;
+		InFieldFB inField = field.GetComponentInChildren<InFieldFB>();
+		float r = m_DataTable.Ball.Radius;
+
+		m_DataTable.Ball.Transform.position = new Vector3(-21, r, 4);
+		m_DataTable.LatestBallToucher = Home.Avatars[3];
+		BallEnters(field.OutFields[(int)EOut.TopLeft]);
+		BallEnters(field.OutFields[(int)EOut.MiddleLeft]);
+		Assert.Equal(EGamePhase.LeftCornerAttack, Away.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.LeftCornerDefense, Home.AiBrain.CurrentPhase);
+
+		BallEnters(inField);
+		m_DataTable.LatestBallToucher = Away.Avatars[4];
+		BallEnters(field.OutFields[(int)EOut.MiddleLeft]);
+		Assert.Equal(EGamePhase.GoalKick, Home.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.GoalKickVersus, Away.AiBrain.CurrentPhase);
+
+		BallEnters(inField);
+		m_DataTable.Ball.Transform.position = new Vector3(5, r, -11);
+		BallEnters(field.OutFields[(int)EOut.MiddleBottom]);
+		Assert.Equal(EGamePhase.Attack, Home.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.Defense, Away.AiBrain.CurrentPhase);
+
+		Assert.Equal(new object[] { EGameEvent.LeftCorner, EOut.TopLeft, 0, new Vector3(-20, r, 10) }, outs[0]);
+		Assert.Equal(new object[] { EGameEvent.Left6m, EOut.MiddleLeft, 1, new Vector3(-14, 0, 0) }, outs[1]);
+		Assert.Equal(new object[] { EGameEvent.Touch, EOut.MiddleBottom, 1, new Vector3(5, r, -10) }, outs[2]);
+		Assert.Equal(3, outs.Count);
+	}
+
+	[Fact]
+	public void AMarkedFoulTurnsTheFoulersGoalOrTheNextOutIntoAFreeKickButAGoalOfTheFouledSideStands()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		var freeKicks = Listen(EEvent.Foul_Validated);
+		var goals = Listen(EEvent.Goal_Validated);
+		var outs = Listen(EEvent.OutOfField_Validated);
+		object[] foul = { Away.Avatars[3], Home.Avatars[2], new Vector3(2, 0, 3) };
+		object[] touch = { EGameEvent.Touch, EOut.MiddleTop, 0, new Vector3(0, 0, 10) };
+
+		// Not marked: the out stands.
+		Notifier.SendEvent(EEvent.Foul, foul);
+		Notifier.SendEvent(EEvent.OutOfField, touch);
+		Assert.Single(outs);
+		// Marked: the fouler's goal becomes the free kick, the fouled side attacking it.
+		Notifier.SendEvent(EEvent.Foul_Marked, foul);
+		Notifier.SendEvent(EEvent.Goal, 1);
+		Assert.Empty(goals);
+		Assert.Same(foul, freeKicks.Single());
+		Assert.Equal(EGamePhase.Attack, Home.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.Defense, Away.AiBrain.CurrentPhase);
+		// Marked, then a goal by the fouled side: the goal stands and the foul is forgotten.
+		Notifier.SendEvent(EEvent.Foul, foul);
+		Notifier.SendEvent(EEvent.Foul_Marked, foul);
+		Notifier.SendEvent(EEvent.Goal, 0);
+		Notifier.SendEvent(EEvent.OutOfField, touch);
+		Assert.Single(goals);
+		Assert.Equal(2, outs.Count);
+		Assert.Single(freeKicks);
+	}
+
+	[Fact]
+	public void AMarkedFoulGivesAdvantageToTheFouledSideOnTheBallAndAMarkTooLateOrForOthersIsIgnored()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		var freeKicks = Listen(EEvent.Foul_Validated);
+		var advantages = Listen(EEvent.Foul_Advantage);
+		object[] foul = { Away.Avatars[3], Home.Avatars[2], Vector3.zero };
+
+		// With the fouled side on the ball, advantage once the whistle's half second is up.
+		Notifier.SendEvent(EEvent.Foul, foul);
+		Notifier.SendEvent(EEvent.Foul_Marked, foul);
+		((AvatarDirector)Home.Avatars[2]).CatchBall(m_DataTable.Ball);
+		Frames(29);
+		Assert.Empty(advantages);
+		Frames(2);
+		Assert.Single(advantages);
+		// A mark for other players, then one after the foul's window (2.5 to 4 s).
+		Notifier.SendEvent(EEvent.Foul, foul);
+		Notifier.SendEvent(EEvent.Foul_Marked, new object[] { Away.Avatars[2], Home.Avatars[2], Vector3.zero });
+		Frames(241);
+		Notifier.SendEvent(EEvent.Foul_Marked, foul);
+		Frames(40);
+		Assert.Single(advantages);
+		Assert.Empty(freeKicks);
+	}
+
+	[Fact]
+	public void AtAKickOffTheKickingTeamTakesTheKickOffPlacesAndAttacksWhenPlayRestarts()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+
+		Notifier.SendEvent(EEvent.KickOff, 1);
+		Assert.Equal(EGamePhase.KickOffVersus, Home.AiBrain.CurrentPhase);
+		Assert.Equal(EGamePhase.KickOff, Away.AiBrain.CurrentPhase);
+		Assert.Equal("MatchToFormation", Away.AiBrain.CurrentState.TypeNameClean);
+		Assert.False(Away.AiBrain.IsInPhase());
+
+		Notifier.SendEvent(EEvent.KickOff_Restart, null);
+		Assert.Equal("KickOffPhase", Away.AiBrain.CurrentState.TypeNameClean);
+		Assert.True(Away.AiBrain.IsInPhase() && Home.AiBrain.IsInPhase());
+
+		object[] sixMetres = { EGameEvent.Right6m, EOut.MiddleRight, 0, new Vector3(14, 0, 0) };
+		Notifier.SendEvent(EEvent.OutOfField_Validated, sixMetres);
+		Notifier.SendEvent(EEvent.Action_Restart, null);
+		Assert.Equal(EGamePhase.GoalKick, Away.AiBrain.CurrentPhase);
+		Assert.Equal("GoalKickPhase", Away.AiBrain.CurrentState.TypeNameClean);
+		Assert.Equal("GoalKickPhase", Home.AiBrain.CurrentState.TypeNameClean);
+	}
+}

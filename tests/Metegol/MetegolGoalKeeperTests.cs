@@ -1,0 +1,94 @@
+using JalbeVio;
+using Metegol.Ai;
+using Metegol.Avatar;
+using UnityEngine;
+using Xunit;
+using static MelvoNia.Constants.Game;
+using EEvent = MelvoNia.Constants.Event.EEvent;
+
+/// <summary>
+/// The keeper's brain: which of its states it goes to, and where it keeps the goal from.
+/// </summary>
+public class MetegolGoalKeeperTests : MetegolMatchScene
+{
+	readonly AiGoalKeeper m_Keeper;
+
+	public MetegolGoalKeeperTests()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_Keeper = m_DataTable.AiGoalKeeper;
+	}
+
+	/// <summary>
+	/// Play is on: neither team is lining up or in a set piece.
+	/// </summary>
+	void PlayOn()
+	{
+		m_DataTable.Teams[0].AiBrain.Defend();
+		m_DataTable.Teams[1].AiBrain.Defend();
+	}
+
+	void LooseBallAt(Vector3 position, Vector3 velocity)
+	{
+		m_DataTable.Ball.Transform.position = position;
+		m_DataTable.Ball.RigidBody.velocity = velocity;
+	}
+
+	[Fact]
+	public void TheKeeperIdlesWhileTheTeamsWaitAndKeepsTheGoalOncePlayIsOn()
+	{
+		LooseBallAt(new Vector3(6, 0.2f, 2), Vector3.zero);
+		Frames(3);
+		Assert.Equal("Idle", StateOf(m_Keeper));
+
+		PlayOn();
+		Frames(3);
+		Assert.Equal("KeepGoal", StateOf(m_Keeper));
+	}
+
+	[Fact]
+	public void TheKeeperStandsOnTheLineFromTheBallToTheGoalWithinFourOfIt()
+	{
+		PlayOn();
+		foreach (float side in new[] { 1f, -1f })
+		{
+			Vector3 ball = new Vector3(6 * side, 0.2f, 2);
+			LooseBallAt(ball, Vector3.zero);
+			Frames(30);
+			Vector3 home = m_Keeper.HomePosition, goal = m_DataTable.Goal.Position;
+			Vector3 line = (goal - ball).NoY().normalized, toHome = (home - ball).NoY();
+			Assert.True(Mathf.Abs(Vector3.Cross(line, toHome).y) < 0.1f, "off the line: " + home);
+			Assert.Equal(side, Mathf.Sign(home.x));
+			Assert.True((home - goal).magnitude <= 4.01f && home.z <= goal.z - 0.4f, "too far or behind: " + home);
+		}
+	}
+
+	[Fact]
+	public void TheKeeperDispatchesTheBallHeHoldsAndTacklesAnOpponentCloseToGoal()
+	{
+		PlayOn();
+		Frames(2);
+		Singleton<NotifierManager>.Instance.SendEvent(EBallEvent.TeleportTo, m_DataTable.Goal.Position, m_DataTable.GoalKeeper);
+		Frames(2);
+		Assert.Equal("DispatchBall", StateOf(m_Keeper));
+
+		IAvatar striker = m_DataTable.Teams[1].Avatars[0];
+		striker.Transform.position = new Vector3(1, 0, 6);
+		Singleton<NotifierManager>.Instance.SendEvent(EBallEvent.TeleportTo, striker.Position, striker);
+		Frames(3);
+		Assert.Equal("Tackling", StateOf(m_Keeper));
+	}
+
+	[Fact]
+	public void ALooseBallHeadingIntoTheGoalSendsTheKeeperToPlaceForADive()
+	{
+		PlayOn();
+		LooseBallAt(new Vector3(2, 0.2f, 3), new Vector3(12, 0, 1));
+		Frames(5);
+		Assert.Equal("KeepGoal", StateOf(m_Keeper));
+
+		LooseBallAt(new Vector3(2, 0.2f, 3), new Vector3(-0.5f, 0, 12));
+		Assert.True(RunUntil(() => StateOf(m_Keeper) == "PlaceForDive" || StateOf(m_Keeper) == "Diving", 5), StateOf(m_Keeper));
+	}
+}

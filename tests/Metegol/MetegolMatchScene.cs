@@ -1,0 +1,284 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using JalbeVio;
+using MelvoNia.Constants.ExchangeTable;
+using Sports.View;
+using UnityEngine;
+using static MelvoNia.Constants.Game;
+
+/// <summary>
+/// A Metegol match built the way the game builds it: the program's Main makes its managers, the
+/// menus' selection goes into the exchange table, and the Metegol GameFactory builds field, ball,
+/// teams, avatars, goalkeeper and rules from it, then their AI and players. The art the prefabs
+/// would bring (the field's bounds, goal posts, zones and ball spot, the bodies' bones and action
+/// spheres, the ball's body) is built here on the stand-in's blank prefabs. Nobody walks on the
+/// stand-in (the avatars move by their animations), so the tests look at decisions, not runs.
+/// </summary>
+public abstract class MetegolMatchScene : StandInScene
+{
+	protected Metegol.Game.GameFactory m_Factory;
+	protected Metegol.DataTable m_DataTable;
+	protected Metegol.Rules.RulesManager m_Rules;
+
+	/// <summary>
+	/// The special skills' effect planes: art drawn with a material.
+	/// </summary>
+	static readonly string[] s_MeshArt = { "Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane" };
+
+	readonly string m_PreviousRoot = Resources.RootPath;
+	readonly System.Collections.Generic.List<GameObject> m_Prefabs = new System.Collections.Generic.List<GameObject>();
+
+	protected MetegolMatchScene()
+	{
+		Resources.RootPath = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "001_Foosball", "Resources");
+		// The first scene holds the game's camera, here over the pitch. Main's Start registers it
+		// and builds the managers, then opens the account view, whose GUI art is missing: the
+		// player logs that and goes on, as the engine does.
+		ForgetSingletons();
+		PlayerLoop.ThrowExceptions = false;
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 25, -25);
+		camera.transform.LookAt(Vector3.zero);
+		camera.AddComponent<Camera>();
+		new GameObject("Main").AddComponent<global::Main>();
+		PlayerLoop.RunFrame();
+		PlayerLoop.ThrowExceptions = true;
+	}
+
+	protected void BuildMatch(ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap = 0)
+	{
+		BuildFieldPrefab(field);
+		BuildBallPrefab(field);
+		foreach (string path in s_MeshArt)
+		{
+			GameObject prefab = Prefab(path);
+			if (prefab.GetComponent<MeshRenderer>() == null) prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		}
+		MelvoNia.Config.ConfigTeams teams = (MelvoNia.Config.ConfigTeams)ConfigManager.Instance.GetConfigFile(EConfigFile.Teams);
+		foreach (ETeam team in new[] { team0, team1 })
+			for (int id = 1; id <= 2; ++id) BuildAvatarPrefab(team, teams.GetComposition(team)[0][id]);
+		ETeam keeperTeam = ETeam.Stripped;
+		while (keeperTeam == team0 || keeperTeam == team1) ++keeperTeam;
+		BuildAvatarPrefab(keeperTeam, EAvatar.GoalKeeper);
+		ExchangeTable table = ExchangeTable.Instance();
+		table.AddElement(EMenu_Key.GameMode, EGameMode.MetegolEntra);
+		table.AddElement(ESelection_Key.HumanPlayersCount, humanPlayers);
+		table.AddElement(ESelection_Key.PlayersSide, new int[] { 0 });
+		table.AddElement(ESelection_Key.PlayersController, new int[] { 1 });
+		table.AddElement(ESelection_Key.PlayersControllerIdx, new int[] { (int)EController.Keyboard1 });
+		table.AddElement(ESelection_Key.TeamPlayerCount, new int[] { humanPlayers, 0 });
+		table.AddElement(ESelection_Key.ValuesToReach, new int[] { 3, 1 });
+		table.AddElement(ESelection_Key.Handicap, handicap);
+		table.AddElement(ESelection_Key.Field, field);
+		table.AddElement(ESelection_Key.Team0, team0);
+		table.AddElement(ESelection_Key.Team1, team1);
+		table.AddElement(ESelection_Key.IsStoryMode, false);
+		table.AddElement(ESelection_Key.DifficultyValue, 0.5f);
+		View.GetExchangeTable = table;
+
+		m_Factory = Singleton<Metegol.Game.GameFactory>.Instance;
+		m_DataTable = (Metegol.DataTable)m_Factory.PrepareDataTableFromExchangeTable(table);
+		if (m_Factory.ConfigureGame(null) == null) throw new InvalidOperationException("ConfigureGame failed");
+
+		// What InGame's Enter then asks of the factory: the AI on the AI manager, the players.
+		m_Factory.ConfigureAi(Singleton<Sports.Ai.AiManager>.Instance);
+		m_Factory.ConfigurePlayers(new System.Collections.Generic.List<Sports.HumanPlayer.IHumanPlayer<Metegol.Avatar.IAvatar>>());
+		m_Rules = Singleton<Metegol.Rules.RulesManager>.Instance;
+		new GameObject("Match").AddComponent<MetegolMatchDriver>().m_DataTable = m_DataTable;
+	}
+
+	/// <summary>
+	/// Logs every time one of the given events is sent, with its arguments.
+	/// </summary>
+	protected System.Collections.Generic.List<object[]> Listen(object eventRef)
+	{
+		System.Collections.Generic.List<object[]> sent = new System.Collections.Generic.List<object[]>();
+		Singleton<NotifierManager>.Instance.RegisterDelegate(args => sent.Add(args), eventRef);
+		return sent;
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, at most the given count; true if it came to hold.
+	/// </summary>
+	protected static bool RunUntil(Func<bool> condition, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !condition(); ++i) PlayerLoop.RunFrame();
+		return condition();
+	}
+
+	/// <summary>
+	/// The name of the state a brain (team or avatar AI) is in, or null.
+	/// </summary>
+	protected static string StateOf(JalbeVio.FSM.FiniteStateMachine brain)
+	{
+		return brain.CurrentState == null ? null : brain.CurrentState.GetType().Name;
+	}
+
+	protected static void Frames(int count)
+	{
+		for (int i = 0; i < count; ++i) PlayerLoop.RunFrame();
+	}
+
+	static GameObject Child(GameObject parent, string name, Vector3 position)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		go.transform.position = position;
+		return go;
+	}
+
+	static GameObject Zone(GameObject zone, Vector3 size)
+	{
+		BoxCollider box = zone.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = true;
+		return zone;
+	}
+
+	/// <summary>
+	/// A 30 x 20 pitch on the ground, centred on the origin, with its one goal on the far line
+	/// (z = 10), mouth facing -z, its trigger behind the line, the in-field zone short of it, the 6m spot
+	/// in front of it and the ball's spot at the centre.
+	/// </summary>
+	void BuildFieldPrefab(ETeam field)
+	{
+		GameObject prefab = Prefab("Prefabs/Gameplay/Field/MetegolEntra/" + field);
+		prefab.AddComponent<Metegol.Field.Field>().FieldEnum = field;
+		GameObject bounds = Child(prefab, "MEBounds", Vector3.zero);
+		Child(bounds, "MEBottomLeft", new Vector3(-15, 0, -10));
+		Child(bounds, "METopRight", new Vector3(15, 0, 10));
+		Child(prefab, "6m", new Vector3(0, 0, 4));
+		BoxCollider ground = Child(prefab, "Ground", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>();
+		ground.size = new Vector3(40, 1, 30);
+		Child(prefab, "MERespawnBall", Vector3.zero);
+		GameObject goal = Child(prefab, "Goal", new Vector3(0, 0, 10));
+		Child(goal, "GoalLeft", new Vector3(-3, 0, 10));
+		Child(goal, "GoalRight", new Vector3(3, 0, 10));
+		Child(goal, "GoalTop", new Vector3(0, 2, 10));
+		Zone(Child(Child(goal, "Mouth", new Vector3(0, 0, 10)), "Trigger", new Vector3(0, 1, 11)), new Vector3(6, 2, 1)).AddComponent<Metegol.Field.GoalME>();
+		foreach (EOut side in Enum.GetValues(typeof(EOut)))
+			if (side != EOut.Count) Child(prefab, "Out" + side, Vector3.zero).AddComponent<Metegol.Field.OutFieldME>();
+		Zone(Child(prefab, "InField", new Vector3(0, 1, -0.5f)), new Vector3(30, 2, 19)).AddComponent<Metegol.Field.InFieldME>();
+	}
+
+	static string SourceFile([CallerFilePath] string path = null) { return path; }
+
+	GameObject Prefab(string path)
+	{
+		GameObject prefab = (GameObject)Resources.Load(path);
+		if (!m_Prefabs.Contains(prefab)) m_Prefabs.Add(prefab);
+		return prefab;
+	}
+
+	/// <summary>
+	/// The ball the field plays with: a rigid sphere of radius 0.2 with its steering vehicle.
+	/// </summary>
+	void BuildBallPrefab(ETeam field)
+	{
+		EBall ball = ((MelvoNia.Config.ConfigFieldBallTable)ConfigManager.Instance.GetConfigFile(EConfigFile.FieldBallTable)).GetBallFromField(field);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/MetegolEntra/" + ball);
+		if (prefab.GetComponent<Rigidbody>() != null) return;
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<SphereCollider>().radius = 0.2f;
+		prefab.AddComponent<Metegol.Ball.BallVehicle>();
+	}
+
+	/// <summary>
+	/// The body an avatar of a team is made from: a rigid body with its vehicle and animator, the
+	/// body mesh, the right foot, spine, hands, eyelids and ball node in the biped, the controlled
+	/// player's marker, and the action sphere the ball's trigger sees.
+	/// </summary>
+	void BuildAvatarPrefab(ETeam team, EAvatar avatar)
+	{
+		MelvoNia.Config.ConfigAvatars avatars = (MelvoNia.Config.ConfigAvatars)ConfigManager.Instance.GetConfigFile(EConfigFile.Avatars);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/MetegolEntra/" + team + "/" + avatars.GetStats(team, avatar).Prefab);
+		if (prefab.GetComponent<Rigidbody>() != null) return;
+		prefab.AddComponent<Rigidbody>();
+		CapsuleCollider body = prefab.AddComponent<CapsuleCollider>();
+		body.center = new Vector3(0, 1, 0);
+		body.radius = 0.3f;
+		body.height = 2;
+		prefab.AddComponent<Animator>();
+		prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
+		prefab.AddComponent<Metegol.Steering.AvatarVehicle>();
+		Child(prefab, "Man_Body", Vector3.zero).AddComponent<MeshRenderer>();
+		GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
+		Child(biped, "R Foot", new Vector3(0.1f, 0, 0.1f));
+		Child(biped, "BipedMan Spine1", new Vector3(0, 1.1f, 0));
+		Child(biped, "BipedMan L Finger21", new Vector3(-0.4f, 1, 0.1f));
+		Child(biped, "BipedMan R Finger21", new Vector3(0.4f, 1, 0.1f));
+		Child(Child(biped, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.6f)), "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.6f));
+		Child(biped, "BipedMan Blink Top", new Vector3(0, 1.7f, 0.1f));
+		Child(biped, "BipedMan Blink Bottom", new Vector3(0, 1.68f, 0.1f));
+		Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
+		GameObject sphere = Child(prefab, "ActionSphere", Vector3.zero);
+		sphere.layer = (int)MelvoNia.Constants.Layer.ELayer.eActionSphere;
+		SphereCollider trigger = sphere.AddComponent<SphereCollider>();
+		trigger.isTrigger = true;
+		trigger.radius = 0.8f;
+	}
+
+	public override void Dispose()
+	{
+		foreach (GameObject prefab in m_Prefabs) UnityEngine.Object.DestroyImmediate(prefab);
+		Resources.RootPath = m_PreviousRoot;
+		ExchangeTable.Instance().Shutdown();
+		base.Dispose();
+		ForgetSingletons();
+	}
+
+	/// <summary>
+	/// Drops every singleton, those of the singleton tables and the scene's own (Main, the fader,
+	/// ...), so that each match builds its own.
+	/// </summary>
+	static void ForgetSingletons()
+	{
+		Hashtable instances = (Hashtable)typeof(SingletonConstructor).GetField("s_InstanceTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		foreach (Type t in new ArrayList(instances.Keys)) SingletonConstructor.KillInstanceTable(t);
+		foreach (Assembly a in new[] { typeof(MelvoNia.Main).Assembly, typeof(NotifierManager).Assembly })
+			foreach (Type type in a.GetTypes())
+				for (Type b = type.BaseType; b != null && !b.ContainsGenericParameters; b = b.BaseType)
+					if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(MonoBehaviourPersistantSingleton<>))
+					{
+						b.GetProperty("IsInstanciated").SetValue(null, false);
+						b.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+						b.GetField("s_GameObjectCreated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+					}
+		Finder.ClearRoots();
+	}
+}
+
+/// <summary>
+/// What the Game view and its InGame state do each frame once the match is loaded: the rules, then
+/// the players and the actors (ball and avatars) on the update, fixed update and late update.
+/// </summary>
+public class MetegolMatchDriver : MonoBehaviour
+{
+	public Metegol.DataTable m_DataTable;
+
+	void FixedUpdate()
+	{
+		m_DataTable.Ball.ActorFixedUpdate();
+		foreach (Metegol.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorFixedUpdate();
+	}
+
+	void Update()
+	{
+		foreach (Sports.ARuler rule in Singleton<Metegol.Rules.RulesManager>.Instance.RulesList()) rule.Update();
+		if (m_DataTable.Players != null)
+			foreach (MelvoNia.HumanPlayer.HumanPlayer<Metegol.Avatar.IAvatar, Metegol.Team.ITeam> player in m_DataTable.Players)
+				if (player != null) player.Update();
+		m_DataTable.Ball.ActorUpdate();
+		foreach (Metegol.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorUpdate();
+	}
+
+	void LateUpdate()
+	{
+		m_DataTable.Ball.ActorLateUpdate();
+		foreach (Metegol.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorLateUpdate();
+	}
+}
