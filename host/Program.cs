@@ -15,7 +15,9 @@ public static class Program
 		PlayerLoop.ThrowExceptions = true;
 		LoadFirstScene();
 		PlayerLoop.RunFrames(frames);
-		Debug.Log("Host: ran " + Time.frameCount + " frames");
+		Gui.GuiFSM gui = JalbeVio.Singleton<Gui.GuiManager>.Instance.GetGuiFSM;
+		Debug.Log("Host: ran " + Time.frameCount + " frames; the view is " + gui.ViewFSM.CurrentState.GetType().Name
+			+ ", the page " + (gui.GetCurrentState() == null ? "none" : gui.GetCurrentState().Name));
 	}
 
 	public static global::Main LoadFirstScene()
