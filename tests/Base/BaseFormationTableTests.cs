@@ -1,3 +1,4 @@
+using System.Reflection;
 using MelvoNia.Formation;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,31 @@ public class BaseFormationTableTests : BaseScene
 		Assert.Equal(new[] { false, true }, attack.Players.ConvertAll(p => p.IsBallHolderAtStart).ToArray());
 		Assert.NotNull(table.FindFormation(EGameMode.Foosball, EGamePhase.KickOff, ETeam.Count, EGravityPoint.Count));
 		Assert.Null(table.FindFormation(EGameMode.Foosball, EGamePhase.Attack, ETeam.Tanneds, EGravityPoint.Pt2X1));
+	}
+
+	[Fact]
+	public void AGravityPointSavedInTheEditorReadsBackFromTheFormationFile()
+	{
+		WriteResource("Config/Formations.xml", "<Formations><GravityPoints><Attack/><Defense/></GravityPoints></Formations>");
+		new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+		GameObject editor = new GameObject("FormationEditor");
+		new GameObject("Selector").transform.parent = editor.transform;
+		Transform corners = new GameObject("FieldCorners").transform;
+		corners.parent = editor.transform;
+		new GameObject("BottomLeft").transform.parent = corners;
+		corners.Find("BottomLeft").position = new Vector3(-5f, -3f, 0f);
+		new GameObject("TopRight").transform.parent = corners;
+		corners.Find("TopRight").position = new Vector3(5f, 3f, 0f);
+		FormationEditor formationEditor = editor.AddComponent<FormationEditor>();
+		PlayerLoop.RunFrame();
+
+		// The gravity points mode (it edits Defense), Pt2X1 dragged from the field's centre to (0.6, 0.6) of it, then Save.
+		PropertyInfo mode = typeof(FormationEditor).GetProperty("EditorMode", BindingFlags.Instance | BindingFlags.NonPublic);
+		mode.SetValue(formationEditor, System.Enum.ToObject(mode.PropertyType, 0));
+		GameObject.Find("Pt2X1").transform.position = new Vector3(1f, 0.6f, 1f);
+		typeof(FormationEditor).GetMethod("SaveGravityPoints", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(formationEditor, null);
+
+		AssertNear(new Vector2(0.6f, 0.6f), FormationTable.CreateFormationTable().GetGravityPoint(EGamePhase.Defense, EGravityPoint.Pt2X1, true));
 	}
 
 	[Fact]

@@ -38,6 +38,7 @@ public class DataTests
 		Assert.Equal(new Vector3(1.5f, -2f, 3.5f), v);
 
 		Assert.Equal(Quaternion.identity, Str.FromString("", Quaternion.identity));
+		Assert.Equal(new Quaternion(0.1f, 0.2f, 0.3f, 0.9f), Str.FromString(Str.ToString(new Quaternion(0.1f, 0.2f, 0.3f, 0.9f)), Quaternion.identity));
 	}
 
 	[Fact]

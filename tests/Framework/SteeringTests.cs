@@ -87,9 +87,10 @@ public class SteeringTests : StandInScene
 		separation.SeparationDistance = 4;
 		Near(new Vector3(0, 0, -0.375f), separation.Force);
 		Near(new Vector3(0.5f, 0, 0.5f), self.gameObject.AddComponent<SteerForAlignment>().Force);
-		SteerForCohesion cohesion = self.gameObject.AddComponent<SteerForCohesion>();
-		cohesion.Neighbors = new List<Vehicle> { ahead };
-		Near(new Vector3(0, 0, 1), cohesion.Force);
+		// Cohesion pulls a vehicle toward its neighbours: Ahead, at (0, 0, 1), back to Close.
+		SteerForCohesion cohesion = ahead.gameObject.AddComponent<SteerForCohesion>();
+		cohesion.Neighbors = new List<Vehicle> { close };
+		Near(new Vector3(0, 0, -1.5f), cohesion.Force);
 	}
 
 	[Fact]

@@ -128,6 +128,37 @@ public class GuiMenuTests : GuiScene
 		Assert.IsType<MelvoNia.View.MainMenu>(View);
 	}
 
+	[Fact]
+	public void SpanishChosenOnTheLanguagePageTranslatesTheScreen()
+	{
+		// The language page's list (art): an item a language, and its arrows.
+		GameObject list = Child(Child(ScreenArt("GuiStates/GuiLangageParameters"), "Buttons"), "Button_ScrollingLangage");
+		GameObject items = Child(list, "ItemsToScroll");
+		Child(items, "0_English");
+		Child(items, "1_Spanish");
+		ScrollingListScript script = list.AddComponent<ScrollingListScript>();
+		script.m_ItemsCount = 2;
+		script.m_FixedArrows = true;
+		script.m_LeftArrow = Child(list, "Button_ScrollLeft");
+		script.m_RightArrow = Child(list, "Button_ScrollRight");
+		Press("LaunchOptions");
+		Press("LaunchLangageParameters");
+
+		// The right arrow's message moves the list on to Spanish; then the player validates.
+		Finder.FindGameObject(Fsm.GetCurrentState().ScreenPrefab, "Button_ScrollingLangage").SendMessage("ChangeToNextItem");
+		Press("ValidateCurrentOptions");
+
+		Assert.Equal("GuiOptions", Current);
+		Assert.Equal("Spanish", Singleton<SaveManager>.Instance.GetValue("Langage"));
+		Assert.Equal("Opciones", HeaderTitle);
+	}
+
+	public override void Dispose()
+	{
+		Localization.LoadLanguage("English");
+		base.Dispose();
+	}
+
 	static string Logged(Action action)
 	{
 		TextWriter console = Console.Out;

@@ -426,13 +426,13 @@ namespace JalbeVio.Data
 			Int32 i = 0;
 			Char[] sep = " ,;(".ToCharArray();
 			String[] ss = buffer.Substring(++idx).Split( sep ,4,StringSplitOptions.RemoveEmptyEntries);	
-			UnSerialize(ss[0],ref i,out res.w);
+			UnSerialize(ss[0],ref i,out res.x);
 			i = 0;
-			UnSerialize(ss[1],ref i,out res.x);
+			UnSerialize(ss[1],ref i,out res.y);
 			i = 0;
-			UnSerialize(ss[2],ref i,out res.y);
+			UnSerialize(ss[2],ref i,out res.z);
 			i = 0;
-			UnSerialize(ss[3],ref i,out res.z);
+			UnSerialize(ss[3],ref i,out res.w);
 			idx += buffer.Substring(idx).IndexOf(')')+1;
 		}
 		

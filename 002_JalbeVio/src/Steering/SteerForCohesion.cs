@@ -16,8 +16,8 @@ namespace JalbeVio.Steering
 		
 		protected override Vector3 CalculateNeighborContribution(Vehicle other)
 		{
-			// Each neighbour contributes its absolute position, not an offset from this vehicle.
-			return other.Position;
+			// Each neighbour contributes its offset from this vehicle, so the mean points toward them.
+			return other.Position - Vehicle.Position;
 		}
 	}
 }

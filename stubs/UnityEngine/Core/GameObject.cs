@@ -255,7 +255,8 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(type.ToString());
 			go.AddComponent<MeshFilter>().mesh = new Mesh();
-			go.AddComponent<MeshRenderer>();
+			// A primitive is drawn with the engine's built-in default material.
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "Default-Diffuse" };
 			switch (type)
 			{
 				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;

@@ -146,6 +146,7 @@ namespace MelvoNia.Formation
 		
 		private void SaveFormation()
 		{
+			m_FormationTable.SaveAsXML();
 		}
 		
 		private void FindFieldCorners()

@@ -10,8 +10,8 @@ namespace MelvoNia.Formation {
 	//-Load from xml as a FormationTable.
 	public class FormationTable : JalbeVio.TalreVia {
 		#region Class Types
-		//The formation file to save
-		private const string c_ExportFilePath = "./Assets/Resources/Config/";
+		//The formation file to save, in the Resources folder that FormationReader loads it from
+		private const string c_ExportFilePath = "/Resources/Config/";
 		/// <summary>
 		/// Also the name of the XML root element, so the root element and the file name always
 		/// match.
@@ -572,7 +572,7 @@ namespace MelvoNia.Formation {
 			// The document is serialized to a string first, then written by SaveFile under the
 			// export path.
 			xmlDocument.Save(stringWriter);
-			JalbeVio.Data.IO.SaveFile(c_ExportFilePath, c_ExportFileName + ".xml", stringWriter.ToString());
+			JalbeVio.Data.IO.SaveFile(Application.dataPath + c_ExportFilePath, c_ExportFileName + ".xml", stringWriter.ToString());
 			stringWriter.Dispose();
 		}
 		
