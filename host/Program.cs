@@ -2,7 +2,8 @@
 // component (the scene's defaults are Main's own: Zennetro connection, no demo) and what of the scene
 // the code looks up by name: the two cameras that Main registers, the orthographic one of the menus
 // with its screen anchors (named after Gui.GuiManager.Anchors) and the perspective one of the fields
-// with its image effects, and CoreSystems with its DebugComponent_Game (no debug switch set).
+// with its image effects and the CameraHelper through which the match's camera follows play, and
+// CoreSystems with its DebugComponent_Game (no debug switch set).
 // The scene itself is engine data and is not written here. Then it runs the player loop for the
 // number of frames given on the command line (300 by default). An exception thrown by a script ends
 // the run with it, so a start that throws fails.
@@ -33,6 +34,7 @@ public static class Program
 		field.tag = "MainCamera";
 		field.gameObject.AddComponent<Bloom>();
 		field.gameObject.AddComponent<DepthOfField34>();
+		field.gameObject.AddComponent<CameraHelper>();
 		new GameObject("CoreSystems").AddComponent<DebugComponent_Game>();
 		return new GameObject("Main").AddComponent<global::Main>();
 	}

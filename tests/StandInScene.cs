@@ -3,7 +3,8 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Each test starts on an empty scene with a clock at zero and a persistent data folder of its own.
+/// Each test starts on an empty scene with a clock at zero, the same random sequence and a persistent
+/// data folder of its own.
 /// </summary>
 public abstract class StandInScene : IDisposable
 {
@@ -13,6 +14,7 @@ public abstract class StandInScene : IDisposable
 	{
 		PlayerLoop.Reset();
 		PlayerLoop.ThrowExceptions = true;
+		UnityEngine.Random.seed = 1;
 		Application.persistentDataPath = m_DataPath;
 	}
 

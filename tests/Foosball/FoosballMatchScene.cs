@@ -42,27 +42,9 @@ public abstract class FoosballMatchScene : StandInScene
 
 	protected void BuildMatch(ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap = 0)
 	{
-		BuildFieldPrefab(field);
-		BuildBallPrefab(field);
-		BuildAvatarPrefabs(team0);
-		BuildAvatarPrefabs(team1);
-		BuildEffectPrefabs();
+		BuildArt(team0, team1, field, m_Prefabs, m_Effects);
 		ExchangeTable table = ExchangeTable.Instance();
-		table.AddElement(EMenu_Key.GameMode, EGameMode.Foosball);
-		table.AddElement(ESelection_Key.HumanPlayersCount, humanPlayers);
-		table.AddElement(ESelection_Key.PlayersSide, new int[] { 0 });
-		table.AddElement(ESelection_Key.PlayersController, new int[] { 1 });
-		table.AddElement(ESelection_Key.PlayersControllerIdx, new int[] { (int)EController.Keyboard1 });
-		table.AddElement(ESelection_Key.TeamPlayerCount, new int[] { humanPlayers, 0 });
-		table.AddElement(ESelection_Key.ValuesToReach, new int[] { 3, 1 });
-		table.AddElement(ESelection_Key.Handicap, handicap);
-		table.AddElement(ESelection_Key.Field, field);
-		table.AddElement(ESelection_Key.Team0, team0);
-		table.AddElement(ESelection_Key.Team1, team1);
-		table.AddElement(ESelection_Key.TeamsFromPanYQueso, false);
-		table.AddElement(ESelection_Key.TeamAtHome, 0);
-		table.AddElement(ESelection_Key.IsStoryMode, false);
-		table.AddElement(ESelection_Key.DifficultyValue, 0.5f);
+		Select(table, team0, team1, field, humanPlayers, handicap);
 		View.GetExchangeTable = table;
 
 		Foosball.Game.GameFactory factory = Singleton<Foosball.Game.GameFactory>.Instance;
@@ -77,6 +59,43 @@ public abstract class FoosballMatchScene : StandInScene
 		m_Prefabs.Clear();
 		// The first frame starts what was built.
 		PlayerLoop.RunFrame();
+	}
+
+	/// <summary>
+	/// The prefabs of the match's field, ball and teams, and the skills' effects, given their
+	/// contents; the first are added to prefabs, the effects to effects.
+	/// </summary>
+	public static void BuildArt(ETeam team0, ETeam team1, ETeam field, List<GameObject> prefabs, List<GameObject> effects)
+	{
+		BuildFieldPrefab(field, prefabs);
+		BuildBallPrefab(field, prefabs);
+		BuildAvatarPrefabs(team0, prefabs);
+		BuildAvatarPrefabs(team1, prefabs);
+		BuildEffectPrefabs(effects);
+	}
+
+	/// <summary>
+	/// The selection as the menu pages write it: the players' page (human players, sides,
+	/// controllers: the first on the first keyboard), then the teams' page (field, the round's
+	/// minutes and one round, handicap, teams, no story).
+	/// </summary>
+	public static void Select(ExchangeTable table, ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap, int minutes = 3)
+	{
+		table.AddElement(EMenu_Key.GameMode, EGameMode.Foosball);
+		table.AddElement(ESelection_Key.HumanPlayersCount, humanPlayers);
+		table.AddElement(ESelection_Key.PlayersSide, new int[] { 0 });
+		table.AddElement(ESelection_Key.PlayersController, new int[] { 1 });
+		table.AddElement(ESelection_Key.PlayersControllerIdx, new int[] { (int)EController.Keyboard1 });
+		table.AddElement(ESelection_Key.TeamPlayerCount, new int[] { humanPlayers, 0 });
+		table.AddElement(ESelection_Key.ValuesToReach, new int[] { minutes, 1 });
+		table.AddElement(ESelection_Key.Handicap, handicap);
+		table.AddElement(ESelection_Key.Field, field);
+		table.AddElement(ESelection_Key.Team0, team0);
+		table.AddElement(ESelection_Key.Team1, team1);
+		table.AddElement(ESelection_Key.TeamsFromPanYQueso, false);
+		table.AddElement(ESelection_Key.TeamAtHome, 0);
+		table.AddElement(ESelection_Key.IsStoryMode, false);
+		table.AddElement(ESelection_Key.DifficultyValue, 0.5f);
 	}
 
 	protected static NotifierManager Notifier { get { return Singleton<NotifierManager>.Instance; } }
@@ -117,10 +136,10 @@ public abstract class FoosballMatchScene : StandInScene
 		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "..", "..", "001_Foosball", "Resources"));
 	}
 
-	GameObject Prefab(string path)
+	static GameObject Prefab(string path, List<GameObject> prefabs)
 	{
 		GameObject prefab = (GameObject)Resources.Load(path);
-		if (!m_Prefabs.Contains(prefab)) m_Prefabs.Add(prefab);
+		if (!prefabs.Contains(prefab)) prefabs.Add(prefab);
 		return prefab;
 	}
 
@@ -135,12 +154,12 @@ public abstract class FoosballMatchScene : StandInScene
 	/// <summary>
 	/// A 40 x 20 pitch centred on the origin on a ground, its bounds' corners, the 6 m spots, the
 	/// ball's spot, a goal on each short side (posts 3 m either side of the centre line, the
-	/// trigger two levels under the side's node, whose name gives the side), one out zone a side of
-	/// EOut (named for it) and the in-field zone.
+	/// trigger box behind the line two levels under the side's node, whose name gives the side), one
+	/// out zone a side of EOut (named for it) and the in-field zone over the pitch.
 	/// </summary>
-	void BuildFieldPrefab(ETeam field)
+	static void BuildFieldPrefab(ETeam field, List<GameObject> prefabs)
 	{
-		GameObject prefab = Prefab("Prefabs/Gameplay/Field/Foosball/" + field);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Field/Foosball/" + field, prefabs);
 		prefab.AddComponent<Foosball.Field.Field>().FieldEnum = field;
 		GameObject bounds = Child(prefab, "Bounds", Vector3.zero);
 		Child(bounds, "BottomLeft", new Vector3(-20, 0, -10));
@@ -158,39 +177,62 @@ public abstract class FoosballMatchScene : StandInScene
 			Child(goal, side + "GoalLeft", new Vector3(x, 0, side == "Left" ? -3 : 3));
 			Child(goal, side + "GoalRight", new Vector3(x, 0, side == "Left" ? 3 : -3));
 			Child(goal, side + "GoalTop", new Vector3(x, 2, 0));
-			Child(Child(goal, "Mouth", new Vector3(x, 0, 0)), "Trigger", new Vector3(x, 0, 0)).AddComponent<Foosball.Field.GoalFB>();
+			GameObject trigger = Child(Child(goal, "Mouth", new Vector3(x, 0, 0)), "Trigger", new Vector3(x, 0, 0));
+			trigger.AddComponent<Foosball.Field.GoalFB>();
+			Zone(trigger, new Vector3(side == "Left" ? -1 : 1, 1, 0), new Vector3(2, 2, 6));
 		}
 		foreach (EOut side in Enum.GetValues(typeof(EOut)))
 			if (side != EOut.Count) Child(prefab, "Out" + side, Vector3.zero).AddComponent<Foosball.Field.OutFieldFB>();
-		Child(prefab, "InField", Vector3.zero).AddComponent<Foosball.Field.InFieldFB>();
+		GameObject inField = Child(prefab, "InField", Vector3.zero);
+		inField.AddComponent<Foosball.Field.InFieldFB>();
+		Zone(inField, new Vector3(0, 1, 0), new Vector3(40, 2, 20));
 	}
 
-	// The field's ball: its body, its sphere and the steering vehicle it carries.
-	void BuildBallPrefab(ETeam field)
+	// A trigger box of that size around that point of the zone.
+	static void Zone(GameObject zone, Vector3 center, Vector3 size)
+	{
+		BoxCollider box = zone.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.center = center;
+		box.size = size;
+	}
+
+	// The field's ball: its body, its sphere, the steering vehicle it carries and, on the ball's
+	// layer, the sphere that the goals and the field's zones see.
+	static void BuildBallPrefab(ETeam field, List<GameObject> prefabs)
 	{
 		EBall ball = ((ConfigFieldBallTable)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.FieldBallTable)).GetBallFromField(field);
-		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/Foosball/" + ball);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/Foosball/" + ball, prefabs);
 		prefab.AddComponent<Rigidbody>();
 		prefab.AddComponent<SphereCollider>().radius = 0.2f;
 		prefab.AddComponent<Foosball.Ball.BallVehicle>();
+		GameObject seen = Child(prefab, "BallTrigger", Vector3.zero);
+		seen.layer = (int)ELayerMask.Ball;
+		seen.AddComponent<SphereCollider>().radius = 0.2f;
 	}
 
 	/// <summary>
 	/// Each avatar prefab of the team's line-up: the body kept on the grass (as
-	/// Avatar.MaintainPlayerOnGround keeps it), its capsule, the steering vehicle, the animator,
-	/// the bones the avatar holds the ball and turns by, and the dribbles' effects.
+	/// Avatar.MaintainPlayerOnGround keeps it) and soon stopped when knocked, its capsule clear of
+	/// the ball it holds, the steering vehicle (7 m/s at most), the animator with its controller,
+	/// the bones the avatar holds the ball, turns and blinks by, and the dribbles' and special
+	/// skills' effects.
 	/// </summary>
-	void BuildAvatarPrefabs(ETeam team)
+	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
 		ConfigAvatars avatars = (ConfigAvatars)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Avatars);
 		foreach (EAvatar avatar in ((ConfigTeams)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Teams)).GetComposition(team)[0])
 		{
-			GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/Foosball/" + team + "/" + avatars.GetStats(team, avatar).Prefab);
+			GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/Foosball/" + team + "/" + avatars.GetStats(team, avatar).Prefab, prefabs);
 			if (prefab.GetComponent<Rigidbody>() != null) continue;
-			prefab.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionY;
-			prefab.AddComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
-			prefab.AddComponent<Foosball.Steering.AvatarVehicle>();
-			prefab.AddComponent<Animator>();
+			Rigidbody weight = prefab.AddComponent<Rigidbody>();
+			weight.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionY;
+			weight.drag = 10;
+			CapsuleCollider body = prefab.AddComponent<CapsuleCollider>();
+			body.center = new Vector3(0, 1, 0);
+			body.radius = 0.3f;
+			prefab.AddComponent<Foosball.Steering.AvatarVehicle>().MaxSpeed = 7;
+			prefab.AddComponent<Animator>().runtimeAnimatorController = BodyController();
 			prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
 			Child(prefab, "Man_Body", Vector3.zero).AddComponent<SkinnedMeshRenderer>();
 			GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
@@ -198,14 +240,54 @@ public abstract class FoosballMatchScene : StandInScene
 			Child(biped, "R Foot", new Vector3(0.2f, 0, 0.1f));
 			Child(spine, "BipedMan L Finger21", new Vector3(-0.5f, 1, 0));
 			Child(spine, "BipedMan R Finger21", new Vector3(0.5f, 1, 0));
-			Child(prefab, "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.4f));
+			Child(spine, "BipedMan Blink Top", new Vector3(0, 1.7f, 0.1f));
+			Child(spine, "BipedMan Blink Bottom", new Vector3(0, 1.6f, 0.1f));
+			Child(prefab, "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.7f));
 			GameObject dribbles = Child(prefab, "Dribbles", Vector3.zero);
 			for (EDribbleObject effect = 0; effect < EDribbleObject.Count; ++effect) Child(dribbles, effect.ToString(), Vector3.zero).SetActive(false);
+			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
+			for (ESpecialSkillObject effect = 0; effect < ESpecialSkillObject.Count; ++effect) Child(skills, effect.ToString(), Vector3.zero).SetActive(false);
 		}
 	}
 
-	// The skills' effects: the blizzard's plane with its scrolling texture, the perfume cloud's trigger.
-	void BuildEffectPrefabs()
+	/// <summary>
+	/// The bodies' animator controller: a state for each value of the avatar's animatorState,
+	/// tagged as the avatar reads them. The run's root goes 7 m/s at full runningSpeed; the pass,
+	/// control and shot clips raise the curves the avatar waits for (passed, ballControlled,
+	/// shooted), the control's when the ball it was started for arrives (0.4 s in).
+	/// </summary>
+	static RuntimeAnimatorController BodyController()
+	{
+		RuntimeAnimatorController controller = new RuntimeAnimatorController();
+		string[][] states =
+		{
+			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "0.3" },
+			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled", "0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted", "0.3" },
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
+			new[] { "SpecialSkill", "SpecialSkill", "1" },
+		};
+		for (int i = 0; i < states.Length; ++i)
+		{
+			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
+			{
+				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
+				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
+			};
+			if (i == 1)
+			{
+				state.speedParameter = "runningSpeed";
+				state.rootSpeed = 7;
+			}
+			if (states[i].Length > 3)
+				state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][3], start = float.Parse(states[i][4], System.Globalization.CultureInfo.InvariantCulture), end = 1 });
+			controller.states.Add(state);
+		}
+		return controller;
+	}
+
+	// The skills' effects: the blizzard's particles and its plane with its scrolling texture, the perfume
+	// cloud's trigger.
+	static void BuildEffectPrefabs(List<GameObject> effects)
 	{
 		GameObject plane = (GameObject)Resources.Load("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane");
 		plane.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
@@ -214,8 +296,11 @@ public abstract class FoosballMatchScene : StandInScene
 		SphereCollider cloud = perfume.AddComponent<SphereCollider>();
 		cloud.isTrigger = true;
 		cloud.radius = 0.5f;
-		m_Effects.Add(plane);
-		m_Effects.Add(perfume);
+		GameObject blizzard = (GameObject)Resources.Load("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX");
+		foreach (string emitter in new[] { "SpecialSkill01", "SpecialSkill02" }) Child(blizzard, emitter, Vector3.zero).AddComponent<ParticleSystem>();
+		effects.Add(plane);
+		effects.Add(perfume);
+		effects.Add(blizzard);
 	}
 
 	/// <summary>

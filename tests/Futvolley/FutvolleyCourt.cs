@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using JalbeVio;
-using JalbeVio.Anim;
-using JalbeVio.Steering;
-using MelvoNia;
 using Sports.View;
 using UnityEngine;
 using EEvent = MelvoNia.Constants.Event.EEvent;
@@ -15,8 +12,6 @@ using EEvent = MelvoNia.Constants.Event.EEvent;
 /// </summary>
 public abstract class FutvolleyCourt : ManagerScene
 {
-	static readonly string[] s_BallArt = { "Prefabs/Gameplay/Target/BallShadow", "Prefabs/Gameplay/Target/TrajectoryRenderer" };
-
 	protected readonly Futvolley.DataTable m_DataTable;
 	protected readonly Futvolley.Ball.Ball m_Ball;
 	protected readonly Futvolley.Rules.GameRule m_Rule;
@@ -25,13 +20,7 @@ public abstract class FutvolleyCourt : ManagerScene
 	protected FutvolleyCourt()
 	{
 		Random.seed = 1;
-		// The ball's shadow and trajectory prefabs are art: give the placeholders a mesh to draw with.
-		foreach (string path in s_BallArt)
-		{
-			GameObject prefab = (GameObject)Resources.Load(path);
-			if (prefab.GetComponent<MeshRenderer>() == null) prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
-			if (prefab.GetComponent<MeshFilter>() == null) prefab.AddComponent<MeshFilter>();
-		}
+		NetCourt.BallArt();
 
 		ExchangeTable exchange = ExchangeTable.Instance();
 		exchange.Shutdown();
@@ -40,9 +29,9 @@ public abstract class FutvolleyCourt : ManagerScene
 		exchange.AddElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.TeamPlayerCount, new int[] { 0, 0 });
 		m_DataTable = new Futvolley.DataTable(exchange);
 
-		Floor(8, -6f, 6f);
-		Floor(27, -30f, -6f);
-		Floor(27, 6f, 30f);
+		NetCourt.Floor(null, 8, -6f, 6f);
+		NetCourt.Floor(null, 27, -30f, -6f);
+		NetCourt.Floor(null, 27, 6f, 30f);
 
 		for (int i = 0; i < 2; ++i)
 		{
@@ -62,9 +51,8 @@ public abstract class FutvolleyCourt : ManagerScene
 		m_DataTable.Teams[0].OpponentTeam = m_DataTable.Teams[1];
 		m_DataTable.Teams[1].OpponentTeam = m_DataTable.Teams[0];
 
-		GameObject ball = new GameObject("Ball", typeof(SphereCollider), typeof(Rigidbody));
-		ball.GetComponent<SphereCollider>().radius = 0.1f;
-		ball.GetComponent<SphereCollider>().material = new PhysicMaterial { bounciness = 0.6f, dynamicFriction = 0.2f };
+		GameObject ball = new GameObject("Ball");
+		NetCourt.Ball(ball);
 		ball.transform.position = new Vector3(-4f, 1f, 0f);
 		ball.rigidbody.isKinematic = true;
 		m_Ball = ball.AddComponent<Futvolley.Ball.Ball>();
@@ -78,23 +66,11 @@ public abstract class FutvolleyCourt : ManagerScene
 		PlayerLoop.RunFrame();
 	}
 
-	static void Floor(int layer, float fromX, float toX)
-	{
-		GameObject floor = new GameObject("Floor " + layer, typeof(BoxCollider));
-		floor.layer = layer;
-		floor.GetComponent<BoxCollider>().size = new Vector3(toX - fromX, 1f, 20f);
-		floor.transform.position = new Vector3((fromX + toX) / 2f, -0.5f, 0f);
-	}
-
 	static Futvolley.Avatar.Avatar NewAvatar(Vector3 position)
 	{
-		GameObject body = new GameObject("Avatar", typeof(Animator), typeof(Mecanimator), typeof(Vehicle), typeof(Rigidbody));
-		body.GetComponent<Rigidbody>().isKinematic = true;
+		GameObject body = new GameObject("Avatar");
 		body.transform.position = position;
-		GameObject marker = new GameObject("HumanController");
-		marker.transform.parent = body.transform;
-		marker.AddComponent<HumanControllerFader>();
-		new GameObject("Man_Body", typeof(MeshRenderer)).transform.parent = body.transform;
+		NetCourt.Body(body);
 		return body.AddComponent<Futvolley.Avatar.Avatar>();
 	}
 
@@ -123,7 +99,7 @@ public abstract class FutvolleyCourt : ManagerScene
 	{
 		m_Rule.Shutdown();
 		ExchangeTable.Instance().Shutdown();
-		foreach (string path in s_BallArt) Object.DestroyImmediate(Resources.Load(path));
+		foreach (string path in NetCourt.s_BallArt) Object.DestroyImmediate(Resources.Load(path));
 		base.Dispose();
 	}
 }

@@ -28,6 +28,22 @@ public abstract class GuiScene : StandInScene
 		Steamworks.IsEnabled = false;
 		Child(ScreenArt("Headers/Header"), "ScrollingText", typeof(MeshRenderer), typeof(tk2dTextMesh));
 		Child(ScreenArt("Headers/Header"), "Title", typeof(MeshRenderer), typeof(tk2dTextMesh));
+		Child(ScreenArt("MasterViews/Splash"), "Text_PressStartOrEnter", typeof(MeshRenderer), typeof(tk2dTextMesh));
+		Child(ScreenArt("Others/ScreenFader"), "ColouredSprite", typeof(MeshRenderer), typeof(tk2dSprite));
+		LoadingArt();
+	}
+
+	/// <summary>
+	/// The loading page before a match: the players' and controls' texts it lays out, the A
+	/// prompt and the loading text, each with its glow.
+	/// </summary>
+	static void LoadingArt()
+	{
+		GameObject loading = ScreenArt("GuiStates/GuiLoading");
+		foreach (string name in new[] { "Button1_Keyboard", "Button2_Keyboard", "Button1_OnePlayer", "Button2_TwoPlayers", "Button_ControlsDetailInfo", "Button_PathToControlsDetailsInfos" })
+			Child(loading, name, typeof(MeshRenderer), typeof(tk2dTextMesh));
+		Child(Child(loading, "Button_A"), "Glow", typeof(MeshRenderer), typeof(tk2dSprite));
+		Child(Child(loading, "Button_Loading", typeof(MeshRenderer), typeof(tk2dTextMesh)), "Glow", typeof(MeshRenderer), typeof(tk2dSprite));
 	}
 
 	static string GameResources([CallerFilePath] string here = "")
@@ -37,7 +53,8 @@ public abstract class GuiScene : StandInScene
 
 	/// <summary>
 	/// What a start leaves behind: the managers' singletons, the persistent singletons' instances,
-	/// the Finder's roots and the account kept in the player prefs.
+	/// the Finder's roots, the main menu's first entry, a match's camera updates and the account
+	/// kept in the player prefs.
 	/// </summary>
 	static void ForgetGame()
 	{
@@ -50,6 +67,8 @@ public abstract class GuiScene : StandInScene
 			t.GetField("s_GameObjectCreated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
 		Finder.ClearRoots();
+		MelvoNia.View.MainMenu.s_FirstEnter = true;
+		CameraHelper.CameraUpdater = null;
 		foreach (string key in s_AccountKeys) PlayerPrefs.DeleteKey(key);
 	}
 
@@ -63,14 +82,30 @@ public abstract class GuiScene : StandInScene
 	}
 
 	/// <summary>
-	/// Gives a prefab (or a child of it) a named child with the components the code reads.
+	/// Gives a prefab (or a child of it) a named child with the components the code reads; as part
+	/// of the prefab, its scripts wake only in the prefab's copies.
 	/// </summary>
 	protected static GameObject Child(GameObject parent, string name, params Type[] components)
 	{
 		GameObject child = new GameObject(name);
-		foreach (Type t in components) child.AddComponent(t);
 		child.transform.parent = parent.transform;
+		foreach (Type t in components) child.AddComponent(t);
 		return child;
+	}
+
+	/// <summary>
+	/// The story mode's view: the unlocked mini-game's area, the team panel's stars and the eight
+	/// matches' scores.
+	/// </summary>
+	protected static void StoryModeArt()
+	{
+		GameObject story = ScreenArt("MasterViews/StoryMode");
+		GameObject miniGame = Child(story, "UnlockMiniGame", typeof(MeshRenderer), typeof(tk2dSprite));
+		Child(miniGame, "SpriteMiniGame", typeof(MeshRenderer), typeof(tk2dSprite));
+		Child(miniGame, "TextMiniGame", typeof(MeshRenderer), typeof(tk2dTextMesh));
+		GameObject panel = Child(story, "TeamPanel");
+		for (int i = 0; i < 3; ++i) Child(panel, "Star" + i, typeof(MeshRenderer), typeof(tk2dSprite));
+		for (int i = 0; i < 8; ++i) Child(story, i + "_MatchScore", typeof(MeshRenderer), typeof(tk2dTextMesh));
 	}
 	#endregion
 
@@ -96,10 +131,13 @@ public abstract class GuiScene : StandInScene
 	}
 
 	/// <summary>
-	/// What the splash does once its intro is over.
+	/// The splash, which a successful activation opens (its first update preloads the team
+	/// selection), then what it does once its intro is over.
 	/// </summary>
 	protected void ToMainMenu()
 	{
+		Fsm.ChangeMasterView(new MelvoNia.View.Splash(), true);
+		PlayerLoop.RunFrames(2);
 		Fsm.ChangeMasterView(new MelvoNia.View.MainMenu(), true);
 		PlayerLoop.RunFrames(2);
 	}

@@ -17,13 +17,7 @@ public class GuiStoryModeTests : GuiScene
 {
 	public GuiStoryModeTests()
 	{
-		GameObject story = ScreenArt("MasterViews/StoryMode");
-		GameObject miniGame = Child(story, "UnlockMiniGame", typeof(MeshRenderer), typeof(tk2dSprite));
-		Child(miniGame, "SpriteMiniGame", typeof(MeshRenderer), typeof(tk2dSprite));
-		Child(miniGame, "TextMiniGame", typeof(MeshRenderer), typeof(tk2dTextMesh));
-		GameObject panel = Child(story, "TeamPanel");
-		for (int i = 0; i < 3; ++i) Child(panel, "Star" + i, typeof(MeshRenderer), typeof(tk2dSprite));
-		for (int i = 0; i < 8; ++i) Child(story, i + "_MatchScore", typeof(MeshRenderer), typeof(tk2dTextMesh));
+		StoryModeArt();
 		Start();
 		ToMainMenu();
 	}

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using JalbeVio;
-using JalbeVio.Anim;
-using JalbeVio.Steering;
-using MelvoNia;
 using Sports.View;
 using UnityEngine;
 using EEvent = MelvoNia.Constants.Event.EEvent;
@@ -15,8 +12,6 @@ using EEvent = MelvoNia.Constants.Event.EEvent;
 /// </summary>
 public abstract class JokguCourt : ManagerScene
 {
-	static readonly string[] s_BallArt = { "Prefabs/Gameplay/Target/BallShadow", "Prefabs/Gameplay/Target/TrajectoryRenderer", "Prefabs/Gameplay/Target/TrajectoryShadow" };
-
 	protected readonly Jokgu.DataTable m_DataTable;
 	protected readonly Jokgu.Ball.Ball m_Ball;
 	protected readonly Jokgu.Rules.GameRule m_Rule;
@@ -24,13 +19,7 @@ public abstract class JokguCourt : ManagerScene
 
 	protected JokguCourt()
 	{
-		// The ball's shadow and trajectory prefabs are art: give the placeholders a mesh to draw with.
-		foreach (string path in s_BallArt)
-		{
-			GameObject prefab = (GameObject)Resources.Load(path);
-			if (prefab.GetComponent<MeshRenderer>() == null) prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
-			if (prefab.GetComponent<MeshFilter>() == null) prefab.AddComponent<MeshFilter>();
-		}
+		NetCourt.BallArt();
 
 		Random.seed = 1;
 		ExchangeTable exchange = ExchangeTable.Instance();
@@ -41,9 +30,9 @@ public abstract class JokguCourt : ManagerScene
 		m_DataTable = new Jokgu.DataTable(exchange);
 
 		// The court runs 6 m each side of the net; the ground around it is the bounds.
-		Floor(Jokgu.ELayer.Court, -6f, 6f);
-		Floor(Jokgu.ELayer.Bounds, -30f, -6f);
-		Floor(Jokgu.ELayer.Bounds, 6f, 30f);
+		NetCourt.Floor(null, (int)Jokgu.ELayer.Court, -6f, 6f);
+		NetCourt.Floor(null, (int)Jokgu.ELayer.Bounds, -30f, -6f);
+		NetCourt.Floor(null, (int)Jokgu.ELayer.Bounds, 6f, 30f);
 
 		for (int i = 0; i < 2; ++i)
 		{
@@ -61,9 +50,8 @@ public abstract class JokguCourt : ManagerScene
 		m_DataTable.Teams[0].OpponentTeam = m_DataTable.Teams[1];
 		m_DataTable.Teams[1].OpponentTeam = m_DataTable.Teams[0];
 
-		GameObject ball = new GameObject("Ball", typeof(SphereCollider), typeof(Rigidbody));
-		ball.GetComponent<SphereCollider>().radius = 0.1f;
-		ball.GetComponent<SphereCollider>().material = new PhysicMaterial { bounciness = 0.6f, dynamicFriction = 0.2f };
+		GameObject ball = new GameObject("Ball");
+		NetCourt.Ball(ball);
 		m_Ball = ball.AddComponent<Jokgu.Ball.Ball>();
 		// Held still above the left service point until it is served.
 		ball.transform.position = new Vector3(-4f, 1f, 0f);
@@ -80,23 +68,11 @@ public abstract class JokguCourt : ManagerScene
 		m_Rule.Initialize();
 	}
 
-	static void Floor(Jokgu.ELayer layer, float fromX, float toX)
-	{
-		GameObject floor = new GameObject(layer.ToString(), typeof(BoxCollider));
-		floor.layer = (int)layer;
-		floor.GetComponent<BoxCollider>().size = new Vector3(toX - fromX, 1f, 20f);
-		floor.transform.position = new Vector3((fromX + toX) / 2f, -0.5f, 0f);
-	}
-
 	static Jokgu.Avatar.Avatar NewAvatar(float x)
 	{
-		GameObject body = new GameObject("Avatar", typeof(Animator), typeof(Mecanimator), typeof(Vehicle), typeof(Rigidbody));
-		body.GetComponent<Rigidbody>().isKinematic = true;
+		GameObject body = new GameObject("Avatar");
 		body.transform.position = new Vector3(x, 0.05f, 0f);
-		GameObject marker = new GameObject("HumanController");
-		marker.transform.parent = body.transform;
-		marker.AddComponent<HumanControllerFader>();
-		new GameObject("Man_Body", typeof(MeshRenderer)).transform.parent = body.transform;
+		NetCourt.Body(body);
 		return body.AddComponent<Jokgu.Avatar.Avatar>();
 	}
 
@@ -117,7 +93,7 @@ public abstract class JokguCourt : ManagerScene
 	{
 		m_Rule.Shutdown();
 		ExchangeTable.Instance().Shutdown();
-		foreach (string path in s_BallArt) Object.DestroyImmediate(Resources.Load(path));
+		foreach (string path in NetCourt.s_BallArt) Object.DestroyImmediate(Resources.Load(path));
 		base.Dispose();
 	}
 }

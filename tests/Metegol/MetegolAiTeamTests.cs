@@ -47,7 +47,7 @@ public class MetegolAiTeamTests : MetegolMatchScene
 		foreach (IAvatar avatar in m_Left.Avatars) Assert.True(avatar.AiBrain.HomePosition.x < 0 && Mathf.Approximately(avatar.AiBrain.HomePosition.magnitude, 7));
 		foreach (IAvatar avatar in m_Right.Avatars) Assert.True(avatar.AiBrain.HomePosition.x > 0 && Mathf.Approximately(avatar.AiBrain.HomePosition.magnitude, 7));
 
-		// Nobody walks on the stand-in: the line-up times out and puts everyone in place.
+		// Four times faster: the players walk to their places, and the line-up's time-out puts them there.
 		Time.timeScale = 4;
 		Assert.True(RunUntil(() => placed.Count == 2, 100));
 		Assert.Equal("Waiting", StateOf(m_Left.AiBrain));

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using JalbeVio;
 using MelvoNia.Constants.ExchangeTable;
 using Sports.View;
@@ -10,46 +8,44 @@ using UnityEngine;
 using static MelvoNia.Constants.Game;
 
 /// <summary>
-/// A Metegol match built the way the game builds it: the program's Main makes its managers, the
-/// menus' selection goes into the exchange table, and the Metegol GameFactory builds field, ball,
-/// teams, avatars, goalkeeper and rules from it, then their AI and players. The art the prefabs
-/// would bring (the field's bounds, goal posts, zones and ball spot, the bodies' bones and action
-/// spheres, the ball's body) is built here on the stand-in's blank prefabs. Nobody walks on the
-/// stand-in (the avatars move by their animations), so the tests look at decisions, not runs.
+/// A Metegol match built the way the game builds it: the host's first scene, whose Main makes its
+/// managers, the menus' selection written into the exchange table, and the Metegol GameFactory
+/// building field, ball, teams, avatars, goalkeeper and rules from it, then their AI and players.
+/// The art the prefabs would bring (the field's bounds, goal posts, zones and ball spot, the bodies'
+/// bones, dribble effects and action spheres, the ball's body, the special skills' effects) is built
+/// here on the stand-in's blank prefabs.
 /// </summary>
-public abstract class MetegolMatchScene : StandInScene
+public abstract class MetegolMatchScene : GuiScene
 {
 	protected Metegol.Game.GameFactory m_Factory;
 	protected Metegol.DataTable m_DataTable;
 	protected Metegol.Rules.RulesManager m_Rules;
 
 	/// <summary>
-	/// The special skills' effect planes: art drawn with a material.
+	/// The special skills' effect planes: art drawn with a material. The blizzard's emitters are
+	/// given beside them.
 	/// </summary>
 	static readonly string[] s_MeshArt = { "Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane" };
 
-	readonly string m_PreviousRoot = Resources.RootPath;
 	readonly System.Collections.Generic.List<GameObject> m_Prefabs = new System.Collections.Generic.List<GameObject>();
+
+	const int c_HeldBallLayer = 18;
 
 	protected MetegolMatchScene()
 	{
-		Resources.RootPath = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "001_Foosball", "Resources");
-		// The first scene holds the game's camera, here over the pitch. Main's Start registers it
-		// and builds the managers, then opens the account view, whose GUI art is missing: the
-		// player logs that and goes on, as the engine does.
 		ForgetSingletons();
-		PlayerLoop.ThrowExceptions = false;
-		GameObject camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.transform.position = new Vector3(0, 25, -25);
-		camera.transform.LookAt(Vector3.zero);
-		camera.AddComponent<Camera>();
-		new GameObject("Main").AddComponent<global::Main>();
-		PlayerLoop.RunFrame();
-		PlayerLoop.ThrowExceptions = true;
+		Child(ScreenArt("Others/ScreenFader"), "ColouredSprite", typeof(tk2dSprite));
+		// The project's layer collision matrix: the ball a player holds (layer 18) passes through
+		// the players' bodies.
+		Physics.IgnoreLayerCollision(c_HeldBallLayer, (int)MelvoNia.Constants.Layer.ELayer.eMiddleAvatar);
+		Start();
 	}
 
-	protected void BuildMatch(ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap = 0)
+	/// <summary>
+	/// The prefabs' contents for the two teams on the field, and the selection as the menu pages
+	/// write it (GuiSelectPlayers, then GuiSelectTeam), for the Metegol mode.
+	/// </summary>
+	protected void SelectMatch(ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap = 0)
 	{
 		BuildFieldPrefab(field);
 		BuildBallPrefab(field);
@@ -58,12 +54,19 @@ public abstract class MetegolMatchScene : StandInScene
 			GameObject prefab = Prefab(path);
 			if (prefab.GetComponent<MeshRenderer>() == null) prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
 		}
+		GameObject blizzard = Prefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX");
+		foreach (string emitter in new[] { "SpecialSkill01", "SpecialSkill02" })
+			if (blizzard.transform.FindChild(emitter) == null) Child(blizzard, emitter, Vector3.zero).AddComponent<ParticleSystem>();
 		MelvoNia.Config.ConfigTeams teams = (MelvoNia.Config.ConfigTeams)ConfigManager.Instance.GetConfigFile(EConfigFile.Teams);
 		foreach (ETeam team in new[] { team0, team1 })
 			for (int id = 1; id <= 2; ++id) BuildAvatarPrefab(team, teams.GetComposition(team)[0][id]);
 		ETeam keeperTeam = ETeam.Stripped;
 		while (keeperTeam == team0 || keeperTeam == team1) ++keeperTeam;
 		BuildAvatarPrefab(keeperTeam, EAvatar.GoalKeeper);
+		// The player on the first keyboard joins the left team.
+		Gui.GuiManager gui = Singleton<Gui.GuiManager>.Instance;
+		gui.Controller(EController.Keyboard1).ControllerSide = humanPlayers > 0 ? -1 : 0;
+		gui.SaveHumanPlayerCount(new int[] { humanPlayers, 0 });
 		ExchangeTable table = ExchangeTable.Instance();
 		table.AddElement(EMenu_Key.GameMode, EGameMode.MetegolEntra);
 		table.AddElement(ESelection_Key.HumanPlayersCount, humanPlayers);
@@ -76,10 +79,17 @@ public abstract class MetegolMatchScene : StandInScene
 		table.AddElement(ESelection_Key.Field, field);
 		table.AddElement(ESelection_Key.Team0, team0);
 		table.AddElement(ESelection_Key.Team1, team1);
+		table.AddElement(ESelection_Key.TeamsFromPanYQueso, false);
+		table.AddElement(ESelection_Key.TeamAtHome, 0);
 		table.AddElement(ESelection_Key.IsStoryMode, false);
 		table.AddElement(ESelection_Key.DifficultyValue, 0.5f);
-		View.GetExchangeTable = table;
+		Sports.View.View.GetExchangeTable = table;
+	}
 
+	protected void BuildMatch(ETeam team0, ETeam team1, ETeam field, int humanPlayers, int handicap = 0)
+	{
+		SelectMatch(team0, team1, field, humanPlayers, handicap);
+		ExchangeTable table = ExchangeTable.Instance();
 		m_Factory = Singleton<Metegol.Game.GameFactory>.Instance;
 		m_DataTable = (Metegol.DataTable)m_Factory.PrepareDataTableFromExchangeTable(table);
 		if (m_Factory.ConfigureGame(null) == null) throw new InvalidOperationException("ConfigureGame failed");
@@ -131,6 +141,20 @@ public abstract class MetegolMatchScene : StandInScene
 		return go;
 	}
 
+	/// <summary>
+	/// Where each out zone of EOut lies beyond the lines, then its size: a third of the left, top,
+	/// right and bottom sides each, the top's middle behind the goal.
+	/// </summary>
+	static readonly Vector3[] s_OutZones =
+	{
+		new Vector3(-17, 1, -7), new Vector3(-17, 1, 0), new Vector3(-17, 1, 7), new Vector3(-9, 1, 12), new Vector3(0, 1, 13),
+		new Vector3(9, 1, 12), new Vector3(17, 1, 7), new Vector3(17, 1, 0), new Vector3(17, 1, -7), new Vector3(-10, 1, -12),
+		new Vector3(0, 1, -12), new Vector3(10, 1, -12),
+		new Vector3(4, 2, 10), new Vector3(4, 2, 4), new Vector3(4, 2, 10), new Vector3(12, 2, 4), new Vector3(6, 2, 2),
+		new Vector3(12, 2, 4), new Vector3(4, 2, 10), new Vector3(4, 2, 4), new Vector3(4, 2, 10), new Vector3(10, 2, 4),
+		new Vector3(10, 2, 4), new Vector3(10, 2, 4),
+	};
+
 	static GameObject Zone(GameObject zone, Vector3 size)
 	{
 		BoxCollider box = zone.AddComponent<BoxCollider>();
@@ -141,8 +165,8 @@ public abstract class MetegolMatchScene : StandInScene
 
 	/// <summary>
 	/// A 30 x 20 pitch on the ground, centred on the origin, with its one goal on the far line
-	/// (z = 10), mouth facing -z, its trigger behind the line, the in-field zone short of it, the 6m spot
-	/// in front of it and the ball's spot at the centre.
+	/// (z = 10), mouth facing -z, its trigger behind the line, the in-field zone short of it, the out
+	/// zones beyond the lines, the 6m spot in front of the goal and the ball's spot at the centre.
 	/// </summary>
 	void BuildFieldPrefab(ETeam field)
 	{
@@ -160,12 +184,10 @@ public abstract class MetegolMatchScene : StandInScene
 		Child(goal, "GoalRight", new Vector3(3, 0, 10));
 		Child(goal, "GoalTop", new Vector3(0, 2, 10));
 		Zone(Child(Child(goal, "Mouth", new Vector3(0, 0, 10)), "Trigger", new Vector3(0, 1, 11)), new Vector3(6, 2, 1)).AddComponent<Metegol.Field.GoalME>();
-		foreach (EOut side in Enum.GetValues(typeof(EOut)))
-			if (side != EOut.Count) Child(prefab, "Out" + side, Vector3.zero).AddComponent<Metegol.Field.OutFieldME>();
+		for (EOut side = 0; side < EOut.Count; ++side)
+			Zone(Child(prefab, "Out" + side, s_OutZones[(int)side]), s_OutZones[(int)side + (int)EOut.Count]).AddComponent<Metegol.Field.OutFieldME>();
 		Zone(Child(prefab, "InField", new Vector3(0, 1, -0.5f)), new Vector3(30, 2, 19)).AddComponent<Metegol.Field.InFieldME>();
 	}
-
-	static string SourceFile([CallerFilePath] string path = null) { return path; }
 
 	GameObject Prefab(string path)
 	{
@@ -175,36 +197,40 @@ public abstract class MetegolMatchScene : StandInScene
 	}
 
 	/// <summary>
-	/// The ball the field plays with: a rigid sphere of radius 0.2 with its steering vehicle.
+	/// The ball the field plays with: a rigid sphere of radius 0.2 on the free ball's layer, with its
+	/// steering vehicle.
 	/// </summary>
 	void BuildBallPrefab(ETeam field)
 	{
 		EBall ball = ((MelvoNia.Config.ConfigFieldBallTable)ConfigManager.Instance.GetConfigFile(EConfigFile.FieldBallTable)).GetBallFromField(field);
 		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/MetegolEntra/" + ball);
 		if (prefab.GetComponent<Rigidbody>() != null) return;
+		prefab.layer = 17;
 		prefab.AddComponent<Rigidbody>();
 		prefab.AddComponent<SphereCollider>().radius = 0.2f;
 		prefab.AddComponent<Metegol.Ball.BallVehicle>();
 	}
 
 	/// <summary>
-	/// The body an avatar of a team is made from: a rigid body with its vehicle and animator, the
-	/// body mesh, the right foot, spine, hands, eyelids and ball node in the biped, the controlled
-	/// player's marker, and the action sphere the ball's trigger sees.
+	/// The body an avatar of a team is made from: a rigid body with its vehicle (7 m/s at most) and
+	/// animator, the body mesh, the right foot, spines, hands, eyelids and ball node in the biped, the
+	/// dribbles' and special skills' effects, the controlled player's marker, and the action sphere
+	/// the ball's trigger sees.
 	/// </summary>
 	void BuildAvatarPrefab(ETeam team, EAvatar avatar)
 	{
 		MelvoNia.Config.ConfigAvatars avatars = (MelvoNia.Config.ConfigAvatars)ConfigManager.Instance.GetConfigFile(EConfigFile.Avatars);
 		GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/MetegolEntra/" + team + "/" + avatars.GetStats(team, avatar).Prefab);
 		if (prefab.GetComponent<Rigidbody>() != null) return;
+		prefab.layer = (int)MelvoNia.Constants.Layer.ELayer.eMiddleAvatar;
 		prefab.AddComponent<Rigidbody>();
 		CapsuleCollider body = prefab.AddComponent<CapsuleCollider>();
 		body.center = new Vector3(0, 1, 0);
 		body.radius = 0.3f;
 		body.height = 2;
-		prefab.AddComponent<Animator>();
+		prefab.AddComponent<Animator>().runtimeAnimatorController = BodyController();
 		prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
-		prefab.AddComponent<Metegol.Steering.AvatarVehicle>();
+		prefab.AddComponent<Metegol.Steering.AvatarVehicle>().MaxSpeed = 7;
 		Child(prefab, "Man_Body", Vector3.zero).AddComponent<MeshRenderer>();
 		GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
 		Child(biped, "R Foot", new Vector3(0.1f, 0, 0.1f));
@@ -214,6 +240,16 @@ public abstract class MetegolMatchScene : StandInScene
 		Child(Child(biped, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.6f)), "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.6f));
 		Child(biped, "BipedMan Blink Top", new Vector3(0, 1.7f, 0.1f));
 		Child(biped, "BipedMan Blink Bottom", new Vector3(0, 1.68f, 0.1f));
+		Child(biped, "BipedMan Spine", new Vector3(0, 1, 0));
+		GameObject dribbles = Child(prefab, "Dribbles", Vector3.zero);
+		for (EDribbleObject effect = 0; effect < EDribbleObject.Count; ++effect) Child(dribbles, effect.ToString(), Vector3.zero).SetActive(false);
+		GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
+		for (ESpecialSkillObject effect = 0; effect < ESpecialSkillObject.Count; ++effect)
+		{
+			GameObject skill = Child(skills, effect.ToString(), Vector3.zero);
+			skill.AddComponent<ParticleSystem>();
+			skill.SetActive(false);
+		}
 		Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
 		GameObject sphere = Child(prefab, "ActionSphere", Vector3.zero);
 		sphere.layer = (int)MelvoNia.Constants.Layer.ELayer.eActionSphere;
@@ -222,10 +258,46 @@ public abstract class MetegolMatchScene : StandInScene
 		trigger.radius = 0.8f;
 	}
 
+	/// <summary>
+	/// The bodies' animator controller: one state for each value of the avatar's animatorState, tagged
+	/// as the avatar reads them; the run's root goes 7 m/s at full runningSpeed, and the pass (and clear),
+	/// shot and control clips raise the curves the avatar waits for (passed and centered, shooted,
+	/// ballControlled); the turn back turns the body round.
+	/// </summary>
+	static RuntimeAnimatorController BodyController()
+	{
+		RuntimeAnimatorController controller = new RuntimeAnimatorController();
+		string[][] states =
+		{
+			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "centered" },
+			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallBack", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
+			new[] { "SpecialSkill", "SpecialSkill", "1" },
+		};
+		for (int i = 0; i < states.Length; ++i)
+		{
+			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
+			{
+				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
+				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
+			};
+			if (i == 1)
+			{
+				state.speedParameter = "runningSpeed";
+				state.rootSpeed = 7;
+			}
+			for (int curve = 3; curve < states[i].Length; ++curve) state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][curve], start = 0.4f, end = 1 });
+			controller.states.Add(state);
+		}
+		// The turn back, played ahead of the others while its bool is up: the root turns half round.
+		controller.states.Insert(0, new RuntimeAnimatorController.State { name = "TurnBack", tag = "TurnBack", length = 0.5f, conditionParameter = "turnBack", conditionValue = 1, rootTurn = 180 });
+		return controller;
+	}
+
 	public override void Dispose()
 	{
 		foreach (GameObject prefab in m_Prefabs) UnityEngine.Object.DestroyImmediate(prefab);
-		Resources.RootPath = m_PreviousRoot;
+		Physics.IgnoreLayerCollision(c_HeldBallLayer, (int)MelvoNia.Constants.Layer.ELayer.eMiddleAvatar, false);
 		ExchangeTable.Instance().Shutdown();
 		base.Dispose();
 		ForgetSingletons();
@@ -233,7 +305,7 @@ public abstract class MetegolMatchScene : StandInScene
 
 	/// <summary>
 	/// Drops every singleton, those of the singleton tables and the scene's own (Main, the fader,
-	/// ...), so that each match builds its own.
+	/// ...), and the camera states' updater, so that each match builds its own.
 	/// </summary>
 	static void ForgetSingletons()
 	{
@@ -249,6 +321,7 @@ public abstract class MetegolMatchScene : StandInScene
 						b.GetField("s_GameObjectCreated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 					}
 		Finder.ClearRoots();
+		CameraHelper.CameraUpdater = null;
 	}
 }
 

@@ -44,22 +44,10 @@ public abstract class PassToTenMatchScene : StandInScene
 			typeof(MelvoNia.Main).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
 		m_Notifier = Singleton<NotifierManager>.Instance;
 
-		BuildFieldPrefab(ETeam.Stripped);
-		BuildBallPrefab(ETeam.Stripped);
-		BuildAvatarPrefabs(ETeam.Stripped);
-		BuildAvatarPrefabs(ETeam.Granates);
-		// The blizzard of the EasternIceCubes special skill is drawn on a plane before the camera.
-		Prefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane").AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		BuildArt(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, m_Prefabs);
 
 		ExchangeTable table = ExchangeTable.Instance();
-		table.AddElement(EMenu_Key.GameMode, EGameMode.PassToTen);
-		table.AddElement(ESelection_Key.HumanPlayersCount, 0);
-		table.AddElement(ESelection_Key.TeamPlayerCount, new int[] { 0, 0 });
-		table.AddElement(ESelection_Key.ValuesToReach, new int[] { 10, 1 });
-		table.AddElement(ESelection_Key.Field, ETeam.Stripped);
-		table.AddElement(ESelection_Key.Team0, ETeam.Stripped);
-		table.AddElement(ESelection_Key.Team1, ETeam.Granates);
-		table.AddElement(ESelection_Key.TeamAtHome, 0);
+		Select(table, ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);
 		View.GetExchangeTable = table;
 
 		m_Factory = Singleton<PassToTen.Game.GameFactory>.Instance;
@@ -117,10 +105,49 @@ public abstract class PassToTenMatchScene : StandInScene
 		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "..", "..", "001_Foosball", "Resources"));
 	}
 
-	GameObject Prefab(string path)
+	/// <summary>
+	/// The prefabs of the match's field, ball and teams given their contents, each added to prefabs.
+	/// </summary>
+	public static void BuildArt(ETeam team0, ETeam team1, ETeam field, List<GameObject> prefabs)
+	{
+		BuildFieldPrefab(field, prefabs);
+		BuildBallPrefab(field, prefabs);
+		BuildAvatarPrefabs(team0, prefabs);
+		BuildAvatarPrefabs(team1, prefabs);
+		// The blizzard of the EasternIceCubes special skill: its two emitters, and the plane it is
+		// drawn on before the camera.
+		GameObject blizzard = Prefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX", prefabs);
+		foreach (string emitter in new[] { "SpecialSkill01", "SpecialSkill02" }) Child(blizzard, emitter, Vector3.zero).AddComponent<ParticleSystem>();
+		Prefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane", prefabs).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+	}
+
+	/// <summary>
+	/// The selection as the menu pages write it: the players' page (human players on the first
+	/// team, the first on the first keyboard), then the teams' page (field, ten passes and one
+	/// round, teams, no story).
+	/// </summary>
+	public static void Select(ExchangeTable table, ETeam team0, ETeam team1, ETeam field, int humanPlayers)
+	{
+		table.AddElement(EMenu_Key.GameMode, EGameMode.PassToTen);
+		table.AddElement(ESelection_Key.HumanPlayersCount, humanPlayers);
+		table.AddElement(ESelection_Key.TeamPlayerCount, new int[] { humanPlayers, 0 });
+		table.AddElement(ESelection_Key.PlayersSide, new int[] { 0 });
+		table.AddElement(ESelection_Key.PlayersController, new int[] { 1 });
+		table.AddElement(ESelection_Key.PlayersControllerIdx, new int[] { (int)EController.Keyboard1 });
+		table.AddElement(ESelection_Key.ValuesToReach, new int[] { 10, 1 });
+		table.AddElement(ESelection_Key.Handicap, 0);
+		table.AddElement(ESelection_Key.Field, field);
+		table.AddElement(ESelection_Key.Team0, team0);
+		table.AddElement(ESelection_Key.Team1, team1);
+		table.AddElement(ESelection_Key.TeamsFromPanYQueso, false);
+		table.AddElement(ESelection_Key.TeamAtHome, 0);
+		table.AddElement(ESelection_Key.IsStoryMode, false);
+	}
+
+	static GameObject Prefab(string path, List<GameObject> prefabs)
 	{
 		GameObject prefab = (GameObject)Resources.Load(path);
-		if (!m_Prefabs.Contains(prefab)) m_Prefabs.Add(prefab);
+		if (!prefabs.Contains(prefab)) prefabs.Add(prefab);
 		return prefab;
 	}
 
@@ -132,42 +159,53 @@ public abstract class PassToTenMatchScene : StandInScene
 		return go;
 	}
 
-	// The round field: its rim (CircleTop, 10 m from the centre), its in-field zone and the ball's respawn point.
-	void BuildFieldPrefab(ETeam field)
+	// The round field: its rim (CircleTop, 10 m from the centre), its in-field zone, the ball's respawn point and
+	// the ground.
+	static void BuildFieldPrefab(ETeam field, List<GameObject> prefabs)
 	{
-		GameObject prefab = Prefab("Prefabs/Gameplay/Field/PassToTen/" + field);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Field/PassToTen/" + field, prefabs);
 		prefab.AddComponent<PassToTen.Field.Field>().FieldEnum = field;
 		Child(Child(prefab, "Bounds", Vector3.zero), "CircleTop", new Vector3(0, 0, 10));
 		Child(prefab, "InField", Vector3.zero).AddComponent<PassToTen.Field.InFieldPTT>();
 		Child(prefab, "RespawnBallPTT", new Vector3(0, 0.2f, 0));
+		// The ground the ball rests and rolls on.
+		BoxCollider ground = Child(prefab, "Ground", Vector3.zero).AddComponent<BoxCollider>();
+		ground.center = new Vector3(0, -0.5f, 0);
+		ground.size = new Vector3(60, 1, 60);
 	}
 
 	// The field's ball: its body and the steering vehicle it carries.
-	void BuildBallPrefab(ETeam field)
+	static void BuildBallPrefab(ETeam field, List<GameObject> prefabs)
 	{
 		EBall ball = ((ConfigFieldBallTable)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.FieldBallTable)).GetBallFromField(field);
-		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/PassToTen/" + ball);
+		GameObject prefab = Prefab("Prefabs/Gameplay/Ball/PassToTen/" + ball, prefabs);
 		prefab.AddComponent<SphereCollider>().radius = 0.2f;
 		prefab.AddComponent<Rigidbody>();
 		prefab.AddComponent<PassToTen.Ball.BallVehicle>();
 	}
 
-	// Each avatar prefab of the team: the body and its bones, the steering vehicle and the animator.
-	void BuildAvatarPrefabs(ETeam team)
+	// Each avatar prefab of the team: the body kept on the ground (Avatar.MaintainPlayerOnGround
+	// switches between its constraints), its bones, the steering vehicle, the animator with its
+	// controller and the ball's reach.
+	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
 		ConfigTeams teams = (ConfigTeams)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Teams);
 		ConfigAvatars avatars = (ConfigAvatars)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Avatars);
+		RuntimeAnimatorController controller = BodyController();
 		foreach (EAvatar avatar in teams.GetComposition(team)[0])
 		{
-			GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/PassToTen/" + team + "/" + avatars.GetStats(team, avatar).Prefab);
+			GameObject prefab = Prefab("Prefabs/Gameplay/Avatar/PassToTen/" + team + "/" + avatars.GetStats(team, avatar).Prefab, prefabs);
 			if (prefab.GetComponent<Mecanimator>() != null) continue;
-			prefab.AddComponent<Rigidbody>();
-			prefab.AddComponent<Animator>();
+			prefab.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionY;
+			prefab.AddComponent<Animator>().runtimeAnimatorController = controller;
 			prefab.AddComponent<Mecanimator>();
-			prefab.AddComponent<PassToTen.Steering.AvatarVehicle>();
+			prefab.AddComponent<PassToTen.Steering.AvatarVehicle>().MaxSpeed = 7;
 			GameObject body = Child(prefab, "Man_Body", Vector3.zero);
 			body.AddComponent<SkinnedMeshRenderer>();
-			body.AddComponent<CapsuleCollider>();
+			CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
+			capsule.center = new Vector3(0, 1, 0);
+			capsule.height = 1.8f;
+			capsule.radius = 0.3f;
 			GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
 			Child(biped, "R Foot", Vector3.zero);
 			Child(biped, "BipedMan Spine1", new Vector3(0, 1f, 0));
@@ -177,7 +215,61 @@ public abstract class PassToTenMatchScene : StandInScene
 			Child(biped, "BipedMan R Finger21", new Vector3(0.3f, 1f, 0.2f));
 			Child(Child(prefab, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.5f)), "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.5f));
 			Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
+			// The effects of the dribbles and the special skills, each off until played.
+			Effects(Child(prefab, "Dribbles", Vector3.zero), typeof(EDribbleObject));
+			Effects(Child(prefab, "SpecialSkills", Vector3.zero), typeof(ESpecialSkillObject));
+			// The reach in which the ball is seen to come to the feet.
+			GameObject reach = Child(prefab, "BallTrigger", new Vector3(0, 0.2f, 0.3f));
+			reach.layer = (int)MelvoNia.Constants.Layer.ELayer.BallTrigger;
+			SphereCollider sphere = reach.AddComponent<SphereCollider>();
+			sphere.isTrigger = true;
+			sphere.radius = 0.6f;
 		}
+	}
+
+	// A child named after each member of the enum, its particles off.
+	static void Effects(GameObject root, Type names)
+	{
+		foreach (object name in Enum.GetValues(names))
+			if (name.ToString() != "Count")
+			{
+				GameObject effect = Child(root, name.ToString(), Vector3.zero);
+				effect.AddComponent<ParticleSystem>();
+				effect.SetActive(false);
+			}
+	}
+
+	/// <summary>
+	/// The body's controller: a state for each value of the animatorState parameter (EAnimatorState),
+	/// with the tag the avatar reads; running moves the root forward by runningSpeed, and the pass,
+	/// control and shot clips raise their parameter from 40% of the clip on. There is no turn-back
+	/// clip: idle and run carry no tag, from which alone a turn-back starts.
+	/// </summary>
+	static RuntimeAnimatorController BodyController()
+	{
+		RuntimeAnimatorController controller = new RuntimeAnimatorController();
+		string[][] states =
+		{
+			new[] { "Idle", "", "1" }, new[] { "Run", "", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed" },
+			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" },
+		};
+		for (int i = 0; i < states.Length; ++i)
+		{
+			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
+			{
+				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
+				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
+			};
+			if (i == (int)EAnimatorState.Move)
+			{
+				state.speedParameter = "runningSpeed";
+				state.rootSpeed = 7;
+			}
+			if (states[i].Length > 3) state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][3], start = 0.4f, end = 1 });
+			controller.states.Add(state);
+		}
+		return controller;
 	}
 
 	/// <summary>

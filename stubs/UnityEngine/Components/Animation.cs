@@ -1,5 +1,9 @@
 // Stand-in for the Unity engine: legacy animation and the Mecanim animator. No pose is computed: they hold
-// their clips, states, parameters and weights, and play time runs on the game clock.
+// their clips, states, parameters and weights, and play time runs on the game clock. An animator given a
+// controller (engine data) plays it after each Update: it enters the state whose condition holds (or takes
+// the transition whose condition and exit time hold), writes its clip's curves into the parameters, moves
+// the root by the clip's motion and sends OnAnimatorMove.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -142,8 +146,46 @@ namespace UnityEngine
 		public AnimationClip clip { get { return m_Clip; } }
 	}
 
-	// No controller graph is shipped: every layer stays in its empty entry state (no tag, no clip, one
-	// second long) and no transition runs; parameters, weights, IK goals and root values are held.
+	// The controller asset, engine data as the editor saves it: its states, each entered from any state while
+	// an integer parameter holds the state's value, with its tag and clip (named after the state): the clip's
+	// length, whether it loops, the root's forward speed per unit of a float parameter, the degrees the root
+	// turns about the up axis over one play of the clip (a bool parameter counts 1 while true), and its curves, each
+	// writing 1 into a float parameter over a part of the clip (normalized start and end) and 0 elsewhere.
+	public class RuntimeAnimatorController : Object
+	{
+		public class State
+		{
+			public string name, tag, conditionParameter, speedParameter;
+			public int conditionValue;
+			public float length = 1f, rootSpeed, rootTurn;
+			public bool loop;
+			public readonly List<Curve> curves = new List<Curve>();
+		}
+
+		public struct Curve
+		{
+			public string parameter;
+			public float start, end;
+		}
+
+		// A transition of the graph, as the editor saves it: from its state (from any other state when it has
+		// none) to another, taken while its integer condition holds (always when it has none) and, with an exit
+		// time, once its state has played to its end. A controller with transitions plays them, in their order,
+		// from its first state.
+		public class Transition
+		{
+			public State from, to;
+			public string parameter;
+			public int value;
+			public bool exitTime;
+		}
+
+		public readonly List<State> states = new List<State>();
+		public readonly List<Transition> transitions = new List<Transition>();
+	}
+
+	// Without a controller every layer stays in its empty entry state (no tag, no clip, one second long) and
+	// no transition runs; parameters, weights, IK goals and root values are held.
 	public class Animator : Behaviour
 	{
 		Dictionary<int, float> m_Floats = new Dictionary<int, float>();
@@ -154,13 +196,17 @@ namespace UnityEngine
 		Dictionary<AvatarIKGoal, Quaternion> m_IKRotations = new Dictionary<AvatarIKGoal, Quaternion>();
 		Dictionary<AvatarIKGoal, float> m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>();
 		Dictionary<AvatarIKGoal, float> m_IKRotationWeights = new Dictionary<AvatarIKGoal, float>();
-		float m_StateTime, m_SyncedAt;
+		float m_StateTime, m_SyncedAt, m_RootTime;
 		float m_Speed = 1f;
 
+		RuntimeAnimatorController.State m_State;
+		Vector3 m_DeltaPosition;
+
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public bool applyRootMotion { get; set; } = true;
 		public Vector3 rootPosition { get; set; }
 		public Quaternion rootRotation { get; set; } = Quaternion.identity;
-		public Vector3 deltaPosition { get { return Vector3.zero; } }
+		public Vector3 deltaPosition { get { return m_DeltaPosition; } }
 		public Quaternion deltaRotation { get { return Quaternion.identity; } }
 
 		public float speed { get { return m_Speed; } set { Sync(); m_Speed = value; } }
@@ -185,6 +231,13 @@ namespace UnityEngine
 		public void SetBool(int id, bool value) { m_Bools[id] = value; }
 		#endregion
 
+		// A condition's parameter: an integer, or a bool as 1 while true.
+		int Condition(string name)
+		{
+			bool value;
+			return m_Bools.TryGetValue(StringToHash(name), out value) ? (value ? 1 : 0) : GetInteger(name);
+		}
+
 		#region Layers and states
 		public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
 
@@ -197,6 +250,7 @@ namespace UnityEngine
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			Sync();
+			if (m_State != null) return new AnimatorStateInfo(StringToHash(m_State.tag ?? ""), m_StateTime / m_State.length);
 			return new AnimatorStateInfo(StringToHash(""), m_StateTime);
 		}
 
@@ -207,7 +261,59 @@ namespace UnityEngine
 		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return new AnimatorTransitionInfo(); }
 
 		// The clips of the current state: the empty state has none.
-		public AnimationInfo[] GetCurrentAnimationClipState(int layerIndex) { return new AnimationInfo[0]; }
+		public AnimationInfo[] GetCurrentAnimationClipState(int layerIndex)
+		{
+			if (m_State == null) return new AnimationInfo[0];
+			AnimationClip clip = new AnimationClip();
+			clip.name = m_State.name;
+			clip.m_Length = m_State.length;
+			return new[] { new AnimationInfo(clip) };
+		}
+
+		// One step of the controller, after the frame's Update: the state whose condition holds (entered
+		// afresh), its curves at the new play time, then the root's motion, handed to the scripts'
+		// OnAnimatorMove if one has it, else applied when root motion is on.
+		internal void Evaluate()
+		{
+			if (runtimeAnimatorController == null) return;
+			Sync();
+			RuntimeAnimatorController.State played = m_State;
+			if (runtimeAnimatorController.transitions.Count > 0)
+			{
+				if (m_State == null) { m_State = runtimeAnimatorController.states[0]; m_StateTime = 0f; }
+				foreach (RuntimeAnimatorController.Transition t in runtimeAnimatorController.transitions)
+					if ((t.from == m_State || (t.from == null && t.to != m_State)) && (t.parameter == null || GetInteger(t.parameter) == t.value)
+						&& (!t.exitTime || m_StateTime >= m_State.length))
+					{
+						m_State = t.to;
+						m_StateTime = 0f;
+						break;
+					}
+			}
+			else
+				foreach (RuntimeAnimatorController.State state in runtimeAnimatorController.states)
+					if (state.conditionParameter == null || Condition(state.conditionParameter) == state.conditionValue)
+					{
+						if (state != m_State) { m_State = state; m_StateTime = 0f; }
+						break;
+					}
+			if (m_State == null) return;
+			float time = m_StateTime / m_State.length;
+			if (m_State.loop) time -= (float)Math.Floor(time);
+			foreach (RuntimeAnimatorController.Curve curve in m_State.curves)
+				SetFloat(curve.parameter, time >= curve.start && time <= curve.end ? 1f : 0f);
+			float speed = m_State.speedParameter == null ? 0f : m_State.rootSpeed * GetFloat(m_State.speedParameter);
+			m_DeltaPosition = transform.forward * speed * m_Speed * Time.deltaTime;
+			rootPosition = transform.position + m_DeltaPosition;
+			float from = m_State == played ? m_RootTime : 0f;
+			float to = m_State.loop ? m_StateTime : Math.Min(m_StateTime, m_State.length);
+			m_RootTime = to;
+			rootRotation = transform.rotation * Quaternion.AngleAxis(m_State.rootTurn * (to - Math.Min(from, to)) / m_State.length, Vector3.up);
+			bool handled = false;
+			foreach (MonoBehaviour script in gameObject.GetComponents<MonoBehaviour>())
+				if (script.enabled && script.FindMethod("OnAnimatorMove") != null) { script.Call("OnAnimatorMove"); handled = true; }
+			if (!handled && applyRootMotion) transform.position = rootPosition;
+		}
 		#endregion
 
 		#region IK
@@ -228,6 +334,7 @@ namespace UnityEngine
 			copy.m_IKRotations = new Dictionary<AvatarIKGoal, Quaternion>(m_IKRotations);
 			copy.m_IKPositionWeights = new Dictionary<AvatarIKGoal, float>(m_IKPositionWeights);
 			copy.m_IKRotationWeights = new Dictionary<AvatarIKGoal, float>(m_IKRotationWeights);
+			copy.m_State = null;
 			return copy;
 		}
 	}

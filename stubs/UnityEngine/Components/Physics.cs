@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: physics. Colliders have real shapes (sphere, oriented box, the rest by their
 // bounds); Physics casts rays and spheres against the live ones; on each fixed step bodies move by their velocity
-// and gravity, are pushed out of what they hit, and the trigger and collision messages are sent.
+// and gravity, are pushed out of what they hit, and the trigger and collision messages are sent, but between
+// the layers that the layer collision matrix keeps apart.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -340,6 +341,23 @@ namespace UnityEngine
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
+		#region Layer collision matrix
+		// The pairs of layers that neither collide nor trigger, as the project's physics settings set them.
+		static readonly HashSet<int> s_IgnoredLayers = new HashSet<int>();
+
+		static int LayerPair(int layer1, int layer2) { return Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2); }
+
+		public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
+		{
+			if (ignore) s_IgnoredLayers.Add(LayerPair(layer1, layer2));
+			else s_IgnoredLayers.Remove(LayerPair(layer1, layer2));
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return s_IgnoredLayers.Contains(LayerPair(layer1, layer2)); }
+		#endregion
+
 		#region Casts
 		public static bool Raycast(Ray ray, float distance, int layerMask)
 		{
@@ -467,6 +485,7 @@ namespace UnityEngine
 					Rigidbody ra = owners[i], rb = owners[j];
 					if ((ra == null && rb == null) || ra == rb) continue;
 					if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
+					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !IsDynamic(ra) && !IsDynamic(rb)) continue;
 					Contact contact = Touch(a, b, boxes[i], boxes[j]);

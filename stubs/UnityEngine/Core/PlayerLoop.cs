@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the player loop that the host drives frame by frame (Start, FixedUpdate,
-// Update, coroutines, invokes, LateUpdate, end of frame, deferred destroys) and the Time it advances.
+// Update, coroutines, invokes, animators, LateUpdate, the cameras' OnPreCull, end of frame, deferred destroys) and
+// the Time it advances.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,7 +85,9 @@ namespace UnityEngine
 				ForEachBehaviour("Update");
 				ResumeCoroutines(c => c.m_YieldFrame < Time.frameCount && ReadyToResume(c.m_Waiting));
 				RunInvokes();
+				EvaluateAnimators();
 				ForEachBehaviour("LateUpdate");
+				RenderCameras();
 				ResumeCoroutines(c => c.m_Waiting is WaitForEndOfFrame);
 				Input.EndFrame();
 			}
@@ -117,6 +120,27 @@ namespace UnityEngine
 					if (b && b.enabled && b.m_Started && go.activeInHierarchy) b.Call(message);
 				}
 			}
+		}
+
+		// The animators play after the scripts' Update, before their LateUpdate, as in the engine.
+		static void EvaluateAnimators()
+		{
+			foreach (GameObject go in s_GameObjects.ToArray())
+				if (go && go.activeInHierarchy)
+					foreach (Animator animator in go.GetComponents<Animator>())
+						if (animator.enabled) animator.Evaluate();
+		}
+
+		// The cameras render after LateUpdate: nothing is drawn, but the scripts on each enabled camera are sent
+		// OnPreCull just before it would cull, as in the engine.
+		static void RenderCameras()
+		{
+			foreach (Camera camera in Camera.allCameras)
+				foreach (Component c in camera.gameObject.m_Components.ToArray())
+				{
+					MonoBehaviour b = c as MonoBehaviour;
+					if (b && b.enabled && b.m_Started) b.Call("OnPreCull");
+				}
 		}
 
 		// Removes every object and resets the clock: a new, empty scene.

@@ -141,6 +141,8 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly Dictionary<string, Object> s_Placeholders = new Dictionary<string, Object>();
+		// The placeholder last asked for by its type at each path.
+		static readonly Dictionary<string, Object> s_Typed = new Dictionary<string, Object>();
 		static string s_Root;
 
 		// The game's Resources folder: UNITY_RESOURCES, else the nearest 001_Foosball/Resources above this program
@@ -177,6 +179,8 @@ namespace UnityEngine
 			// Art (prefabs, materials, textures, clips) is not shipped: a blank placeholder of the asked type.
 			string key = systemTypeInstance.FullName + ":" + path;
 			Object placeholder;
+			// Asked for no type, the asset at the path is the one there, whatever its type.
+			if (systemTypeInstance == typeof(Object) && s_Typed.TryGetValue(path, out placeholder) && placeholder) return placeholder;
 			if (!s_Placeholders.TryGetValue(key, out placeholder) || !placeholder)
 			{
 				string name = Path.GetFileName(path);
@@ -185,6 +189,7 @@ namespace UnityEngine
 				else placeholder = (Object)Activator.CreateInstance(systemTypeInstance, true);
 				placeholder.name = name;
 				s_Placeholders[key] = placeholder;
+				if (systemTypeInstance != typeof(Object)) s_Typed[path] = placeholder;
 			}
 			return placeholder;
 		}

@@ -44,6 +44,15 @@ namespace UnityEngine
 			if (m_Parent != null) m_Parent.m_Children.Remove(this);
 			m_Parent = parent;
 			if (parent != null) parent.m_Children.Add(this);
+			// What is put under a prefab is part of the prefab: out of the scene, as only its copies are in it.
+			if (parent != null && !parent.gameObject.m_InScene && gameObject.m_InScene) LeaveScene();
+		}
+
+		void LeaveScene()
+		{
+			gameObject.m_InScene = false;
+			PlayerLoop.Unregister(gameObject);
+			foreach (Transform child in m_Children) child.LeaveScene();
 		}
 
 		internal void CopyLocal(Transform other)

@@ -240,7 +240,8 @@ namespace Foosball.Rules
 			if(aiControlled.StopReceivingPass() && !aiControlled.IsGoal && playerControlled != null) {
                 if(aiControlled.TryDisable()) {
                     playerControlled.RestrictToContext(HumanPlayer.HumanPlayer.EContext.AllInput);
-                    if(!ball) {
+                    // Read again: at a kick-off, stopping the reception hands the receiver the ball.
+                    if(!passReceiver.HasTheBall()) {
 				        playerControlled.ActivateController(HumanPlayer.HumanPlayer.ELightOn.Player);
 			        } else {
 				        playerControlled.ActivateController(HumanPlayer.HumanPlayer.ELightOn.Avatar);

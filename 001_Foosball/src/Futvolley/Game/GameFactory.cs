@@ -223,8 +223,8 @@ namespace Futvolley.Game {
 				// ETeam.Count is a placeholder that is replaced when the lookup succeeds. When the
 				// lookup fails, the method returns early.
 				teamsEnum[index] = ETeam.Count;
-				// Assumes the selection key for team index n is TeamRed + n in the key enum.
-				bool result = DataTable.ExchangeTableReference.GetElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.TeamRed + index, ref data);
+				// The selection key for team index n is Team0 + n, as the team page writes it.
+				bool result = DataTable.ExchangeTableReference.GetElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.Team0 + index, ref data);
 				if( !result ) {
 					Logger.Log("Error","Cannot find TeamId in ExchangeTable.");
 					return false;

@@ -239,9 +239,9 @@ namespace Jokgu.Game
 			for (i = 0; i < teamCount; ++i)
 			{
 				teamsEnum[i] = ETeam.Count;
-				// Team i is read from consecutive selection keys: FirstPlayer for team 0,
-				// FirstPlayer + 1 for team 1.
-				bool elementExists = m_DataTable.ExchangeTableReference.GetElement((ESelection_Key)(((int)(ESelection_Key.FirstPlayer)) + i), ref retrievedValue);
+				// Team i is read from consecutive selection keys: Team0 for team 0, Team0 + 1 for
+				// team 1, as the team page writes them.
+				bool elementExists = m_DataTable.ExchangeTableReference.GetElement((ESelection_Key)(((int)(ESelection_Key.Team0)) + i), ref retrievedValue);
 				if (!elementExists)
 				{
 					JalbeVio.Logger.Log("Error", "Cannot find TeamId in ExchangeTable.");

@@ -240,26 +240,6 @@ namespace PanYQueso.Game
 
 			Singleton<LockTableManager>.GetInstance(ref lockManager);
 
-			int teamToLoadCount = 0;
-			for (index = 0;
-					index < m_TeamLocked.Length;
-					index++
-				)
-			{
-				bool locked = false;
-				// Team enum values start at 1 here. The returned flag is stored, and the out value
-				// is not used.
-				m_TeamLocked[index] = lockManager.IsTeamLocked((ETeam)(1 + index), out locked);
-				
-				if (m_TeamLocked[index] == false)
-				{
-					teamToLoadCount++;
-				}
-			}
-			m_Avatars = new Avatar.Avatar[teamToLoadCount][];
-
-			List<ETeam> teamsToLoad = new List<ETeam>();
-
 			m_TeamsToLoad = new ETeam[] {
 										ETeam.Stripped,
 										ETeam.Granates,
@@ -270,6 +250,25 @@ namespace PanYQueso.Game
 										ETeam.RollingPlayers,
 										ETeam.EasternIceCubes
 										};
+			int teamToLoadCount = 0;
+			for (index = 0;
+					index < m_TeamLocked.Length;
+					index++
+				)
+			{
+				bool locked = false;
+				// The returned flag is stored, and the out value is not used.
+				m_TeamLocked[index] = lockManager.IsTeamLocked(m_TeamsToLoad[index], out locked);
+				
+				if (m_TeamLocked[index] == false)
+				{
+					teamToLoadCount++;
+				}
+			}
+			m_Avatars = new Avatar.Avatar[teamToLoadCount][];
+
+			List<ETeam> teamsToLoad = new List<ETeam>();
+
 			m_TeamRoot = new GameObject[teamToLoadCount];
 			for (index = 0, index2 = 0;
 					index < m_TeamLocked.Length;
@@ -279,8 +278,8 @@ namespace PanYQueso.Game
 				if (m_TeamLocked[index] == false)
 				{
 					m_TeamRoot[index2] = new GameObject();
-					m_TeamRoot[index2].name = "Team " + m_TeamsToLoad[index2];
-					teamsToLoad.Add(m_TeamsToLoad[index2]);
+					m_TeamRoot[index2].name = "Team " + m_TeamsToLoad[index];
+					teamsToLoad.Add(m_TeamsToLoad[index]);
 					Scene.SetParent(m_TeamRoot[index2].transform, Finder.FindRoot("Game"), false);
 					index2++;
 				}
@@ -297,7 +296,7 @@ namespace PanYQueso.Game
 				m_Teams[index] = ETeam.Count;
 				bool retVal2 = DataTable.ExchangeTableReference.GetElement
 												(
-													(MelvoNia.Constants.ExchangeTable.ESelection_Key)((int)MelvoNia.Constants.ExchangeTable.ESelection_Key.PanYTeam1 + index),
+													MelvoNia.Constants.ExchangeTable.ESelection_Key.Team0 + index,
 													ref value
 												);
 				if (retVal2 == false)

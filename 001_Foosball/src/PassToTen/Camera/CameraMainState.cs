@@ -112,9 +112,13 @@ namespace PassToTen.Camera
         /// </summary>
         private void UpdateCamera()
         {
-            if (Main.IsDevBuild && !m_PauseManager.IsPaused(this))
+            if (!m_PauseManager.IsPaused(this))
             {
-                ToggleCameraDebug();
+                // Only a development build has the debug toggles; the camera follows in any build.
+                if (Main.IsDevBuild)
+                {
+                    ToggleCameraDebug();
+                }
 
                 if (!m_FlyCamera)
                 {

@@ -101,7 +101,6 @@ namespace PassToTen.Game
 			InitializeEvents();
 
 			Register(PauseManager.ELayer.Game);
-			Register(PauseManager.ELayer.Game);
 			// Launch Game
 			LaunchGame();
 

@@ -216,6 +216,11 @@ namespace PassToTen.Ai.Avatar
                 }
 
             }
+            else
+            {
+                // Already on its spot, as a teleport or the formation's time-out leaves it.
+                m_PositionAdjusted = true;
+            }
           
         }
         
