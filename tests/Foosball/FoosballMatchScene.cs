@@ -258,31 +258,11 @@ public abstract class FoosballMatchScene : StandInScene
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		RuntimeAnimatorController controller = new RuntimeAnimatorController();
-		string[][] states =
-		{
-			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "0.3" },
-			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled", "0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted", "0.3" },
+		return BodyControllers.FromStates(
+			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed@0.3" },
+			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled@0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted@0.3" },
 			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
-			new[] { "SpecialSkill", "SpecialSkill", "1" },
-		};
-		for (int i = 0; i < states.Length; ++i)
-		{
-			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
-			{
-				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
-				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
-			};
-			if (i == 1)
-			{
-				state.speedParameter = "runningSpeed";
-				state.rootSpeed = 7;
-			}
-			if (states[i].Length > 3)
-				state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][3], start = float.Parse(states[i][4], System.Globalization.CultureInfo.InvariantCulture), end = 1 });
-			controller.states.Add(state);
-		}
-		return controller;
+			new[] { "SpecialSkill", "SpecialSkill", "1" });
 	}
 
 	// The skills' effects: the blizzard's particles and its plane with its scrolling texture, the perfume

@@ -266,29 +266,11 @@ public abstract class MetegolMatchScene : GuiScene
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		RuntimeAnimatorController controller = new RuntimeAnimatorController();
-		string[][] states =
-		{
+		RuntimeAnimatorController controller = BodyControllers.FromStates(
 			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "centered" },
 			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
 			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallBack", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
-			new[] { "SpecialSkill", "SpecialSkill", "1" },
-		};
-		for (int i = 0; i < states.Length; ++i)
-		{
-			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
-			{
-				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
-				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
-			};
-			if (i == 1)
-			{
-				state.speedParameter = "runningSpeed";
-				state.rootSpeed = 7;
-			}
-			for (int curve = 3; curve < states[i].Length; ++curve) state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][curve], start = 0.4f, end = 1 });
-			controller.states.Add(state);
-		}
+			new[] { "SpecialSkill", "SpecialSkill", "1" });
 		// The turn back, played ahead of the others while its bool is up: the root turns half round.
 		controller.states.Insert(0, new RuntimeAnimatorController.State { name = "TurnBack", tag = "TurnBack", length = 0.5f, conditionParameter = "turnBack", conditionValue = 1, rootTurn = 180 });
 		return controller;

@@ -247,29 +247,10 @@ public abstract class PassToTenMatchScene : StandInScene
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		RuntimeAnimatorController controller = new RuntimeAnimatorController();
-		string[][] states =
-		{
+		return BodyControllers.FromStates(
 			new[] { "Idle", "", "1" }, new[] { "Run", "", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed" },
 			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
-			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" },
-		};
-		for (int i = 0; i < states.Length; ++i)
-		{
-			RuntimeAnimatorController.State state = new RuntimeAnimatorController.State
-			{
-				name = states[i][0], tag = states[i][1], length = float.Parse(states[i][2], System.Globalization.CultureInfo.InvariantCulture),
-				conditionParameter = "animatorState", conditionValue = i, loop = i < 2,
-			};
-			if (i == (int)EAnimatorState.Move)
-			{
-				state.speedParameter = "runningSpeed";
-				state.rootSpeed = 7;
-			}
-			if (states[i].Length > 3) state.curves.Add(new RuntimeAnimatorController.Curve { parameter = states[i][3], start = 0.4f, end = 1 });
-			controller.states.Add(state);
-		}
-		return controller;
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" });
 	}
 
 	/// <summary>
