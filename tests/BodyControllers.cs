@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -33,5 +34,53 @@ public static class BodyControllers
 			controller.states.Add(state);
 		}
 		return controller;
+	}
+
+	/// <summary>
+	/// The controller played through transitions, for clips that follow one another: first its
+	/// links, "from>to" at the end of the from state's clip, "from>to@value" as soon as animatorState
+	/// holds that value; then each state as its condition holds, from any state but those it goes on
+	/// to at the end of its clips (the chain plays on) and those that a link on its value enters
+	/// (a clip played on the way to it is not cut short).
+	/// </summary>
+	public static RuntimeAnimatorController Linked(RuntimeAnimatorController controller, params string[] links)
+	{
+		foreach (string link in links)
+		{
+			string[] ends = link.Split('>', '@');
+			RuntimeAnimatorController.Transition transition = new RuntimeAnimatorController.Transition { from = State(controller, ends[0]), to = State(controller, ends[1]), exitTime = ends.Length < 3 };
+			if (!transition.exitTime)
+			{
+				transition.parameter = "animatorState";
+				transition.value = int.Parse(ends[2], CultureInfo.InvariantCulture);
+			}
+			controller.transitions.Add(transition);
+		}
+		List<RuntimeAnimatorController.Transition> linked = new List<RuntimeAnimatorController.Transition>(controller.transitions);
+		foreach (RuntimeAnimatorController.State to in controller.states)
+		{
+			List<RuntimeAnimatorController.State> kept = new List<RuntimeAnimatorController.State> { to };
+			for (RuntimeAnimatorController.State next = Next(linked, to); next != null && !kept.Contains(next); next = Next(linked, next)) kept.Add(next);
+			foreach (RuntimeAnimatorController.Transition link in linked)
+				if (link.parameter != null && link.value == to.conditionValue)
+					for (RuntimeAnimatorController.State on = link.to; on != null && !kept.Contains(on); on = Next(linked, on)) kept.Add(on);
+			foreach (RuntimeAnimatorController.State from in controller.states)
+				if (!kept.Contains(from))
+					controller.transitions.Add(new RuntimeAnimatorController.Transition { from = from, to = to, parameter = to.conditionParameter, value = to.conditionValue });
+		}
+		return controller;
+	}
+
+	static RuntimeAnimatorController.State State(RuntimeAnimatorController controller, string name)
+	{
+		return controller.states.Find(state => state.name == name);
+	}
+
+	// The state that this one goes on to at the end of its clip, if any.
+	static RuntimeAnimatorController.State Next(List<RuntimeAnimatorController.Transition> links, RuntimeAnimatorController.State state)
+	{
+		foreach (RuntimeAnimatorController.Transition link in links)
+			if (link.from == state && link.exitTime) return link.to;
+		return null;
 	}
 }

@@ -69,9 +69,10 @@ public class FoosballJobTests : GuiScene
 		PlayerLoop.RunFrames(30);
 		Assert.True(Table.ElapsedTime > atGoal);
 
-		// The round's minute of play runs out (the host here at 20 frames a second) and its page opens.
+		// The round's minute of play runs out (the host here at 20 frames a second, the stoppages'
+		// placements on top) and its page opens; the human passes at each of its team's kick-offs.
 		PlayerLoop.FrameTime = 1f / 20f;
-		Until(() => Current == "GuiEndOfRound", 1500);
+		PlayUntil(() => Current == "GuiEndOfRound", 2400);
 		Assert.True(Table.ElapsedTime >= 60 && Table.IsGameOver());
 		Assert.Equal(1, Table.Teams[0].AchievedRounds);
 	}
@@ -88,6 +89,26 @@ public class FoosballJobTests : GuiScene
 		Assert.True(done());
 	}
 
+	// Runs frames until done, at most that many; whenever the human's avatar holds the ball at its
+	// team's kick-off, once the kick-off is on, the player taps the pass key, once a kick-off.
+	static void PlayUntil(System.Func<bool> done, int frames)
+	{
+		Foosball.Ai.AiTeam team = Table.Teams[0].AiBrain;
+		bool passed = false;
+		for (int i = 0; i < frames && !done(); ++i)
+		{
+			if (team.CurrentPhase != EGamePhase.KickOff)
+				passed = false;
+			else if (!passed && team.IsInPhase() && Human.HasTheBall())
+			{
+				Tap(KeyCode.Keypad1);
+				passed = true;
+			}
+			PlayerLoop.RunFrame();
+		}
+		Assert.True(done());
+	}
+
 	static void Tap(KeyCode key)
 	{
 		Input.SetKey(key, true);
@@ -98,9 +119,10 @@ public class FoosballJobTests : GuiScene
 
 	/// <summary>
 	/// The match's screens: the HUD (the clock and its background, each team's name, score, special
-	/// skill's text, gauge with its sparks, rounds and foul prompt, the human player's arrow), the
-	/// goal's overlay (both scores, the dash, the background), the events' panel and the end of the
-	/// round's page (each team's rounds).
+	/// skill's text with its button and the button's glow, gauge with its lightning, glow and sparks,
+	/// rounds and foul prompt, the human player's arrow), the goal's overlay (both scores, the dash,
+	/// the background), the golden goal's animation, the events' panel and the end of the round's
+	/// page (each team's rounds).
 	/// </summary>
 	public static void HudArt()
 	{
@@ -112,8 +134,12 @@ public class FoosballJobTests : GuiScene
 		{
 			Child(hud, "TeamName" + team, text);
 			Child(hud, "Score" + team, text);
-			Child(hud, "SpecialSkill" + team, text);
+			GameObject skill = Child(hud, "SpecialSkill" + team, text);
+			Child(skill, "SpecialSkillButton", sprite);
+			Child(skill, "SpecialSkillButtonGlow", sprite);
 			Child(hud, "CurrentEnergy" + team, sprite);
+			Child(hud, "LightningProgress" + team, sprite);
+			Child(hud, "GlowProgress" + team, sprite);
 			Child(hud, "EnergyBar_Sparke_" + team);
 			Child(hud, "Rounds" + team);
 			Child(Child(hud, "Team" + team), "CanMarkFoul");
@@ -122,6 +148,7 @@ public class FoosballJobTests : GuiScene
 		GameObject goal = ScreenArt("InGame/NewGoal");
 		foreach (string name in new[] { "LeftScore", "RightScore", "-" }) Child(goal, name, text);
 		Child(goal, "Background", sprite);
+		ScreenArt("InGame/Goldball").AddComponent<Animation>();
 		Child(ScreenArt("InGame/EventPanel"), "EventText", text);
 		GameObject end = ScreenArt("GuiStates/GuiEndOfRound");
 		for (int team = 1; team <= 2; ++team)

@@ -155,7 +155,8 @@ public abstract class FoosballMatchScene : StandInScene
 	/// A 40 x 20 pitch centred on the origin on a ground, its bounds' corners, the 6 m spots, the
 	/// ball's spot, a goal on each short side (posts 3 m either side of the centre line, the
 	/// trigger box behind the line two levels under the side's node, whose name gives the side), one
-	/// out zone a side of EOut (named for it) and the in-field zone over the pitch.
+	/// out zone a side of EOut (named for it, its trigger beyond the line), the in-field zone over
+	/// the pitch and the objects of the field's event.
 	/// </summary>
 	static void BuildFieldPrefab(ETeam field, List<GameObject> prefabs)
 	{
@@ -182,10 +183,107 @@ public abstract class FoosballMatchScene : StandInScene
 			Zone(trigger, new Vector3(side == "Left" ? -1 : 1, 1, 0), new Vector3(2, 2, 6));
 		}
 		foreach (EOut side in Enum.GetValues(typeof(EOut)))
-			if (side != EOut.Count) Child(prefab, "Out" + side, Vector3.zero).AddComponent<Foosball.Field.OutFieldFB>();
+			if (side != EOut.Count) OutZone(Child(prefab, "Out" + side, Vector3.zero), side);
 		GameObject inField = Child(prefab, "InField", Vector3.zero);
 		inField.AddComponent<Foosball.Field.InFieldFB>();
 		Zone(inField, new Vector3(0, 1, 0), new Vector3(40, 2, 20));
+		BuildFieldObjects(field, prefab);
+	}
+
+	/// <summary>
+	/// What the field's event finds on the field: the RollingPlayers' rain hoses, the
+	/// EasternIceCubes' big spikes' drop points a side of the centre line, the Unibrownies' billiard
+	/// balls beside the pitch and their water, the PinkGang's poison flowers (their clip, their
+	/// bubbles' and sprays' particles, the trigger in front of them), the Ultimate's hose.
+	/// </summary>
+	static void BuildFieldObjects(ETeam field, GameObject prefab)
+	{
+		switch (field)
+		{
+			case ETeam.RollingPlayers:
+				GameObject rain = Child(prefab, "FX_Rain", new Vector3(0, 10, 0));
+				foreach (string hose in new[] { "FX_HoseTR_01", "FX_HoseTR_02" }) Child(rain, hose, new Vector3(0, 10, 0)).AddComponent<ParticleSystem>();
+				break;
+			case ETeam.EasternIceCubes:
+				GameObject dummy = Child(prefab, "IceShardDummy", Vector3.zero);
+				foreach (float x in new[] { -10f, 10f })
+				{
+					GameObject side = Child(dummy, x < 0 ? "Left" : "Right", new Vector3(x, 0, 0));
+					Child(side, "Drop1", new Vector3(x, 0, -5));
+					Child(side, "Drop2", new Vector3(x * 0.6f, 0, 5));
+				}
+				break;
+			case ETeam.Unibrownies:
+				GameObject balls = Child(prefab, "Balls", Vector3.zero);
+				for (int i = 0; i < 3; ++i)
+				{
+					GameObject ball = Child(balls, "BillardBall" + i, new Vector3(-6 + 6 * i, 0.3f, 13));
+					ball.AddComponent<Rigidbody>();
+					ball.AddComponent<SphereCollider>().radius = 0.3f;
+				}
+				Child(prefab, "Water", new Vector3(0, 0, 15)).AddComponent<Animation>().clip = Clip("Water");
+				break;
+			case ETeam.PinkGang:
+				GameObject flowers = Child(prefab, "PoisonFlowers", Vector3.zero);
+				foreach (float x in new[] { -10f, 10f })
+				{
+					Vector3 at = new Vector3(x, 0, -11);
+					GameObject flower = Child(flowers, "Flower" + (x < 0 ? "Left" : "Right"), at);
+					flower.transform.rotation = Quaternion.Euler(0, -90, 0);
+					flower.AddComponent<Animation>().clip = Clip("Take 001");
+					flower.AddComponent<Foosball.Field.FieldEvent.PoisonFlowerScript>();
+					Child(flower, "Buble", at).AddComponent<ParticleSystem>();
+					Child(flower, "PoisonFlower", at).AddComponent<ParticleSystem>();
+					GameObject main = Child(flower, "PoisonFlowerMain", at);
+					Child(main, "Buble", at).AddComponent<ParticleSystem>();
+					Child(main, "PoisonFlower", at).AddComponent<ParticleSystem>();
+					// The poison's trigger, along the flower's right, into the pitch.
+					GameObject area = Child(flower, "PoisonArea", at);
+					area.AddComponent<Foosball.Field.FieldEvent.PoisonAreaScript>();
+					Zone(area, new Vector3(3, 1, 0), new Vector3(6, 2, 3));
+				}
+				break;
+			case ETeam.Ultimate:
+				Child(prefab, "HosepipeCut", new Vector3(0, 13, 0)).AddComponent<Animation>();
+				break;
+		}
+	}
+
+	// A legacy animation clip of that name (empty: the stand-in's clips have no length).
+	static AnimationClip Clip(string name)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = name;
+		return clip;
+	}
+
+	// A mesh renderer with a material of its own, as the events tint and fade it.
+	static GameObject Painted(GameObject go)
+	{
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Diffuse"));
+		return go;
+	}
+
+	/// <summary>
+	/// The out zone of that side: a trigger box over the ground from half a metre beyond the line (a
+	/// ball wholly over it), the goal lines cut in three (the middle behind the goal's trigger), the
+	/// side lines in three to the corners.
+	/// </summary>
+	static void OutZone(GameObject zone, EOut side)
+	{
+		zone.AddComponent<Foosball.Field.OutFieldFB>();
+		string name = side.ToString();
+		if (name.EndsWith("Left") || name.EndsWith("Right"))
+		{
+			float x = name.EndsWith("Left") ? -1 : 1;
+			if (name.StartsWith("Middle")) Zone(zone, new Vector3(26 * x, 1, 0), new Vector3(8, 2, 6));
+			else Zone(zone, new Vector3(25.5f * x, 1, name.StartsWith("Top") ? 6.5f : -6.5f), new Vector3(10, 2, 7));
+		}
+		else
+		{
+			float x = name.StartsWith("Left") ? -20 : name.StartsWith("Right") ? 20 : 0;
+			Zone(zone, new Vector3(x, 1, name.EndsWith("Top") ? 15.5f : -15.5f), new Vector3(20, 2, 10));
+		}
 	}
 
 	// A trigger box of that size around that point of the zone.
@@ -215,8 +313,9 @@ public abstract class FoosballMatchScene : StandInScene
 	/// Each avatar prefab of the team's line-up: the body kept on the grass (as
 	/// Avatar.MaintainPlayerOnGround keeps it) and soon stopped when knocked, its capsule clear of
 	/// the ball it holds, the steering vehicle (7 m/s at most), the animator with its controller,
-	/// the bones the avatar holds the ball, turns and blinks by, and the dribbles' and special
-	/// skills' effects.
+	/// the bones the avatar holds the ball, turns and blinks by and the skills' effects follow, the
+	/// pelvis' repulser (a trigger on the Repulser layer, which the IntentionalFoolers' skill
+	/// listens to), and the dribbles' and special skills' effects.
 	/// </summary>
 	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
@@ -236,33 +335,68 @@ public abstract class FoosballMatchScene : StandInScene
 			prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
 			Child(prefab, "Man_Body", Vector3.zero).AddComponent<SkinnedMeshRenderer>();
 			GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
+			GameObject pelvis = Child(biped, "BipedMan Pelvis", new Vector3(0, 0.9f, 0));
+			pelvis.AddComponent<Foosball.Avatar.Helpers.AvatarRepulser>().Parent = prefab.transform;
+			pelvis.layer = (int)MelvoNia.Constants.Layer.ELayer.Repulser;
+			SphereCollider repulsed = pelvis.AddComponent<SphereCollider>();
+			repulsed.isTrigger = true;
+			repulsed.radius = 0.4f;
+			Child(biped, "BipedMan Spine", new Vector3(0, 1, 0));
 			GameObject spine = Child(biped, "BipedMan Spine1", new Vector3(0, 1, 0));
-			Child(biped, "R Foot", new Vector3(0.2f, 0, 0.1f));
+			Child(biped, "BipedMan L Foot", new Vector3(-0.2f, 0, 0.1f));
+			Child(biped, "BipedMan R Foot", new Vector3(0.2f, 0, 0.1f));
 			Child(spine, "BipedMan L Finger21", new Vector3(-0.5f, 1, 0));
+			Child(spine, "BipedMan R Hand", new Vector3(0.5f, 1, 0));
 			Child(spine, "BipedMan R Finger21", new Vector3(0.5f, 1, 0));
 			Child(spine, "BipedMan Blink Top", new Vector3(0, 1.7f, 0.1f));
 			Child(spine, "BipedMan Blink Bottom", new Vector3(0, 1.6f, 0.1f));
+			Child(prefab, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.7f));
 			Child(prefab, "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.7f));
 			GameObject dribbles = Child(prefab, "Dribbles", Vector3.zero);
 			for (EDribbleObject effect = 0; effect < EDribbleObject.Count; ++effect) Child(dribbles, effect.ToString(), Vector3.zero).SetActive(false);
 			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
 			for (ESpecialSkillObject effect = 0; effect < ESpecialSkillObject.Count; ++effect) Child(skills, effect.ToString(), Vector3.zero).SetActive(false);
+			BuildTeamEffects(dribbles, skills);
 		}
+	}
+
+	/// <summary>
+	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's plan,
+	/// the renderer it fades in; the Unibrownies' end sparks, whose particles' time the skill resets;
+	/// the EasternIceCubes' ice plane under the man, its material and the script that grows it; the
+	/// Granates' ball and trail.
+	/// </summary>
+	static void BuildTeamEffects(GameObject dribbles, GameObject skills)
+	{
+		Material plan = new Material(Shader.Find("Particles/Additive"));
+		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = plan;
+		skills.transform.Find(ESpecialSkillObject.FoosballUnibrowniesSSFXEnd.ToString()).gameObject.AddComponent<ParticleSystem>();
+		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
+		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
+		ice.AddComponent<Foosball.Avatar.Tools.EasternIcecubesIce>();
+		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
+		Child(granates, "Ball", Vector3.zero);
+		Child(granates, "Trail", Vector3.zero);
 	}
 
 	/// <summary>
 	/// The bodies' animator controller: a state for each value of the avatar's animatorState,
 	/// tagged as the avatar reads them. The run's root goes 7 m/s at full runningSpeed; the pass,
 	/// control and shot clips raise the curves the avatar waits for (passed, ballControlled,
-	/// shooted), the control's when the ball it was started for arrives (0.4 s in).
+	/// shooted), the control's when the ball it was started for arrives (0.4 s in). The special
+	/// skill starts with its own clip, then plays on to the skill's, which raises the shot's and the
+	/// pass's curves (the skills that shoot or pass wait for them), and ends, when the body is sent
+	/// back to idle, with the end's clip.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		return BodyControllers.FromStates(
+		return BodyControllers.Linked(BodyControllers.FromStates(
 			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed@0.3" },
 			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled@0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted@0.3" },
 			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
-			new[] { "SpecialSkill", "SpecialSkill", "1" });
+			new[] { "StartSpecialSkill", "StartSpecialSkill", "0.5" }, new[] { "SpecialSkill", "SpecialSkill", "1", "shooted", "passed" },
+			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" }),
+			"StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");
 	}
 
 	// The skills' effects: the blizzard's particles and its plane with its scrolling texture, the perfume
@@ -281,6 +415,49 @@ public abstract class FoosballMatchScene : StandInScene
 		effects.Add(plane);
 		effects.Add(perfume);
 		effects.Add(blizzard);
+		BuildFieldEventPrefabs(effects);
+	}
+
+	/// <summary>
+	/// The field events' prefabs: the RollingPlayers' can, the EasternIceCubes' big spike (the spike
+	/// held up until it falls, its shadow, gel and crack) and small spike (its body, particles and
+	/// crack), the Tanneds' tornado (its trigger and sand), the IntentionalFoolers' target system
+	/// (centre, ring, texts and pipe) and the Ultimate's waterfall (its water with the trigger, the
+	/// splash and the two distortions).
+	/// </summary>
+	static void BuildFieldEventPrefabs(List<GameObject> effects)
+	{
+		const string events = "Prefabs/Gameplay/Field/Foosball/FieldEvent/";
+		GameObject can = (GameObject)Resources.Load(events + "RollingPlayers_Can");
+		can.AddComponent<Rigidbody>();
+		can.AddComponent<SphereCollider>().radius = 0.15f;
+		can.AddComponent<Foosball.Field.FieldEvent.CanCollisionScript>();
+		GameObject bigSpike = (GameObject)Resources.Load(events + "EasternIceCubes_IceSpike");
+		Rigidbody held = Child(bigSpike, "IceSpike_Opaque", Vector3.zero).AddComponent<Rigidbody>();
+		held.isKinematic = true;
+		held.useGravity = false;
+		held.gameObject.AddComponent<CapsuleCollider>().radius = 0.5f;
+		foreach (string layer in new[] { "IceSpike_Shadow", "IceSpike_IceGel", "IceSpike_IceCrack" }) Painted(Child(bigSpike, layer, Vector3.zero));
+		GameObject smallSpike = Painted((GameObject)Resources.Load(events + "EasternIceCubes_MiniIceSpike"));
+		smallSpike.AddComponent<Rigidbody>();
+		smallSpike.AddComponent<SphereCollider>().radius = 0.2f;
+		smallSpike.AddComponent<Foosball.Field.FieldEvent.SmallIceShardCollisionScript>();
+		Child(smallSpike, "EasternIceCubes_MiniIceSpikeParticle", Vector3.zero).AddComponent<ParticleSystem>();
+		Painted(Child(smallSpike, "EasternIceCubes_MiniIceSpikeCrack", Vector3.zero));
+		GameObject tornado = (GameObject)Resources.Load(events + "Tanneds_Tornado");
+		tornado.AddComponent<Foosball.Field.FieldEvent.TornadoCollisionScript>();
+		Zone(tornado, new Vector3(0, 2, 0), new Vector3(2, 4, 2));
+		Child(tornado, "Sand", Vector3.zero).AddComponent<ParticleSystem>();
+		GameObject target = (GameObject)Resources.Load(events + "IntentionalFoolers_TargetSystem");
+		foreach (string device in new[] { "Center", "Ring", "Texte_Locked", "Texte_Seeking", "PipeOut" }) Painted(Child(target, device, Vector3.zero));
+		GameObject waterFall = (GameObject)Resources.Load(events + "Ultimate_WaterFall");
+		GameObject water = Painted(Child(waterFall, "WaterFall", Vector3.zero));
+		water.AddComponent<Foosball.Field.FieldEvent.WaterFallScript>();
+		Zone(water, new Vector3(0, 2, 0), new Vector3(2, 4, 2));
+		Child(waterFall, "WaterFallSplash", Vector3.zero).AddComponent<ParticleSystem>();
+		Painted(Child(waterFall, "WaterFallDisto", Vector3.zero)).renderer.sharedMaterial.SetFloat("_BumpAmt", 128);
+		Painted(Child(waterFall, "WaterFallDisto2", Vector3.zero));
+		effects.AddRange(new[] { can, bigSpike, smallSpike, tornado, target, waterFall });
 	}
 
 	/// <summary>

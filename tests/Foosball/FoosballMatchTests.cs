@@ -200,6 +200,33 @@ public class FoosballMatchTests : FoosballMatchScene
 	}
 
 	[Fact]
+	public void AfterAGoalTheConcedingTeamsStrikerSlotTakesTheBallEvenWhenItsOpenPlayStrikerTakesAnotherSlot()
+	{
+		BuildMatch(ETeam.Tanneds, ETeam.PinkGang, ETeam.Unibrownies, 1);
+		// The AI's avatars look for themselves in the field camera, tagged as the host tags it.
+		GameObject.Find("Main Camera").tag = "MainCamera";
+		Sports.Ai.AiManager ai = JalbeVio.Singleton<Sports.Ai.AiManager>.Instance;
+		// In open play the away team attacks: its supporter, the nearest, takes the Striker post.
+		Away.AiBrain.Push();
+		IAvatar openPlayStriker = Assert.Single(Away.Avatars, a => a.Post == EPost.Striker);
+
+		BallEnters(Away.OwnGoal);
+		// The AI ticked as Main ticks it, until the kick-off formation is matched (5 s at most).
+		for (int i = 0; i < 320 && m_DataTable.BallHolder == null; ++i)
+		{
+			Frame();
+			ai.Update();
+		}
+
+		// A midfield slot takes the supporter; the Striker slot, just short of the centre, goes
+		// to another avatar, which holds the ball.
+		Assert.Equal(EPost.MidField, openPlayStriker.Post);
+		IAvatar striker = Assert.Single(Away.Avatars, a => a.Post == EPost.Striker);
+		Assert.True((striker.Position - new Vector3(0.8f, 0, 0)).magnitude < 0.01f);
+		Assert.Same(striker, m_DataTable.BallHolder);
+	}
+
+	[Fact]
 	public void AtAKickOffTheKickingTeamTakesTheKickOffPlacesAndAttacksWhenPlayRestarts()
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);

@@ -35,6 +35,8 @@ public abstract class MetegolMatchScene : GuiScene
 	{
 		ForgetSingletons();
 		Child(ScreenArt("Others/ScreenFader"), "ColouredSprite", typeof(tk2dSprite));
+		// The golden ball the HUD shows and plays when a drawn round goes on to a golden goal.
+		if (ScreenArt("InGame/Goldball").GetComponent<Animation>() == null) ScreenArt("InGame/Goldball").AddComponent<Animation>();
 		// The project's layer collision matrix: the ball a player holds (layer 18) passes through
 		// the players' bodies.
 		Physics.IgnoreLayerCollision(c_HeldBallLayer, (int)MelvoNia.Constants.Layer.ELayer.eMiddleAvatar);
@@ -234,6 +236,9 @@ public abstract class MetegolMatchScene : GuiScene
 		Child(prefab, "Man_Body", Vector3.zero).AddComponent<MeshRenderer>();
 		GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
 		Child(biped, "R Foot", new Vector3(0.1f, 0, 0.1f));
+		Child(biped, "BipedMan L Foot", new Vector3(-0.1f, 0, 0.1f));
+		Child(biped, "BipedMan R Foot", new Vector3(0.1f, 0, 0.1f));
+		Child(biped, "BipedMan R Hand", new Vector3(0.4f, 1, 0.1f));
 		Child(biped, "BipedMan Spine1", new Vector3(0, 1.1f, 0));
 		Child(biped, "BipedMan L Finger21", new Vector3(-0.4f, 1, 0.1f));
 		Child(biped, "BipedMan R Finger21", new Vector3(0.4f, 1, 0.1f));
@@ -250,12 +255,29 @@ public abstract class MetegolMatchScene : GuiScene
 			skill.AddComponent<ParticleSystem>();
 			skill.SetActive(false);
 		}
+		TeamEffects(dribbles, skills);
 		Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
 		GameObject sphere = Child(prefab, "ActionSphere", Vector3.zero);
 		sphere.layer = (int)MelvoNia.Constants.Layer.ELayer.eActionSphere;
 		SphereCollider trigger = sphere.AddComponent<SphereCollider>();
 		trigger.isTrigger = true;
 		trigger.radius = 0.8f;
+	}
+
+	/// <summary>
+	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's
+	/// plan, the renderer it fades in; the EasternIceCubes' ice plane under the man, its material and
+	/// the script that grows it; the Granates' ball and trail.
+	/// </summary>
+	static void TeamEffects(GameObject dribbles, GameObject skills)
+	{
+		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
+		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
+		ice.AddComponent<Metegol.Avatar.Tools.EasternIcecubesIce>();
+		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
+		Child(granates, "Ball", Vector3.zero);
+		Child(granates, "Trail", Vector3.zero);
 	}
 
 	/// <summary>

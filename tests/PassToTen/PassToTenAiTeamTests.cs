@@ -82,4 +82,61 @@ public class PassToTenAiTeamTests : PassToTenMatchScene
 		// Only the kicking team announces that play has restarted.
 		Assert.Single(restarted);
 	}
+
+	[Fact]
+	public void AnAiHolderPassesToAFreeTeamMateTenMetresAway()
+	{
+		// What InGame's start does: the ball shown, then the kick-off. The other team's AI is off, so
+		// that nobody marks the players or cuts the pass.
+		m_DataTable.Ball.GameObject.SetActive(true);
+		Right.Enable = false;
+		m_Notifier.SendEvent(EEvent.KickOff, 0);
+		m_Notifier.SendEvent(EEvent.KickOff_Restart);
+		// The holder 5 m left of the centre, a team-mate 10 m away across the circle, the third at
+		// his heels, too near for a pass.
+		Avatar(0, 0).Transform.position = new Vector3(-5f, 0f, -1.5f);
+		Avatar(0, 1).Transform.position = new Vector3(-5f, 0f, 0f);
+		Avatar(0, 2).Transform.position = new Vector3(5f, 0f, 0f);
+		Catch(Avatar(0, 1));
+		PassToTen.Avatar.IAvatar mate = Avatar(0, 2);
+		new GameObject("Match").AddComponent<MatchDriver>().m_DataTable = m_DataTable;
+
+		// The holder passes to him: the ball leaves the holder and the team-mate is told it is his.
+		for (int frame = 0; frame < 120 && !mate.AiBrain.IsReceivingPass(); ++frame) PlayerLoop.RunFrame();
+		Assert.True(mate.AiBrain.IsReceivingPass(), "no pass to the team-mate");
+		Assert.Null(m_DataTable.BallHolder);
+		// The ball comes to his feet.
+		for (int frame = 0; frame < 90 && (m_DataTable.Ball.Position - mate.Position).NoY().magnitude > 1f; ++frame) PlayerLoop.RunFrame();
+		Assert.True((m_DataTable.Ball.Position - mate.Position).NoY().magnitude <= 1f, "the ball is at " + m_DataTable.Ball.Position + ", the team-mate at " + mate.Position);
+	}
+
+	/// <summary>
+	/// What Main and the Game view's InGame state do each frame once the match has started: the AI
+	/// manager, the rules, then the actors (ball and avatars) on the update, fixed update and late
+	/// update.
+	/// </summary>
+	class MatchDriver : MonoBehaviour
+	{
+		public PassToTen.DataTable m_DataTable;
+
+		void FixedUpdate()
+		{
+			m_DataTable.Ball.ActorFixedUpdate();
+			foreach (PassToTen.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorFixedUpdate();
+		}
+
+		void Update()
+		{
+			JalbeVio.Singleton<Sports.Ai.AiManager>.Instance.Update();
+			foreach (Sports.ARuler rule in JalbeVio.Singleton<PassToTen.Rules.RulesManager>.Instance.RulesList()) rule.Update();
+			m_DataTable.Ball.ActorUpdate();
+			foreach (PassToTen.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorUpdate();
+		}
+
+		void LateUpdate()
+		{
+			m_DataTable.Ball.ActorLateUpdate();
+			foreach (PassToTen.Avatar.IAvatar avatar in m_DataTable.Avatars) avatar.ActorLateUpdate();
+		}
+	}
 }

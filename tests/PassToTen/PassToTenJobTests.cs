@@ -118,7 +118,7 @@ public class PassToTenJobTests : GuiScene
 		Assert.True(match.ElapsedTime > 0f);
 
 		// The AI plays on until time is up; the round's page shows the best series.
-		Until(() => Current == "GuiEndOfRound", 6000, () => { });
+		Until(() => Current == "GuiEndOfRound", 9000, () => { });
 		Assert.Equal("00:00", Text("GuiInGameHUD_PassToTen", "Time"));
 		Assert.Equal(new[] { match.TeamsScore[0].ToString(), match.TeamsScore[1].ToString() }, new[] { Text("GuiEndOfRound", "Score1"), Text("GuiEndOfRound", "Score2") });
 		Assert.True(match.TeamsScore[0] + match.TeamsScore[1] > 0);

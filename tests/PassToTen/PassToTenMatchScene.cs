@@ -159,14 +159,19 @@ public abstract class PassToTenMatchScene : StandInScene
 		return go;
 	}
 
-	// The round field: its rim (CircleTop, 10 m from the centre), its in-field zone, the ball's respawn point and
-	// the ground.
+	// The round field: its rim (CircleTop, 10 m from the centre), its in-field zone up to the rim, the ball's
+	// respawn point and the ground.
 	static void BuildFieldPrefab(ETeam field, List<GameObject> prefabs)
 	{
 		GameObject prefab = Prefab("Prefabs/Gameplay/Field/PassToTen/" + field, prefabs);
 		prefab.AddComponent<PassToTen.Field.Field>().FieldEnum = field;
 		Child(Child(prefab, "Bounds", Vector3.zero), "CircleTop", new Vector3(0, 0, 10));
-		Child(prefab, "InField", Vector3.zero).AddComponent<PassToTen.Field.InFieldPTT>();
+		// The in-field zone, a trigger up to the rim: the ball leaving it is out of the field.
+		GameObject inField = Child(prefab, "InField", Vector3.zero);
+		inField.AddComponent<PassToTen.Field.InFieldPTT>();
+		SphereCollider zone = inField.AddComponent<SphereCollider>();
+		zone.isTrigger = true;
+		zone.radius = 10;
 		Child(prefab, "RespawnBallPTT", new Vector3(0, 0.2f, 0));
 		// The ground the ball rests and rolls on.
 		BoxCollider ground = Child(prefab, "Ground", Vector3.zero).AddComponent<BoxCollider>();
@@ -185,8 +190,9 @@ public abstract class PassToTenMatchScene : StandInScene
 	}
 
 	// Each avatar prefab of the team: the body kept on the ground (Avatar.MaintainPlayerOnGround
-	// switches between its constraints), its bones, the steering vehicle, the animator with its
-	// controller and the ball's reach.
+	// switches between its constraints), its bones and the pelvis' repulser, the steering vehicle,
+	// the animator with its controller, the dribbles' and special skills' effects and the ball's
+	// reach.
 	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
 		ConfigTeams teams = (ConfigTeams)Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Teams);
@@ -207,8 +213,20 @@ public abstract class PassToTenMatchScene : StandInScene
 			capsule.height = 1.8f;
 			capsule.radius = 0.3f;
 			GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
+			// The pelvis' repulser, which pushes the bodies apart and tells the IntentionalFoolers'
+			// special skill whom it runs into.
+			GameObject pelvis = Child(biped, "BipedMan Pelvis", new Vector3(0, 0.9f, 0));
+			pelvis.AddComponent<PassToTen.Avatar.Helpers.AvatarRepulser>().Parent = prefab.transform;
+			pelvis.layer = (int)MelvoNia.Constants.Layer.ELayer.Repulser;
+			SphereCollider repulsed = pelvis.AddComponent<SphereCollider>();
+			repulsed.isTrigger = true;
+			repulsed.radius = 0.4f;
 			Child(biped, "R Foot", Vector3.zero);
+			Child(biped, "BipedMan L Foot", new Vector3(-0.2f, 0, 0.1f));
+			Child(biped, "BipedMan R Foot", new Vector3(0.2f, 0, 0.1f));
+			Child(biped, "BipedMan Spine", new Vector3(0, 0.9f, 0));
 			Child(biped, "BipedMan Spine1", new Vector3(0, 1f, 0));
+			Child(biped, "BipedMan R Hand", new Vector3(0.3f, 1f, 0.2f));
 			Child(biped, "BipedMan Blink Top", new Vector3(0, 1.7f, 0.1f));
 			Child(biped, "BipedMan Blink Bottom", new Vector3(0, 1.6f, 0.1f));
 			Child(biped, "BipedMan L Finger21", new Vector3(-0.3f, 1f, 0.2f));
@@ -216,8 +234,11 @@ public abstract class PassToTenMatchScene : StandInScene
 			Child(Child(prefab, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.5f)), "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.5f));
 			Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
 			// The effects of the dribbles and the special skills, each off until played.
-			Effects(Child(prefab, "Dribbles", Vector3.zero), typeof(EDribbleObject));
-			Effects(Child(prefab, "SpecialSkills", Vector3.zero), typeof(ESpecialSkillObject));
+			GameObject dribbles = Child(prefab, "Dribbles", Vector3.zero);
+			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
+			Effects(dribbles, typeof(EDribbleObject));
+			Effects(skills, typeof(ESpecialSkillObject));
+			TeamEffects(dribbles, skills);
 			// The reach in which the ball is seen to come to the feet.
 			GameObject reach = Child(prefab, "BallTrigger", new Vector3(0, 0.2f, 0.3f));
 			reach.layer = (int)MelvoNia.Constants.Layer.ELayer.BallTrigger;
@@ -240,17 +261,39 @@ public abstract class PassToTenMatchScene : StandInScene
 	}
 
 	/// <summary>
+	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's
+	/// plan, the renderer it fades in; the EasternIceCubes' ice plane under the man, its material and
+	/// the script that grows it; the Granates' ball and trail.
+	/// </summary>
+	static void TeamEffects(GameObject dribbles, GameObject skills)
+	{
+		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
+		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
+		ice.AddComponent<PassToTen.Avatar.Tools.EasternIcecubesIce>();
+		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
+		Child(granates, "Ball", Vector3.zero);
+		Child(granates, "Trail", Vector3.zero);
+	}
+
+	/// <summary>
 	/// The body's controller: a state for each value of the animatorState parameter (EAnimatorState),
 	/// with the tag the avatar reads; running moves the root forward by runningSpeed, and the pass,
-	/// control and shot clips raise their parameter from 40% of the clip on. There is no turn-back
-	/// clip: idle and run carry no tag, from which alone a turn-back starts.
+	/// control and shot clips raise their parameters (passed and centered, ballControlled, shooted)
+	/// from 40% of the clip on. There is no turn-back clip: idle and run carry no tag, from which
+	/// alone a turn-back starts. The special skill starts with its own clip, then plays on to the
+	/// skill's, which raises the shot's and the pass's curves, and ends, when the body is sent back
+	/// to idle, with the end's clip.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		return BodyControllers.FromStates(
-			new[] { "Idle", "", "1" }, new[] { "Run", "", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed" },
+		return BodyControllers.Linked(BodyControllers.FromStates(
+			new[] { "Idle", "", "1" }, new[] { "Run", "", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "centered" },
 			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
-			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" });
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
+			new[] { "StartSpecialSkill", "StartSpecialSkill", "0.5" }, new[] { "SpecialSkill", "SpecialSkill", "1", "shooted", "passed" },
+			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" }),
+			"StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");
 	}
 
 	/// <summary>

@@ -1946,18 +1946,18 @@ namespace Metegol.Avatar
         }
 
         /// <summary>
-        /// A RemovedFromController event from an observed director drops that actor from this
-        /// director as well. Added events need no action here.
+        /// An AddedToController event from an observed director drops that actor from this
+        /// director, so that only its new owner holds it. Removed events need no action here.
         /// </summary>
         private void ProceedOwnerChange(AObservableObject<ActorChangeOwnerEvent> owner, ActorChangeOwnerEvent evt)
         {
             switch (evt.Value)
             {
-                case ActorChangeOwnerEvent.EValue.AddedToController:
+                case ActorChangeOwnerEvent.EValue.RemovedFromController:
                     {
                         break;
                     }
-                case ActorChangeOwnerEvent.EValue.RemovedFromController:
+                case ActorChangeOwnerEvent.EValue.AddedToController:
                     {
                         RemoveActor(evt.TargetActor);
                         break;

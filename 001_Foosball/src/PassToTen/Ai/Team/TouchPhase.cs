@@ -103,7 +103,7 @@ namespace PassToTen.Ai.Team
         {
             // Follows the pass target of a human-controlled holder. The clock restarts only when a
             // target is found, so the query repeats each frame until then.
-            if (BallHolder != null && BallHolder.Team.IsControlled)
+            if (BallHolder != null && BallHolder.IsControlled)
             {
                 if (AiTeam.GetClock("Tactic"))
                 {
