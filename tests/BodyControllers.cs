@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
+using static MelvoNia.Constants.Game;
 
 /// <summary>
 /// The bodies' animator controller that the match helpers give their avatar prefabs (engine data):
 /// a state for each value of the avatar's animatorState, a row each: its clip's name, tag and
 /// length, then the curves it raises from 40% of the clip on ("parameter@0.3" from another point).
-/// The first two, idle and run, loop; the run's root goes 7 m/s at full runningSpeed.
+/// The first two, idle and run, loop; the run's root goes 7 m/s at full runningSpeed. The teams'
+/// effects under the bodies are given here too.
 /// </summary>
 public static class BodyControllers
 {
@@ -82,5 +84,20 @@ public static class BodyControllers
 		foreach (RuntimeAnimatorController.Transition link in links)
 			if (link.from == state && link.exitTime) return link.to;
 		return null;
+	}
+
+	/// <summary>
+	/// What the teams' dribbles and special skills read of their effects, in every mode: the PinkGang
+	/// dribble's plan, the renderer it fades in; the EasternIceCubes' ice plane under the man, its
+	/// material and the mode's script that grows it; the Granates' ball and trail.
+	/// </summary>
+	public static void TeamEffects<TIce>(GameObject dribbles, GameObject skills) where TIce : Component
+	{
+		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
+		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
+		ice.AddComponent<TIce>();
+		Transform granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString());
+		foreach (string piece in new[] { "Ball", "Trail" }) new GameObject(piece).transform.parent = granates;
 	}
 }

@@ -311,11 +311,14 @@ public abstract class FoosballMatchScene : StandInScene
 
 	/// <summary>
 	/// Each avatar prefab of the team's line-up: the body kept on the grass (as
-	/// Avatar.MaintainPlayerOnGround keeps it) and soon stopped when knocked, its capsule clear of
-	/// the ball it holds, the steering vehicle (7 m/s at most), the animator with its controller,
-	/// the bones the avatar holds the ball, turns and blinks by and the skills' effects follow, the
-	/// pelvis' repulser (a trigger on the Repulser layer, which the IntentionalFoolers' skill
-	/// listens to), and the dribbles' and special skills' effects.
+	/// Avatar.MaintainPlayerOnGround keeps it) and soon stopped when knocked, its capsule a trigger
+	/// (the PinkGang's perfume reads the avatar on the collider it meets), the steering vehicle
+	/// (7 m/s at most), the animator with its controller, the body's mesh with the solid capsule,
+	/// clear of the ball it holds, on the players' layer (14, one of the two that the field events'
+	/// scripts test on a collider under the avatar, which they walk up from; the avatar turns it off
+	/// while it passes), the bones the avatar holds the ball, turns and blinks by and the skills'
+	/// effects follow, the pelvis' repulser (a trigger on the Repulser layer, which the
+	/// IntentionalFoolers' skill listens to), and the dribbles' and special skills' effects.
 	/// </summary>
 	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
@@ -328,12 +331,18 @@ public abstract class FoosballMatchScene : StandInScene
 			weight.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionY;
 			weight.drag = 10;
 			CapsuleCollider body = prefab.AddComponent<CapsuleCollider>();
+			body.isTrigger = true;
 			body.center = new Vector3(0, 1, 0);
 			body.radius = 0.3f;
 			prefab.AddComponent<Foosball.Steering.AvatarVehicle>().MaxSpeed = 7;
 			prefab.AddComponent<Animator>().runtimeAnimatorController = BodyController();
 			prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
-			Child(prefab, "Man_Body", Vector3.zero).AddComponent<SkinnedMeshRenderer>();
+			GameObject man = Child(prefab, "Man_Body", Vector3.zero);
+			man.AddComponent<SkinnedMeshRenderer>();
+			man.layer = 14;
+			CapsuleCollider hit = man.AddComponent<CapsuleCollider>();
+			hit.center = body.center;
+			hit.radius = body.radius;
 			GameObject biped = Child(prefab, "BipedMan", Vector3.zero);
 			GameObject pelvis = Child(biped, "BipedMan Pelvis", new Vector3(0, 0.9f, 0));
 			pelvis.AddComponent<Foosball.Avatar.Helpers.AvatarRepulser>().Parent = prefab.transform;
@@ -356,27 +365,10 @@ public abstract class FoosballMatchScene : StandInScene
 			for (EDribbleObject effect = 0; effect < EDribbleObject.Count; ++effect) Child(dribbles, effect.ToString(), Vector3.zero).SetActive(false);
 			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
 			for (ESpecialSkillObject effect = 0; effect < ESpecialSkillObject.Count; ++effect) Child(skills, effect.ToString(), Vector3.zero).SetActive(false);
-			BuildTeamEffects(dribbles, skills);
+			BodyControllers.TeamEffects<Foosball.Avatar.Tools.EasternIcecubesIce>(dribbles, skills);
+			// The Unibrownies' end sparks, whose particles' time the skill resets.
+			skills.transform.Find(ESpecialSkillObject.FoosballUnibrowniesSSFXEnd.ToString()).gameObject.AddComponent<ParticleSystem>();
 		}
-	}
-
-	/// <summary>
-	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's plan,
-	/// the renderer it fades in; the Unibrownies' end sparks, whose particles' time the skill resets;
-	/// the EasternIceCubes' ice plane under the man, its material and the script that grows it; the
-	/// Granates' ball and trail.
-	/// </summary>
-	static void BuildTeamEffects(GameObject dribbles, GameObject skills)
-	{
-		Material plan = new Material(Shader.Find("Particles/Additive"));
-		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = plan;
-		skills.transform.Find(ESpecialSkillObject.FoosballUnibrowniesSSFXEnd.ToString()).gameObject.AddComponent<ParticleSystem>();
-		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
-		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
-		ice.AddComponent<Foosball.Avatar.Tools.EasternIcecubesIce>();
-		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
-		Child(granates, "Ball", Vector3.zero);
-		Child(granates, "Trail", Vector3.zero);
 	}
 
 	/// <summary>
@@ -386,14 +378,15 @@ public abstract class FoosballMatchScene : StandInScene
 	/// shooted), the control's when the ball it was started for arrives (0.4 s in). The special
 	/// skill starts with its own clip, then plays on to the skill's, which raises the shot's and the
 	/// pass's curves (the skills that shoot or pass wait for them), and ends, when the body is sent
-	/// back to idle, with the end's clip.
+	/// back to idle, with the end's clip. The fall's clip is named as the avatar waits for one of
+	/// the falls' clips (FallBack) to end it.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
 		return BodyControllers.Linked(BodyControllers.FromStates(
 			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed@0.3" },
 			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled@0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted@0.3" },
-			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallOnContact", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
+			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallBack", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
 			new[] { "StartSpecialSkill", "StartSpecialSkill", "0.5" }, new[] { "SpecialSkill", "SpecialSkill", "1", "shooted", "passed" },
 			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" }),
 			"StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");

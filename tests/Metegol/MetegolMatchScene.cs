@@ -22,8 +22,8 @@ public abstract class MetegolMatchScene : GuiScene
 	protected Metegol.Rules.RulesManager m_Rules;
 
 	/// <summary>
-	/// The special skills' effect planes: art drawn with a material. The blizzard's emitters are
-	/// given beside them.
+	/// The special skills' effect planes: art drawn with a material, its texture scrolled. The
+	/// blizzard's emitters are given beside them.
 	/// </summary>
 	static readonly string[] s_MeshArt = { "Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane" };
 
@@ -55,6 +55,7 @@ public abstract class MetegolMatchScene : GuiScene
 		{
 			GameObject prefab = Prefab(path);
 			if (prefab.GetComponent<MeshRenderer>() == null) prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+			if (prefab.GetComponent<JalbeVio.Graphics.ModifyOffsetUV>() == null) prefab.AddComponent<JalbeVio.Graphics.ModifyOffsetUV>();
 		}
 		GameObject blizzard = Prefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX");
 		foreach (string emitter in new[] { "SpecialSkill01", "SpecialSkill02" })
@@ -255,7 +256,7 @@ public abstract class MetegolMatchScene : GuiScene
 			skill.AddComponent<ParticleSystem>();
 			skill.SetActive(false);
 		}
-		TeamEffects(dribbles, skills);
+		BodyControllers.TeamEffects<Metegol.Avatar.Tools.EasternIcecubesIce>(dribbles, skills);
 		Child(prefab, "HumanController", Vector3.zero).AddComponent<MelvoNia.HumanControllerFader>();
 		GameObject sphere = Child(prefab, "ActionSphere", Vector3.zero);
 		sphere.layer = (int)MelvoNia.Constants.Layer.ELayer.eActionSphere;
@@ -265,26 +266,14 @@ public abstract class MetegolMatchScene : GuiScene
 	}
 
 	/// <summary>
-	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's
-	/// plan, the renderer it fades in; the EasternIceCubes' ice plane under the man, its material and
-	/// the script that grows it; the Granates' ball and trail.
-	/// </summary>
-	static void TeamEffects(GameObject dribbles, GameObject skills)
-	{
-		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
-		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
-		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
-		ice.AddComponent<Metegol.Avatar.Tools.EasternIcecubesIce>();
-		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
-		Child(granates, "Ball", Vector3.zero);
-		Child(granates, "Trail", Vector3.zero);
-	}
-
-	/// <summary>
 	/// The bodies' animator controller: one state for each value of the avatar's animatorState, tagged
 	/// as the avatar reads them; the run's root goes 7 m/s at full runningSpeed, and the pass (and clear),
 	/// shot and control clips raise the curves the avatar waits for (passed and centered, shooted,
-	/// ballControlled); the turn back turns the body round.
+	/// ballControlled). The shot's wind-up raises slowMotion before shooted, so that the clip waits at a
+	/// tenth of its speed while the shot is aimed and charged. The special skills' value plays a start,
+	/// the skill (raising shooted and passed for the shot and pass skills) and, once animatorState goes
+	/// back to idle, an end. The turn back turns the body round, played from any state while its bool is
+	/// up; once it is down the run goes on.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
@@ -292,9 +281,15 @@ public abstract class MetegolMatchScene : GuiScene
 			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed", "centered" },
 			new[] { "ControlBall", "ControlBall", "0.5", "ballControlled" }, new[] { "Shoot", "Shoot", "0.8", "shooted" },
 			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallBack", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
-			new[] { "SpecialSkill", "SpecialSkill", "1" });
-		// The turn back, played ahead of the others while its bool is up: the root turns half round.
-		controller.states.Insert(0, new RuntimeAnimatorController.State { name = "TurnBack", tag = "TurnBack", length = 0.5f, conditionParameter = "turnBack", conditionValue = 1, rootTurn = 180 });
+			new[] { "StartSpecialSkill", "StartSpecialSkill", "0.5" }, new[] { "SpecialSkill", "SpecialSkill", "1", "shooted", "passed" },
+			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" });
+		RuntimeAnimatorController.State shoot = controller.states[(int)Metegol.Avatar.EAnimatorState.Shoot];
+		shoot.curves.Add(new RuntimeAnimatorController.Curve { parameter = "slowMotion", start = 0.1f, end = 0.3f });
+		RuntimeAnimatorController.State turnBack = new RuntimeAnimatorController.State { name = "TurnBack", tag = "TurnBack", length = 0.5f, conditionParameter = "turnBack", conditionValue = 1, rootTurn = 180 };
+		controller.states.Add(turnBack);
+		BodyControllers.Linked(controller, "StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");
+		controller.transitions.RemoveAll(transition => transition.from == turnBack);
+		controller.transitions.Add(new RuntimeAnimatorController.Transition { from = turnBack, to = controller.states[(int)Metegol.Avatar.EAnimatorState.Move], parameter = "turnBack", value = 0 });
 		return controller;
 	}
 

@@ -238,7 +238,7 @@ public abstract class PassToTenMatchScene : StandInScene
 			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);
 			Effects(dribbles, typeof(EDribbleObject));
 			Effects(skills, typeof(ESpecialSkillObject));
-			TeamEffects(dribbles, skills);
+			BodyControllers.TeamEffects<PassToTen.Avatar.Tools.EasternIcecubesIce>(dribbles, skills);
 			// The reach in which the ball is seen to come to the feet.
 			GameObject reach = Child(prefab, "BallTrigger", new Vector3(0, 0.2f, 0.3f));
 			reach.layer = (int)MelvoNia.Constants.Layer.ELayer.BallTrigger;
@@ -258,22 +258,6 @@ public abstract class PassToTenMatchScene : StandInScene
 				effect.AddComponent<ParticleSystem>();
 				effect.SetActive(false);
 			}
-	}
-
-	/// <summary>
-	/// What the teams' dribbles and special skills read of their effects: the PinkGang dribble's
-	/// plan, the renderer it fades in; the EasternIceCubes' ice plane under the man, its material and
-	/// the script that grows it; the Granates' ball and trail.
-	/// </summary>
-	static void TeamEffects(GameObject dribbles, GameObject skills)
-	{
-		dribbles.transform.Find(EDribbleObject.FoosballPinkGangDRFXPlan.ToString()).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
-		GameObject ice = skills.transform.Find(ESpecialSkillObject.FoosballEasternIceCubesSSFXPlaneMan.ToString()).gameObject;
-		ice.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Cutout/Diffuse"));
-		ice.AddComponent<PassToTen.Avatar.Tools.EasternIcecubesIce>();
-		GameObject granates = skills.transform.Find(ESpecialSkillObject.FoosballGranatesSSFX.ToString()).gameObject;
-		Child(granates, "Ball", Vector3.zero);
-		Child(granates, "Trail", Vector3.zero);
 	}
 
 	/// <summary>

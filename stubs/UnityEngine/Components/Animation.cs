@@ -169,9 +169,9 @@ namespace UnityEngine
 		}
 
 		// A transition of the graph, as the editor saves it: from its state (from any other state when it has
-		// none) to another, taken while its integer condition holds (always when it has none) and, with an exit
-		// time, once its state has played to its end. A controller with transitions plays them, in their order,
-		// from its first state.
+		// none) to another, taken while its condition holds (an integer, or a bool as 1 while true; always when
+		// it has none) and, with an exit time, once its state has played to its end. A controller with
+		// transitions plays them, in their order, from its first state.
 		public class Transition
 		{
 			public State from, to;
@@ -282,7 +282,7 @@ namespace UnityEngine
 			{
 				if (m_State == null) { m_State = runtimeAnimatorController.states[0]; m_StateTime = 0f; }
 				foreach (RuntimeAnimatorController.Transition t in runtimeAnimatorController.transitions)
-					if ((t.from == m_State || (t.from == null && t.to != m_State)) && (t.parameter == null || GetInteger(t.parameter) == t.value)
+					if ((t.from == m_State || (t.from == null && t.to != m_State)) && (t.parameter == null || Condition(t.parameter) == t.value)
 						&& (!t.exitTime || m_StateTime >= m_State.length))
 					{
 						m_State = t.to;
@@ -300,8 +300,11 @@ namespace UnityEngine
 			if (m_State == null) return;
 			float time = m_StateTime / m_State.length;
 			if (m_State.loop) time -= (float)Math.Floor(time);
+			// A parameter that a clip's curve drives is at its default, 0, while a clip without that curve plays.
+			foreach (RuntimeAnimatorController.State state in runtimeAnimatorController.states)
+				foreach (RuntimeAnimatorController.Curve curve in state.curves) SetFloat(curve.parameter, 0f);
 			foreach (RuntimeAnimatorController.Curve curve in m_State.curves)
-				SetFloat(curve.parameter, time >= curve.start && time <= curve.end ? 1f : 0f);
+				if (time >= curve.start && time <= curve.end) SetFloat(curve.parameter, 1f);
 			float speed = m_State.speedParameter == null ? 0f : m_State.rootSpeed * GetFloat(m_State.speedParameter);
 			m_DeltaPosition = transform.forward * speed * m_Speed * Time.deltaTime;
 			rootPosition = transform.position + m_DeltaPosition;
