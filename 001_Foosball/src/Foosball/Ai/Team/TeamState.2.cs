@@ -348,7 +348,9 @@ namespace Foosball.Ai.Team
     {
         public TouchPhase(bool offensive)
             : base(offensive)
-        { }
+        {
+            s_Reciever = null;
+        }
 
         protected static AiAvatar s_Reciever = null;
         public static void SetReciever(AiAvatar newReciever)
