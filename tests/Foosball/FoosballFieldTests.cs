@@ -39,13 +39,13 @@ public class FoosballFieldTests : GuiScene
 		FoosballMatchScene.BuildArt(field, visitors, field, m_Prefabs, m_Effects);
 		FoosballMatchScene.Select(Sports.View.View.GetExchangeTable, field, visitors, field, 0, 0, 1);
 		Fsm.ChangeMasterView(new MelvoNia.View.TeamComposer(false));
-		Until(() => Fsm.GetState("GuiLoading") is Gui.GuiLoading loading && loading.IsLoaded, 400);
+		FoosballJobTests.Until(() => Fsm.GetState("GuiLoading") is Gui.GuiLoading loading && loading.IsLoaded, 400);
 		// No controller plays: the loading page's A is the footer's hint, clicked.
 		GameObject footer = new GameObject("Footer");
 		footer.AddComponent<Gui.FooterLegendButtons>();
 		PlayerLoop.RunFrame();
 		footer.SendMessage("FooterButton_A_LoadingScreen");
-		Until(() => View is MelvoNia.View.Game && Table != null && Table.Field != null, 400);
+		FoosballJobTests.Until(() => View is MelvoNia.View.Game && Table != null && Table.Field != null, 400);
 
 		// The round's minute of play, at 10 frames a second: the field's event shows on the field
 		// once its wait (at most 55 s of play) is over, then the round's time runs out, into its
@@ -53,7 +53,7 @@ public class FoosballFieldTests : GuiScene
 		PlayerLoop.FrameTime = 1f / 10f;
 		Func<bool> started = EventStarted(field, ((Foosball.Field.Field)Table.Field).transform);
 		bool seen = false;
-		Until(() =>
+		FoosballJobTests.Until(() =>
 		{
 			seen = seen || started();
 			return Current == "GuiEndOfRound" || Table.GoldGoal;
@@ -93,13 +93,6 @@ public class FoosballFieldTests : GuiScene
 			default:
 				return () => true;
 		}
-	}
-
-	// Runs frames until done, at most that many.
-	static void Until(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); ++i) PlayerLoop.RunFrame();
-		Assert.True(done());
 	}
 
 	public override void Dispose()

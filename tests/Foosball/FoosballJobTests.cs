@@ -83,7 +83,7 @@ public class FoosballJobTests : GuiScene
 	}
 
 	// Runs frames until done, at most that many.
-	static void Until(System.Func<bool> done, int frames = 400)
+	internal static void Until(System.Func<bool> done, int frames = 400)
 	{
 		for (int i = 0; i < frames && !done(); ++i) PlayerLoop.RunFrame();
 		Assert.True(done());
