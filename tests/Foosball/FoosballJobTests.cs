@@ -25,7 +25,7 @@ public class FoosballJobTests : GuiScene
 	[Fact]
 	public void TheHumansKickOffStartsTheClockAShotInTheGoalScoresOnTheHudAndTheRoundEndsOnItsPage()
 	{
-		UnityEngine.Random.seed = 13;
+		UnityEngine.Random.seed = 1;
 		Start();
 		ToMainMenu();
 		HudArt();

@@ -314,11 +314,12 @@ public abstract class FoosballMatchScene : StandInScene
 	/// Avatar.MaintainPlayerOnGround keeps it) and soon stopped when knocked, its capsule a trigger
 	/// (the PinkGang's perfume reads the avatar on the collider it meets), the steering vehicle
 	/// (7 m/s at most), the animator with its controller, the body's mesh with the solid capsule,
-	/// clear of the ball it holds, on the players' layer (14, one of the two that the field events'
+	/// clear of the ball it holds, on FleshAttack (one of the two that the field events'
 	/// scripts test on a collider under the avatar, which they walk up from; the avatar turns it off
 	/// while it passes), the bones the avatar holds the ball, turns and blinks by and the skills'
-	/// effects follow, the pelvis' repulser (a trigger on the Repulser layer, which the
-	/// IntentionalFoolers' skill listens to), and the dribbles' and special skills' effects.
+	/// effects follow, the feet's catch zone (a trigger on FoulLine, which the ball's trigger makes a
+	/// candidate of for the catch rule), the pelvis' repulser (a trigger on the Repulser layer, which
+	/// the IntentionalFoolers' skill listens to), and the dribbles' and special skills' effects.
 	/// </summary>
 	static void BuildAvatarPrefabs(ETeam team, List<GameObject> prefabs)
 	{
@@ -339,7 +340,7 @@ public abstract class FoosballMatchScene : StandInScene
 			prefab.AddComponent<JalbeVio.Anim.Mecanimator>();
 			GameObject man = Child(prefab, "Man_Body", Vector3.zero);
 			man.AddComponent<SkinnedMeshRenderer>();
-			man.layer = 14;
+			man.layer = (int)MelvoNia.Constants.Layer.ELayer.FleshAttack;
 			CapsuleCollider hit = man.AddComponent<CapsuleCollider>();
 			hit.center = body.center;
 			hit.radius = body.radius;
@@ -361,6 +362,11 @@ public abstract class FoosballMatchScene : StandInScene
 			Child(spine, "BipedMan Blink Bottom", new Vector3(0, 1.6f, 0.1f));
 			Child(prefab, "Ball_Node_Translate", new Vector3(0, 0.2f, 0.7f));
 			Child(prefab, "Ball_Node_Rotate", new Vector3(0, 0.2f, 0.7f));
+			GameObject feet = Child(prefab, "CatchZone", Vector3.zero);
+			feet.layer = (int)MelvoNia.Constants.Layer.ELayer.FoulLine;
+			SphereCollider zone = feet.AddComponent<SphereCollider>();
+			zone.isTrigger = true;
+			zone.radius = 0.5f;
 			GameObject dribbles = Child(prefab, "Dribbles", Vector3.zero);
 			for (EDribbleObject effect = 0; effect < EDribbleObject.Count; ++effect) Child(dribbles, effect.ToString(), Vector3.zero).SetActive(false);
 			GameObject skills = Child(prefab, "SpecialSkills", Vector3.zero);

@@ -227,6 +227,21 @@ public class FoosballMatchTests : FoosballMatchScene
 	}
 
 	[Fact]
+	public void AFreeBallRollingToAnAvatarsFeetIsTakenByThatAvatar()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		IAvatar taker = Away.Avatars[2];
+		// In play, 2 m ahead of the avatar, rolling back at it at 4 m/s.
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_DataTable.Ball.Transform.position = taker.Position + taker.Forward * 2 + Vector3.up * m_DataTable.Ball.Radius;
+		m_DataTable.Ball.RigidBody.velocity = taker.Forward * -4;
+
+		Frames(30);
+
+		Assert.Same(taker, m_DataTable.BallHolder);
+	}
+
+	[Fact]
 	public void AtAKickOffTheKickingTeamTakesTheKickOffPlacesAndAttacksWhenPlayRestarts()
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
@@ -247,5 +262,28 @@ public class FoosballMatchTests : FoosballMatchScene
 		Assert.Equal(EGamePhase.GoalKick, Away.AiBrain.CurrentPhase);
 		Assert.Equal("GoalKickPhase", Away.AiBrain.CurrentState.TypeNameClean);
 		Assert.Equal("GoalKickPhase", Home.AiBrain.CurrentState.TypeNameClean);
+	}
+
+	[Fact]
+	public void ACanThrownByTheRollingPlayersFieldHitsAPlayersBodyAndKnocksHimDown()
+	{
+		BuildMatch(ETeam.RollingPlayers, ETeam.EasternIceCubes, ETeam.RollingPlayers, 0);
+		var hits = Listen(EEvent.BallAvatarCollision);
+		Foosball.Field.Field field = (Foosball.Field.Field)m_DataTable.Field;
+		const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+		// The event's own throw, as its start makes it when a can is due.
+		object rain = typeof(FieldEventManager).GetField("m_FieldEvent", hidden).GetValue(field.FieldEventManager);
+		rain.GetType().GetMethod("StartCokeCanEvent", hidden).Invoke(rain, null);
+
+		// The avatar stands where the thrown can comes down to his waist.
+		Rigidbody can = JalbeVio.Finder.FindTransform(field.transform, "CansRoot").GetComponentInChildren<Rigidbody>();
+		Vector3 v = can.velocity, p = can.transform.position;
+		float g = -Physics.gravity.y, t = (v.y + Mathf.Sqrt(v.y * v.y + 2 * g * (p.y - 1))) / g;
+		IAvatar avatar = Home.Avatars[2];
+		avatar.Transform.position = new Vector3(p.x + v.x * t, 0, p.z + v.z * t);
+		for (int i = 0; i < 300 && hits.Count == 0; ++i) Frame();
+
+		Assert.Same(avatar.GameObject, ((Component)Assert.Single(hits)[0]).gameObject);
+		Assert.True(avatar.IsFalling());
 	}
 }

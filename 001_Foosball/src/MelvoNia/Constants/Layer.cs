@@ -2,7 +2,8 @@ namespace MelvoNia.Constants.Layer
 {
 	/// <summary>
 	/// The Unity layers of the game objects, as compared with GameObject.layer. The game's layers
-	/// follow Unity's eight built-in ones.
+	/// follow Unity's eight built-in ones. An avatar's body is on FleshAttack or LegoAttack, the two
+	/// layers (14 and 15) that the field events' scripts compare.
 	/// </summary>
 	public enum ELayer
 	{
@@ -12,8 +13,8 @@ namespace MelvoNia.Constants.Layer
 		InfiniteTrigger,
 		Player1,
 		Player1InTackle,
-		Player2InTackle,
-		Repulser,
+		FleshAttack,
+		LegoAttack,
 		FoulLine,
 		SmallStriker,
 		MediumStriker,
@@ -22,8 +23,8 @@ namespace MelvoNia.Constants.Layer
 		eDefenseAvatar,
 		eMiddleAvatar,
 		eOffenseAvatar,
-		FleshAttack,
-		LegoAttack,
+		Player2InTackle,
+		Repulser,
 		Wall,
 		Goal,
 		Obstacle,
