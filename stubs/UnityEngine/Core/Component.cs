@@ -206,6 +206,13 @@ namespace UnityEngine
 		internal override Component CloneFor(GameObject owner)
 		{
 			MonoBehaviour copy = (MonoBehaviour)base.CloneFor(owner);
+			// The engine builds the script's copy anew (its constructor runs) and copies the fields it
+			// serializes: a readonly field, never serialized, holds a new instance's value, e.g. a list
+			// of its own rather than the original's.
+			MonoBehaviour fresh = null;
+			for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (f.IsInitOnly) f.SetValue(copy, f.GetValue(fresh = fresh ?? (MonoBehaviour)Activator.CreateInstance(GetType(), true)));
 			copy.m_Awoken = false;
 			copy.m_Started = false;
 			return copy;

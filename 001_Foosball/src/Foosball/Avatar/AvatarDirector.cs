@@ -2158,11 +2158,11 @@ namespace Foosball.Avatar
 		
 		private void ProceedOwnerChange(AObservableObject<ActorChangeOwnerEvent> owner, ActorChangeOwnerEvent evt)
 		{
-			// Only a removal is acted on. An actor another director reports as removed is dropped
-			// here too.
+			// Only an addition is acted on. An actor another director reports as added is dropped
+			// here, so that only its new owner holds it.
 			switch(evt.Value)
 			{
-				case ActorChangeOwnerEvent.EValue.RemovedFromController:
+				case ActorChangeOwnerEvent.EValue.AddedToController:
 				{
 					RemoveActor(evt.TargetActor);
 				}

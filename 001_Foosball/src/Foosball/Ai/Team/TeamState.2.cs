@@ -315,8 +315,8 @@ namespace Foosball.Ai.Team
                         return true;
                 }
                 m_LastBallPosition = Ball.Position;
-                // Otherwise the phase ends once the receiver holds the ball.
-                return s_Reciever == AiBallHolder;
+                // Otherwise the phase ends once anyone but the passer holds the ball.
+                return AiBallHolder != null && AiBallHolder != s_Passer;
             }
             return base.DoesExitPhase();
         }
