@@ -132,6 +132,34 @@ public class FoosballActionTests : FoosballMatchScene
 		Assert.Same(dribbler, dodges.Single()[0]);
 	}
 
+	/// <summary>
+	/// An AI receiver, asked to shoot as the pass comes, meets it with a one-touch reception (the
+	/// shot's clip). When the ball, in play, reaches its feet only after that clip has ended, the
+	/// shot still goes and the ball flies off its foot. The receiver is ticked each frame as the
+	/// match state ticks its actors.
+	/// </summary>
+	[Fact]
+	public void AOneTouchReceptionWhoseClipHasEndedStillShootsTheBallWhenItArrives()
+	{
+		AvatarDirector receiver = Avatar(Away, 3);
+		receiver.PrepareShoot(0, 0.5f);
+		receiver.Shoot();
+		receiver.ControlBall(receiver.Position, receiver.Position, 0.5f, true, EAction.None);
+		for (int frame = 0; frame < 90; ++frame)
+		{
+			if (frame == 60)
+			{
+				m_DataTable.Ball.GameObject.SetActive(true);
+				receiver.CatchBall(m_DataTable.Ball);
+			}
+			Frame();
+			receiver.ActorUpdate();
+		}
+
+		Assert.Null(m_DataTable.BallHolder);
+		Assert.True(m_DataTable.Ball.RigidBody.velocity.magnitude > 10);
+	}
+
 	[Fact]
 	public void ThePasserCannotTakeBackItsPassATeleportHandsTheBallAndATackleTakesIt()
 	{

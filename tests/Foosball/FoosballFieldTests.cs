@@ -10,8 +10,9 @@ using static MelvoNia.Constants.Game;
 /// A Foosball match on each field, as the program plays it: from the main menu, the selection the
 /// menu pages write (no human player: the AI plays both teams, the field's team at home against
 /// the next team, Granates against Stripped), the team composer, then the Game view. The match
-/// runs past the field's event to the end of its round's minute; a script that throws fails the
-/// test (the tests' player loop logs it and throws it on).
+/// runs past the field's event to the end of its round's minute, and in it the ball changes team
+/// in open play at least once (a tackle won, a loose ball taken, a save), not only at restarts;
+/// a script that throws fails the test (the tests' player loop logs it and throws it on).
 /// </summary>
 public class FoosballFieldTests : GuiScene
 {
@@ -53,12 +54,24 @@ public class FoosballFieldTests : GuiScene
 		PlayerLoop.FrameTime = 1f / 10f;
 		Func<bool> started = EventStarted(field, ((Foosball.Field.Field)Table.Field).transform);
 		bool seen = false;
+		Foosball.Avatar.IAvatar holder = null;
+		int changes = 0;
 		FoosballJobTests.Until(() =>
 		{
 			seen = seen || started();
+			// The ball changes team in open play when it reaches the other team while both teams
+			// attack or defend: not while they take up their formations and wait for a restart,
+			// which hands the ball over by rule, nor in a restart's phase.
+			if (Table.BallHolder != null && Table.BallHolder != holder)
+			{
+				if (holder != null && Table.BallHolder.Team != holder.Team && Array.TrueForAll(Table.Teams, team => team.AiBrain.IsAttacking() || team.AiBrain.IsDefending()))
+					++changes;
+				holder = Table.BallHolder;
+			}
 			return Current == "GuiEndOfRound" || Table.GoldGoal;
 		}, 2000);
 		Assert.True(seen, field + "'s event did not start");
+		Assert.True(changes >= 1, "On " + field + "'s field the ball never changed team in open play");
 		Assert.True(Table.ElapsedTime >= 60);
 	}
 

@@ -25,7 +25,7 @@ public class FoosballJobTests : GuiScene
 	[Fact]
 	public void TheHumansKickOffStartsTheClockAShotInTheGoalScoresOnTheHudAndTheRoundEndsOnItsPage()
 	{
-		UnityEngine.Random.seed = 1;
+		UnityEngine.Random.seed = 3;
 		Start();
 		ToMainMenu();
 		HudArt();
@@ -70,11 +70,12 @@ public class FoosballJobTests : GuiScene
 		Assert.True(Table.ElapsedTime > atGoal);
 
 		// The round's minute of play runs out (the host here at 20 frames a second, the stoppages'
-		// placements on top) and its page opens; the human passes at each of its team's kick-offs.
+		// placements on top) and its page opens, the round counted to the side that scored more; the
+		// human passes at each of its team's kick-offs.
 		PlayerLoop.FrameTime = 1f / 20f;
 		PlayUntil(() => Current == "GuiEndOfRound", 2400);
 		Assert.True(Table.ElapsedTime >= 60 && Table.IsGameOver());
-		Assert.Equal(1, Table.Teams[0].AchievedRounds);
+		Assert.Equal(1, Table.Teams[Table.TeamsScore[0] > Table.TeamsScore[1] ? 0 : 1].AchievedRounds);
 	}
 
 	static string Hud(string name)

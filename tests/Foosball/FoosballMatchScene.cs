@@ -385,17 +385,21 @@ public abstract class FoosballMatchScene : StandInScene
 	/// skill starts with its own clip, then plays on to the skill's, which raises the shot's and the
 	/// pass's curves (the skills that shoot or pass wait for them), and ends, when the body is sent
 	/// back to idle, with the end's clip. The fall's clip is named as the avatar waits for one of
-	/// the falls' clips (FallBack) to end it.
+	/// the falls' clips (FallBack) to end it. The tackle's root goes 5 m/s while its clip plays, so
+	/// a tackle launched short of the ball reaches it; the shot's clip loops, so a shot asked for
+	/// after a one-touch reception's shot clip has ended raises shooted again.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
-		return BodyControllers.Linked(BodyControllers.FromStates(
+		RuntimeAnimatorController controller = BodyControllers.FromStates(
 			new[] { "Idle", "Idle", "1" }, new[] { "Run", "Run", "0.8" }, new[] { "Pass", "PassIdle", "0.6", "passed@0.3" },
 			new[] { "ControlBall", "ControlBall", "0.8", "ballControlled@0.5" }, new[] { "Shoot", "Shoot", "0.8", "shooted@0.3" },
 			new[] { "Tackle", "Tackle", "0.8" }, new[] { "FallBack", "FallOnContact", "1" }, new[] { "Dribble", "Dribble", "0.8" },
 			new[] { "StartSpecialSkill", "StartSpecialSkill", "0.5" }, new[] { "SpecialSkill", "SpecialSkill", "1", "shooted", "passed" },
-			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" }),
-			"StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");
+			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" });
+		controller.states[(int)Foosball.Avatar.EAnimatorState.Tackle].rootSpeed = 5;
+		controller.states[(int)Foosball.Avatar.EAnimatorState.Shoot].loop = true;
+		return BodyControllers.Linked(controller, "StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");
 	}
 
 	// The skills' effects: the blizzard's particles and its plane with its scrolling texture, the perfume

@@ -242,6 +242,36 @@ public class FoosballMatchTests : FoosballMatchScene
 	}
 
 	[Fact]
+	public void InOpenPlayAnAiDefenderTacklesAStandingHolderOfTheOtherSideAndTakesTheBallOffHim()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		GameObject.Find("Main Camera").tag = "MainCamera";
+		Sports.Ai.AiManager ai = JalbeVio.Singleton<Sports.Ai.AiManager>.Instance;
+		var tackles = Listen(EBallEvent.CatchFromTackle);
+		// The human player's avatar, whom nobody drives here, takes a ball rolled to his feet and stands.
+		IAvatar holder = Home.Avatars[4], defender = Away.Avatars[2];
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_DataTable.Ball.Transform.position = holder.Position + holder.Forward * 2 + Vector3.up * m_DataTable.Ball.Radius;
+		m_DataTable.Ball.RigidBody.velocity = holder.Forward * -4;
+		Frames(30);
+		// In open play the away team defends: an avatar 1.5 m beyond the ball, which the holder keeps
+		// 0.7 m ahead of him, goes at the holder as its presser does.
+		Away.AiBrain.DefendCenter();
+		defender.Transform.position = holder.Position + holder.Forward * 2.2f;
+		defender.AiBrain.Tackling(holder.AiBrain);
+		// The AI, then the avatars, ticked as the match's InGame state ticks them.
+		for (int i = 0; i < 60 && m_DataTable.BallHolder != defender; ++i)
+		{
+			Frame();
+			ai.Update();
+			foreach (IAvatar avatar in m_DataTable.Avatars) avatar.ActorUpdate();
+		}
+
+		Assert.Same(defender, m_DataTable.BallHolder);
+		Assert.Same(defender, Assert.Single(tackles)[0]);
+	}
+
+	[Fact]
 	public void AtAKickOffTheKickingTeamTakesTheKickOffPlacesAndAttacksWhenPlayRestarts()
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);

@@ -272,8 +272,8 @@ public abstract class MetegolMatchScene : GuiScene
 	/// ballControlled). The shot's wind-up raises slowMotion before shooted, so that the clip waits at a
 	/// tenth of its speed while the shot is aimed and charged. The special skills' value plays a start,
 	/// the skill (raising shooted and passed for the shot and pass skills) and, once animatorState goes
-	/// back to idle, an end. The turn back turns the body round, played from any state while its bool is
-	/// up; once it is down the run goes on.
+	/// back to idle, an end. The tackle's root goes 5 m/s while its clip plays. The turn back turns
+	/// the body round, played from any state while its bool is up; once it is down the run goes on.
 	/// </summary>
 	static RuntimeAnimatorController BodyController()
 	{
@@ -285,6 +285,7 @@ public abstract class MetegolMatchScene : GuiScene
 			new[] { "EndSpecialSkill", "EndSpecialSkill", "0.5" });
 		RuntimeAnimatorController.State shoot = controller.states[(int)Metegol.Avatar.EAnimatorState.Shoot];
 		shoot.curves.Add(new RuntimeAnimatorController.Curve { parameter = "slowMotion", start = 0.1f, end = 0.3f });
+		controller.states[(int)Metegol.Avatar.EAnimatorState.Tackle].rootSpeed = 5;
 		RuntimeAnimatorController.State turnBack = new RuntimeAnimatorController.State { name = "TurnBack", tag = "TurnBack", length = 0.5f, conditionParameter = "turnBack", conditionValue = 1, rootTurn = 180 };
 		controller.states.Add(turnBack);
 		BodyControllers.Linked(controller, "StartSpecialSkill>SpecialSkill", "SpecialSkill>EndSpecialSkill@0", "EndSpecialSkill>Idle");

@@ -148,9 +148,10 @@ namespace UnityEngine
 
 	// The controller asset, engine data as the editor saves it: its states, each entered from any state while
 	// an integer parameter holds the state's value, with its tag and clip (named after the state): the clip's
-	// length, whether it loops, the root's forward speed per unit of a float parameter, the degrees the root
-	// turns about the up axis over one play of the clip (a bool parameter counts 1 while true), and its curves, each
-	// writing 1 into a float parameter over a part of the clip (normalized start and end) and 0 elsewhere.
+	// length, whether it loops, the root's forward speed per unit of a float parameter (without one, that speed
+	// while the clip plays), the degrees the root turns about the up axis over one play of the clip (a bool
+	// parameter counts 1 while true), and its curves, each writing 1 into a float parameter over a part of the
+	// clip (normalized start and end) and 0 elsewhere.
 	public class RuntimeAnimatorController : Object
 	{
 		public class State
@@ -305,7 +306,7 @@ namespace UnityEngine
 				foreach (RuntimeAnimatorController.Curve curve in state.curves) SetFloat(curve.parameter, 0f);
 			foreach (RuntimeAnimatorController.Curve curve in m_State.curves)
 				if (time >= curve.start && time <= curve.end) SetFloat(curve.parameter, 1f);
-			float speed = m_State.speedParameter == null ? 0f : m_State.rootSpeed * GetFloat(m_State.speedParameter);
+			float speed = m_State.speedParameter == null ? (time < 1f ? m_State.rootSpeed : 0f) : m_State.rootSpeed * GetFloat(m_State.speedParameter);
 			m_DeltaPosition = transform.forward * speed * m_Speed * Time.deltaTime;
 			rootPosition = transform.position + m_DeltaPosition;
 			float from = m_State == played ? m_RootTime : 0f;
