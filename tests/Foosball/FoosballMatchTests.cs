@@ -29,6 +29,16 @@ public class FoosballMatchTests : FoosballMatchScene
 		zone.gameObject.SendMessage("OnTriggerEnter", ball);
 	}
 
+	/// <summary>
+	/// The ball in play, 2 m ahead of the avatar, rolling back at it at 4 m/s.
+	/// </summary>
+	void RollBallTo(IAvatar avatar)
+	{
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_DataTable.Ball.Transform.position = avatar.Position + avatar.Forward * 2 + Vector3.up * m_DataTable.Ball.Radius;
+		m_DataTable.Ball.RigidBody.velocity = avatar.Forward * -4;
+	}
+
 	[Fact]
 	public void TheFactoryBuildsTheFieldTheBallTwoFacingTeamsTheirRulesAndTheirControllers()
 	{
@@ -231,10 +241,7 @@ public class FoosballMatchTests : FoosballMatchScene
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
 		IAvatar taker = Away.Avatars[2];
-		// In play, 2 m ahead of the avatar, rolling back at it at 4 m/s.
-		m_DataTable.Ball.GameObject.SetActive(true);
-		m_DataTable.Ball.Transform.position = taker.Position + taker.Forward * 2 + Vector3.up * m_DataTable.Ball.Radius;
-		m_DataTable.Ball.RigidBody.velocity = taker.Forward * -4;
+		RollBallTo(taker);
 
 		Frames(30);
 
@@ -250,9 +257,7 @@ public class FoosballMatchTests : FoosballMatchScene
 		var tackles = Listen(EBallEvent.CatchFromTackle);
 		// The human player's avatar, whom nobody drives here, takes a ball rolled to his feet and stands.
 		IAvatar holder = Home.Avatars[4], defender = Away.Avatars[2];
-		m_DataTable.Ball.GameObject.SetActive(true);
-		m_DataTable.Ball.Transform.position = holder.Position + holder.Forward * 2 + Vector3.up * m_DataTable.Ball.Radius;
-		m_DataTable.Ball.RigidBody.velocity = holder.Forward * -4;
+		RollBallTo(holder);
 		Frames(30);
 		// In open play the away team defends: an avatar 1.5 m beyond the ball, which the holder keeps
 		// 0.7 m ahead of him, goes at the holder as its presser does.
