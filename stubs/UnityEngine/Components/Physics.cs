@@ -546,7 +546,8 @@ namespace UnityEngine
 		}
 
 		// Pushes the moving bodies apart and takes away the speed that drives them into each other (with the
-		// bounce of their materials). There is no friction: a ball rolls on.
+		// bounce of their materials); the friction of their materials slows what slides along the contact, so a
+		// body standing on the ground loses a slide. A sphere rolls instead of sliding: a ball rolls on.
 		static void Resolve(Contact contact, Rigidbody ra, Rigidbody rb)
 		{
 			float inverseA = IsDynamic(ra) ? 1f / ra.mass : 0f, inverseB = IsDynamic(rb) ? 1f / rb.mass : 0f;
@@ -560,19 +561,29 @@ namespace UnityEngine
 			Vector3 relative = va - vb;
 			float approach = Vector3.Dot(relative, n);
 			if (approach >= 0f) return;
-			float bounce = Combine(Bounciness(contact.m_A), Bounciness(contact.m_B), Mode(contact.m_A, contact.m_B));
+			float bounce = Combine(Bounciness(contact.m_A), Bounciness(contact.m_B), Mode(contact.m_A, contact.m_B, false));
 			Vector3 impulse = n * (-(1f + bounce) * approach / total);
+			Vector3 slide = relative - n * approach;
+			if (!(contact.m_A is SphereCollider) && !(contact.m_B is SphereCollider) && slide.sqrMagnitude > 1e-12f)
+			{
+				float friction = Combine(Friction(contact.m_A), Friction(contact.m_B), Mode(contact.m_A, contact.m_B, true));
+				impulse -= slide.normalized * Mathf.Min(slide.magnitude / total, friction * impulse.magnitude);
+			}
 			if (inverseA > 0f) ra.velocity = ra.Freeze(ra.velocity + impulse * inverseA, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
 			if (inverseB > 0f) rb.velocity = rb.Freeze(rb.velocity - impulse * inverseB, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
 		}
 
 		static float Bounciness(Collider c) { return c.material != null ? c.material.bounciness : 0f; }
 
-		// Of the two materials' modes the one that ranks higher wins: Average, Minimum, Multiply, Maximum.
-		static PhysicMaterialCombine Mode(Collider a, Collider b)
+		// A collider with no material slides as on the engine's default one.
+		static float Friction(Collider c) { return c.material != null ? c.material.dynamicFriction : 0.6f; }
+
+		// Of the two materials' modes (of friction or of bounce) the one that ranks higher wins: Average, Minimum,
+		// Multiply, Maximum.
+		static PhysicMaterialCombine Mode(Collider a, Collider b, bool friction)
 		{
-			PhysicMaterialCombine ma = a.material == null ? PhysicMaterialCombine.Average : a.material.bounceCombine;
-			PhysicMaterialCombine mb = b.material == null ? PhysicMaterialCombine.Average : b.material.bounceCombine;
+			PhysicMaterialCombine ma = a.material == null ? PhysicMaterialCombine.Average : friction ? a.material.frictionCombine : a.material.bounceCombine;
+			PhysicMaterialCombine mb = b.material == null ? PhysicMaterialCombine.Average : friction ? b.material.frictionCombine : b.material.bounceCombine;
 			return Rank(ma) >= Rank(mb) ? ma : mb;
 		}
 
