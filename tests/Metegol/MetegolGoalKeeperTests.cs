@@ -91,4 +91,42 @@ public class MetegolGoalKeeperTests : MetegolMatchScene
 		LooseBallAt(new Vector3(2, 0.2f, 3), new Vector3(-0.5f, 0, 12));
 		Assert.True(RunUntil(() => StateOf(m_Keeper) == "PlaceForDive" || StateOf(m_Keeper) == "Diving", 5), StateOf(m_Keeper));
 	}
+
+	/// <summary>
+	/// A shot that strikes the keeper knocks him back, but the ground takes the slide off him: within
+	/// a second he stands close to where he was, and he clears the ball he caught, which ends the goal kick.
+	/// </summary>
+	[Fact]
+	public void AShotThatKnocksTheKeeperBackLeavesHimStandingAndHeClearsTheGoalKick()
+	{
+		PlayOn();
+		Frames(30);
+		IAvatar keeper = m_DataTable.GoalKeeper;
+		Vector3 start = keeper.Position;
+		LooseBallAt(start + new Vector3(0, 1, -2), new Vector3(0, 0, 8));
+		Frames(60);
+		Vector3 slide = keeper.GameObject.GetComponent<Rigidbody>().velocity.NoY();
+		Assert.True(slide.magnitude < 0.1f && (keeper.Position - start).magnitude < 1.5f, "sliding at " + slide + " to " + keeper.Position);
+		Assert.Equal("GoalKick", StateOf(m_DataTable.Teams[0].AiBrain));
+		Assert.True(RunUntil(() => !keeper.HasTheBall() && StateOf(m_DataTable.Teams[0].AiBrain) != "GoalKick"
+			&& StateOf(m_DataTable.Teams[1].AiBrain) != "GoalKick", 300), StateOf(m_Keeper) + ", holding " + keeper.HasTheBall());
+	}
+
+	/// <summary>
+	/// A tackle called off in the frame it began (the holder passed before it ran) leaves the keeper
+	/// no inertia: he stops at the spot he walks to with the ball he then catches, and clears it.
+	/// </summary>
+	[Fact]
+	public void ATackleCalledOffBeforeItRanLeavesTheKeeperToStopAndClearTheGoalKick()
+	{
+		PlayOn();
+		Frames(30);
+		IAvatar keeper = m_DataTable.GoalKeeper;
+		m_Keeper.Tackling(m_DataTable.Teams[1].Avatars[0].AiBrain);
+		m_Keeper.DefaultState();
+		LooseBallAt(keeper.Position + new Vector3(0, 1, -2), new Vector3(0, 0, 8));
+		Assert.True(RunUntil(() => keeper.HasTheBall(), 60));
+		Assert.True(RunUntil(() => !keeper.HasTheBall() && StateOf(m_DataTable.Teams[0].AiBrain) != "GoalKick"
+			&& StateOf(m_DataTable.Teams[1].AiBrain) != "GoalKick", 360), StateOf(m_Keeper) + ", holding " + keeper.HasTheBall());
+	}
 }

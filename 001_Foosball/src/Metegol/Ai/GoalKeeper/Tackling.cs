@@ -86,6 +86,8 @@ namespace Metegol.Ai.GoalKeeper
         public override void Exit()
         {
             base.Exit();
+            // Clears inertia here too, in case the state exits before any Update.
+            AvatarVehicle.HasInertia = false;
         }
 
         public bool PrepareAction()
