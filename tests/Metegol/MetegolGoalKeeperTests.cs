@@ -114,7 +114,7 @@ public class MetegolGoalKeeperTests : MetegolMatchScene
 
 	/// <summary>
 	/// A tackle called off in the frame it began (the holder passed before it ran) leaves the keeper
-	/// no inertia: he stops at the spot he walks to with the ball he then catches, and clears it.
+	/// no inertia: with the ball he then catches, he stops at his kick spot and clears it.
 	/// </summary>
 	[Fact]
 	public void ATackleCalledOffBeforeItRanLeavesTheKeeperToStopAndClearTheGoalKick()
