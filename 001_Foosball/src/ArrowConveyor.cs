@@ -37,9 +37,9 @@ public class ArrowConveyor : IxteFen, IPausable
         m_CurPosLeft.Add(0);
         int chunk;
         int arrowPos = 0;
-        // Spacing of the lit left arrows. For example, 10 arrows with 3 lit gives chunk = (int)(10
-        // / 3f) + 1 = 4, so positions 0, 4 and 8.
-        chunk = (int)(m_LeftArrows.Length / (float)m_LeftArrowsCount) + 1;
+        // Spacing of the lit left arrows. For example, 10 arrows with 3 lit gives chunk = (10 + 2)
+        // / 3 = 4, so positions 0, 4 and 8.
+        chunk = (m_LeftArrows.Length + m_LeftArrowsCount - 1) / m_LeftArrowsCount;
         while (arrows > 1)
         {
             arrowPos += chunk;

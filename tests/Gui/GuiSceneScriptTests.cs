@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// Scene scripts the player runs: the scenery's pistons, valves and smoke pipe started in a loop
-/// by its starter, and the screen fader.
+/// by its starter, the arrows' conveyor and the screen fader.
 /// </summary>
 public class GuiSceneScriptTests : GuiScene
 {
@@ -94,6 +94,33 @@ public class GuiSceneScriptTests : GuiScene
 		Assert.False(puffing(starter.piston1));
 		RunUntil(t0 + 38.5f + idle + 7.75f);
 		Assert.True(puffing(starter.piston1));
+	}
+
+	[Fact]
+	public void TheConveyorsLitLeftArrowsStepAlongTheRowEvenlySpacedAndWrapAtItsEnd()
+	{
+		PlayerLoop.FrameTime = 0.05f;
+
+		// Six left arrows, three of them lit, and one right arrow: a row joins by the name's sixth
+		// character.
+		GameObject conveyor = new GameObject("Conveyor");
+		conveyor.SetActive(false);
+		GameObject[] left = new GameObject[6];
+		for (int i = 0; i < left.Length; ++i)
+		{
+			left[i] = new GameObject("ArrowL" + i);
+			left[i].transform.parent = conveyor.transform;
+		}
+		new GameObject("ArrowR0").transform.parent = conveyor.transform;
+		conveyor.AddComponent<ArrowConveyor>();
+		conveyor.SetActive(true);
+		Func<int[]> lit = () => Array.FindAll(new[] { 0, 1, 2, 3, 4, 5 }, i => left[i].activeSelf);
+
+		// A step every half second moves each lit arrow one on; the last one wraps to the first.
+		PlayerLoop.RunFrames(15);
+		Assert.Equal(new[] { 1, 3, 5 }, lit());
+		PlayerLoop.RunFrames(11);
+		Assert.Equal(new[] { 0, 2, 4 }, lit());
 	}
 
 	[Fact]
