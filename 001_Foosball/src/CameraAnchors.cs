@@ -10,8 +10,8 @@ public class CameraAnchors : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		
-		// Room for ten children only; an eleventh child throws IndexOutOfRangeException.
-		m_InitialPositions = new Vector3[10];
+		// One entry per child transform.
+		m_InitialPositions = new Vector3[transform.childCount];
 		
 		
 		m_ScreenRatio = (float)Screen.width / (float)Screen.height;
