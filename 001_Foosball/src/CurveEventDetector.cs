@@ -91,7 +91,7 @@ public class ParticlesAnimator : CurveEventActorBase
         if(Random.Range(0.0f, 1.0f) <= m_PlayProbability)
         {
             foreach(ParticleSystem ps in m_Particles)
-            { ps.gameObject.SetActive(true); ps.Play(); m_ParticlesPlaying.Add(ps); }
+            { ps.gameObject.SetActive(true); ps.Play(); if(!m_ParticlesPlaying.Contains(ps)){ m_ParticlesPlaying.Add(ps); } }
             m_IsPlaying = true;
         }
     }
@@ -114,6 +114,7 @@ public class ParticlesAnimator : CurveEventActorBase
     {
         base.Pause(layer);
 
+        m_ParticlesPlaying.RemoveAll(p => p == null || !p.IsAlive());
         for(int i = 0; i < m_ParticlesPlaying.Count; ++i)
         {
             m_ParticlesPlaying[i].Pause();

@@ -15,6 +15,9 @@ namespace UnityEngine
 		public bool isPlaying { get { return m_State == EState.Playing; } }
 		public bool isStopped { get { return m_State == EState.Stopped; } }
 
+		// No particle outlives its system here: it is alive until it is stopped.
+		public bool IsAlive() { return m_State != EState.Stopped; }
+
 		// Seconds since it started playing.
 		public float time { get { Sync(); return m_Time; } set { Sync(); m_Time = value; } }
 
