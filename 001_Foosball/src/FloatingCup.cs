@@ -75,7 +75,7 @@ public class FloatingCup : IxteFen, IPausable {
         minPosition = m_InitialXRotation - m_MaxClockwiseRotation;
         maxPosition = m_InitialXRotation + m_MaxCounterclockwiseRotation;
         if (minPosition < maxPosition) {
-            speed = ComputeSpeed(transform.eulerAngles.z, minPosition, maxPosition, m_MinRotationSpeed, m_MaxRotationSpeed);
+            speed = ComputeSpeed(m_InitialXRotation + Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z), minPosition, maxPosition, m_MinRotationSpeed, m_MaxRotationSpeed);
             rotation = m_RotationDirection * speed * Time.deltaTime;
             transform.Rotate(0, 0, rotation);
         }
@@ -118,11 +118,11 @@ public class FloatingCup : IxteFen, IPausable {
         }
 
         if (m_RotationDirection == 1) {
-            if (transform.eulerAngles.z >= m_InitialXRotation + m_MaxCounterclockwiseRotation) {
+            if (Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z) >= m_MaxCounterclockwiseRotation) {
                 m_RotationDirection= -1;
             }
         } else if (m_RotationDirection == -1) {
-            if (transform.eulerAngles.z <= m_InitialXRotation - m_MaxClockwiseRotation) {
+            if (Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z) <= -m_MaxClockwiseRotation) {
                 m_RotationDirection = 1;
             }
         }

@@ -70,6 +70,13 @@ namespace UnityEngine
 			return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
 		}
 
+		// The shortest signed turn from current to target, in degrees (-180 to 180).
+		public static float DeltaAngle(float current, float target)
+		{
+			float d = Repeat(target - current, 360f);
+			return d > 180f ? d - 360f : d;
+		}
+
 		// Goes 0 -> length -> 0 as t grows.
 		public static float PingPong(float t, float length)
 		{
