@@ -722,7 +722,7 @@ namespace Foosball.Ai
 			}
 			
 			if (CurrentState == null || 
-				!CurrentState.TypeName.Contains("PressurePlayer"))
+				!CurrentState.TypeName.Contains("PressPlayer"))
 			{
 				Log("PressurePlayer");
 				ChangeState(new PressPlayer());
@@ -2140,6 +2140,7 @@ namespace Foosball.Ai
 				if ((avatarAi.AvatarControlled.IsStunned()) || (avatarAi.AvatarControlled.IsVanished()))
 				{
 					RemoveAvatarToTargetList(avatarAi, avatarAi.SenseIsCenter);
+					RemoveAvatarToTargetList(avatarAi, !avatarAi.SenseIsCenter);
 					continue;
 				}
 				
@@ -2855,7 +2856,7 @@ namespace Foosball.Ai
 			}
 			else
 			{
-				return true;
+				return false;
 			}
 		}
 		
