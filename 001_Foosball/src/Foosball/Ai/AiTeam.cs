@@ -1138,7 +1138,10 @@ namespace Foosball.Ai
 		public void EvaluateStrategy()
 		{
 			if( OpponentTeam.HasTheBall() )
+			{
 				Retreat();
+				return;
+			}
 			
 			// The side suggested by the team's field-usage stats picks which attack state follows.
 			m_CurrentSide = Team.Stats.GetSuggestedSide ();
@@ -1287,14 +1290,13 @@ namespace Foosball.Ai
 				localPosition.y = 0;
 				localPosition.y = localPosition.sqrMagnitude;
 				
-				if (avatars.ContainsKey (localPosition.y))
+				// The step grows with the key, so it is never lost to float rounding on a large
+				// key.
+				while (avatars.ContainsKey (localPosition.y))
 				{
-					localPosition.y += 0.0001f;
+					localPosition.y += 0.0001f + localPosition.y * 0.000001f;
 				}
-				else
-				{
-					avatars.Add (localPosition.y, p);
-				}
+				avatars.Add (localPosition.y, p);
 			}
 			
 			return avatars;
