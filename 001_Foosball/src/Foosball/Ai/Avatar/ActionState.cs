@@ -35,6 +35,7 @@ namespace Foosball.Ai.Avatar
 			base.Enter();
 			m_ActionTimer = 0.0f;
 			m_ActionStarted = false;
+			m_ActionDone = false;
 		}
 
 		public override void Update()
