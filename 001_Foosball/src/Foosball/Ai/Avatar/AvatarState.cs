@@ -171,9 +171,9 @@ namespace Foosball.Ai.Avatar
 			bool trigger = CanTackle(AiBallHolder);
 			if (!Brain.AiTeam.GetClock("TeamTackleClock"))
 			{
-				// With the team tackle clock not ready, a stunned or vanished holder is left
-				// alone.
-				if (BallHolder.IsStunned() || BallHolder.IsVanished())
+				// With the team tackle clock not ready, only a stunned or vanished holder is
+				// still considered.
+				if (!BallHolder.IsStunned() && !BallHolder.IsVanished())
 				{
 					return false;
 				}
@@ -387,7 +387,7 @@ namespace Foosball.Ai.Avatar
 		/// </summary>
 		protected bool EvadeFrom(IAvatar menace, float sqrEvadeDist, Event successEvent)	
 		{
-			if (!m_AiAvatar.SeekSteer.Active)
+			if (!m_AiAvatar.EvasionSteer.Active)
 			{
 				if ((menace.Position - Position).sqrMagnitude < sqrEvadeDist)
 				{			
@@ -405,7 +405,7 @@ namespace Foosball.Ai.Avatar
 		
 		protected bool EvadeFrom(Vehicle menace, float sqrEvadeDist)	
 		{
-			if (!m_AiAvatar.SeekSteer.Active)
+			if (!m_AiAvatar.EvasionSteer.Active)
 			{
 				if ((menace.Position - Position).sqrMagnitude < sqrEvadeDist)
 				{			
@@ -453,7 +453,7 @@ namespace Foosball.Ai.Avatar
 		
 		protected bool FleeFrom(Vector3 menace, float sqrSafeDist, Event successEvent)	
 		{			
-			if (!m_AiAvatar.SeekSteer.Active)
+			if (!m_AiAvatar.FleeSteer.Active)
 			{
 				if ((menace - Position).sqrMagnitude < sqrSafeDist)
 				{			
