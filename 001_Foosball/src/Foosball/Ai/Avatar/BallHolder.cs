@@ -623,6 +623,7 @@ namespace Foosball.Ai.Avatar
                     return true;
                 }
                 Brain.Dodging(Brain.Tackler);
+                return true;
             }
 
             return false;

@@ -481,9 +481,8 @@ namespace Metegol.Ai.Avatar
 				}
 				else
 				{
-					// This dodge is started but the method returns false, so Update continues with
-					// the later steps in the same frame.
 					Brain.Dodging(Brain.Tackler);
+					return true;
 				}
 			}
 
