@@ -19,6 +19,7 @@ namespace Foosball.Ai.Avatar
         public override void Enter()
         {
             base.Enter();
+            m_Duration = 0;
             Brain.Avoidance = false; // false if no contact
             Brain.Walk();
 
@@ -30,6 +31,7 @@ namespace Foosball.Ai.Avatar
             if (!IsBallHolder())
             {
                 Brain.DefaultState();
+                return;
             }
 
             base.Update();
