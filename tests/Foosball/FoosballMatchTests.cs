@@ -277,6 +277,30 @@ public class FoosballMatchTests : FoosballMatchScene
 	}
 
 	[Fact]
+	public void AnAvatarSentHomeWhileStandingExactlyOnItsHomeReportsInPlaceAndGoesIdle()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);
+		GameObject.Find("Main Camera").tag = "MainCamera";
+		// An avatar already snapped onto its home, as a teleport home leaves him, is sent home again.
+		IAvatar avatar = Away.Avatars[2];
+		AiAvatar brain = avatar.AiBrain;
+		brain.HomePosition = new Vector3(3, 0, 2);
+		brain.SetInstantHomePosition();
+		avatar.Transform.position = brain.HomePosition;
+		bool inPlace = false;
+		brain.GoHome(new JalbeVio.Event.EventVV(() => inPlace = true), false);
+		for (int i = 0; i < 60 && !inPlace; ++i)
+		{
+			Frame();
+			brain.Update();
+			avatar.ActorUpdate();
+		}
+
+		Assert.True(inPlace);
+		Assert.Equal("Idle", brain.CurrentState.TypeNameClean);
+	}
+
+	[Fact]
 	public void AtAKickOffTheKickingTeamTakesTheKickOffPlacesAndAttacksWhenPlayRestarts()
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 1);

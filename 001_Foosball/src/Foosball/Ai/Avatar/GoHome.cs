@@ -185,7 +185,8 @@ namespace Foosball.Ai.Avatar
             }
 
             // Each frame moves a growing fraction of the way home (0.1, 0.2, ...). Past 0.9 it
-            // snaps exactly onto home, and the adjusted flag is set once the factor exceeds 1.
+            // snaps exactly onto home, and the adjusted flag is set once the factor exceeds 1 or
+            // the avatar is already exactly home.
             if (Position != Brain.HomePosition)
             {
                 if (m_SlerpFactor > 0.9f)
@@ -202,6 +203,10 @@ namespace Foosball.Ai.Avatar
                 {
                     m_PositionAdjusted = true;
                 }
+            }
+            else
+            {
+                m_PositionAdjusted = true;
             }
         }
 
