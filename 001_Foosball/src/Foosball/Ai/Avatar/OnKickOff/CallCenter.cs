@@ -107,12 +107,12 @@ namespace Foosball.Ai.Avatar
         //—————————————————————————————————————————————————————————————————————————
         private void Avoid(Vector3 EnnemyPosition)
         {
-            // Within 20 of home, only the sideways (local x) part of the enemy position is kept,
-            // as a unit direction. The move is flipped when a 4-unit step along it would leave the
-            // field.
+            // Within 20 of home, only the sideways (local x) part of the way away from the enemy is
+            // kept, as a unit direction. The move is flipped when a 4-unit step along it would
+            // leave the field.
             if(GoToPosition(Brain.HomePosition, 20.0f))
             {
-                Vector3 EnnemytPositionRelative = (Vector3)(AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition);
+                Vector3 EnnemytPositionRelative = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition);
                 EnnemytPositionRelative = (Vector3)(AvatarControlled.Transform.localToWorldMatrix * EnnemytPositionRelative.NoZ().NoY());
                 EnnemytPositionRelative = EnnemytPositionRelative.NormalizedSafe();
 
