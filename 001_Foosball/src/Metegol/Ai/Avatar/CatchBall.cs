@@ -77,7 +77,7 @@ namespace Metegol.Ai.Avatar
 				else
 				{
 					AvatarControlled.Transform.LookAt(Ball.Position, Vector3.up);
-					ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+					ModulateSpeed(to.magnitude, 0.5f);
 				}
 
 				Brain.Avoidance = false;

@@ -65,8 +65,8 @@ namespace PassToTen.Ai.Avatar
         {
           AvatarControlled.Transform.LookAt(Ball.Position, Vector3.up);
 
-          // Speed scales with distance from the home position, with factor 0.5.
-          ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+          // Speed scales with distance from the ball, with factor 0.5.
+          ModulateSpeed(targetDir.magnitude, 0.5f);
         }
         Brain.Avoidance = false;
       }

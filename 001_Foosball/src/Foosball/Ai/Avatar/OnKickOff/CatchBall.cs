@@ -86,7 +86,7 @@ namespace Foosball.Ai.Avatar
                 else
                 {
                     AvatarControlled.Transform.LookAt(Ball.Position, Vector3.up);
-                    this.ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+                    this.ModulateSpeed(ToVector.magnitude, 0.5f);
                 }
 
                 this.Brain.Avoidance   = false;
