@@ -54,7 +54,7 @@ namespace Foosball.Ai.Avatar
             // PushStopDist, mirrored for the team's side.
             if (Team.IsLeftSide)
             {
-                if (OpponentGoal.Position.x - Position.x > m_PushStopDist)
+                if (OpponentGoal.Position.x - Position.x < m_PushStopDist)
                 {
                     Brain.DefaultState();
                 }
