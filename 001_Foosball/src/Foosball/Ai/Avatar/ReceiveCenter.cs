@@ -100,7 +100,10 @@ namespace Foosball.Ai.Avatar
             UpdatePredictionTime();
 
             if (SomebodyHasBall() && !IsBallHolder())
+            {
                 AbortRecieveCenter();
+                return;
+            }
 
             if (IsBallHolder())
                 AvatarControlled.ControlBall(Ball.Position, m_BallFinalPosition, 0, true);
@@ -284,9 +287,15 @@ namespace Foosball.Ai.Avatar
         //---------------------------------------------------------------------
         void UpdatePredictionTime()
         {
-            m_CachedDistance = 0f;
+            m_CachedDistance = float.MaxValue;
+            float centerTime = m_CenterTime;
 
             JalbeVio.Physics.PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
+
+            // A ball at or past its closest point gives 0: the countdown then goes on, so the
+            // give-up time after the arrival can run out.
+            if (m_CenterTime <= 0f)
+                m_CenterTime = centerTime;
         }
 
         /// <summary>
