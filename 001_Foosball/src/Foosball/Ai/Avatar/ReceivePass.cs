@@ -123,7 +123,10 @@ namespace Foosball.Ai.Avatar
 
             // Someone else took the ball first, so this reception cannot succeed.
             if (SomebodyHasBall() && !IsBallHolder())
+            {
                 AbortRecievePass();                       
+                return;
+            }
             
             if (IsBallHolder())
                 AvatarControlled.ControlBall(Ball.Position, Ball.Position, 0, true);
@@ -570,9 +573,15 @@ namespace Foosball.Ai.Avatar
         void UpdatePredictionTime()
         {
             // Resets the closest-approach search before each prediction run.
-            m_CachedDistance = 0f;
+            m_CachedDistance = float.MaxValue;
+            float passTime = m_PassTime;
 
             JalbeVio.Physics.PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
+
+            // A ball at or past its closest point gives 0: the countdown then goes on, so the
+            // grace window after the arrival can run out.
+            if (m_PassTime <= 0f)
+                m_PassTime = passTime;
         }
 
         /// <summary>
