@@ -36,6 +36,8 @@ namespace Foosball.Ai.Avatar
         
         public override void Update()
         {
+            base.Update();
+
             m_WaitTimer -= Time.deltaTime;
             if (m_WaitTimer < 0.0f && BallHolder != null)
             {
@@ -66,9 +68,9 @@ namespace Foosball.Ai.Avatar
             // Otherwise heads back home with a 1.5 tolerance.
             if (GoToPosition(Brain.HomePosition, 6.0f * 6.0f))
             {
-                // Keeps only the threat's local x, so the dodge is purely sideways relative to the
-                // way the avatar faces.
-                Vector3 localpos = AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition;
+                // Keeps only the threat's local x, away from it, so the dodge is purely sideways
+                // relative to the way the avatar faces.
+                Vector3 localpos = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition);
                 localpos = AvatarControlled.Transform.localToWorldMatrix * localpos.NoY().NoZ();
                 localpos = localpos.NormalizedSafe();
                 
