@@ -85,7 +85,7 @@ namespace Foosball.Ai.Avatar
                     AvatarControlled.Transform.LookAt(Ball.Position);
 
                     //modulate speed, so as to approach the ball softly
-                    ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+                    ModulateSpeed(toBall.magnitude, 0.5f);
                 }
             }
             else

@@ -50,7 +50,7 @@ namespace PassToTen.Ai.Avatar
             float distToBallSquared = toBall.sqrMagnitude;
 
             // Within 3 units (9 squared), the avatar turns until the ball is ahead, then faces it
-            // and scales speed by its distance from home. Farther away, it runs and tries to
+            // and scales speed by its distance from the ball. Farther away, it runs and tries to
             // sprint.
             if(distToBallSquared < 3f * 3f)
             {
@@ -62,7 +62,7 @@ namespace PassToTen.Ai.Avatar
                 {                    
                     AvatarControlled.Transform.LookAt(Ball.Position, Vector3.up);
 
-                    ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+                    ModulateSpeed(toBall.magnitude, 0.5f);
                 }                
             }
             else
