@@ -32,6 +32,7 @@ namespace Foosball.Ai.GoalKeeper
 
       m_ActionTimer = 0f;
       m_ActionStarted = false;
+      m_ActionDone = false;
 		}
 
 		override public void Update() 
