@@ -83,9 +83,9 @@ namespace Foosball.Ai.GoalKeeper
         {
           AvatarControlled.Transform.LookAt(Ball.Position.NoY(), Vector3.up);
 
-          // This is a direction toward the ball, flattened, with length equal to the horizontal
-          // distance from the avatar to its catch position.
-          Vector3 wantedPos = (Ball.Position - Position).NoY().NormalizedSafe() * (AvatarControlled.Position - AvatarControlled.CatchPosition).NoY().magnitude;
+          // This is the point short of the ball, along the flattened direction toward it, by the
+          // horizontal distance from the avatar to its catch position.
+          Vector3 wantedPos = Ball.Position - (Ball.Position - Position).NoY().NormalizedSafe() * (AvatarControlled.Position - AvatarControlled.CatchPosition).NoY().magnitude;
 
           if (AvatarVehicle.isAhead(wantedPos))
           {
