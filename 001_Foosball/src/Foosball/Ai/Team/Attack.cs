@@ -185,6 +185,7 @@ namespace Foosball.Ai.Team
 			if(OpponentTeam.HasTheBall())
 			{
 				AiTeam.Retreat();
+				return;
 			}
 
 			// Left and Right hand over to a side attack. The Pre zones and Center stay in Push.
