@@ -31,6 +31,7 @@ namespace Foosball.Ai.Team
             SetCurrentBallCatcher(null);
             SetCurrentCenterCaller(null);
 			s_Passer = null;
+			m_FirstUpdate = true;
 		}
 
 		public override void Update()
