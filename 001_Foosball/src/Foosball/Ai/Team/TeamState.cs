@@ -77,11 +77,11 @@ namespace Foosball.Ai.Team
 
             EGamePhase currentPhase = AiTeam.CurrentPhase;
             // Either goalkeeper holding the ball switches to the goal kick formations.
-            if (AiTeam.GoalKeeper == AiBallHolder)
+            if (AiBallHolder != null && AiTeam.GoalKeeper == AiBallHolder)
             {
                 currentPhase = EGamePhase.GoalKick;
             }
-            else if (AiTeam.OpponentTeam.AiBrain.GoalKeeper == AiBallHolder)
+            else if (AiBallHolder != null && AiTeam.OpponentTeam.AiBrain.GoalKeeper == AiBallHolder)
             {
                 currentPhase = EGamePhase.GoalKickVersus;
             }
@@ -256,7 +256,7 @@ namespace Foosball.Ai.Team
         protected void UpdateBallCatch()
         {
             // The keeper keeps the catch once it has it.
-            if (AiTeam.BallCatcher == AiTeam.GoalKeeper)
+            if (AiTeam.BallCatcher != null && AiTeam.BallCatcher == AiTeam.GoalKeeper)
             {
                 return;
             }
