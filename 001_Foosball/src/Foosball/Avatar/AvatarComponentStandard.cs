@@ -1466,7 +1466,7 @@ namespace Foosball.Avatar
 
         private bool ShouldExitFinishPass()
         {
-			bool shouldExit = true;
+			bool shouldExit = false;
 			
 			AnimatorStateInfo animatorStateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
             shouldExit |= animatorStateInfo.IsTag("PassRun") && animatorStateInfo.normalizedTime >= 0.0001f;
