@@ -464,7 +464,7 @@ namespace Foosball.Avatar
                 return false;
 
             Vector3 ballDirection = -shooterContactSpot;
-            Vector3 goalDirection = (shooter.Position - shooter.Position).NoY().NormalizedSafe();
+            Vector3 goalDirection = (Avatar.Team.OwnGoal.Position - shooter.Position).NoY().NormalizedSafe();
             if (Vector3.Dot(ballDirection, goalDirection) < 0.5f)
                 return false;
 
