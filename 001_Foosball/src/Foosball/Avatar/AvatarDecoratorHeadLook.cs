@@ -135,8 +135,10 @@ namespace Foosball.Avatar
 				pingPongTimer /= m_BlinkTime * 0.5f;
 			}
 			
-			m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop,m_BlinkCloseTop, pingPongTimer); 
-			m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom, m_BlinkCloseBottom, pingPongTimer); 
+			if (m_BlinkNodeTop != null)
+				m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop,m_BlinkCloseTop, pingPongTimer); 
+			if (m_BlinkNodeBottom != null)
+				m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom, m_BlinkCloseBottom, pingPongTimer); 
 		}
 		
 		
