@@ -224,6 +224,7 @@ namespace Foosball.Avatar
 		    base.ExitFromFinishSpecialSkill();
 			
 			m_Animator.AnimSpeed = 1.0f;
+			m_CollideWith = null;
 			
 			if(m_Repulser != null)
 			{
@@ -250,7 +251,7 @@ namespace Foosball.Avatar
 			base.CollisionWithAvatar (otherAvatar);
 		
 			// Stored even outside the skill; a later collision overwrites an earlier one until
-			// IsDribbleEvent consumes it.
+			// IsDribbleEvent consumes it or the skill finishes.
 			m_CollideWith = otherAvatar;
 		}
 		

@@ -178,6 +178,7 @@ namespace Metegol.Avatar
 			base.ExitFromFinishSpecialSkill();
 			
 			m_Animator.AnimSpeed = 1.0f;
+			m_CollideWith = null;
 			
 			if(m_Repulser != null) m_Repulser.NotifyCollisionToParent = false;
 		}
@@ -200,7 +201,7 @@ namespace Metegol.Avatar
 		{
 			base.CollisionWithAvatar(otherAvatar);
 			// Only the latest collision is kept. It stays until IsDribbleEvent consumes it while
-			// the skill is active.
+			// the skill is active, or until the skill finishes.
 			m_CollideWith = otherAvatar;
 		}
 		

@@ -251,6 +251,7 @@ namespace PassToTen.Avatar
       // Speed is restored only after the finish state, so the end animation also plays at 1.5
       // times speed.
       m_Animator.AnimSpeed = 1;
+      m_CollideWith = null;
       if (m_Repulser != null)
       {
         m_Repulser.NotifyCollisionToParent = false;
