@@ -80,6 +80,7 @@ namespace Foosball.Avatar
 			pinkGangSfxCED.m_SoundEffects[0] = new SoundEffect();
 			pinkGangSfxCED.m_SoundEffects[0].m_RandomSound = true;
 			pinkGangSfxCED.m_SoundEffects[0].m_SoundId = "SpecialSkill_Effect";
+			pinkGangSfxCED.SoundsInterface = this.Avatar;
 			
 			// Both sound detectors watch the same curve, at 0.2 and 0.3, so the effect and the
 			// voice fire at different points.

@@ -90,6 +90,7 @@ namespace PassToTen.Avatar
       CurvePartDetSSFXSound.m_SoundEffects[0] = new SoundEffect();
       CurvePartDetSSFXSound.m_SoundEffects[0].m_RandomSound = true;
       CurvePartDetSSFXSound.m_SoundEffects[0].m_SoundId = "SpecialSkill_Effect";
+      CurvePartDetSSFXSound.SoundsInterface = Avatar;
 
 
       // Sound voice
