@@ -226,6 +226,7 @@ public class AvatarDecoratorShootSS<SubclassType> : AvatarDecoratorSpecialSkill<
 
     protected override void ExitFromFinishSpecialSkill()
     {
+        base.ExitFromFinishSpecialSkill();
         // Undoes the base deactivation made in PrepareSpecialSkillShoot.
         SetSpecialSkillActive(true);
     }

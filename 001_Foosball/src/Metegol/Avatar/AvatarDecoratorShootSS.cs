@@ -231,6 +231,7 @@ namespace Metegol.Avatar
 		
 		protected override void ExitFromFinishSpecialSkill()
 		{
+			base.ExitFromFinishSpecialSkill();
 			SetSpecialSkillActive( true );
 		}
 

@@ -137,6 +137,7 @@ namespace PassToTen.Avatar
     }
     protected override void ExitFromFinishSpecialSkill ()
     {
+      base.ExitFromFinishSpecialSkill ();
       // Uses this class's override, so both the base state and m_IsSpecialSkillActive are set back
       // to true.
       SetSpecialSkillActive (true);
