@@ -112,7 +112,7 @@ namespace Foosball.Avatar
 
         protected override void ExitFromFinishSpecialSkill()
         {
-            base.ExitFromSpecialSkill();
+            base.ExitFromFinishSpecialSkill();
             if(m_IsSpecialSkillActive)
             {
                 Avatar.ActivateSkill(m_Team, false);
