@@ -151,6 +151,9 @@ namespace Foosball.Avatar.Tools
 				
 				// m_CurrentCutoff stays near 0.95 here, so a later LaunchIcing starts from that
 				// value, not from 1.
+				m_PositionLock = false;
+				transform.localPosition = m_OriginalPosition;
+				transform.localRotation = m_OriginalRotation;
 				gameObject.SetActive(false);
 			}
 			yield return null;
