@@ -46,7 +46,7 @@ namespace Foosball.Ball
 
 		protected override void Awake()
 		{
-			base.Start ();
+			base.Awake ();
 
 			m_CatchBallObject = new CatchBallObservable();
 
