@@ -208,6 +208,10 @@ namespace Foosball.Camera
             {
                 midLineMoveSpeed = c_MidLineMoveSpeed;
             }
+            else if (midLineMoveSpeed < -c_MidLineMoveSpeed)
+            {
+                midLineMoveSpeed = -c_MidLineMoveSpeed;
+            }
 
             m_MidLineOffset += midLineMoveSpeed * Time.deltaTime;
         }
