@@ -120,6 +120,18 @@ namespace Foosball.Field
 		
 		public override void StartEvent(int team)
 		{
+			// solo la primera vez activo los scripts de los colliders
+			if(m_FirstEvent)
+			{
+				m_FirstEvent = false;
+				
+				foreach(VelocityDependentCollisionScript script in m_BallsScript)
+				{
+					script.Enable();
+				}
+			}
+			// end
+			
 			// elige la bola random
 			int ballToLaunch = UnityEngine.Random.Range(0, m_ExistingBalls.Count);
 			m_BillardBall = m_ExistingBalls[ballToLaunch];
