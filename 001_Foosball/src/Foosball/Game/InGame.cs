@@ -388,6 +388,9 @@ namespace Foosball.Game
             m_DataTable.Ball.GameObject.SetActive(true);
             MelvoNia.Main.ShowCursor(false);
             m_NotifierManager.SendEvent(MelvoNia.Constants.Event.EEvent.KickOff, TweakKickingOffTeam(kickingOffTeam));
+
+            foreach (Sports.HumanPlayer.IHumanPlayer<Foosball.Avatar.IAvatar> player in m_HumanPlayers)
+                player.Enabled = true;
         }
 
         private void StartEndGame(params object[] args)
@@ -1170,7 +1173,7 @@ namespace Foosball.Game
                      UnityEngine.Vector3.Cross(camForwardProjected, UnityEngine.Vector3.up),
                      UnityEngine.Vector3.up);
 
-                // Input stays off until LaunchGameAfterFade enables it.
+                // Input stays off until StartGame enables it.
                 player.Enabled = false;
             }
         }
