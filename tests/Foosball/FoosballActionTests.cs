@@ -133,6 +133,29 @@ public class FoosballActionTests : FoosballMatchScene
 	}
 
 	/// <summary>
+	/// The tackler, in the dangerous start of its tackle, reaches two opponents facing its way in
+	/// the same frame: both are fouled from behind and fall.
+	/// </summary>
+	[Fact]
+	public void ATackleFromBehindThatReachesTwoOpponentsInOneFrameFellsThemBoth()
+	{
+		AvatarDirector tackler = Avatar(Away, 3), first = Avatar(Home, 2), second = Avatar(Home, 3);
+		tackler.Tackle(Vector3.right);
+		tackler.ActorUpdate();
+		PlayerLoop.RunFrame();
+		foreach (AvatarDirector avatar in new[] { first, second })
+		{
+			avatar.Transform.rotation = Quaternion.LookRotation(Vector3.right);
+			avatar.Transform.position = tackler.Position + tackler.Forward * 0.25f;
+		}
+		second.Transform.position += new Vector3(0, 0, 0.05f);
+
+		Rule<ContactRule>("Contact").Update();
+
+		Assert.True(first.IsFalling() && second.IsFalling());
+	}
+
+	/// <summary>
 	/// An AI receiver, asked to shoot as the pass comes, meets it with a one-touch reception (the
 	/// shot's clip). When the ball, in play, reaches its feet only after that clip has ended, the
 	/// shot still goes and the ball flies off its foot. The receiver is ticked each frame as the

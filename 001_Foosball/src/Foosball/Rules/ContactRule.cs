@@ -179,7 +179,7 @@ namespace Foosball.Rules
                         m_NotifierManager.SendEvent(Event.EEvent.Stats_Tackle, tackler, tackled);
                         if (FoulOnTackle(tackler, tackled) == true)
                         {
-                            m_AfterTackle.Add(tackler, tackled);
+                            m_AfterTackle[tackler] = tackled;
                             Fall(tackled);
                         }
                         else if (ShouldFall(tackler, tackled) == true)
