@@ -75,6 +75,8 @@ public class
 			{ SendResult(false); }
 		else
 			{ SendResult(true); }
+
+		m_CheckDribble = false;
 		}
 
 
