@@ -126,6 +126,7 @@ public class
 				if (fainted.IsTackling())
 					{
 					fainted.FallOnContact(-fainted.Forward);
+					m_FallDirection[fainted] = -fainted.Forward;
 					isTackling = true;
 					}
 				else

@@ -115,6 +115,7 @@ namespace PassToTen.Rules
                 if (avatar.IsTackling())
                 {
                     avatar.FallOnContact(-avatar.Forward);
+                    m_FallDirection[avatar] = -avatar.Forward;
                     dodge = true;
                 }
                 else
