@@ -100,8 +100,9 @@ namespace Foosball.Rules
                             if (avatar.IsTackling())
                             {
                                 // A tackling avatar falls backwards, and its stored push direction
-                                // is left unchanged.
+                                // follows that fall.
                                 avatar.FallOnContact(-avatar.Forward);
+                                m_FallDirection[avatar] = -avatar.Forward;
                             }
                             else if (Vector3.Dot((avatar.Position - m_Fooler.Position).NormalizedSafe(), avatar.Forward) >= 0.0f)
                             {

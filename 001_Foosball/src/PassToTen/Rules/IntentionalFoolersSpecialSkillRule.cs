@@ -79,6 +79,7 @@ namespace PassToTen.Rules
                         if (avatar.IsTackling())
                         {
                             avatar.FallOnContact(-avatar.Forward);
+                            m_FallDirection[avatar] = -avatar.Forward;
                         }
                         else
                         {
