@@ -111,6 +111,7 @@ namespace Foosball.Rules
             if (catcher != m_Receiver)
             {
                 SendResult(false);
+                m_CheckPass = false;
             }
         }
 

@@ -100,6 +100,7 @@ namespace PassToTen.Rules
                 if (!Object.ReferenceEquals(catcher, m_Receiver))
                 {
                     SendResult(false);
+                    m_CheckPass = false;
                 }
             }
         }
