@@ -81,6 +81,8 @@ namespace Foosball.Rules
 			{
 				SendResult(true);
 			}
+
+			m_CheckTackle = false;
 		}
 
 		private void SendResult(bool success)

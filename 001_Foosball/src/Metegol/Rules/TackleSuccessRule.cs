@@ -85,6 +85,8 @@ namespace Metegol.Rules
 			{
 				SendResult(true);
 			}
+
+			m_CheckTackle = false;
 		}
 		
 		private void SendResult(bool success)

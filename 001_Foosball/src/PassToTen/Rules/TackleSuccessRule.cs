@@ -62,8 +62,7 @@ namespace PassToTen.Rules
             }
 
             // The catch decides the result: the tackler catching is success, anyone else is
-            // failure. m_CheckTackle stays set, so the tackler's next non-Start tackle event
-            // reports again.
+            // failure. The check then ends.
             if (catcher != m_Tackler)
             {
                 SendResult(false);
@@ -72,6 +71,8 @@ namespace PassToTen.Rules
             {
                 SendResult(true);
             }
+
+            m_CheckTackle = false;
         }
 
         private void SendResult(bool success)
