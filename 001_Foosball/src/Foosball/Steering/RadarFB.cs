@@ -62,7 +62,7 @@ namespace Foosball.Steering {
 		{
 	        // A neighbour the base would keep is still removed once the mask rejects it, so
 	        // changing the mask prunes existing neighbours.
-	        if( !base.ShouldRemoveNeighboor( vehicle ) && !CheckPlayerMask( vehicle ) ) return true;
+	        if( base.ShouldRemoveNeighboor( vehicle ) || !CheckPlayerMask( vehicle ) ) return true;
 	        return false;
 		}
 

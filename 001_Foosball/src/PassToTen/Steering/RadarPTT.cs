@@ -47,7 +47,7 @@ namespace PassToTen.Steering
 
         protected override bool ShouldRemoveNeighboor(Vehicle vehicle)
         {
-            return !base.ShouldRemoveNeighboor(vehicle) && !CheckPlayerMask(vehicle);
+            return base.ShouldRemoveNeighboor(vehicle) || !CheckPlayerMask(vehicle);
         }
 
         public bool CheckPlayerMask(Vehicle vehicle)

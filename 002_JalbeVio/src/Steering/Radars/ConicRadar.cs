@@ -37,9 +37,9 @@ namespace JalbeVio.Steering.Radars
 
         protected override bool ShouldRemoveNeighboor(Vehicle vehicle)
         {
-            // Returns true only when the base check keeps the vehicle and the vehicle has left the
+            // Returns true when the base check removes the vehicle or the vehicle has left the
             // cone. Every other case returns false.
-            if (!base.ShouldRemoveNeighboor(vehicle) && !Vehicle.IsInNeighborhood(vehicle, m_SqrMinRadius, m_SqrMaxRadius, m_AngleCos))
+            if (base.ShouldRemoveNeighboor(vehicle) || !Vehicle.IsInNeighborhood(vehicle, m_SqrMinRadius, m_SqrMaxRadius, m_AngleCos))
                 return true;
 
             return false;
