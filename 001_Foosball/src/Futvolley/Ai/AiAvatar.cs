@@ -384,7 +384,7 @@ namespace Futvolley.Ai
             Vector3 result = m_InitialPos;
 
             Vector3 myPos = m_AvatarController.Position;
-            Vector3 myPosAlt = m_AvatarController.Position;
+            Vector3 myPosAlt = m_TeamMate.AvatarController.Position;
             Vector3 tmPos = m_TeamMate.m_InitialPos;
 
             float d1 = (tmPos - myPos).sqrMagnitude;
