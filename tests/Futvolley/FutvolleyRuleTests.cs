@@ -18,6 +18,22 @@ public class FutvolleyRuleTests : FutvolleyCourt
 	}
 
 	[Fact]
+	public void ABallThatLandsAndThenBouncesIntoTheOutOfFieldVolumeScoresOnce()
+	{
+		// Beyond the far end of the court the ground is also an out-of-field volume.
+		BoxCollider outside = NetCourt.Piece(null, "OutOfField", new Vector3(18f, 1f, 0f), typeof(BoxCollider)).GetComponent<BoxCollider>();
+		outside.gameObject.layer = 27;
+		outside.isTrigger = true;
+		outside.size = new Vector3(24f, 2f, 20f);
+
+		m_Ball.Service(new Vector3(5.5f, 0f, 0f), new Vector3(1f, 0.5f, 0f).normalized, 0, 0, Color.white);
+		for (int i = 0; i < 120; ++i) PlayerLoop.RunFrame();
+
+		Assert.True(m_Ball.Position.x > 6f);
+		Assert.Equal(new[] { 1, 0 }, m_Rule.Score);
+	}
+
+	[Fact]
 	public void TheTeamThatSendsTheBallOutOrDownOnItsOwnCourtConcedes()
 	{
 		// Team 1 shoots long, past the left end of the court.

@@ -166,6 +166,9 @@ namespace Futvolley.Ball
             // Matches the layer 27 collision branch, but without particles or sound.
             // m_HitTheGround is set after OutOfField and before BallHitTheGround, so only
             // BallHitTheGround listeners see it true.
+            if (m_HitTheGround || rigidbody.isKinematic)
+                return;
+
             if (other.gameObject.layer == 27)
             {
                 m_NotifierManager.SendEvent(NotificationEvent.OutOfField, null);
@@ -262,8 +265,8 @@ namespace Futvolley.Ball
             // A service starts a fresh pass count.
             m_TeamTouch = 0;
 
-            // Service and Shoot send BallShot with target and team. Pass sends it with only the
-            // avatar id, before checking for failure.
+            // Service and Shoot send BallShot with target and team. Pass sends only BallTouched
+            // with the avatar id, before checking for failure.
             m_NotifierManager.SendEvent(NotificationEvent.BallShot, target, teamId, avatarId);
             m_NotifierManager.SendEvent(NotificationEvent.BallTouched, avatarId);
 
@@ -275,7 +278,7 @@ namespace Futvolley.Ball
         {
             m_Target = target;
             m_TrajectoryColor = color;
-            m_NotifierManager.SendEvent(NotificationEvent.BallShot, avatarId);
+            m_NotifierManager.SendEvent(NotificationEvent.BallTouched, avatarId);
 
 
             // After ground contact or two passes, the pass fails and the counter is not raised.
