@@ -99,14 +99,14 @@ namespace Futvolley.Game {
 		public override GameFSM ConfigureGame(View gameMaster) {
 			// Each step depends on the ones before it: the ball reads the field's enum and service
 			// position, and the avatars read the teams, vests, field start positions and ball. The
-			// &= operator does not short-circuit, so every step still runs after an earlier one
-			// has failed.
+			// && operator short-circuits, so a step runs only while every earlier one has
+			// succeeded.
 			bool result = true;
-			result &= ConfigureField();
-			result &= ConfigureBall();
-			result &= ConfigureTeams();
-			result &= ConfigureAvatars();
-			result &= ConfigureRules();
+			result = result && ConfigureField();
+			result = result && ConfigureBall();
+			result = result && ConfigureTeams();
+			result = result && ConfigureAvatars();
+			result = result && ConfigureRules();
 			return result ? base.ConfigureGame(gameMaster) : null;
 		}
 
@@ -133,13 +133,17 @@ namespace Futvolley.Game {
 				for (int j = 0; j < teams.Length; j++) {
 					for (i = 0; i < 2; i++) {
 						AvatarController avatarController = teams[j].Avatars[i];
-						if ( teams[j].HumanPlayer.Length > 0 ) {
+						int humanCount = 0;
+						while ( humanCount < teams[j].HumanPlayer.Length && teams[j].HumanPlayer[humanCount] != null ) {
+							humanCount++;
+						}
+						if ( humanCount > 0 ) {
 							// A single human colours both avatars of the team. With two humans,
 							// avatar i takes the colour of human i. Teams with no human keep the
 							// colour set in ConfigureAvatars.
-							if ( teams[j].HumanPlayer.Length == 1 ) {
+							if ( humanCount == 1 ) {
 								avatarController.GGIColor = teams[j].HumanPlayer[0].PlayerColor;
-							}else if( i < teams[j].HumanPlayer.Length ) {
+							}else if( i < humanCount ) {
 								avatarController.GGIColor = teams[j].HumanPlayer[i].PlayerColor;
 							}
 
