@@ -201,7 +201,7 @@ namespace Futvolley.HumanPlayer
                 m_Controllable.SignalPass();
             }
 
-            if (!pressed && transit)
+            if (m_Controllable != null && !pressed && transit)
             {
                 m_Controllable.EndPass();
             }
@@ -265,11 +265,11 @@ namespace Futvolley.HumanPlayer
             if (pressed == false && transit == true)
             {
                 // only for serve
-                if (m_Controllable.HasTheBall())
+                if (m_Controllable != null && m_Controllable.HasTheBall())
                 {
                     m_Controllable.EndService(m_GaugePercent);
                 }
-                else
+                else if (m_Controllable != null)
                 {
                     m_Controllable.EndAction();
                 }
@@ -494,11 +494,11 @@ namespace Futvolley.HumanPlayer
                 AvatarController avatarController = null;
                 AvatarController avatarController2 = null;
 
-                m_AvatarSelected = GetTheClosestAvatarID((Vector3)args[0]);
-                avatarController = m_HumanPlayer.Team.Avatars[m_AvatarSelected];
-                avatarController2 = m_HumanPlayer.Team.Avatars[(m_AvatarSelected + 1) % 2];
+                int closestAvatar = GetTheClosestAvatarID((Vector3)args[0]);
+                avatarController = m_HumanPlayer.Team.Avatars[closestAvatar];
+                avatarController2 = m_HumanPlayer.Team.Avatars[(closestAvatar + 1) % 2];
 
-                // The closest avatar's index is recorded, but control is not switched; only the
+                // The closest avatar is found, but control is not switched; only the
                 // current avatar anticipates.
                 if (avatarController != null && avatarController2 != null)
                 {
