@@ -426,8 +426,8 @@ namespace Gui
                 if (id != 0)
                 {
                     done = true;
-                    m_EventHUDName.Remove(m_EventHUDName[id]);
-                    m_EventHUDCurrentState.Remove(m_EventHUDCurrentState[id]);
+                    m_EventHUDName.RemoveAt(id);
+                    m_EventHUDCurrentState.RemoveAt(id);
                 }
             }
 
@@ -464,9 +464,9 @@ namespace Gui
                 if (id != 0)
                 {
                     done = true;
-                    m_EventHUDName.Remove(m_EventHUDName[id]);
+                    m_EventHUDName.RemoveAt(id);
                     doneType = m_EventHUDCurrentState[id];
-                    m_EventHUDCurrentState.Remove(m_EventHUDCurrentState[id]);
+                    m_EventHUDCurrentState.RemoveAt(id);
                 }
             }
 
