@@ -277,6 +277,7 @@ namespace Gui
         private System.Collections.IEnumerator coResizeButtonsCollider()
         {
             List<Transform> items = new List<Transform>(GetNavigableItems());
+            items.Sort(SortList);
             Transform item;
             tk2dTextMesh oldTextMesh = null;
             foreach (Transform nextItem in items)
