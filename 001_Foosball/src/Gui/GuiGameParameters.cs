@@ -200,6 +200,7 @@ namespace Gui
 					if(scrollingList != null)
 					{
 						int time = (int)m_SaveManager.GetValue("ValueToReach" + 0);
+						time = time == 0 ? 8 : time;
 						m_ScrollTimeValue = time;
 						scrollingList.InstantChangeMainItem(time.ToString());
 					}
