@@ -89,7 +89,7 @@ namespace Gui
 
 			//Achievement Translation.
 			GameObject go = null;
-			var offsetX = -0.75f;
+			var offsetX = 0.0f;
 			bool translationDone = false;
 
 			for( int i = 0; i < 3; i++ )
@@ -98,14 +98,15 @@ namespace Gui
 				if(go != null)
 				{
 					// This undoes the previous Enter's layout. Entries pushed off by -100 in x
-					// come back, and from then on every entry after the first drops 0.75.
+					// come back, and each entry drops 0.75 for every hidden entry before it.
+					if (i != 0 && translationDone){
+						go.transform.localPosition += new Vector3( 0.0f, offsetX, 0.0f);
+					}
+
 					if (go.transform.localPosition.x < -50.0f){ //Negative and big # to avoid rounding...?
 						translationDone = true;
 						go.transform.localPosition += new Vector3( 100.0f, 0.0f, 0.0f );
-					}
-
-					if (i != 0 && translationDone){
-						go.transform.localPosition += new Vector3( 0.0f, offsetX, 0.0f);
+						offsetX -= 0.75f;
 					}
 				}
 			}
