@@ -397,6 +397,7 @@ namespace Gui
 				
 				m_NotifierManager.UnregisterDelegate(KickOff_Restart, Event.EEvent.KickOff_Restart);
 				
+				m_NotifierManager.UnregisterDelegate(KickOff, Event.EEvent.KickOff);
 				m_NotifierManager.UnregisterDelegate(StatsFeedback, Event.EEvent.Stats_Feedback);
 			}
 		}
