@@ -113,7 +113,7 @@ namespace Gui
 								m_Action2TextGlow[i] = labelGlow2.GetComponent<tk2dTextMesh>();
 								if(m_Action2TextGlow[i].IsValid("T" + (i + 1) + "- TextGlow2 TextMesh"))
 								{
-									SetText(m_Action1TextGlow[i], JalbeVio.Localization.GetLocalizedText("Pass"));
+									SetText(m_Action2TextGlow[i], JalbeVio.Localization.GetLocalizedText("ButtonAAttack"));
 									m_Action2TextGlow[i].gameObject.SetActive(false);
 								}
 							}
@@ -324,6 +324,7 @@ namespace Gui
 					m_CoroutineManager.StartCoroutine(DisplayHideGui(), this);
 
 					SetText(m_Action1Text[teamID], JalbeVio.Localization.GetLocalizedText("Serve"));
+					SetText(m_Action1TextGlow[teamID], JalbeVio.Localization.GetLocalizedText("Serve"));
 					m_Action1Text[teamID].renderer.enabled		=
 					m_Action1Button[teamID].renderer.enabled	=
 					m_Action1TextGlow[teamID].renderer.enabled	=
@@ -338,6 +339,7 @@ namespace Gui
 					// a pass-or-shoot choice.
 					m_IsPassShotAction[teamID] = true;
 					SetText(m_Action1Text[teamID], JalbeVio.Localization.GetLocalizedText("ButtonBAttack"));
+					SetText(m_Action1TextGlow[teamID], JalbeVio.Localization.GetLocalizedText("ButtonBAttack"));
 					m_Action1Text[teamID].renderer.enabled		=
 					m_Action1Button[teamID].renderer.enabled	=
 					m_Action2Text[teamID].renderer.enabled		=
@@ -346,6 +348,7 @@ namespace Gui
 
 				case "Shoot":
 					SetText(m_Action1Text[teamID], JalbeVio.Localization.GetLocalizedText("ButtonBAttack"));
+					SetText(m_Action1TextGlow[teamID], JalbeVio.Localization.GetLocalizedText("ButtonBAttack"));
 					m_Action1Text[teamID].renderer.enabled		=
 					m_Action1Button[teamID].renderer.enabled	= true;
 

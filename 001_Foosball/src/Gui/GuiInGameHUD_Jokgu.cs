@@ -127,7 +127,7 @@ namespace Gui
 									m_Action2TextGlow[iTeam] = trans2.GetComponent<tk2dTextMesh>();
 									if (m_Action2TextGlow[iTeam].IsValid("T" + (iTeam+1) + "- TextGlow2 TextMesh"))
 									{
-										SetText(m_Action1TextGlow[iTeam], Localization.GetLocalizedText("Pass"));
+										SetText(m_Action2TextGlow[iTeam], Localization.GetLocalizedText("ButtonAAttack"));
 										m_Action2TextGlow[iTeam].gameObject.SetActive(false);
 									}
 								}
@@ -417,6 +417,7 @@ namespace Gui
 						m_CoroutineManager.StartCoroutine(DisplayHideGui(), this);
 						
 						SetText(m_Action1Text[teamId], Localization.GetLocalizedText("Serve"));
+						SetText(m_Action1TextGlow[teamId], Localization.GetLocalizedText("Serve"));
 						
 						m_Action1Text[teamId].renderer.enabled   = true;
 						m_Action1Button[teamId].renderer.enabled = true;
@@ -435,6 +436,7 @@ namespace Gui
 						m_IsPassShotAction[teamId] = true;
 						
 						SetText(m_Action1Text[teamId], Localization.GetLocalizedText("ButtonBAttack"));
+						SetText(m_Action1TextGlow[teamId], Localization.GetLocalizedText("ButtonBAttack"));
 						
 						m_Action1Text[teamId].renderer.enabled   = true;
 						m_Action1Button[teamId].renderer.enabled = true;
@@ -446,6 +448,7 @@ namespace Gui
 					case "Shoot": // Shoot action (one button)
 					{
 						SetText(m_Action1Text[teamId], Localization.GetLocalizedText("ButtonBAttack"));
+						SetText(m_Action1TextGlow[teamId], Localization.GetLocalizedText("ButtonBAttack"));
 						
 						m_Action1Text[teamId].renderer.enabled   = true;
 						m_Action1Button[teamId].renderer.enabled = true;
