@@ -156,25 +156,26 @@ namespace Gui
 
             GameObject achievGO = null;
 
-            float UpShift = -0.75f;
+            float UpShift = 0f;
 
             bool replaceInCenter = false;
             // A slot left of x = -50 was pushed out by the hiding step below, so it moves back by
-            // the same 100. Once one slot has been restored, each later slot is lowered by 0.75.
+            // the same 100. Each slot is lowered by the lift it got from the hidden slots before it.
             for (int i = 0; i < 3; i++)
             {
                 achievGO = Finder.FindGameObject(teamInfoPanel, "Achievement" + i);
                 if (achievGO != null)
                 {
+                    if (i != 0)
+                    {
+                        if (replaceInCenter)
+                            achievGO.transform.Translate(new Vector3(0f, UpShift, 0f));
+                    }
                     if (achievGO.transform.localPosition.x < -50f)
                     {
                         replaceInCenter = true;
                         achievGO.transform.localPosition += new Vector3(100f, 0f, 0f);
-                    }
-                    if (i != 0)
-                    {
-                        if (replaceInCenter)
-                            achievGO.transform.localPosition += new Vector3(0f, UpShift, 0f);
+                        UpShift -= 0.75f;
                     }
                 }
             }
