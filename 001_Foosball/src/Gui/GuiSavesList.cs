@@ -533,6 +533,7 @@ namespace Gui
             // ConfirmFunction.
             if (m_SaveName != "NoPlayer")
             {
+                m_Popup = null;
                 m_GuiFSM.ActivateStateAsPopup(new GuiConfirmPopup("DeleteSave", m_SaveName), this);
             }
         }
