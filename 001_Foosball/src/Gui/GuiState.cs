@@ -680,7 +680,9 @@ namespace Gui
 					MenuScrollbar foo = slider.GetComponent<MenuScrollbar>();
 					if (foo != null)
 					{
+						foo.OnScroll -= GuiState_ScrollBar_OnScroll;
 						foo.OnScroll += GuiState_ScrollBar_OnScroll;
+						foo.barUIItem.OnClickUIItem -= GuiState_ScrollBar_OnScrollRelease;
 						foo.barUIItem.OnClickUIItem += GuiState_ScrollBar_OnScrollRelease;
 					}
 				}
