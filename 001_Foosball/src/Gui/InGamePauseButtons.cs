@@ -137,9 +137,9 @@ namespace Gui
 			Foosball.Game.GameFactory gameFactory = JalbeVio.Singleton<Foosball.Game.GameFactory>.Instance;
 			Foosball.DataTable dataTable = gameFactory.DataTable;
 
-			// Only a story-mode win against the Ultimate team opens the end-of-story screen. Other
-			// opponents fade back to story mode, and without team data the game goes straight to
-			// the main menu.
+			// Only a story-mode win against the Ultimate team opens the end-of-story screen. Any
+			// other result fades back to story mode, and without team data the game goes straight
+			// to the main menu.
 			if (dataTable != null && dataTable.Teams != null)
 			{
 				if (dataTable.Teams[1].TeamEnum == MelvoNia.Constants.Game.ETeam.Ultimate)
@@ -147,6 +147,10 @@ namespace Gui
 					if (isStoryMode && isVictory)
 					{
 						ButtonLauncher.s_GuiFsm.ActivateState(new GuiEndOfStoryMode());
+					}
+					else
+					{
+						JalbeVio.MonoBehaviourPersistantSingleton<ScreenFader>.Instance.StartFade(ScreenFader.EFade.FadeIn, this.ReturnToStoryMode);
 					}
 				}
 				else
