@@ -39,9 +39,9 @@ public class HighlightFloorLine : IxteFen
             Color color = Color.black;
 
             // The step is applied per frame, not per second. At 0.2 the line reaches full red 4
-            // frames after SetFoul. Color.Lerp clamps t, but m_ActualLerp keeps rising during the
-            // hold, and the fade back takes as many frames as it rose.
-            m_ActualLerp += m_SmoothCoefficient * (m_ShutDown? -1 : 1);
+            // frames after SetFoul. m_ActualLerp is kept within [0, 1], so the fade back starts
+            // from full red as soon as the hold ends.
+            m_ActualLerp = Mathf.Clamp01(m_ActualLerp + m_SmoothCoefficient * (m_ShutDown? -1 : 1));
             color = Color.Lerp(m_InitialColor, m_FoulColor, m_ActualLerp);
             m_Material.SetColor("_Color", color);
 
