@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 
 using UnityEngine;
@@ -45,7 +46,7 @@ namespace JalbeVio.XKInput
 		{
 			float[] newAxis = GetAxis();
 			
-			if(newAxis != LastAxis)
+			if(!newAxis.SequenceEqual(LastAxis))
 			{
 				LastAxis = newAxis;
 				param = LastAxis;
@@ -60,7 +61,7 @@ namespace JalbeVio.XKInput
 		{
 			float[] newAxis = GetAxis();
 			
-			if(newAxis != LastAxis)
+			if(!newAxis.SequenceEqual(LastAxis))
 			{
 				param = GetDelta(newAxis, LastAxis);
 				LastAxis = newAxis;
@@ -80,10 +81,10 @@ namespace JalbeVio.XKInput
 			
 			for(int i=0; i<m_AxisName.Length; i++)
 			{
-				if(newAxis[i] != m_IgnoredValue[i])
+				if(newAxis[i] != IgnoredValue[i])
 				{
 					// A zero radius means any departure from the ignored value counts.
-					if(m_IgnoredRadius[i] == 0f)
+					if(IgnoredRadius[i] == 0f)
 					{
 						param = newAxis;
 						return true;
@@ -92,7 +93,7 @@ namespace JalbeVio.XKInput
 					{
 						// The test is strict. With ignored value 0 and radius 0.2, a reading of
 						// 0.2 is ignored and 0.25 fires.
-						if(UnityEngine.Mathf.Abs(newAxis[i] - m_IgnoredValue[i]) > m_IgnoredRadius[i])
+						if(UnityEngine.Mathf.Abs(newAxis[i] - IgnoredValue[i]) > IgnoredRadius[i])
 						{
 							param = newAxis;
 							return true;
@@ -309,9 +310,9 @@ namespace JalbeVio.XKInput
 				for(int i=0; i<this.Count; i++)
 				{
 					s+= ';';
-					s+= StringSerializer.SerializeS(m_IgnoredValue[i]);
+					s+= StringSerializer.SerializeS(IgnoredValue[i]);
 					s+= ';';
-					s+= StringSerializer.SerializeS(m_IgnoredRadius[i]);
+					s+= StringSerializer.SerializeS(IgnoredRadius[i]);
 				}
 			}
 			
