@@ -79,7 +79,7 @@ namespace JalbeVio.XKInput
 		{
 			// Locks input while the cursor is inside the rectangle; the lock lasts until
 			// LateUpdate. The rectangle is returned unchanged.
-			if( guiRect.Contains(Input.mousePosition) ) { m_InputsLocked = true; }
+			if( guiRect.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)) ) { m_InputsLocked = true; }
 			return guiRect;
 		}
 
