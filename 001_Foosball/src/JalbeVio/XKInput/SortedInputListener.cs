@@ -69,13 +69,14 @@ namespace JalbeVio.XKInput
 		  // A zero coefficient counts as unset: UpdateIndexFromTransform then logs an error and
 		  // returns 0, as it also does without a transform.
 		  m_PositionCoefficient	= positionCoefficients;
-		  // The computor only takes effect through UpdatePriorityIndex; until then PriorityIndex
-		  // stays at its default of 0.
-		  m_IndexComputor		= UpdateIndexFromTransform; }
+		  // The computor takes effect through UpdatePriorityIndex, run once here.
+		  m_IndexComputor		= UpdateIndexFromTransform;
+		  UpdatePriorityIndex(); }
 
 		/** Constructor sorted with a provided prioritycomputor method */
 		public SortedInputListener( PriorityIndexCompute indexComputor )
-		{ m_IndexComputor = indexComputor; }
+		{ m_IndexComputor = indexComputor;
+		  UpdatePriorityIndex(); }
 		
 	}
 	#endregion
