@@ -1791,7 +1791,7 @@ namespace Jokgu.Avatar
 					if (m_BallOnFloorFrame < m_BallTrajectory.Length)
 						ballLaunchFrame = m_LaunchAnimBallFrame[(int)m_Actor.PassShootType] + c_ContactFrames[(int)m_Actor.PassShootType];
 					else
-						ballLaunchFrame = m_LaunchAnimBounceFrame[(int)m_Actor.PassShootType].A + c_ContactFrames[(int)m_Actor.PassShootType];
+						ballLaunchFrame = m_LaunchAnimBounceFrame[(int)m_Actor.PassShootType].A + c_ContactFrames[(int)m_Actor.PassShootType] + m_BallTrajectory.Length;
 				}	// if (m_Actor.PassShootType != Avatar.EPassShootType.Count)
 
 				// frameDiff is how early the press comes before the contact frame. More than 1.5 s
