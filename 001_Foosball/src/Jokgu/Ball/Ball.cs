@@ -270,7 +270,7 @@ namespace Jokgu.Ball
         public void Pass(Vector3 target, Vector3 direction, int teamId, int avatarId, Vector3 defaultVelocity, Color color, bool isLeftSide)
         {
             m_TrajectoryColor = color; m_Target = target;
-            m_NotifierManager.SendEvent(MelvoNia.Constants.Event.EEvent.BallShot, avatarId);
+            m_NotifierManager.SendEvent(MelvoNia.Constants.Event.EEvent.BallTouched, avatarId);
             // A team gets at most two passes, since Service and Shoot reset m_TeamTouch and only
             // Pass raises it. The third pass, or any pass while out of play, falls back to the
             // failed-pass motion.
