@@ -90,15 +90,15 @@ namespace Jokgu.Game
 		/// </summary>
 		public override Sports.Game.GameFSM ConfigureGame(View gameMaster)
 		{
-			// & does not short-circuit, so every step runs even after an earlier one fails; only
+			// && short-circuits, so a step runs only while every earlier one has succeeded; only
 			// the combined result decides whether base.ConfigureGame runs. Order matters: the ball
 			// reads the field, and avatars read the teams, field and ball.
 			bool configured = true;
-			configured &= ConfigureField();
-			configured &= ConfigureBall();
-			configured &= ConfigureTeams();
-			configured &= ConfigureAvatars();
-			configured &= ConfigureRules();
+			configured = configured && ConfigureField();
+			configured = configured && ConfigureBall();
+			configured = configured && ConfigureTeams();
+			configured = configured && ConfigureAvatars();
+			configured = configured && ConfigureRules();
 			if (configured)
 			{
 				return base.ConfigureGame(gameMaster);
@@ -137,13 +137,18 @@ namespace Jokgu.Game
 					for (i = 0; i < 3; ++i)
 					{
 						AvatarController a = teams[j].Avatars[i];
-						if (teams[j].HumanPlayer.Length > 0)
+						int humanCount = 0;
+						while (humanCount < teams[j].HumanPlayer.Length && teams[j].HumanPlayer[humanCount] != null)
 						{
-							if (teams[j].HumanPlayer.Length == 1)
+							humanCount++;
+						}
+						if (humanCount > 0)
+						{
+							if (humanCount == 1)
 							{
 								a.GGIColor = teams[j].HumanPlayer[0].PlayerColor;
 							}
-							else if (i < teams[j].HumanPlayer.Length)
+							else if (i < humanCount)
 							{
 								a.GGIColor = teams[j].HumanPlayer[i].PlayerColor;
 							}
