@@ -156,7 +156,7 @@ namespace Jokgu.HumanPlayer
 			{
 				m_Controllable.SignalPass();
 			}
-			if (!pressed && transit)
+			if (m_Controllable != null && !pressed && transit)
 			{
 				m_Controllable.EndPass();
 			}
@@ -221,11 +221,11 @@ namespace Jokgu.HumanPlayer
 			// otherwise the shot ends. The gauge then resets to full.
 			if (!pressed && transit)
 			{
-                if (m_Controllable.HasTheBall())
+                if (m_Controllable != null && m_Controllable.HasTheBall())
                 {
                     m_Controllable.EndService(m_GaugePercent);
                 }
-                else
+                else if (m_Controllable != null)
                 {
                     m_Controllable.EndShoot();
                 }
