@@ -109,8 +109,8 @@ namespace Futvolley.TargetSystem
 
             if (m_MoveTimer <= c_MoveTime)
             {
-                m_MoveTimer += Time.deltaTime * 10.0f;
-                m_TargetSystem.Position = Vector3.Lerp(m_LastPosition, m_Position, m_MoveTimer);
+                m_MoveTimer += Time.deltaTime;
+                m_TargetSystem.Position = Vector3.Lerp(m_LastPosition, m_Position, m_MoveTimer / c_MoveTime);
             }
 
             Color color = m_TargetSystem.Color;

@@ -137,8 +137,8 @@ namespace Jokgu.TargetSystem
 
 			if ( m_MoveTimer <= c_MoveTime )
 			{
-				m_MoveTimer += Time.deltaTime * 10;
-				m_TargetSystem.Position = Vector3.Lerp( m_LastPosition, m_Position, m_MoveTimer );
+				m_MoveTimer += Time.deltaTime;
+				m_TargetSystem.Position = Vector3.Lerp( m_LastPosition, m_Position, m_MoveTimer / c_MoveTime );
 			}
 
 			var color = m_TargetSystem.Color;
