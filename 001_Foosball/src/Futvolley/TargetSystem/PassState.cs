@@ -72,8 +72,8 @@ namespace Futvolley.TargetSystem
             // after stick input.
             if (m_Timer <= c_MoveTime)
             {
-                m_Timer += Time.deltaTime * 10.0f;
-                Vector3 pos = Vector3.Lerp(m_LastPosition, m_Position, m_Timer);
+                m_Timer += Time.deltaTime;
+                Vector3 pos = Vector3.Lerp(m_LastPosition, m_Position, m_Timer / c_MoveTime);
                 pos.x = Mathf.Clamp(pos.x, m_LimitX.x, m_LimitX.y);
                 pos.z = Mathf.Clamp(pos.z, m_LimitZ.x, m_LimitZ.y);
                 m_TargetSystem.Position = pos;

@@ -87,7 +87,7 @@ namespace Jokgu.TargetSystem
 					m_Radius = c_Radius / 2.0f;
 				}
 			}
-			if ( m_Timer <= c_MoveTime )
+			if ( m_Timer <= 1.0f )
 			{
 				// The factor advances by deltaTime / 0.05, which is 20 per second.
 				m_Timer += Time.deltaTime * (1.0f / c_MoveTime);
