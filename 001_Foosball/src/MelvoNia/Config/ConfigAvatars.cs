@@ -252,6 +252,9 @@ namespace MelvoNia.Config
                     {
                         foreach (XmlNode avatarsTypeNode in avatarTypesNodeList)
                         {
+                            if (avatarsTypeNode.NodeType != XmlNodeType.Element)
+                                continue;
+
                             string avatarName = avatarsTypeNode.Attributes["Name"].Value;
 
                             if (pass == 0 && avatarName != "Default")
