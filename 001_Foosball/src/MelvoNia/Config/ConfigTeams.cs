@@ -132,6 +132,7 @@ namespace MelvoNia.Config
 			// Update Default skillvalue based on Team
 			for (ETeam id = ETeam.Stripped; id < ETeam.Count; ++id)
 			{
+				if ( !m_TeamsDatas.ContainsKey(id) ) continue;
 				m_TeamsDatas[id][0].ShootSpecialSkillValue		*= m_TeamsDatas[ETeam.DefaultTeam][0].ShootSpecialSkillValue; 
 				m_TeamsDatas[id][0].DribbleSpecialSkillValue	*= m_TeamsDatas[ETeam.DefaultTeam][0].DribbleSpecialSkillValue;
 				m_TeamsDatas[id][0].PassSpecialSkillValue		*= m_TeamsDatas[ETeam.DefaultTeam][0].PassSpecialSkillValue;
