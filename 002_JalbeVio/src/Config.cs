@@ -79,9 +79,8 @@ namespace JalbeVio
 			if (Properties.Contains(prop))
 			{
 				float numProp = 0f;
-				// Parsing uses the current culture, so "1.5" fails where the decimal separator is
-				// a comma.
-				if (!Single.TryParse((string)Properties[prop], out numProp))
+				// Parsing uses the invariant culture, so "1.5" reads the same on every machine.
+				if (!Single.TryParse((string)Properties[prop], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out numProp))
 					LogParsingError(prop, "float");
 				return numProp;
 			}

@@ -353,7 +353,7 @@ namespace JalbeVio.Data
 			Char[] sep = " ,;()".ToCharArray();
 			Int32 nextSep = buffer.IndexOfAny(sep,idx);
 			if (nextSep == -1) {	nextSep = buffer.Length;	}
-			if (!Single.TryParse(buffer.Substring(idx,nextSep-idx),out res))
+			if (!Single.TryParse(buffer.Substring(idx,nextSep-idx),System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out res))
 			{
 				Logger.LogRed("Error", "float is invalid, please check it's loading way");
 				Logger.LogRed("Error", buffer.Substring(idx, nextSep - idx));

@@ -46,11 +46,11 @@ namespace MelvoNia.Config {
         private void ReadValue(Dictionary<string, float> values, XmlAttribute attribute) {
             float floatValue = 0;
             if (values.ContainsKey(attribute.Name)) {
-                if (float.TryParse(attribute.Value, out floatValue)) {
+                if (float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out floatValue)) {
                     values[attribute.Name] *= floatValue;
                 }
             }
-            else if (float.TryParse(attribute.Value, out floatValue)) {
+            else if (float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out floatValue)) {
                 values.Add(attribute.Name, floatValue);
             }
         }

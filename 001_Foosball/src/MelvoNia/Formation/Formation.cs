@@ -203,11 +203,11 @@ namespace MelvoNia.Formation
             // Only relative positions are saved; the field positions can be rebuilt with
             // TransformPosition.
             node.Attributes.Append(attr);
-            attr.Value   = player.RelativePosition.x.ToString();
+            attr.Value   = player.RelativePosition.x.ToString(System.Globalization.CultureInfo.InvariantCulture);
         
             attr = xmlDoc.CreateAttribute("PosY");
             node.Attributes.Append(attr);
-            attr.Value   = player.RelativePosition.y.ToString();
+            attr.Value   = player.RelativePosition.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             attr = xmlDoc.CreateAttribute("IsBallHolderAtStart");
             node.Attributes.Append(attr);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 using JalbeVio;
 using Logger = JalbeVio.Logger;
@@ -71,9 +72,9 @@ namespace MelvoNia.Formation
 		{
 			float value = 0;
 			
-			// A missing or unparsable attribute yields 0. The no-format overload parses with the
-			// current culture's number format.
-			if (Single.TryParse (GetProperty (attributes, propName), out value))
+			// A missing or unparsable attribute yields 0. Values are parsed with the invariant
+			// culture's number format.
+			if (Single.TryParse (GetProperty (attributes, propName), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 				return value;
 			else
 				return 0;
@@ -121,12 +122,12 @@ namespace MelvoNia.Formation
 						Logger.Log ("FormationReader", "LoadGravityPoints: point Name: " + gravityPoint.Attributes ["Name"].Value);
 						#endregion
 						
-						if (Single.TryParse (gravityPoint.Attributes ["X"].Value, out gravityValue))
+						if (Single.TryParse (gravityPoint.Attributes ["X"].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gravityValue))
 							gravity.x = gravityValue;
 						else
 							Logger.Log ("FormationReader", "LoadGravityPoints: Fail to Read X value");
 						
-						if (Single.TryParse (gravityPoint.Attributes ["Y"].Value, out gravityValue))
+						if (Single.TryParse (gravityPoint.Attributes ["Y"].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gravityValue))
 							gravity.y = gravityValue;
 						else
 							Logger.Log ("FormationReader", "LoadGravityPoints: Fail to Read Y value");

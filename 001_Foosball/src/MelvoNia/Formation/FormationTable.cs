@@ -548,8 +548,8 @@ namespace MelvoNia.Formation {
 					//name
 					pointNode.Attributes.Append(xmlDocument.CreateAttribute("Name")).Value = ((Constants.Game.EGravityPoint)j).ToString();
 					//position
-					pointNode.Attributes.Append(xmlDocument.CreateAttribute("X")).Value = m_GravityPoints[i, j].x.ToString();
-					pointNode.Attributes.Append(xmlDocument.CreateAttribute("Y")).Value = m_GravityPoints[i, j].y.ToString();
+					pointNode.Attributes.Append(xmlDocument.CreateAttribute("X")).Value = m_GravityPoints[i, j].x.ToString(System.Globalization.CultureInfo.InvariantCulture);
+					pointNode.Attributes.Append(xmlDocument.CreateAttribute("Y")).Value = m_GravityPoints[i, j].y.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 			
