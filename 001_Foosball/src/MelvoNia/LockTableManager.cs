@@ -434,6 +434,7 @@ namespace MelvoNia
                 m_Spirits[i] = false;
             }
 
+            m_IsDirty = true;
             SaveLockTable();
         }
         #endregion
