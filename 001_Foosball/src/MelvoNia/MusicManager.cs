@@ -165,6 +165,8 @@ namespace MelvoNia
             // GAME
             StopMusic(m_MusicMain);
             StopMusic(m_MusicAlt);
+            m_MusicMain = null;
+            m_MusicAlt = null;
 
             // The ambient source is destroyed once its fade-out ends. Clearing the field makes the
             // next EnterInGame create new ambience.
