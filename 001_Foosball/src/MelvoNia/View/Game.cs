@@ -276,16 +276,22 @@ namespace MelvoNia.View
 			cm.CameraFSM.DropAll();
 
 		    // Rulers are shut down before the scene and the factory are cleared.
-		    foreach(ARuler r in m_RulersList)
+		    if(null != m_RulersList)
 		    {
-		        r.Shutdown();
-		    }
+		        foreach(ARuler r in m_RulersList)
+		        {
+		            r.Shutdown();
+		        }
 
-		    m_RulersList.Clear();
+		        m_RulersList.Clear();
+		    }
 		        
 			ClearScene();
 
-			m_Factory.Clear();
+			if(null != m_Factory)
+			{
+				m_Factory.Clear();
+			}
 
 			m_GuiManager.ResumeController(this);
 			
@@ -333,6 +339,13 @@ namespace MelvoNia.View
 			// Only the Fooseling HUD is reset; the references are dropped below either way.
 			if ((EGameMode)DebugComponent_Game.GameMode == EGameMode.Foosball)
 				m_FoosballingameHUD.ResetHUD(false);
+
+		    foreach(ARuler r in m_RulersList)
+		    {
+		        r.Shutdown();
+		    }
+
+		    m_RulersList.Clear();
 
 		    // The scene is cleared before the exchange table is restored and the GUI states are
 		    // dropped.
@@ -806,6 +819,12 @@ namespace MelvoNia.View
 			InitGame();
 			loadingTime = Time.realtimeSinceStartup - loadingTime;
 			JalbeVio.Logger.Log (string.Empty, "InitGame ends: " + loadingTime.ToString());
+
+			// A failed InitGame has already returned to the main menu and cleared the game FSM.
+			if(null == m_GameFSM)
+			{
+				yield break;
+			}
 
 
 			yield return new WaitForEndOfFrame();
