@@ -328,15 +328,18 @@ namespace MelvoNia.View
 			if ((m_Movie != null) && m_Movie.renderer.IsValid("MainMenu.m_BackGround.m_Movie.renderer") && (m_Movie.renderer.material != null))
 			{
 				// Loop, audio and playback are set only after the movie change has finished.
-				yield return Singleton<CoroutineManager>.Instance.StartCoroutine(m_Movie.ChangeMovie(m_Movie.renderer.material));
+				yield return Singleton<CoroutineManager>.Instance.StartCoroutine(m_Movie.ChangeMovie((Material)Resources.Load("Graphics/Movies/IntroMainMenu")));
 			}
 
-			m_Movie.m_Loop = true;
-			if (m_Movie.audio.IsValid("MainMenu.m_BackGround.m_Movie.audio"))
+			if (m_Movie != null)
 			{
-				m_Movie.audio.clip = null;
+				m_Movie.m_Loop = true;
+				if (m_Movie.audio.IsValid("MainMenu.m_BackGround.m_Movie.audio"))
+				{
+					m_Movie.audio.clip = null;
+				}
+				m_Movie.PlayMovie();
 			}
-			m_Movie.PlayMovie();
 
 			m_MusicManager.EnterInMenu();
 
