@@ -129,6 +129,19 @@ public class GuiMenuTests : GuiScene
 	}
 
 	[Fact]
+	public void StartOnASplashWithNoIntroMovieGoesOnThroughTheCompanySplashToTheMainMenu()
+	{
+		Child(ScreenArt("MasterViews/Splash"), "Fenmetra", typeof(MeshRenderer), typeof(tk2dSprite));
+		Fsm.ChangeMasterView(new MelvoNia.View.Splash(), true);
+		PlayerLoop.RunFrames(3 * 60);
+		Input.SetKey(KeyCode.Return, true);
+		PlayerLoop.RunFrame();
+		Input.SetKey(KeyCode.Return, false);
+		PlayerLoop.RunFrames(5 * 60);
+		Assert.IsType<MelvoNia.View.MainMenu>(View);
+	}
+
+	[Fact]
 	public void SpanishChosenOnTheLanguagePageTranslatesTheScreen()
 	{
 		// The language page's list (art): an item a language, and its arrows.

@@ -314,7 +314,8 @@ namespace MelvoNia.View
 				}
 			}
 
-			m_Movie.renderer.enabled = false;
+			if (m_Movie != null)
+				m_Movie.renderer.enabled = false;
 			m_FenmetraSplash.renderer.enabled = true;
 
 			yield return m_CoroutineManager.StartCoroutine (m_ScreenFader.coFader(ScreenFader.EFade.FadeOut, 0.3f));
