@@ -35,6 +35,7 @@ namespace MelvoNia.View
         private tk2dTextMesh m_MiniGameTextMesh;
 
         private string m_PopupText = string.Empty;
+        private int m_RunningStarCoroutines = 0;
 
         public StoryModeView()
             : base("StoryMode")
@@ -539,28 +540,24 @@ namespace MelvoNia.View
                 }
 
                 // An achievement with nothing to unlock is pushed 100 to the left, and each one
-                // after it moves up by 0.75 per hidden entry. On a reload or while browsing, this
+                // after it moves up by 0.75 per hidden entry. After the first load, this
                 // loop first undoes that layout. Any entry left of -50 counts as hidden and is
                 // moved back. On the first load nothing has moved yet, so the loop is skipped.
                 GameObject achievementObject = null;
-                float offsetPositionAchivement = -0.75f;
-                if (m_NeedReload || forLookingInfos)
+                float offsetPositionAchivement = 0.0f;
+                if (m_NeedReload || forLookingInfos || !m_FirstLoad)
                 {
-                    bool nextPositionNeeded = false;
                     for (int i = 0; i < 3; i++)
                     {
                         achievementObject = Finder.FindGameObject(teamPanel, "Achievement" + i, false);
-                        if (achievementObject != null)
+                        if (achievementObject != null && achievementObject.GetComponentInChildren<tk2dSprite>() != null)
                         {
+                            achievementObject.transform.localPosition += new Vector3(0.0f, -offsetPositionAchivement, 0.0f);
+
                             if (achievementObject.transform.localPosition.x < -50.0f)
                             {
-                                nextPositionNeeded = true;
                                 achievementObject.transform.localPosition += new Vector3(100.0f, 0.0f, 0.0f);
-                            }
-
-                            if (i != 0 && nextPositionNeeded)
-                            {
-                                achievementObject.transform.localPosition += new Vector3(0.0f, offsetPositionAchivement, 0.0f);
+                                offsetPositionAchivement += 0.75f;
                             }
                         }
                     }
@@ -776,6 +773,7 @@ namespace MelvoNia.View
                     }
                     // The scale passed in becomes the base that the animation multiplies and then
                     // restores.
+                    m_RunningStarCoroutines++;
                     CoroutineManager.Instance.StartCoroutine(StarAnimAndGoNext(star, star.transform.localScale, 1.0f, 5.0f));
                 }
             }
@@ -922,6 +920,13 @@ namespace MelvoNia.View
                 yield return null;
             }
 
+            m_RunningStarCoroutines--;
+            if (m_RunningStarCoroutines > 0)
+            {
+                m_GuiManager.ResumeController(this);
+                yield break;
+            }
+
             // Here the unlock requests are processed on the current save's table, with UnlockPopup
             // collecting the popup lines.
             m_LockTableManager.ProcessUnlockRequests(false, new LockTableManager.UnlockEvent(this.UnlockPopup));
@@ -930,10 +935,9 @@ namespace MelvoNia.View
             int actualMatchIndex = (int)m_SaveManager.GetValue("StoryMatchIndex");
             MelvoNia.Config.ConfigCampaigns campaignConfig = m_ConfigManager.GetConfigFile(MelvoNia.Constants.Game.EConfigFile.Campaigns) as MelvoNia.Config.ConfigCampaigns;
             MelvoNia.Constants.Game.ETeam[] matchList = campaignConfig.GetMatch(m_StoryTeam.ToString(), actualMatchIndex);
-            // Every star coroutine reaches this point, and WonMatch can start up to three of them.
-            // m_CurrentTeam only changes on the reload in Update. So only the first coroutine to
-            // finish sees the current match at the saved index and advances it. The others find
-            // the next match and leave the index alone.
+            // Only the last star coroutine to finish reaches this point, and WonMatch can start up
+            // to three of them. m_CurrentTeam only changes on the reload in Update, so the index
+            // advances only while the saved index still points at the current match.
             if (m_CurrentTeam == matchList[2])
             {
                 m_SaveManager.SetValue("StoryMatchIndex", actualMatchIndex + 1);
