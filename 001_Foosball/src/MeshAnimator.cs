@@ -271,8 +271,8 @@ public class MeshAnimator
 
 	/// <summary>
 	/// A coroutine. It shows the renderer, then each frame advances every animator and applies the
-	/// ones that have started and not ended. It stops once all have ended, and then hides the
-	/// renderer if asked.
+	/// ones that have started and had not ended before that frame. It stops once all have ended,
+	/// and then hides the renderer if asked.
 	/// </summary>
 	public static IEnumerator AnimateTransform(Transform mesh, MeshAnimator[] animators, bool hideAfterProcess, bool gameSync)
 	{
@@ -286,15 +286,16 @@ public class MeshAnimator
 			ctn = false;
 			for(int i = 0; i < animators.Length; i++)
 			{
+				bool wasEnded = animators[i].Ended;
 				animators[i].Update(Time.deltaTime);
 
 				if(!animators[i].Ended)
 				{
 					ctn = true;
-
-					if(animators[i].Started)
-					{ animators[i].Apply(); }
 				}
+
+				if(!wasEnded && animators[i].Started)
+				{ animators[i].Apply(); }
 			}
 
 			if(gameSync)
