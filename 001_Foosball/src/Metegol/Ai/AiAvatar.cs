@@ -2191,6 +2191,7 @@ namespace Metegol.Ai
                 if (aiAvatar.AvatarControlled.IsStunned() == true || aiAvatar.AvatarControlled.IsVanished() == true)
                 {
                     RemoveAvatarToTargetList(aiAvatar, aiAvatar.SenseIsCenter);                    
+                    RemoveAvatarToTargetList(aiAvatar, !aiAvatar.SenseIsCenter);
                     continue;
                 }
 
@@ -2848,7 +2849,7 @@ namespace Metegol.Ai
             }
             else
             {
-                return true;
+                return false;
             }
         }
 
@@ -2944,8 +2945,8 @@ namespace Metegol.Ai
             m_ArrivalSteer.Weight = GetConstant("ForceBaseWeight");
 
             m_ContainmentSteer = AvatarControlled.GameObject.AddComponent<SteerForContainment>();
-            m_ContainmentSteer.MinBounds = new Vector2(Field.BottomLeftBound.y, Field.BottomLeftBound.y);
-            m_ContainmentSteer.MaxBounds = new Vector2(Field.TopRightBound.y, Field.TopRightBound.y);
+            m_ContainmentSteer.MinBounds = new Vector2(Field.BottomLeftBound.x, Field.BottomLeftBound.y);
+            m_ContainmentSteer.MaxBounds = new Vector2(Field.TopRightBound.x, Field.TopRightBound.y);
             m_ContainmentSteer.Margin = 0.05f;
             m_ContainmentSteer.Weight = GetConstant("ForceBaseWeight") * 3f;
             m_ContainmentSteer.Active = true;
