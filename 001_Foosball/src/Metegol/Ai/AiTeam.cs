@@ -288,7 +288,7 @@ namespace Metegol.Ai
                 //Get closest avatars
                 for (int j = 0; j < DataTable.Avatars.Length; j++)
                 {
-                    for (int k = 0; k < DataTable.Avatars.Length; k++)
+                    for (int k = j + 1; k < DataTable.Avatars.Length; k++)
                     {
                         if (j == k)
                         {
