@@ -35,8 +35,7 @@ namespace Metegol.Ai.Avatar
 		{}
 		
 		/// <summary>
-		/// Only the timer and the started flag are reset here; m_ActionDone keeps the value it had
-		/// when the state was last left.
+		/// The timer, the started flag and the done flag are reset here.
 		/// </summary>
 		public override void Enter()
 		{
@@ -44,6 +43,7 @@ namespace Metegol.Ai.Avatar
 			
 			m_ActionTimer   = 0;
 			m_ActionStarted = false;
+			m_ActionDone    = false;
 		}
 		
 		public override void Update()
