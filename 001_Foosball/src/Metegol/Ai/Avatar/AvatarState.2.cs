@@ -140,9 +140,9 @@ namespace Metegol.Ai.Avatar
             // Someone cathc the ball before, return to default
             if (SomebodyHasBall() && !IsBallHolder())
             {
-                // This does not return, so the rest of Update still runs this frame after the
-                // abort.
+                // The rest of Update is skipped this frame after the abort.
                 AbortRecievePass();
+                return;
             }
 
             if (IsBallHolder())
@@ -681,8 +681,14 @@ namespace Metegol.Ai.Avatar
         {
             // Resets the best distance, then samples the ball's predicted flight until
             // PredictionCondition returns true.
-            m_CachedDistance = 0;
+            m_CachedDistance = float.MaxValue;
+            float passTime = m_PassTime;
             PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
+
+            // A ball at or past its closest point gives 0: the countdown then goes on, so the
+            // grace window after the arrival can run out.
+            if (m_PassTime <= 0f)
+                m_PassTime = passTime;
         }
 
         protected bool PredictionCondition(Vector3 position, Vector3 velocity, float timeElapsed)
@@ -839,6 +845,7 @@ namespace Metegol.Ai.Avatar
             if (SomebodyHasBall() && !IsBallHolder())
             {
                 AbortRecieveCenter();
+                return;
             }
 
             if (IsBallHolder())
@@ -1065,8 +1072,14 @@ namespace Metegol.Ai.Avatar
 
         void UpdatePredictionTime()
         {
-            m_CachedDistance = 0;
+            m_CachedDistance = float.MaxValue;
+            float centerTime = m_CenterTime;
             PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
+
+            // A ball at or past its closest point gives 0: the countdown then goes on, so the
+            // give-up time after the arrival can run out.
+            if (m_CenterTime <= 0f)
+                m_CenterTime = centerTime;
         }
 
         protected bool PredictionCondition(Vector3 position, Vector3 velocity, float timeElapsed)
@@ -1203,7 +1216,7 @@ namespace Metegol.Ai.Avatar
                         AvatarControlled.Transform.LookAt(Ball.Position, Vector3.up);
 
                         // Modulate the speed
-                        ModulateSpeed((Brain.HomePosition - Position).magnitude, 0.5f);
+                        ModulateSpeed(ballDir.magnitude, 0.5f);
                     }
                 }
                 // Run and Sprint
