@@ -181,9 +181,9 @@ namespace Metegol.Ai.Avatar
 			
 			ballOwnerInRange = CanTackle(AiBallHolder);
 			
-			// Without the team tackle clock, a stunned or vanished holder is left alone.
+			// Without the team tackle clock, only a stunned or vanished holder is still considered.
 			if(!Brain.AiTeam.GetClock("TeamTackleClock"))
-				if(BallHolder.IsStunned() || BallHolder.IsVanished())
+				if(!BallHolder.IsStunned() && !BallHolder.IsVanished())
 					return(false);
 			
 			// A low-aggressivity player stays in range only near its own goal (squared
@@ -407,7 +407,7 @@ namespace Metegol.Ai.Avatar
 		
 		protected bool EvadeFrom(Metegol.Avatar.IAvatar menace, float sqrEvadeDist, Event successEvent)
 		{
-			if(!m_AiAvatar.SeekSteer.Active)
+			if(!m_AiAvatar.EvasionSteer.Active)
 			{
 				if( (menace.Position - this.Position).sqrMagnitude < sqrEvadeDist)
 				{
@@ -423,7 +423,7 @@ namespace Metegol.Ai.Avatar
 		
 		protected bool EvadeFrom(Vehicle menace, float sqrEvadeDist)
 		{
-			if(!m_AiAvatar.SeekSteer.Active)
+			if(!m_AiAvatar.EvasionSteer.Active)
 			{
 				if( (menace.Position - this.Position).sqrMagnitude < sqrEvadeDist)
 				{
@@ -472,7 +472,7 @@ namespace Metegol.Ai.Avatar
 		
 		protected bool FleeFrom(Vector3 menace, float sqrSafeDist, Event successEvent)
 		{
-			if(!m_AiAvatar.SeekSteer.Active)
+			if(!m_AiAvatar.FleeSteer.Active)
 			{
 				if( (menace - this.Position).sqrMagnitude < sqrSafeDist)
 				{
