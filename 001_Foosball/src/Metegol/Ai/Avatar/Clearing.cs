@@ -14,6 +14,7 @@ namespace Metegol.Ai.Avatar
         {
             base.Enter();
 
+            m_Duration = 0.0f;
             Brain.Avoidance = false;
             Brain.Walk();
             // The target is drawn once on entry and stays fixed while the state lasts.
@@ -25,9 +26,9 @@ namespace Metegol.Ai.Avatar
         {
             if (!IsBallHolder())
             {
-                // Losing the ball hands control back to the default state. base.Update still runs
-                // this frame.
+                // Losing the ball hands control back to the default state.
                 Brain.DefaultState();
+                return;
             }
 
             base.Update();
