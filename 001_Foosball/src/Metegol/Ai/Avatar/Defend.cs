@@ -71,7 +71,7 @@ namespace Metegol.Ai.Avatar
 				TargetPos = TargetPos.NormalizedSafe() * Mathf.Max(8.0f, TargetPos.magnitude);
 				TargetPos += Goal.Position;
 
-				Field.ClampPositionInField(TargetPos, 1.0f);
+				TargetPos = Field.ClampPositionInField(TargetPos, 1.0f);
 				GoToPosition(TargetPos);
 			}
 			else
