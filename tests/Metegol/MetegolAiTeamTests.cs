@@ -47,13 +47,13 @@ public class MetegolAiTeamTests : MetegolMatchScene
 		foreach (IAvatar avatar in m_Left.Avatars) Assert.True(avatar.AiBrain.HomePosition.x < 0 && Mathf.Approximately(avatar.AiBrain.HomePosition.magnitude, 7));
 		foreach (IAvatar avatar in m_Right.Avatars) Assert.True(avatar.AiBrain.HomePosition.x > 0 && Mathf.Approximately(avatar.AiBrain.HomePosition.magnitude, 7));
 
-		// Four times faster: the players walk to their places, and the line-up's time-out puts them there.
+		// Four times faster: the players walk to their places and each reports when it stands there.
 		Time.timeScale = 4;
 		Assert.True(RunUntil(() => placed.Count == 2, 100));
 		Assert.Equal("Waiting", StateOf(m_Left.AiBrain));
 		Assert.Equal("Waiting", StateOf(m_Right.AiBrain));
 		foreach (IAvatar avatar in m_DataTable.Avatars)
-			if (avatar != m_DataTable.GoalKeeper) Assert.Equal(avatar.AiBrain.HomePosition, avatar.Position);
+			if (avatar != m_DataTable.GoalKeeper) Assert.True(avatar.AiBrain.HomePosition == avatar.Position, avatar.Position + " for " + avatar.AiBrain.HomePosition);
 	}
 
 	[Fact]

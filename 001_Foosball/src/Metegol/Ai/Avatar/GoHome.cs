@@ -219,9 +219,13 @@ namespace Metegol.Ai.Avatar
                 m_SlerpFactor += 0.1f;
                 if (m_SlerpFactor > 1.0f)
                 {
-                    // m_PositionAdjusted is set only inside this branch.
+                    // m_PositionAdjusted is set here once the slide finishes, or below when already home.
                     m_PositionAdjusted = true;
                 }
+            }
+            else
+            {
+                m_PositionAdjusted = true;
             }
         }
 
