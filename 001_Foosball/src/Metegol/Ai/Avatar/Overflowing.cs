@@ -169,7 +169,7 @@ namespace Metegol.Ai.Avatar
                 }
                 if ((m_Threat.Position + m_OverflowOffset).Z() > Field.TopRightBound.y)
                 {
-                    m_OverflowOffset.z = m_Threat.Position.z - Field.TopRightBound.y;
+                    m_OverflowOffset.z = Field.TopRightBound.y - m_Threat.Position.z;
                 }
                 if ((m_Threat.Position + m_OverflowOffset).X() < Field.BottomLeftBound.x)
                 {
@@ -178,7 +178,7 @@ namespace Metegol.Ai.Avatar
                 }
                 if ((m_Threat.Position + m_OverflowOffset).X() > Field.TopRightBound.x)
                 {
-                    m_OverflowOffset.x = m_Threat.Position.x - Field.TopRightBound.x;
+                    m_OverflowOffset.x = Field.TopRightBound.x - m_Threat.Position.x;
                 }
             }
 
