@@ -31,6 +31,8 @@ namespace Metegol.Ai.GoalKeeper
         {
             base.Enter();
             Brain.Containment = false;
+            m_Blocked = false;
+            m_BlockedTimer = 0f;
 
             // Random XZ direction of length 2.5–6. z is then forced to at most -1.5, which can
             // lengthen it: (6,0,0) becomes (6,0,-1.5), about 6.18, and the clamp brings it back to
