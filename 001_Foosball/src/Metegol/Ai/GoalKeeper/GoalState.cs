@@ -26,6 +26,7 @@ namespace Metegol.Ai.GoalKeeper
             base.Enter();
             m_ActionTimer = 0f;
             m_ActionStarted = false;
+            m_ActionDone = false;
         }
 
         public override void Update()
