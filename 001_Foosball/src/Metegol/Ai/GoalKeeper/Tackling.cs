@@ -75,8 +75,8 @@ namespace Metegol.Ai.GoalKeeper
                     // For example, with the catch point 0.8 units from the keeper, this is a
                     // 0.8-long vector pointing at the ball.
                     Vector3 catchLimit = (Ball.Position - Position).NoY().NormalizedSafe() * (AvatarControlled.Position - AvatarControlled.CatchPosition).NoY().magnitude;
-                    if (AvatarVehicle.isAhead(catchLimit)) // Catch by foot reach
-                        AvatarControlled.Transform.MoveTowards(catchLimit.NoY(), 7f * Time.deltaTime);
+                    if (AvatarVehicle.isAhead(Ball.Position - catchLimit)) // Catch by foot reach
+                        AvatarControlled.Transform.MoveTowards((Ball.Position - catchLimit).NoY(), 7f * Time.deltaTime);
                     else // Ball catch reach
                         Ball.Transform.MoveTowards(AvatarControlled.CatchPosition.NoY(), 7f * Time.deltaTime);
                 }
