@@ -182,7 +182,7 @@ namespace Metegol.Ai.Team
 
                 // Removed so the formation spot below goes to another avatar.
                 avatars.Remove(AiBallHolder);
-                Vector3 bhPosition = ballHolderToGoal * 5;
+                Vector3 bhPosition = Goal.Position + ballHolderToGoal * 5;
                 DataTable.AiBallHolder.HomePosition = bhPosition;
 
                 Vector3 n1 = Vector3.up;
