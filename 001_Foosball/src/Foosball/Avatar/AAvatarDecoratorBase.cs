@@ -227,7 +227,7 @@ namespace Foosball.Avatar
                 if (InternalComponent != null)
                     return InternalComponent.CatchPosition;
 
-                return Avatar.Position; 
+                return Vector3.zero; 
             }
         }
 
@@ -238,7 +238,7 @@ namespace Foosball.Avatar
                 if (InternalComponent != null)
                     return InternalComponent.LeftHandPosition;
 
-                return Avatar.Position; 
+                return Vector3.zero; 
             }
         }
 
@@ -249,7 +249,7 @@ namespace Foosball.Avatar
                 if (InternalComponent != null)
                     return InternalComponent.RightHandPosition;
 
-                return Avatar.Position; 
+                return Vector3.zero; 
             }
         }
         
@@ -489,7 +489,7 @@ namespace Foosball.Avatar
             if (InternalComponent != null)
                 return InternalComponent.GetDribble();
 
-            return Avatar.Team.TeamEnum;
+            return ETeam.Count;
         }
 
         public virtual void FallOnContact(Vector3 direction)

@@ -469,7 +469,7 @@ namespace Metegol.Avatar
 			if(InternalComponent != null )
 				return InternalComponent.GetDribble();
 			
-			return Avatar.Team.TeamEnum;
+			return ETeam.Count;
 		}
 		 
 		public virtual void FallOnContact (Vector3 direction)
@@ -681,7 +681,7 @@ namespace Metegol.Avatar
 				if(InternalComponent != null )
 					return InternalComponent.CatchPosition;
 
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 
@@ -690,7 +690,7 @@ namespace Metegol.Avatar
 				if(InternalComponent != null )
 					return InternalComponent.LeftHandPosition;
 				
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 		
@@ -699,7 +699,7 @@ namespace Metegol.Avatar
 				if(InternalComponent != null )
 					return InternalComponent.RightHandPosition;
 				
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 
