@@ -608,7 +608,10 @@ namespace Metegol.Avatar
             }
 
             // The impact sound is attached to the ball's transform so it follows the ball.
-            PlaySound("ImpactBall", true, 1, ball.Transform);
+            if (ball != null)
+            {
+                PlaySound("ImpactBall", true, 1, ball.Transform);
+            }
         }
 
         public void CatchBall(ref Transform inTransform, ref float animationTime, ref bool canRotate)
