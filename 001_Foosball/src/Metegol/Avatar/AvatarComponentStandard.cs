@@ -893,8 +893,8 @@ namespace Metegol.Avatar
             float accuracyMalus = Time.deltaTime * (1.0f / Avatar.Stats.Accuracy) * (leftRightTargetDelta * 0.5f);
 
             m_ShootVerticalTarget = topTergetDelta;
-            leftPos = Quaternion.AngleAxis(-leftRightTargetDelta * 0.5f * m_GoalLeftDir.z, Vector3.up) * dirCenter;
-            rightPos = Quaternion.AngleAxis(leftRightTargetDelta * 0.5f * m_GoalLeftDir.z, Vector3.up) * dirCenter;
+            leftPos = Quaternion.AngleAxis(-leftRightTargetDelta * 0.5f * m_GoalLeftDir.magnitude, Vector3.up) * dirCenter;
+            rightPos = Quaternion.AngleAxis(leftRightTargetDelta * 0.5f * m_GoalLeftDir.magnitude, Vector3.up) * dirCenter;
             topPos = opponentPositionForY;
             topPos.y = topTergetDelta;
             accuracy = accuracyMalus;
@@ -1336,7 +1336,7 @@ namespace Metegol.Avatar
 
         private bool ShouldExitFinishPass()
         {
-            bool shouldSwitch = true;
+            bool shouldSwitch = false;
 
             AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
             shouldSwitch |= (animatorState.IsTag("PassRun") && animatorState.normalizedTime >= 0.0001f);
