@@ -281,10 +281,9 @@ namespace Foosball.Avatar
             bool res = true;
             AnimatorStateInfo currentInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer); 
             res &= currentInfo.IsTag("Tackle") && currentInfo.normalizedTime >= 0.9f;
-            // With the ball held, also exits when exactly one of "not Tackle-tagged" and "past
-            // 90%" holds. Worked examples: still in Tackle at 50% gives false; out of Tackle at
-            // 0.2 gives true.
-            res |= HasTheBall() && (!currentInfo.IsTag("Tackle") ^ (currentInfo.normalizedTime >= 0.9f));
+            // With the ball held, also exits once out of Tackle or past 90%. Worked examples:
+            // still in Tackle at 50% gives false; out of Tackle at 0.2 gives true.
+            res |= HasTheBall() && (!currentInfo.IsTag("Tackle") || (currentInfo.normalizedTime >= 0.9f));
 
             return res;
         }

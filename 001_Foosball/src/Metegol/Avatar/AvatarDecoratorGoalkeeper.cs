@@ -295,7 +295,7 @@ namespace Metegol.Avatar
             AnimatorStateInfo animInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
             shouldExit &= (animInfo.IsTag("Tackle") && animInfo.normalizedTime >= 0.9f) ||
-                          (HasTheBall() && !animInfo.IsTag("Tackle") != animInfo.normalizedTime >= 0.9f);
+                          (HasTheBall() && (!animInfo.IsTag("Tackle") || animInfo.normalizedTime >= 0.9f));
 
             return shouldExit;
         }
