@@ -121,8 +121,8 @@ namespace Metegol.Avatar
         t /= ( m_BlinkTime * 0.5f );
       }
 
-      m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop,m_BlinkCloseTop,t);
-      m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom,m_BlinkCloseBottom,t);
+      if ( m_BlinkNodeTop != null ) m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop,m_BlinkCloseTop,t);
+      if ( m_BlinkNodeBottom != null ) m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom,m_BlinkCloseBottom,t);
     }
     #endregion
     public new class Builder : AAvatarDecoratorBase<AvatarDecoratorHeadLook>.Builder<AvatarDecoratorHeadLook.Builder>
