@@ -154,9 +154,9 @@ namespace Foosball.Avatar
 		/// </summary>
 		public override bool IsDribbleInvincible()
 		{
-			// Always true, so PinkGang can be tackled at no point in the dribble, whatever the
-			// animation time.
-			return true;
+			// True for the whole dribble, so PinkGang can be tackled at no point in it, whatever
+			// the animation time.
+			return IsDribbling();
 		}
 
 		protected override bool ShouldExitDribble()

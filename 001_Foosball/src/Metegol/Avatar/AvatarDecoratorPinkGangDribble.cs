@@ -10,7 +10,7 @@ namespace Metegol.Avatar
 {
   /// <summary>
   /// Pink Gang dribble: heart and kiss effects, and a translucent plane that fades in during the
-  /// move. It is invincible throughout and reports a dribble event on every check.
+  /// move. It is invincible throughout the dribble and reports a dribble event on every check.
   /// </summary>
   public class AvatarDecoratorPinkGangDribble : AvatarDecoratorDribble<AvatarDecoratorPinkGangDribble>
   {
@@ -20,6 +20,7 @@ namespace Metegol.Avatar
     Renderer   m_DribblePlanRenderer;
     float      m_DribblePlanScaler;
     float      m_DribblePlanScaleDuration = 0.3f;
+    bool       m_IsInDribble;
 
     #endregion
 
@@ -103,6 +104,7 @@ namespace Metegol.Avatar
     protected override void EnterInDribble()
     {
       base.EnterInDribble();
+      m_IsInDribble = true;
 
       // On each dribble the plane starts fully transparent and the fade timer starts from zero.
       Avatar.ActivateDribbleObject( EDribbleObject.FoosballPinkGangDRFXPlan, true );
@@ -132,6 +134,7 @@ namespace Metegol.Avatar
     protected override void ExitFromDribble()
     {
       base.ExitFromDribble();
+      m_IsInDribble = false;
 
       if ( m_DribblePlan )
       {
@@ -144,11 +147,11 @@ namespace Metegol.Avatar
     }
 
     /// <summary>
-    /// Always true, even when not dribbling; the other teams check IsDribbling first.
+    /// True only while dribbling, as for the other teams.
     /// </summary>
     public override bool IsDribbleInvincible()
     {
-      return true;
+      return m_IsInDribble;
     }
 
     protected override bool ShouldExitDribble()

@@ -151,8 +151,8 @@ namespace PassToTen.Avatar
 
         public override bool IsDribbleInvincible()
         {
-            // Invincible for the whole dribble, regardless of animation time or IsDribbling().
-            return true;
+            // Invincible for the whole dribble, regardless of animation time.
+            return IsDribbling();
         }
 
         protected override bool ShouldExitDribble()
