@@ -68,8 +68,10 @@ namespace Metegol.Avatar
 			curveSoundEffect.m_SoundEffects[0].m_RandomSound = true;
 			curveSoundEffect.m_SoundEffects[0].m_SoundId = "SpecialSkill_Effect";
 			
-			// A second detector on the same curve at threshold 0.3 plays the voice. Only this
-			// detector is given a SoundsInterface.
+			curveSoundEffect.SoundsInterface = Avatar;
+			
+			// A second detector on the same curve at threshold 0.3 plays the voice. Both
+			// detectors are given a SoundsInterface.
 			CurveEventDetector curveSoundVoice = Avatar.GameObject.AddComponent<CurveEventDetector>();
 			curveSoundVoice.m_CurveName = "SFX_SpecialSkill";
 			curveSoundVoice.m_CurveValue = 0.3f;
