@@ -76,7 +76,7 @@ namespace Metegol.Avatar
 		/// </summary>
 		protected override void ExitFromFinishSpecialSkill()
 		{
-			base.ExitFromSpecialSkill();
+			base.ExitFromFinishSpecialSkill();
 
 			if( m_IsSpecialSkillActive )
 			{
