@@ -288,11 +288,11 @@ namespace Metegol.Avatar
             // This is a per-second rate scaled by the frame time, so call it once per frame while
             // moving. At the default 0.1 per second a full bar of 1.0 drains in 10 s. UpdateIdle
             // refills at 0.05 per second, which takes 20 s from 0.
-            Tiredness -= (s_MoveCost * Time.deltaTime);
+            Tiredness = m_Tiredness - (s_MoveCost * Time.deltaTime);
         }
         public void UpdateIdle()
         {
-            Tiredness += (s_IdleGain * Time.deltaTime);
+            Tiredness = m_Tiredness + (s_IdleGain * Time.deltaTime);
         }
         /// <summary>
         /// The action costs are one-off amounts, not scaled by time, so call each method once per
@@ -301,23 +301,23 @@ namespace Metegol.Avatar
         /// </summary>
         public void Sprint()
         {
-            Tiredness -= s_SprintCost;
+            Tiredness = m_Tiredness - s_SprintCost;
         }
         public void Shoot()
         {
-            Tiredness -= s_ShootCost;
+            Tiredness = m_Tiredness - s_ShootCost;
         }
         public void Dribble()
         {
-            Tiredness -= s_DribbleCost;
+            Tiredness = m_Tiredness - s_DribbleCost;
         }
         public void Tackle()
         {
-            Tiredness -= s_TackleCost;
+            Tiredness = m_Tiredness - s_TackleCost;
         }
         public void Pass()
         {
-            Tiredness -= s_PassCost;
+            Tiredness = m_Tiredness - s_PassCost;
         }
         public void Fall()
         {
@@ -332,13 +332,13 @@ namespace Metegol.Avatar
         public void PassSuccess()
         {
             Moral += s_PassCost;
-            Teamplay -= s_PassCost;
+            Teamplay = m_Teamplay - s_PassCost;
             Efficienty -= s_PassCost;
         }
         public void PassFailed()
         {
             Moral -= s_PassCost;
-            Teamplay += s_PassCost;
+            Teamplay = m_Teamplay + s_PassCost;
             Efficienty += s_PassCost;
         }
         public void ShootSuccess()
