@@ -139,6 +139,7 @@ namespace Metegol.Avatar.Tools
 					yield return new WaitForEndOfFrame();
 				}
 				
+				this.m_PositionLock = false;
 				this.gameObject.SetActive(false);
 			}
 			yield return null;
