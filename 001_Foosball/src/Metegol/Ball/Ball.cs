@@ -34,7 +34,7 @@ namespace Metegol.Ball
 
 		protected override void Awake ()
 		{
-			base.Start();
+			base.Awake();
 			
 			this.m_CatchBallObject = new CatchBallObservable();
 			
