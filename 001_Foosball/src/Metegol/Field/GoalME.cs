@@ -60,8 +60,8 @@ namespace Metegol.Field
       m_GoalCircleCenter = m_GoalCenter + (Vector3.left * 1.5f);
       // The zone spans ±5.5 on x around the goal centre, from 0 up to the crossbar on y, and from
       // the centre back to centre - 6.5 on z.
-      m_MinBounds = new Vector3(Position.x - c_GoalZoneZ, 0.0f, Position.z);
-      m_MaxBounds = new Vector3(Position.x + c_GoalZoneZ, m_TopPost.position.y, Position.z - c_GoalZoneX);
+      m_MinBounds = new Vector3(Position.x - c_GoalZoneZ, 0.0f, Position.z - c_GoalZoneX);
+      m_MaxBounds = new Vector3(Position.x + c_GoalZoneZ, m_TopPost.position.y, Position.z);
     }
 
     public bool IsInCenterReceiveZone(Vector3 position)
