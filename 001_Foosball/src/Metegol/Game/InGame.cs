@@ -411,6 +411,11 @@ namespace Metegol.Game
             MelvoNia.Main.ShowCursor(false);
 
             m_NotifierManager.SendEvent(EEvent.KickOff, TweakKickingOffTeam(kickingOffTeam));
+
+            foreach (var player in m_HumanPlayers)
+            {
+                player.Enabled = true;
+            }
         }
 
         private void StartEndGame(object[] args)
@@ -1138,8 +1143,8 @@ namespace Metegol.Game
                 // second direction.
                 Vector3 forward = m_CameraManager.ComputeCameraForwardProjected();
                 humanPlayer.SetDirections(forward, Vector3.Cross(forward, Vector3.up), Vector3.up);
-                // Players stay disabled until LaunchGameAfterFade enables them after the opening
-                // fade and the kick-off event.
+                // Players stay disabled until StartGame enables them after the opening fade or
+                // cutscene and the kick-off event.
                 humanPlayer.Enabled = false; // Review : Disabling player for "tous à leur place"
             }
         }

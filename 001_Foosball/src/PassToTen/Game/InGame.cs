@@ -363,6 +363,9 @@ namespace PassToTen.Game
 			m_DataTable.Ball.GameObject.SetActive(true);
 			Main.ShowCursor(false);
 			m_NotifierManager.SendEvent(EEvent.KickOff, TweakKickingOffTeam(stadiumHomeTeamId));
+			foreach (var humans in m_HumanPlayers) {
+				humans.Enabled = true;
+			}
 		}
 		private void StartEndGame(object[] args)
 		{
