@@ -176,7 +176,7 @@ namespace Metegol.Rules
 
 	                    if (FoulOnTackle(tackler, tackled))
 	                    {
-                            m_AfterTackle.Add(tackler, tackled);
+                            m_AfterTackle[tackler] = tackled;
                             Fall(tackled);
 	                    }
                         else if (ShouldFall(tackler, tackled))
