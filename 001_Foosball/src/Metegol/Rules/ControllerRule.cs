@@ -194,10 +194,13 @@ namespace Metegol.Rules
 			HumanPlayer hpDst= null;
 			AiAvatar aiDst= null;
 
+			if(passDestination != null)
+			{
+				aiDst = (AiAvatar)passDestination.AiBrain;
+			}
 			if(passDestination != null && !passDestination.IsGoalKeeper())
 			{
 				hpDst = SelectFarthestHumanPlayer(passDestination, hpOrg) as HumanPlayer;
-				aiDst = (AiAvatar)passDestination.AiBrain;
 			}
 
 			// The destination's human is looked up before this exit, but nothing is changed until
