@@ -75,6 +75,8 @@ namespace Metegol.Rules
             {
                 SendResult(true);
             }
+
+            m_CheckDribble = false;
         }
 
         private void SendResult(bool success)
