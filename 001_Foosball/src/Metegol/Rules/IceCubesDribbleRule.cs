@@ -111,6 +111,7 @@ namespace Metegol.Rules
                     if (avatar.IsTackling())
                     {
                         avatar.FallOnContact(-avatar.Forward);
+                        m_FallDirection[avatar] = -avatar.Forward;
                         dodged = true;
                     }
                     else
