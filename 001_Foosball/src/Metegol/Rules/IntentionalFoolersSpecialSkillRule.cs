@@ -40,8 +40,7 @@ namespace Metegol.Rules
 			{
 				avatar.AddAvatarActionObserver(this);
 				m_Falling[avatar] = false;
-				// This is the fall direction a tackling avatar keeps, since that branch never
-				// updates it.
+				// This is the fall direction an avatar keeps until a fall sets it.
 				m_FallDirection[avatar] = avatar.Forward;
 			}
 		}
@@ -70,6 +69,7 @@ namespace Metegol.Rules
 							if (avatar.IsTackling())
 							{	
 								avatar.FallOnContact(-avatar.Forward);
+								m_FallDirection[avatar] = -avatar.Forward;
 							}
 							else
 							{
