@@ -90,10 +90,11 @@ namespace Metegol.Rules
 			{
 				return;
 			}
-			// m_CheckPass stays set, so the timer still reports a result when it runs out.
+			// A catch by another avatar ends the check; otherwise the timer reports the result.
 			if (catcher != m_Receiver)
 			{
 				SendResult(false);
+				m_CheckPass = false;
 			}
 		}
 		
