@@ -51,7 +51,7 @@ namespace Metegol.Steering
 
         override protected bool ShouldRemoveNeighboor(Vehicle vehicle)
         {
-            return !base.ShouldRemoveNeighboor(vehicle) && !CheckPlayerMask(vehicle);
+            return base.ShouldRemoveNeighboor(vehicle) || !CheckPlayerMask(vehicle);
         }
 
         public bool CheckPlayerMask(Vehicle vehicle)
