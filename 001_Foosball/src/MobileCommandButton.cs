@@ -94,11 +94,9 @@ public class MobileCommandButton : JalbeVio.IxteFen
 
                 if(isInsideButton)
                 {
-                    // Any other finger inside the boundary takes over the latch. With two fingers
-                    // inside, the one later in the touch list wins each frame and makes the other
-                    // pads drop it again.
-                    if(m_LastFingerID == -1 ||
-                       m_LastFingerID != fingerId)
+                    // Only a free button latches a finger; the latch holds until that finger
+                    // leaves it.
+                    if(m_LastFingerID == -1)
                     {
                         // Feedback that the button was pressed by reducing its alpha.
                         Color color = m_GuiTexture.color;
@@ -116,8 +114,6 @@ public class MobileCommandButton : JalbeVio.IxteFen
                 // The purpose ot this construct is to deal with finger changed during the same frame.
                 if(m_LastFingerID == fingerId)
                 {
-                    // If two fingers pass here in one frame, the second copy makes last equal
-                    // Pressed, so HasChangedState reads false.
                     m_LastTouchState = m_CurrTouchState;
                     m_CurrTouchState = ETouchState.Pressed;                  // Yes, our finger is inside the button.
 

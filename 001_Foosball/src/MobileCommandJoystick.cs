@@ -132,8 +132,7 @@ public class MobileCommandJoystick : JalbeVio.IxteFen
 
                 if(isInsideButton)
                 {
-                    if(m_LastFingerID == -1 ||
-                        m_LastFingerID != fingerId)
+                    if(m_LastFingerID == -1)
                     {
                         if(m_IsTouchPad)
                         {
