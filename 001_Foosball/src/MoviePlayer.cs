@@ -233,6 +233,7 @@ public class MoviePlayer : MonoBehaviour
 					
 						// and restart the sound
 						gameObject.audio.loop = m_Loop;
+						gameObject.audio.clip = m_MovieTex.audioClip;
             			gameObject.audio.Play();
 					}
 
