@@ -706,7 +706,7 @@ namespace PanYQueso.Game
                 else
                 {
                     int[] controllerSideIndexes = m_DataTable.SideControllers(side);
-                    int controllerIndex = controllerSideIndexes[0];
+                    int controllerIndex = controllerSideIndexes[m_CurrentSideIndex[side]];
                     m_DataTable.Players[controllerIndex].Enable(false);
                 }
             }
@@ -767,7 +767,7 @@ namespace PanYQueso.Game
                 m_CurrentSideIndex[m_CurrentSide] = 0;
             }
 
-            int controllerIndex = controllerSideIndexes[0];
+            int controllerIndex = controllerSideIndexes[m_CurrentSideIndex[m_CurrentSide]];
             m_CurrentPlayer = m_DataTable.Players[controllerIndex];
             m_CurrentPlayer.IsSelectingPlayer = true;
             m_CurrentPlayer.IsSelectorActive = false;
