@@ -54,16 +54,18 @@ namespace PanYQueso.HumanPlayer
 		}
 
 		/// <summary>
-		/// Caches the data table and the current game state on first use. The cast throws if the
-		/// current state is not an InGame.
+		/// Caches the data table on first use, and the current game state once the machine has
+		/// one. The cast throws if the current state is not an InGame.
 		/// </summary>
 		public void GetInGame()
 		{
 			if (m_DataTable == null)
 			{
 				m_DataTable = (DataTable)m_HumanPlayer.DataTable;
-				if (m_DataTable != null && m_DataTable.GameFSM != null && m_DataTable.GameFSM.CurrentState != null)
-					m_InGame = (InGame)m_DataTable.GameFSM.CurrentState;
+			}
+			if (m_InGame == null && m_DataTable != null && m_DataTable.GameFSM != null && m_DataTable.GameFSM.CurrentState != null)
+			{
+				m_InGame = (InGame)m_DataTable.GameFSM.CurrentState;
 			}
 
 			if (m_InGameHUD == null)
