@@ -806,7 +806,7 @@ namespace PassToTen.Ai
     {
       if(Locked)
         return;
-      if(CurrentState == null || !CurrentState.TypeName.Contains("Centering"))
+      if(CurrentState == null || !CurrentState.TypeName.Contains("Blocking"))
       {
         Log("Blocking");
         ChangeState(new Blocking());
@@ -1492,6 +1492,7 @@ namespace PassToTen.Ai
         if(friend.AvatarControlled.IsStunned() || friend.AvatarControlled.IsVanished())
         {
           RemoveAvatarToTargetList(friend, friend.SenseIsCenter(this));
+          RemoveAvatarToTargetList(friend, !friend.SenseIsCenter(this));
           continue;
         }
 
@@ -1552,6 +1553,7 @@ namespace PassToTen.Ai
         {
           if(!WillBeThePassPossibleBetween(friend))
           {
+            RemoveAvatarToTargetList(friend, friend.SenseIsCenter(this));
             continue;
           }
 
