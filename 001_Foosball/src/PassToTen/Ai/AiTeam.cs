@@ -786,7 +786,7 @@ namespace PassToTen.Ai
 			
 			m_NotifierManager.SendEvent(EBallEvent.TeleportTo, newBallPosition, avatar.AvatarControlled);
 			
-			avatar.HomePosition = -avatar.Position;
+			avatar.HomePosition = avatar.Position;
 			avatar.SetInstantHomePosition();
 		}
 		
