@@ -25,6 +25,7 @@ namespace PassToTen.Ai.Avatar
 
       m_ActionTimer = 0;
       m_ActionStarted = false;
+      m_ActionDone = false;
     }
 
     public override void Update()
