@@ -110,6 +110,30 @@ public class PassToTenAiTeamTests : PassToTenMatchScene
 		Assert.True((m_DataTable.Ball.Position - mate.Position).NoY().magnitude <= 1f, "the ball is at " + m_DataTable.Ball.Position + ", the team-mate at " + mate.Position);
 	}
 
+	[Fact]
+	public void AnAiDefenderNextToTheOpponentHoldingTheBallTacklesHim()
+	{
+		// What InGame's start does: the ball shown, then the kick-off.
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_Notifier.SendEvent(EEvent.KickOff, 1);
+		m_Notifier.SendEvent(EEvent.KickOff_Restart);
+		// The holder's team-mates at his side, too near for a pass; a defender two metres from him.
+		Avatar(1, 1).Transform.position = new Vector3(0f, 0f, 0f);
+		Avatar(1, 0).Transform.position = new Vector3(1.5f, 0f, -1.5f);
+		Avatar(1, 2).Transform.position = new Vector3(1.5f, 0f, 1.5f);
+		Avatar(0, 1).Transform.position = new Vector3(-2f, 0f, 0f);
+		Catch(Avatar(1, 1));
+		new GameObject("Match").AddComponent<MatchDriver>().m_DataTable = m_DataTable;
+
+		bool tackled = false;
+		for (int frame = 0; frame < 300 && !tackled; ++frame)
+		{
+			PlayerLoop.RunFrame();
+			foreach (AiAvatar defender in Left.AvatarsAi) tackled |= defender.CurrentState != null && defender.CurrentState.TypeNameClean == "Tackling";
+		}
+		Assert.True(tackled, "no defender tackled the holder");
+	}
+
 	/// <summary>
 	/// What Main and the Game view's InGame state do each frame once the match has started: the AI
 	/// manager, the rules, then the actors (ball and avatars) on the update, fixed update and late

@@ -155,15 +155,15 @@ namespace PassToTen.Ai.Avatar
     }
 
     /// <summary>
-    /// Returns true only when a tackle was actually launched. Without the team clock, a stunned or
-    /// vanished holder is left alone here.
+    /// Returns true only when a tackle was actually launched. Without the team clock, only a stunned
+    /// or vanished holder is still considered here.
     /// </summary>
     protected bool ChooseHowToDefendOnBallHolder()
     {
       bool tryToTackle = CanTackle();
       if (!Brain.AiTeam.GetClock("TeamTackleClock"))
       {
-        if (BallHolder.IsStunned() || BallHolder.IsVanished())
+        if (!BallHolder.IsStunned() && !BallHolder.IsVanished())
         {
           return false;
         }
@@ -388,7 +388,7 @@ namespace PassToTen.Ai.Avatar
     }
     protected bool EvadeFrom(PassToTen.Avatar.IAvatar menace, float sqrEvadeDist, Event successEvent)
     {
-      if (!m_AiAvatar.SeekSteer.Active)
+      if (!m_AiAvatar.EvasionSteer.Active)
       {
         // Inverted test: success (true) means the menace is already at or beyond the safe
         // distance.
@@ -410,7 +410,7 @@ namespace PassToTen.Ai.Avatar
 
     protected bool EvadeFrom(JalbeVio.Steering.Vehicle menace, float sqrEvadeDist)
     {
-      if (!m_AiAvatar.SeekSteer.Active)
+      if (!m_AiAvatar.EvasionSteer.Active)
       {
         if ((menace.Position - Position).sqrMagnitude < sqrEvadeDist)
         {
@@ -443,7 +443,7 @@ namespace PassToTen.Ai.Avatar
     }
     protected bool FleeFrom(Vector3 menace, float sqrSafeDist, Event successEvent)
     {
-      if (!m_AiAvatar.SeekSteer.Active)
+      if (!m_AiAvatar.FleeSteer.Active)
       {
         if ((menace - Position).sqrMagnitude < sqrSafeDist)
         {
@@ -596,12 +596,12 @@ namespace PassToTen.Ai.Avatar
     }
 
     /// <summary>
-    /// True only for a loose ball (TeamHasBall implies SomebodyHasBall), no team tackler yet, the
+    /// True only when the team does not hold the ball, no team tackler yet, the
     /// ball within StartTacklingDist, and the tackle clock ready.
     /// </summary>
     protected bool CanTackle()
     {
-      if (!TeamHasBall() && !SomebodyHasBall())
+      if (!TeamHasBall())
       {
         if (Brain.AiTeam.Tackler != null)
         {
