@@ -33,6 +33,7 @@ namespace Foosball.Ai.Avatar
             if (!TeamHasBall())
             {
                 Brain.DefaultState();
+                return;
             }
             
             if (ReflexPass())

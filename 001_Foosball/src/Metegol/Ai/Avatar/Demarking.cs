@@ -31,7 +31,10 @@ namespace Metegol.Ai.Avatar
         public override void Update()
         {
             if (!TeamHasBall()) // if team loses ball, abort
+            {
                 Brain.DefaultState();
+                return;
+            }
             if (ReflexPass())
                 return;
 
@@ -115,7 +118,7 @@ namespace Metegol.Ai.Avatar
                 Vector3 dirFromEnnemyToMe;
                 // Only the local x part of the marker position survives the round trip, so the
                 // result is a sideways direction relative to the player's facing.
-                dirFromEnnemyToMe = AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition; // in local field coordinates
+                dirFromEnnemyToMe = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition); // in local field coordinates
                 dirFromEnnemyToMe = AvatarControlled.Transform.localToWorldMatrix * dirFromEnnemyToMe.NoY().NoZ(); // in world coordinates
                 dirFromEnnemyToMe = dirFromEnnemyToMe.NormalizedSafe();
 

@@ -40,6 +40,7 @@ namespace PassToTen.Ai.Avatar
             if (!TeamHasBall())
             {
                 Brain.DefaultState();
+                return;
             }
 
             // A reflex pass takes priority and skips this frame's action.
@@ -124,8 +125,8 @@ namespace PassToTen.Ai.Avatar
             // otherwise it heads back home.
             if (GoToPosition(Brain.HomePosition, 6.0f * 6.0f))
             {
-                // find dodge direction
-                Vector3 dodgeDirection = AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition;
+                // find dodge direction, away from the enemy
+                Vector3 dodgeDirection = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition);
                 dodgeDirection = AvatarControlled.Transform.localToWorldMatrix * dodgeDirection.NoY().NoZ();
                 dodgeDirection = dodgeDirection.NormalizedSafe();
 
