@@ -33,6 +33,9 @@ namespace PassToTen.Ai.Avatar
             Brain.AiTeam.Marker = Brain;
             Brain.AiTeam.TakenAvatars.Add(m_MarkedPlayer);
 
+            m_MarkPositionTimer = 0.0f;
+            m_MarkPosition = m_MarkedPlayer.Position + (Ball.Position - m_MarkedPlayer.Position).NormalizedSafe() * 1.5f;
+
             Brain.Separation = false;
             Brain.Containment = false;
         }
