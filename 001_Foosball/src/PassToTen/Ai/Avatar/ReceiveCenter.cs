@@ -120,6 +120,7 @@ namespace PassToTen.Ai.Avatar
                 if(!IsBallHolder())
                 {
                     AbortRecieveCenter();
+                    return;
                 }
             }
 
@@ -348,13 +349,13 @@ namespace PassToTen.Ai.Avatar
         private void UpdatePredictionTime()
         {
                
-            m_CachedDistance = 0f;
+            m_CachedDistance = float.MaxValue;
             PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
         }
         /// <summary>
-        /// Steps at or past 2 s return true. A step replaces m_CenterTime only when its squared
-        /// distance is strictly below m_CachedDistance. Interceptions compare on the ground plane
-        /// and take that step's height.
+        /// Steps at or past 2 s return true. A later step replaces m_CenterTime only when its
+        /// squared distance is strictly below m_CachedDistance. Interceptions compare on the
+        /// ground plane and take that step's height.
         /// </summary>
         protected bool PredictionCondition(Vector3 position, Vector3 velocity, float timeElapsed)
         {
@@ -375,7 +376,12 @@ namespace PassToTen.Ai.Avatar
             if(currentDistance < m_CachedDistance)
             {
                 m_CachedDistance = currentDistance;
-                m_CenterTime        = timeElapsed;
+                // The start point does not replace the countdown, so a ball already past its
+                // closest point keeps counting down and an overdue center is still abandoned.
+                if(timeElapsed > 0f)
+                {
+                    m_CenterTime        = timeElapsed;
+                }
 
                 if(m_Interception)
                 {
