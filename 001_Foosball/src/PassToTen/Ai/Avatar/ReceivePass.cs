@@ -124,6 +124,7 @@ namespace PassToTen.Ai.Avatar
             if(SomebodyHasBall() && !IsBallHolder())
             {
                 AbortRecievePass();
+                return;
             }
 
             // A holder keeps the ball where it is, with no lead time.
@@ -493,12 +494,12 @@ namespace PassToTen.Ai.Avatar
         {
                
             // Reset before each prediction run.
-            m_CachedDistance = 0f;
+            m_CachedDistance = float.MaxValue;
             PhysicPrediction.PredictPhysic(Ball.Position, Ball.Velocity, PredictionCondition);
         }
         /// <summary>
         /// Called for each predicted step of the ball. Steps at or past 2 s return true without
-        /// comparing. A step replaces m_PassTime only when its squared distance to
+        /// comparing. A later step replaces m_PassTime only when its squared distance to
         /// m_BallFinalPosition is strictly below m_CachedDistance. Interceptions compare on the
         /// ground plane only, then take that step's height as the target height.
         /// </summary>
@@ -521,7 +522,12 @@ namespace PassToTen.Ai.Avatar
             if(currentDistance < m_CachedDistance)
             {
                 m_CachedDistance = currentDistance;
-                m_PassTime       = timeElapsed;
+                // The start point does not replace the countdown, so a ball already past its
+                // closest point keeps counting down and an overdue pass is still abandoned.
+                if(timeElapsed > 0f)
+                {
+                    m_PassTime       = timeElapsed;
+                }
 
                 if(m_Interception)
                 {
