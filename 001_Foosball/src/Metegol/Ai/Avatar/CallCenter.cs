@@ -90,14 +90,15 @@ namespace Metegol.Ai.Avatar
 
 
 		/// <summary>
-		/// Sidesteps only while the 20 radius around home holds. It moves along its local x toward
-		/// the given position and flips direction when 4 units that way would leave the field.
+		/// Sidesteps only while the 20 radius around home holds. It moves along its local x away
+		/// from the given position and flips direction when 4 units that way would leave the
+		/// field.
 		/// </summary>
 		private void Avoid(Vector3 EnnemyPosition)
 		{
 			if (GoToPosition(Brain.HomePosition, 20.0f))
 			{
-				Vector3 localPos = AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition;
+				Vector3 localPos = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition);
 				Vector3 dir = AvatarControlled.Transform.localToWorldMatrix * localPos.NoY().NoZ();
 				dir = dir.NormalizedSafe();
 

@@ -35,6 +35,8 @@ namespace PassToTen.Ai.Avatar
 
         public override void Update()
         {
+            base.Update();
+
             m_WaitTimer -= Time.deltaTime;
             if (m_WaitTimer < 0.0f && BallHolder != null)
             {
@@ -66,8 +68,8 @@ namespace PassToTen.Ai.Avatar
             // instead.
             if (GoToPosition(Brain.HomePosition, 6.0f * 6.0f))
             {
-                // find dodge direction
-                Vector3 dodgeDirection = AvatarControlled.Transform.worldToLocalMatrix * EnnemyPosition;
+                // find dodge direction, away from the enemy
+                Vector3 dodgeDirection = -AvatarControlled.Transform.worldToLocalMatrix.MultiplyPoint(EnnemyPosition);
                 // Only the local x part is kept, so the dodge is sideways relative to the avatar's
                 // facing.
                 dodgeDirection = AvatarControlled.Transform.localToWorldMatrix * dodgeDirection.NoY().NoZ();
