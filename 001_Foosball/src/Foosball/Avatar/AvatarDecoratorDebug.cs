@@ -320,9 +320,8 @@ namespace Foosball.Avatar
             switch (debug)
             {
                 case EAvatarCapacity.Move:
-                    // Only PrepareShoot follows active. Move and PreparePass always pass false, so
-                    // their markers are only ever switched off.
-                    DebugRun(false);
+                    // PreparePass always passes false, so its markers are only ever switched off.
+                    DebugRun(active);
                     break;
 
                 case EAvatarCapacity.PrepareShoot:

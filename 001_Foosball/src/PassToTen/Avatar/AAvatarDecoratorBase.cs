@@ -424,7 +424,7 @@ namespace PassToTen.Avatar
 			{
 				return InternalComponent.GetDribble();
 			}
-			return Avatar.Team.TeamEnum;
+			return ETeam.Count;
 		}
 		public virtual void FallOnContact(Vector3 direction)
 		{
@@ -739,7 +739,7 @@ namespace PassToTen.Avatar
 				{
 					return InternalComponent.CatchPosition;
 				}
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 		public virtual Vector3 LeftHandPosition
@@ -750,7 +750,7 @@ namespace PassToTen.Avatar
 				{
 					return InternalComponent.LeftHandPosition;
 				}
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 		public virtual Vector3 RightHandPosition
@@ -761,7 +761,7 @@ namespace PassToTen.Avatar
 				{
 					return InternalComponent.RightHandPosition;
 				}
-				return Avatar.Position;
+				return Vector3.zero;
 			}
 		}
 		public virtual EAnimatorState AnimatorState
@@ -909,7 +909,7 @@ namespace PassToTen.Avatar
 			base.DebugAvatar(debug, active);
 			switch (debug)
 			{
-			case EAvatarCapacity.Move: DebugRun(false); break;
+			case EAvatarCapacity.Move: DebugRun(active); break;
 			case EAvatarCapacity.PreparePass: DebugPreparePass(false); break;
 			default:
 				// Capacities other than Move and PreparePass are only logged.
@@ -1160,10 +1160,15 @@ namespace PassToTen.Avatar
 			{
 				lerp /= (m_BlinkTime * 0.5f);
 			}
-			// Both blink nodes are written with no null check, so Initialize must have found them
-			// before any state update reaches this point.
-			m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop, m_BlinkCloseTop, lerp);
-			m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom, m_BlinkCloseBottom, lerp);
+			// A blink node that Initialize did not find is left alone.
+			if (m_BlinkNodeTop != null)
+			{
+				m_BlinkNodeTop.localPosition = Vector3.Lerp(m_BlinkOpenTop, m_BlinkCloseTop, lerp);
+			}
+			if (m_BlinkNodeBottom != null)
+			{
+				m_BlinkNodeBottom.localPosition = Vector3.Lerp(m_BlinkOpenBottom, m_BlinkCloseBottom, lerp);
+			}
 		}
 		#endregion // End TECHNICAL_IMPLEMENTATION
 	}
