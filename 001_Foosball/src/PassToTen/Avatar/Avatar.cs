@@ -609,7 +609,7 @@ namespace PassToTen.Avatar
 				AvatarComponent.SetHasBall(true);
 			}
 
-            PlaySound("ImpactBall", true, 1f, ball.Transform);
+            PlaySound("ImpactBall", true, 1f, ball != null ? ball.Transform : Transform);
 		}
 
         /// <summary>
