@@ -1339,7 +1339,7 @@ namespace PassToTen.Avatar
 
 		private bool ShouldExitFinishPass()
 		{
-			bool returnValue = true;
+			bool returnValue = false;
 
 			AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
