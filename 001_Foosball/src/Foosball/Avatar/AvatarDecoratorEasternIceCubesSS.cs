@@ -80,9 +80,12 @@ namespace Foosball.Avatar
 				// Ready at once, so preparation can exit without waiting on an animation.
 				m_ReadyToSpecialSkill					= true;
 			}
-			// Icing and the freeze sound sit outside the active check and run on every
-			// preparation.
-			m_IcePlane.LaunchIcing();
+			// Icing (when the ice plane is valid) and the freeze sound sit outside the active
+			// check and run on every preparation.
+			if(m_IcePlane != null)
+			{
+				m_IcePlane.LaunchIcing();
+			}
 			// Integer Random.Range excludes its upper bound, so this picks "Freeze_1" or
 			// "Freeze_2".
 			string freeze = "Freeze_" + Random.Range(1, 3);

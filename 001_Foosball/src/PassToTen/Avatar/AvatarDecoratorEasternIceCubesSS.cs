@@ -114,9 +114,12 @@ namespace PassToTen.Avatar
         m_ReadyToSpecialSkill = true;
       }
 
-      // The icing and the freeze sound run on every entry into preparation, even when the skill is
-      // inactive.
-      m_IcePlane.LaunchIcing();
+      // The icing (when the ice plane is valid) and the freeze sound run on every entry into
+      // preparation, even when the skill is inactive.
+      if (m_IcePlane != null)
+      {
+        m_IcePlane.LaunchIcing();
+      }
 
       // Integer Random.Range excludes the maximum, so the id is "Freeze_1" or "Freeze_2".
       string soundId = "Freeze_" + UnityEngine.Random.Range(1, 3);
