@@ -76,7 +76,7 @@ namespace PassToTen.Avatar
 
         protected override void ExitFromFinishSpecialSkill()
         {
-            base.ExitFromSpecialSkill();
+            base.ExitFromFinishSpecialSkill();
 
             if (m_IsSpecialSkillActive)
             {
