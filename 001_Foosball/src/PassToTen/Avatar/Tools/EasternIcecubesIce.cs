@@ -130,6 +130,9 @@ namespace PassToTen.Avatar.Tools
 				
 				// Deactivating stops this coroutine and Update; LaunchIcing needs the object
 				// active again before it can start a coroutine.
+				m_PositionLock = false;
+				transform.localPosition = m_OriginalPosition;
+				transform.localRotation = m_OriginalRotation;
 				gameObject.SetActive(false);
 			}
 			
