@@ -93,13 +93,13 @@ namespace PassToTen
             static float s_TackledCost = 0.1f;
             static float s_GoalCost = 0.1f;
 
-            public void UpdateMove() { Tiredness -= s_MoveCost * UnityEngine.Time.deltaTime; }
-            public void UpdateIdle() { Tiredness += s_IdleGain * UnityEngine.Time.deltaTime; }
-            public void Sprint() { Tiredness -= s_SprintCost; }
-            public void Shoot() { Tiredness -= s_ShootCost; }
-            public void Dribble() { Tiredness -= s_DribbleCost; }
-            public void Tackle() { Tiredness -= s_TackleCost; }
-            public void Pass() { Tiredness -= s_PassCost; }
+            public void UpdateMove() { Tiredness = m_Tiredness - s_MoveCost * UnityEngine.Time.deltaTime; }
+            public void UpdateIdle() { Tiredness = m_Tiredness + s_IdleGain * UnityEngine.Time.deltaTime; }
+            public void Sprint() { Tiredness = m_Tiredness - s_SprintCost; }
+            public void Shoot() { Tiredness = m_Tiredness - s_ShootCost; }
+            public void Dribble() { Tiredness = m_Tiredness - s_DribbleCost; }
+            public void Tackle() { Tiredness = m_Tiredness - s_TackleCost; }
+            public void Pass() { Tiredness = m_Tiredness - s_PassCost; }
 
             #endregion
 
@@ -120,7 +120,7 @@ namespace PassToTen
             public void PassSuccess()
             {
                 Moral += s_PassCost;
-                Teamplay -= s_PassCost;
+                Teamplay = m_Teamplay - s_PassCost;
 
                 Efficienty -= s_PassCost;
             }
@@ -128,7 +128,7 @@ namespace PassToTen
             public void PassFailed()
             {
                 Moral -= s_PassCost;
-                Teamplay += s_PassCost;
+                Teamplay = m_Teamplay + s_PassCost;
 
                 Efficienty += s_PassCost;
             }

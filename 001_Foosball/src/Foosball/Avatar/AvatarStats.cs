@@ -143,34 +143,34 @@ namespace Foosball.Avatar
     /// drains a full 1.0 down to 0.
     /// </summary>
     public void UpdateMove() {
-      Tiredness -= s_MoveCost * UnityEngine.Time.deltaTime;
+      Tiredness = m_Tiredness - s_MoveCost * UnityEngine.Time.deltaTime;
     }
 
     public void UpdateIdle() {
-      Tiredness += s_IdleGain * UnityEngine.Time.deltaTime;
+      Tiredness = m_Tiredness + s_IdleGain * UnityEngine.Time.deltaTime;
     }
 
     /// <summary>
     /// A flat cost per action, not scaled by time, unlike UpdateMove and UpdateIdle.
     /// </summary>
     public void Sprint() {
-      Tiredness -= s_SprintCost;
+      Tiredness = m_Tiredness - s_SprintCost;
     }
 
     public void Shoot() {
-      Tiredness -= s_ShootCost;
+      Tiredness = m_Tiredness - s_ShootCost;
     }
 
     public void Dribble() {
-      Tiredness -= s_DribbleCost;
+      Tiredness = m_Tiredness - s_DribbleCost;
     }
 
     public void Tackle() {
-      Tiredness -= s_TackleCost;
+      Tiredness = m_Tiredness - s_TackleCost;
     }
 
     public void Pass() {
-      Tiredness -= s_PassCost;
+      Tiredness = m_Tiredness - s_PassCost;
     }
 
     public void Fall() {
@@ -181,13 +181,13 @@ namespace Foosball.Avatar
 
     public void PassSuccess() {
       Moral += s_PassCost;
-      Teamplay -= s_PassCost;
+      Teamplay = m_Teamplay - s_PassCost;
       Efficienty -= s_PassCost;
     }
 
     public void PassFailed() {
       Moral -= s_PassCost;
-      Teamplay += s_PassCost;
+      Teamplay = m_Teamplay + s_PassCost;
       Efficienty += s_PassCost;
     }
 
