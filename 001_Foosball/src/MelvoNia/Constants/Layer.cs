@@ -28,6 +28,7 @@ namespace MelvoNia.Constants.Layer
 		Wall,
 		Goal,
 		Obstacle,
+		Player2,
 	}
 
 	/// <summary>

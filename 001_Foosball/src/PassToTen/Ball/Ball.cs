@@ -54,7 +54,7 @@ namespace PassToTen.Ball
 		/*********************/
 		protected override void Awake()
 		{
-			base.Start();
+			base.Awake();
 			// Must exist before any trigger callback, since both trigger handlers use it without a
 			// null check.
 			m_CatchBallObject = new CatchBallObservable();
@@ -146,6 +146,7 @@ namespace PassToTen.Ball
 				// Collision with the player.
 				if (layer == (int)Layer.ELayer.Player1InTackle
 					|| layer == (int)Layer.ELayer.Player1
+					|| layer == (int)Layer.ELayer.Player2
 					|| layer == (int)Layer.ELayer.Player2InTackle)
 				{
 					// Matched against each avatar's own Transform, so only a collider sitting on
