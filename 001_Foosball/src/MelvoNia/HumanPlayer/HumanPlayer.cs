@@ -577,7 +577,7 @@ namespace MelvoNia.HumanPlayer
         /// <summary>
         /// Buttons the L.
         /// Param:
-        ///     float - triggerPressure
+        ///     float[] - triggerPressure
         /// </summary>
         /// <param name="trigger">Trigger.</param>
         protected bool ButtonLTCB(object trigger)
@@ -585,9 +585,9 @@ namespace MelvoNia.HumanPlayer
             // A null argument means the trigger is not reported and is sent as zero pressure.
             if (null != trigger)
             {
-                if (m_UseXboxController)
+                if (false == m_UseXboxController)
                 {
-                    ButtonLT((float)trigger);
+                    ButtonLT(((float[])trigger)[0]);
                 }
             }
             else
@@ -600,7 +600,7 @@ namespace MelvoNia.HumanPlayer
         /// <summary>
         /// Buttons the R.
         /// Param:
-        ///     float - triggerPressure
+        ///     float[] - triggerPressure
         /// </summary>
         /// <param name="trigger">Trigger.</param>
         protected bool ButtonRTCB(object trigger)
@@ -608,9 +608,9 @@ namespace MelvoNia.HumanPlayer
             // A null argument means the trigger is not reported and is sent as zero pressure.
             if (null != trigger)
             {
-                if (m_UseXboxController)
+                if (false == m_UseXboxController)
                 {
-                    ButtonRT((float)trigger);
+                    ButtonRT(((float[])trigger)[0]);
                 }
             }
             else
