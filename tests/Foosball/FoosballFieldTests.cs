@@ -12,7 +12,9 @@ using static MelvoNia.Constants.Game;
 /// the next team, Granates against Stripped), the team composer, then the Game view. The match
 /// runs past the field's event to the end of its round's minute, and in it the ball changes team
 /// in open play at least once (a tackle won, a loose ball taken, a save), not only at restarts;
-/// a script that throws fails the test (the tests' player loop logs it and throws it on).
+/// a script that throws fails the test (the tests' player loop logs it and throws it on). The
+/// stand-in's Random is seeded, as in the job tests, so that each field's match plays the same
+/// whatever ran before it.
 /// </summary>
 public class FoosballFieldTests : GuiScene
 {
@@ -34,6 +36,7 @@ public class FoosballFieldTests : GuiScene
 	public void AnAiMatchOnTheFieldPlaysPastItsEventToTheEndOfTheRound(ETeam field)
 	{
 		ETeam visitors = field == ETeam.Granates ? ETeam.Stripped : field + 1;
+		UnityEngine.Random.seed = 3;
 		Start();
 		ToMainMenu();
 		FoosballJobTests.HudArt();
