@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 
 using UnityEngine;
@@ -45,7 +46,7 @@ namespace JalbeVio.XKInput
 		{
 			float[] newAxis = GetAxis();
 			
-			if(AxisChanged(newAxis, LastAxis))
+			if(!newAxis.SequenceEqual(LastAxis))
 			{
 				LastAxis = newAxis;
 				param = LastAxis;
@@ -60,7 +61,7 @@ namespace JalbeVio.XKInput
 		{
 			float[] newAxis = GetAxis();
 			
-			if(AxisChanged(newAxis, LastAxis))
+			if(!newAxis.SequenceEqual(LastAxis))
 			{
 				param = GetDelta(newAxis, LastAxis);
 				LastAxis = newAxis;
@@ -145,15 +146,6 @@ namespace JalbeVio.XKInput
 				result[i] = newAxis[i] - oldAxis[i];
 			}
 			return result;
-		}
-		
-		private bool AxisChanged(float[] newAxis, float[] oldAxis)
-		{
-			for(int i=0; i<newAxis.Length; i++)
-			{
-				if(newAxis[i] != oldAxis[i]) return true;
-			}
-			return false;
 		}
 		
 		#region IInputCommandAxis implementation

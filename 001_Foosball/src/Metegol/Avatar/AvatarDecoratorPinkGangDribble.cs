@@ -20,7 +20,6 @@ namespace Metegol.Avatar
     Renderer   m_DribblePlanRenderer;
     float      m_DribblePlanScaler;
     float      m_DribblePlanScaleDuration = 0.3f;
-    bool       m_IsInDribble;
 
     #endregion
 
@@ -104,7 +103,6 @@ namespace Metegol.Avatar
     protected override void EnterInDribble()
     {
       base.EnterInDribble();
-      m_IsInDribble = true;
 
       // On each dribble the plane starts fully transparent and the fade timer starts from zero.
       Avatar.ActivateDribbleObject( EDribbleObject.FoosballPinkGangDRFXPlan, true );
@@ -134,7 +132,6 @@ namespace Metegol.Avatar
     protected override void ExitFromDribble()
     {
       base.ExitFromDribble();
-      m_IsInDribble = false;
 
       if ( m_DribblePlan )
       {
@@ -151,7 +148,7 @@ namespace Metegol.Avatar
     /// </summary>
     public override bool IsDribbleInvincible()
     {
-      return m_IsInDribble;
+      return IsDribbling();
     }
 
     protected override bool ShouldExitDribble()
