@@ -528,6 +528,7 @@ namespace Metegol.Ball
         {
             Vector3 velocity = Ball.RigidBody.velocity;
             velocity.y = Mathf.Min(velocity.y, 11.5f);
+            Ball.RigidBody.velocity = velocity;
         }
         #endregion
 

@@ -376,6 +376,7 @@ namespace PassToTen.Ball
         {
             var velocity = Ball.RigidBody.velocity;
             velocity.y = Mathf.Min(velocity.y, 11.5f);
+            Ball.RigidBody.velocity = velocity;
         }
 
         private void EjectBall(params object[] args)
