@@ -148,4 +148,19 @@ public class PassToTenRuleTests : PassToTenMatchScene
 		Assert.Null(m_DataTable.BallHolder);
 		Assert.Equal(1, m_DataTable.WhoHasWon());
 	}
+
+	[Fact]
+	public void ATackleOrAStunRightAfterTheBallWasHandedOverActsOnItsOwnAvatar()
+	{
+		// The teleport that handed the ball over is still remembered for 0.3 s.
+		Catch(0, 0);
+		m_Notifier.SendEvent(EBallEvent.CatchFromTackle, Avatar(1, 0));
+		Assert.Same(Avatar(1, 0), m_DataTable.BallHolder);
+		Assert.True(Avatar(1, 0).HasTheBall());
+		Assert.False(Avatar(0, 0).HasTheBall());
+
+		m_Notifier.SendEvent(EBallEvent.DropFromStun, Avatar(1, 0));
+		Assert.Null(m_DataTable.BallHolder);
+		Assert.False(Avatar(1, 0).HasTheBall());
+	}
 }

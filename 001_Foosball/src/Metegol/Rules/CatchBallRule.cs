@@ -325,7 +325,7 @@ namespace Metegol.Rules
         private void CatchFromTackle(object[] param)
         {
             PushBallState(EBallState.Tackled, (IAvatar)param[0]);
-            MakeCatchTheBall(m_BallStack.Peek().StateParam);
+            MakeCatchTheBall((IAvatar)param[0]);
         }
 
         private void DropFromFall(object[] param)
@@ -343,7 +343,7 @@ namespace Metegol.Rules
             PushBallState(EBallState.Fallen, avatar);
             if (avatar == DataTable.BallHolder)
             {
-                MakeDropTheBall(m_BallStack.Peek().StateParam);
+                MakeDropTheBall(avatar);
             }
         }
 
@@ -351,7 +351,7 @@ namespace Metegol.Rules
         {
             PushBallState(EBallState.Out, (IAvatar)param[0]);
             //HACK: VR
-            if (MakeDropTheBall(m_BallStack.Peek().StateParam))
+            if (MakeDropTheBall((IAvatar)param[0]))
             {
                 // If the ball is still kinematic after the drop, it is detached and made dynamic.
                 // It then gets the vehicle's velocity so it keeps moving.
@@ -380,19 +380,19 @@ namespace Metegol.Rules
         private void DropFromShoot(object[] param)
         {
             PushBallState(EBallState.Shooted, (IAvatar)param[0]);
-            MakeDropTheBall(m_BallStack.Peek().StateParam);
+            MakeDropTheBall((IAvatar)param[0]);
         }
 
         private void DropFromStun(object[] param)
         {
             PushBallState(EBallState.Stunned, (IAvatar)param[0]);
-            MakeDropTheBall(m_BallStack.Peek().StateParam);
+            MakeDropTheBall((IAvatar)param[0]);
         }
 
         private void DropFromVanish(object[] param)
         {
             PushBallState(EBallState.Vanished, (IAvatar)param[0]);
-            MakeDropTheBall(m_BallStack.Peek().StateParam);
+            MakeDropTheBall((IAvatar)param[0]);
         }
 
         private void TeleportTo(object[] param)

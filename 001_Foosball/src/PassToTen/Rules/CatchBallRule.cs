@@ -279,7 +279,7 @@ namespace PassToTen.Rules {
 		private void CatchFromTackle(params object[] param) {
 			PushBallState(EBallState.Tackled, (PassToTen.Avatar.IAvatar)param[0]);
 			
-			MakeCatchTheBall(m_BallStack.Peek().StateParam);
+			MakeCatchTheBall((PassToTen.Avatar.IAvatar)param[0]);
 		}
 
 		private void DropFromFall(params object[] param) {
@@ -293,14 +293,14 @@ namespace PassToTen.Rules {
 			PushBallState(EBallState.Fallen, avatar);
 			if(avatar == this.DataTable.BallHolder)
 			{
-				MakeDropTheBall(m_BallStack.Peek().StateParam);
+				MakeDropTheBall(avatar);
 			}
 		}
 
 		private void DropFromEvent(params object[] param) {
 			PushBallState(EBallState.Out, (PassToTen.Avatar.IAvatar)param[0]);
 
-			if(MakeDropTheBall(m_BallStack.Peek().StateParam)) {
+			if(MakeDropTheBall((PassToTen.Avatar.IAvatar)param[0])) {
 				if(this.DataTable.Ball.RigidBody.isKinematic) {
 					string log = "DropFromEvent: ball is kinematic - ";
 					log += "hasParent: " + (this.DataTable.Ball.Transform.parent != null) + " - " ;
@@ -324,17 +324,17 @@ namespace PassToTen.Rules {
 
 		private void DropFromShoot(params object[] param) {
 			PushBallState(EBallState.Shooted, (PassToTen.Avatar.IAvatar)param[0]);
-			MakeDropTheBall(m_BallStack.Peek().StateParam);
+			MakeDropTheBall((PassToTen.Avatar.IAvatar)param[0]);
 		}
 
 		private void DropFromStun(params object[] param) {
 			PushBallState(EBallState.Stunned, (PassToTen.Avatar.IAvatar)param[0]);
-			MakeDropTheBall(m_BallStack.Peek().StateParam);
+			MakeDropTheBall((PassToTen.Avatar.IAvatar)param[0]);
 		}
 
 		private void DropFromVanish(params object[] param) {
 			PushBallState(EBallState.Vanished, (PassToTen.Avatar.IAvatar)param[0]);
-			MakeDropTheBall(m_BallStack.Peek().StateParam);
+			MakeDropTheBall((PassToTen.Avatar.IAvatar)param[0]);
 		}
 
 		/// <summary>
