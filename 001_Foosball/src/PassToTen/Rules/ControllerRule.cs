@@ -68,7 +68,7 @@ namespace PassToTen.Rules
 			m_NotifierManager.UnregisterDelegate(ActivateAllAi, EEvent.OutOfField_Validated);
 			m_NotifierManager.UnregisterDelegate(RestrictPlayersActions, EEvent.Foul_Validated);
 			m_NotifierManager.UnregisterDelegate(ActivateAllAi, EEvent.Foul_Validated);
-			m_NotifierManager.UnregisterDelegate(RestrictBallHolderForKickoff, EEvent.KickOff_PlacementDone);
+			m_NotifierManager.UnregisterDelegate(UnrestrictPlayersActions, EEvent.KickOff_PlacementDone);
 			m_NotifierManager.UnregisterDelegate(RefreshPlayersSelections, EEvent.KickOff_PlacementDone);
 			m_NotifierManager.UnregisterDelegate(RestrictBallHolderForAction, EEvent.Action_PlacementDone);
 			m_NotifierManager.UnregisterDelegate(RefreshPlayersSelections, EEvent.Action_PlacementDone);
