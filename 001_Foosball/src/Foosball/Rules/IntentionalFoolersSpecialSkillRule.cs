@@ -85,10 +85,8 @@ namespace Foosball.Rules
                 for (int i = 1; i < avatarsFromContraryTeam.Length; ++i)
                 {
                     IAvatar avatar = avatarsFromContraryTeam[i];
-                    // This is a squared distance, and it is compared directly against
-                    // c_ProjectionRadius.
                     float distance = (avatar.Position - m_Fooler.Position).sqrMagnitude;
-                    if (distance <= c_ProjectionRadius)
+                    if (distance <= c_ProjectionRadius * c_ProjectionRadius)
                     {
                         Vector3 unitary = (avatar.Position - m_Fooler.Position).NormalizedSafe();
                         // Only opponents in the half-space in front of the fooler are hit, meaning

@@ -100,7 +100,7 @@ namespace Metegol.Rules
 
             bool dribble = false; // Has the catcher dribbled some avatar
             bool dodged = false; // Has she/he been tackled
-            for (int i = 1; i < avatars.Length; i++) // We don't include the goalkeeper
+            for (int i = 0; i < avatars.Length; i++)
             {
                 IAvatar avatar = avatars[i];
                 float sqrDist = (avatar.Position - catcher.Position).sqrMagnitude;

@@ -51,14 +51,11 @@ namespace Metegol.Rules
 			{
 				IAvatar[] opponents = m_Fooler.Team.OpponentTeam.Avatars;
 				
-				// The loop starts at 1, so the opponent at index 0 is never knocked over here.
-				for(int i = 1; i < opponents.Length ; i++)
+				for(int i = 0; i < opponents.Length ; i++)
 				{
 					IAvatar avatar = opponents[i];
 					float distance = (avatar.Position-m_Fooler.Position).sqrMagnitude;
-					// The squared distance is compared with 2 as is, so the reach is about 1.41
-					// units.
-					if (distance<=c_ProjectionRadius)
+					if (distance<=c_ProjectionRadius*c_ProjectionRadius)
 					{
 						Vector3 dir = (avatar.Position - m_Fooler.Position).NormalizedSafe();
 						// Only opponents in the caller's forward half-plane fall. A dot of exactly

@@ -143,8 +143,7 @@ namespace Metegol.Rules
         {
 			IAvatar[] avatars = catcher.Team.OpponentTeam.Avatars;
 			
-			// Start at the second avatar to skip the goalkeeper
-			for( int index = 1; index < avatars.Length; ++index )
+			for( int index = 0; index < avatars.Length; ++index )
 			{
 				IAvatar avatar = avatars[index];
 				

@@ -1046,8 +1046,7 @@ namespace PassToTen.Ai
 
     /// <summary>
     /// Returns the first opponent standing near the straight line from this avatar to target, or
-    /// null when the lane is open. The loop starts at index 1, so the opponent at index 0 is never
-    /// tested.
+    /// null when the lane is open.
     /// </summary>
     public IAvatar HaveNothingBetweenMeAnd(Vector3 target)
     {
@@ -1055,7 +1054,7 @@ namespace PassToTen.Ai
       float minimumSqrDistance;
       Vector3 closestPointOnSegment;
 
-      for(int i = 1; i < OpponentTeam.Avatars.Length; ++i)
+      for(int i = 0; i < OpponentTeam.Avatars.Length; ++i)
       {
         float currentSqrDist = JalbeVio.Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, out isBetween, out minimumSqrDistance, out closestPointOnSegment);
 

@@ -100,7 +100,7 @@ namespace PassToTen.Rules
             bool success = false;
             bool dodge = false;
 
-            for (int i = 1; i < avatars.Length; ++i)
+            for (int i = 0; i < avatars.Length; ++i)
             {
                 IAvatar avatar = avatars[i];
                 // Compared squared: an opponent 2 units away gives 4, which is within 6.25, while

@@ -58,12 +58,12 @@ namespace PassToTen.Rules
             {
                 IAvatar[] avatars = m_Fooler.Team.OpponentTeam.Avatars;
 
-                for (int i = 1; i < avatars.Length; ++i)
+                for (int i = 0; i < avatars.Length; ++i)
                 {
                     IAvatar avatar = avatars[i];
                     float sqrDistance = (avatar.Position - m_Fooler.Position).sqrMagnitude;
 
-                    if (sqrDistance > c_ProjectionRadius)
+                    if (sqrDistance > c_ProjectionRadius * c_ProjectionRadius)
                         continue;
 
                     Vector3 dirToPlayer = (avatar.Position - m_Fooler.Position).NormalizedSafe();
