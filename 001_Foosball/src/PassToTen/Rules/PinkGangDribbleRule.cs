@@ -128,7 +128,7 @@ namespace PassToTen.Rules
             // Do it only for opponents
             IAvatar[] avatars = catcher.Team.OpponentTeam.Avatars;
 
-			for (int avatarCount = 1; avatarCount < avatars.Length; avatarCount++)
+			for (int avatarCount = 0; avatarCount < avatars.Length; avatarCount++)
 			{
                 IAvatar avatar = avatars[avatarCount];
                 // The distance is taken from a point 0.55 along the line toward the opponent, so
