@@ -81,6 +81,9 @@ public class GuiSceneScriptTests : GuiScene
 		Assert.False(puffing(starter.vanne1));
 		RunUntil(t0 + 35.2f);
 		Assert.True(puffing(starter.p));
+		// Each of piston 1's puffs ends with its stroke, so the sixteen strokes fit in the run.
+		RunUntil(t0 + 38.4f);
+		Assert.False(puffing(starter.piston1));
 		// The run lasts 38.5 s, then it idles: the pistons do not start again at once.
 		RunUntil(t0 + 38.5f + 7.75f);
 		Assert.False(puffing(starter.piston1));
