@@ -31,11 +31,12 @@ public class PistonScript2 : IxteFen
         {
             yield return new WaitForSeconds(m_TimeImpact[i]);
 
+            float puffDuration = Mathf.Min(1f, m_TimeTab[i] - m_TimeImpact[i]);
             particleSystem.Play();
-            yield return new WaitForSeconds(1);
+            yield return new WaitForSeconds(puffDuration);
             particleSystem.Stop();
 
-            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - 1);
+            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - puffDuration);
         }
 
         yield return null;
