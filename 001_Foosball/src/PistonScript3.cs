@@ -30,11 +30,12 @@ public class PistonScript3 : IxteFen
         {
             yield return new WaitForSeconds(m_TimeImpact[i]);
 
+            float puff = Mathf.Min(1f, m_TimeTab[i] - m_TimeImpact[i]);
             particleSystem.Play();
-            yield return new WaitForSeconds(1);
+            yield return new WaitForSeconds(puff);
             particleSystem.Stop();
 
-            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - 1);
+            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - puff);
         }
 
         yield return null;
