@@ -184,7 +184,8 @@ public class ScrollingListScript : IxteFen
             InitItems();
             InitCam();
 
-            LoadMainItemAs(m_Items[m_MainItemIndex]);
+            if (m_ItemsCount > 0)
+                LoadMainItemAs(m_Items[m_MainItemIndex]);
 
             HideArrows();
             m_ThisState = m_GuiFSM.GetCurrentState();
