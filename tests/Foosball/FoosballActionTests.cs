@@ -156,6 +156,22 @@ public class FoosballActionTests : FoosballMatchScene
 	}
 
 	/// <summary>
+	/// Each fall lets the ball through the players for 3 frames; two falls in one frame still give
+	/// the ball back its own layer when the 3 frames are over.
+	/// </summary>
+	[Fact]
+	public void TheBallLetThroughByTwoFallsInOneFrameGetsItsOwnLayerBack()
+	{
+		int layer = m_DataTable.Ball.GameObject.layer;
+		m_DataTable.Ball.GameObject.SetActive(true);
+		m_DataTable.Ball.RigidBody.isKinematic = false;
+		ATackleFromBehindThatReachesTwoOpponentsInOneFrameFellsThemBoth();
+		Assert.Equal((int)MelvoNia.Constants.Layer.ELayer.BallThrough, m_DataTable.Ball.GameObject.layer);
+		PlayerLoop.RunFrames(3);
+		Assert.Equal(layer, m_DataTable.Ball.GameObject.layer);
+	}
+
+	/// <summary>
 	/// An AI receiver, asked to shoot as the pass comes, meets it with a one-touch reception (the
 	/// shot's clip). When the ball, in play, reaches its feet only after that clip has ended, the
 	/// shot still goes and the ball flies off its foot. The receiver is ticked each frame as the

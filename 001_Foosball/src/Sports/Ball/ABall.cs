@@ -173,8 +173,9 @@ namespace Sports.Ball
         /// </summary>
         public void SetLayer(ELayer layer, int frameCount)
         {
+            if (m_LayerFrameCount <= 0)
+                m_PreviousLayer = gameObject.layer;
             m_LayerFrameCount = frameCount;
-            m_PreviousLayer = gameObject.layer;
             gameObject.layer = (int)layer;
         }
 
