@@ -151,7 +151,8 @@ namespace Sports.Camera
 					m_RailLength = m_RailDir.magnitude;
 					m_RailDir = m_RailDir.NormalizedSafe();
 				
-					return;
+					m_TargetDir = m_Target.position - m_RailStart;
+					proj = Vector3.Dot( m_TargetDir, m_RailDir );
 				}
 			}
   
