@@ -44,9 +44,9 @@ namespace Sports.Camera {
 			m_PlanUp = planUp;
 			m_Up = m_PlanUp.NormalizedSafe();
 			m_UpLength = m_PlanUp.magnitude;
-			// The stored value is the square of the requested distance, and Update uses it
-			// directly as a length; e.g. 3 is stored as 9.
-			m_DesiredDist = desiredDist * desiredDist;
+			// The stored value is the requested distance, and Update uses it
+			// directly as a length; e.g. 3 is stored as 3.
+			m_DesiredDist = desiredDist;
 			// The smoothing used is the 0.01 default plus the argument; e.g. 0.05 gives 0.06, and
 			// 0 still gives 0.01.
 			m_SmoothFactor += smoothFactor;
@@ -72,7 +72,7 @@ namespace Sports.Camera {
 
 			Vector3 targetProjToTarget = m_TargetProjection - m_Target.position;
 			// The goal lies m_DesiredDist from the target, toward the plane point. E.g. a target 4
-			// units off the plane with 9 stored puts the goal 5 units past the plane.
+			// units off the plane with 3 stored puts the goal 1 unit short of the plane.
 			targetProjToTarget = targetProjToTarget.NormalizedSafe() * m_DesiredDist;
 
 
@@ -102,7 +102,7 @@ namespace Sports.Camera {
 					m_Up = m_PlanUp.NormalizedSafe();
 					m_UpLength = m_PlanUp.magnitude;
 				}
-				// This field shows and edits the stored squared value directly.
+				// This field shows and edits the stored distance directly.
 				m_DesiredDist = GUILayoutTools.FloatField("DesiredDistance", m_DesiredDist);
 				m_SmoothFactor = GUILayoutTools.FloatField("SmoothFactor", m_SmoothFactor);
 			}
@@ -118,7 +118,7 @@ namespace Sports.Camera {
 			Gizmos.DrawLine(m_PlanOrigin + m_PlanRight, m_PlanOrigin + m_PlanRight + m_PlanUp);
 			Gizmos.DrawLine(m_PlanOrigin + m_PlanUp, m_PlanOrigin + m_PlanRight + m_PlanUp);
 			Gizmos.color = Color.yellow;
-			// The sphere radius is the stored value, i.e. the squared distance given to the
+			// The sphere radius is the stored value, i.e. the distance given to the
 			// constructor.
 			Gizmos.DrawWireSphere(m_Target.position, m_DesiredDist);
 		}
