@@ -93,7 +93,7 @@ namespace Sports.Camera {
 			// along the rail by sqrt(m_DesiredDist − dz²), e.g. 25 and dz 3 give 4. The push comes
 			// after the clamp, so it can pass RailEnd.
 			if (sqrTerrDim < m_DesiredDist + 2.0f)
-				m_TargetProjection += (Mathf.Sqrt(m_DesiredDist - targetTargetProjection.z * targetTargetProjection.z)) * m_RailDir;
+				m_TargetProjection += (Mathf.Sqrt(Mathf.Max(0.0f, m_DesiredDist - targetTargetProjection.z * targetTargetProjection.z))) * m_RailDir;
 
 			
 			// Apply
