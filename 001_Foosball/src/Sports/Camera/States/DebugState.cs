@@ -23,8 +23,8 @@ namespace Sports.Camera.States
 
 			// The Y speed is negative, so vertical mouse motion pitches the opposite way to the X
 			// turn.
-			cameraTransform.Rotate(Vector3.up, Input.GetAxis("Mouse_X") * c_CameraRotationSpeed.x);
-			cameraTransform.Rotate(cameraTransform.right, Input.GetAxis("Mouse_Y") * c_CameraRotationSpeed.y);
+			cameraTransform.Rotate(Vector3.up, Input.GetAxis("Mouse_X") * c_CameraRotationSpeed.x * Mathf.Rad2Deg);
+			cameraTransform.Rotate(cameraTransform.right, Input.GetAxis("Mouse_Y") * c_CameraRotationSpeed.y * Mathf.Rad2Deg);
 		}
 
 		public override void OnGUI ()
