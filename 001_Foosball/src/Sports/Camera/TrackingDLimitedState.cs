@@ -136,7 +136,7 @@ namespace Sports.Camera {
 				m_Camera.transform.LookAt(lookAt);
 			}
 			else {
-				lookAt = m_Target.position - m_Camera.transform.position;
+				lookAt = m_Target.position;
 				lookAt.x = m_Camera.transform.position.x;
 				m_Camera.transform.LookAt(lookAt, Vector3.up);
 			}
