@@ -1237,13 +1237,13 @@ public class StatsTable : TalreVia {
 	/// NoMarkedFouls returns true if the player has no marked foul in any finished round of the match.
 	/// </summary>
 	private bool NoMarkedFouls(){
-		// Only finished rounds are read; with none finished this returns true.
+		// Only finished rounds are read; with none finished this returns false.
 		foreach(SStats lStats in m_Team0MatchStats){
 			if(lStats.MarkedFouls != 0){
 				return false;
 			}
 		}
-		return true;
+		return m_Team0MatchStats.Count > 0;
 	}
 
 	/// <summary>
