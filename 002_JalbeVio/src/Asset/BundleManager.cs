@@ -52,6 +52,10 @@ namespace JalbeVio.Asset {
 			{
 				m_CoroutineManager.StartCoroutine(DownloadAssetBundle(binfo, success, failure, ignoreCache), EProcess.DownloadBundle);
 			}
+			else
+			{
+				m_CoroutineManager.StartCoroutine(WaitForAssetBundle(binfo, success, failure), EProcess.DownloadBundle);
+			}
 		}
 
 		public void RefreshLibrary(AssetBundleEvent success, AssetBundleEvent failure)
@@ -357,6 +361,7 @@ namespace JalbeVio.Asset {
 			if(!ignoreCache && File.Exists(localPath))
 			{
 				www = new WWW("file://" + localPath);
+				binfo.State = BundleInfo.EState.Downloading;
 				while(!www.isDone)
 				{
 					yield return null;
@@ -448,12 +453,30 @@ namespace JalbeVio.Asset {
 		{
 			Logger.Log(c_Tag, "ProcessDownloadLibrary");
 			
-			foreach(var binfo in m_Library.Values)
+			foreach(var binfo in new List<BundleInfo>(m_Library.Values))
 			{
 				if(binfo.State == BundleInfo.EState.Unavailable)
 				{
 					yield return m_CoroutineManager.StartCoroutine(DownloadAssetBundle(binfo, success, failure), EProcess.DownloadBundle);
 				}
+			}
+		}
+		
+		IEnumerator WaitForAssetBundle(BundleInfo binfo, AssetBundleEvent success, AssetBundleEvent failure)
+		{
+			while(binfo.State == BundleInfo.EState.Downloading)
+			{
+				yield return null;
+			}
+			
+			if(binfo.State == BundleInfo.EState.Available)
+			{
+				if(success != null)
+					success(binfo.Reference, binfo);
+			}
+			else if(failure != null)
+			{
+				failure(binfo.Reference);
 			}
 		}
 
