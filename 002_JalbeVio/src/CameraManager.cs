@@ -312,26 +312,22 @@ namespace JalbeVio
 		}
 		public bool IsOnScreen3D(Vector3 world){
 			Vector3 screen = WorldToScreen3D(world);
-			return screen.x > -1 && screen.x < 1 && screen.y > -1 && screen.y < 1;
+			return screen.z >= 0 && screen.x > -1 && screen.x < 1 && screen.y > -1 && screen.y < 1;
 		}
 		public bool IsOnScreen3D(Vector3 world, float screenLimit){
 			Vector3 screen = WorldToScreen3D(world);
-			return screen.x > -screenLimit && screen.x < screenLimit && screen.y > -screenLimit && screen.y < screenLimit;
+			return screen.z >= 0 && screen.x > -screenLimit && screen.x < screenLimit && screen.y > -screenLimit && screen.y < screenLimit;
 		}
 		
 		#region Position and orientation functions in 2D
-		/// <summary>
-		/// The 1 passed here is still scaled by frame time. At 120 FPS a call moves only half way,
-		/// and it reaches the target in one call only when the frame takes 0.016 s or longer.
-		/// </summary>
-		public void SetImmediatePosition2D(Vector3 v){ SetPosition (m_Camera2D, v, 1); }
+		public void SetImmediatePosition2D(Vector3 v){ if (m_Camera2D != null) { m_Camera2D.transform.localPosition = v; } else { m_Camera2D.IsValid("CameraManager.SetPosition"); } }
 		public void SetSmoothedPosition2D(Vector3 v){ SetPosition (m_Camera2D, v, m_SmoothCoef); }
 		public void SetSmoothedPosition2D(Vector3 v, float smoothCoef){ SetPosition (m_Camera2D, v, smoothCoef); }
 		
-		public void SetImmediateOrientation2D(Vector3 v){ SetOrientation (m_Camera2D, v, 1); }
+		public void SetImmediateOrientation2D(Vector3 v){ if (m_Camera2D != null) { m_Camera2D.transform.localEulerAngles = v; } else { m_Camera2D.IsValid("CameraManager.SetOrientation"); } }
 		public void SetSmoothedOrientation2D(Vector3 v){ SetOrientation (m_Camera2D, v, m_SmoothCoef); }
 		public void SetSmoothedOrientation2D(Vector3 v, float smoothCoef){ SetOrientation (m_Camera2D, v, smoothCoef); }
-		public void SetImmediateOrientation2D(Quaternion v){ SetOrientation (m_Camera2D, v, 1); }
+		public void SetImmediateOrientation2D(Quaternion v){ if (m_Camera2D != null) { m_Camera2D.transform.localRotation = v; } else { m_Camera2D.IsValid("CameraManager.SetOrientation"); } }
 		public void SetSmoothedOrientation2D(Quaternion v){ SetOrientation (m_Camera2D, v, m_SmoothCoef); }
 		public void SetSmoothedOrientation2D(Quaternion v, float smoothCoef){ SetOrientation (m_Camera2D, v, smoothCoef); }
 		#endregion
@@ -340,7 +336,7 @@ namespace JalbeVio
         /// Set the position immediately without the interpolation
         /// </summary>
         /// <param name="v">Position vector</param>
-		public void SetImmediatePosition3D(Vector3 v){ SetPosition (m_Camera3D, v, 1); }
+		public void SetImmediatePosition3D(Vector3 v){ if (m_Camera3D != null) { m_Camera3D.transform.localPosition = v; } else { m_Camera3D.IsValid("CameraManager.SetPosition"); } }
 
         /// <summary>
         /// Set the position by the interpolation
@@ -355,13 +351,13 @@ namespace JalbeVio
         /// <param name="smoothCoef">the rate of position changing is the product with smoothCoef</param>
         public void SetSmoothedPosition3D(Vector3 v, float smoothCoef){ SetPosition (m_Camera3D, v, smoothCoef); }
 		
-		public void SetImmediateOrientation3D(Vector3 v){ SetOrientation (m_Camera3D, v, 1); }
+		public void SetImmediateOrientation3D(Vector3 v){ if (m_Camera3D != null) { m_Camera3D.transform.localEulerAngles = v; } else { m_Camera3D.IsValid("CameraManager.SetOrientation"); } }
         public void SetSmoothedOrientation3D(Vector3 v)
         {
             SetOrientation(m_Camera3D, v, m_SmoothCoef);
         }
 		public void SetSmoothedOrientation3D(Vector3 v, float smoothCoef){ SetOrientation (m_Camera3D, v, smoothCoef); }
-		public void SetImmediateOrientation3D(Quaternion v){ SetOrientation (m_Camera3D, v, 1); }
+		public void SetImmediateOrientation3D(Quaternion v){ if (m_Camera3D != null) { m_Camera3D.transform.localRotation = v; } else { m_Camera3D.IsValid("CameraManager.SetOrientation"); } }
 		public void SetSmoothedOrientation3D(Quaternion v){ SetOrientation (m_Camera3D, v, m_SmoothCoef); }
 		public void SetSmoothedOrientation3D(Quaternion v, float smoothCoef){ SetOrientation (m_Camera3D, v, smoothCoef); }
 		#endregion
