@@ -573,8 +573,9 @@ namespace JalbeVio.Data
 			// if the object is a custom serializable
 			if (buff is IBinarySerializer)
 			{
-				((IBinarySerializer)buff).UnSerializeB(buffer, ref idx);
-				res = buff;
+				IBinarySerializer boxed = (IBinarySerializer)buff;
+				boxed.UnSerializeB(buffer, ref idx);
+				res = (T)boxed;
 			}
 			// if we dont have a unserializer for the type
 			else

@@ -151,7 +151,7 @@ namespace JalbeVio.Data
 				// For reference types default(T) is null, so a fresh instance is created to
 				// receive the data; value types start from default(T).
 				T r = (T)(default(T)==null?new T():default(T));
-				if (r is IStringSerializer) {	((IStringSerializer)r).UnSerializeS(buffer, ref idx);	res = r;	}
+				if (r is IStringSerializer) {	object boxed = r;	((IStringSerializer)boxed).UnSerializeS(buffer, ref idx);	res = (T)boxed;	}
 				else {Logger.LogYellow("Serializer::Unserialized - "+t+" is undefined");	res = default(T);	}
 			}
 
