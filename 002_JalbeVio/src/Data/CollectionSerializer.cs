@@ -217,14 +217,14 @@ namespace JalbeVio.Data
                     XmlNode currentNode = handyNode.ChildNodes [i];
                     TKey key;
                     if (inheritableKeyType) {
-                        key = (TKey)XMLParse<object> (currentNode.SelectSingleNode ("Key"));
+                        key = (TKey)XMLParse (currentNode.SelectSingleNode ("Key"));
                     } else {
                         key = XMLParse<TKey> (currentNode.SelectSingleNode ("Key"));
                     }
 
                     TValue value;
                     if (inheritableValueType) {
-                        value = (TValue)XMLParse<object> (currentNode.SelectSingleNode ("Value"));
+                        value = (TValue)XMLParse (currentNode.SelectSingleNode ("Value"));
                     } else {
                         value = XMLParse<TValue> (currentNode.SelectSingleNode ("Value"));
                     }
@@ -416,7 +416,11 @@ namespace JalbeVio.Data
                 elementNode.Attributes.Append (xmlDoc.CreateAttribute ("Type")).Value = TypeName (element.GetType ());
             }
             collectionNode.AppendChild (elementNode);
-            elementNode.InnerText = StringSerializer.SerializeS (element, xmlDoc, collectionNode);
+            if (element is Hashtable) {
+                StringSerializer.SerializeS (element, xmlDoc, elementNode);
+            } else {
+                elementNode.InnerText = StringSerializer.SerializeS (element, xmlDoc, elementNode);
+            }
 
         }
 
@@ -439,7 +443,11 @@ namespace JalbeVio.Data
                 valueNode.Attributes.Append (xmlDoc.CreateAttribute ("Type")).Value = TypeName (value.GetType ());
             }
             containerPairNode.AppendChild (valueNode);
-            valueNode.InnerText = StringSerializer.SerializeS (value, xmlDoc, valueNode);
+            if (value is Hashtable) {
+                StringSerializer.SerializeS (value, xmlDoc, valueNode);
+            } else {
+                valueNode.InnerText = StringSerializer.SerializeS (value, xmlDoc, valueNode);
+            }
         }
 
         static object XMLParse (XmlNode node)
@@ -542,7 +550,7 @@ namespace JalbeVio.Data
             // PublicKeyToken=…"; only the first two comma parts are kept. For int this gives
             // "System.Int32, mscorlib".
             string[] splitted = type.AssemblyQualifiedName.Split (new char[] { ',' });
-            if (splitted.Length > 2) {
+            if (splitted.Length > 2 && !type.IsGenericType) {
                 typeName = splitted [0] + ", " + splitted [1];
             } else {
                 typeName = type.AssemblyQualifiedName;
