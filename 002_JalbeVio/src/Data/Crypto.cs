@@ -127,7 +127,7 @@ namespace JalbeVio.Data
 			for (int i = 0; i < text.Length; i++)
 			{
 				//解码
-				sb.Append((char)((text[i] - keyList[keyIndex] + m) % m));
+				sb.Append((char)(((text[i] - keyList[keyIndex]) % m + m) % m));
 				//控制变量，控制纵向读取的范围
 				keyIndex = (keyIndex = keyIndex + 1) % keyLength;
 				
