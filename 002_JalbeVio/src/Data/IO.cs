@@ -190,8 +190,8 @@ namespace JalbeVio.Data {
 				// reads file content as binary
 				byte[] contentBytes;
 				LoadFile(path, out contentBytes);
-				// decodes content as ASCII
-				content = Encoding.ASCII.GetString(contentBytes);
+				// decodes content as UTF-8
+				content = Encoding.UTF8.GetString(contentBytes);
 				return;
 			}
 		}
@@ -350,7 +350,7 @@ namespace JalbeVio.Data {
 					info.Create();
 				
 				path = Path.Combine(path, fileName);
-				FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
+				FileStream fs = new FileStream(path, seek == SeekOrigin.End ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
 				try
 				{
 					fs.Seek(0, seek);
