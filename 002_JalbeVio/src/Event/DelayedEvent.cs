@@ -23,6 +23,7 @@ namespace JalbeVio.Event
 		{
 			m_Event = Event;
 			m_MaxOfTry = MaxOfTry;
+			m_Delay = 0.0f;
 			// The fail event is detached so that early attempts cannot fire it. Invoke reattaches
 			// it once m_MaxOfTry drops below 2, on the last attempt.
 			m_OnFailEvent = Event.FailEvent;
