@@ -41,7 +41,7 @@ namespace JalbeVio.Event
 		{
 			// Identity rests on two hashes rather than the delegate itself, so colliding hashes
 			// compare as the same method. Delegate must not be null.
-			m_HashTarget	= Delegate.Target.GetHashCode();
+			m_HashTarget	= Delegate.Target != null ? Delegate.Target.GetHashCode() : 0;
 			m_HashMethod	= Delegate.Method.GetHashCode();
 		}
 
