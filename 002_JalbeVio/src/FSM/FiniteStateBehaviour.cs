@@ -78,10 +78,12 @@ namespace JalbeVio.FSM
 			States.AddFirst( newState );
 			States.First.Value.Enter();
 
-			// Trimming runs after Enter. With depth 5, a sixth push calls OnDelete on the oldest
-			// state and drops it.
+			// Trimming runs after Enter. With depth 5, a sixth push drops the oldest state and
+			// calls OnDelete on it unless the same instance is still held higher in the stack.
 			while( States.Count > m_DepthOfStack ){
-				States.Last.Value.OnDelete();
+				if( States.Find( States.Last.Value ) == States.Last ){
+					States.Last.Value.OnDelete();
+				}
 				States.RemoveLast();
 			}
 		}

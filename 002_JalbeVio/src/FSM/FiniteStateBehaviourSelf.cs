@@ -118,7 +118,8 @@ namespace JalbeVio.FSM {
 			
 			while(States.Count > m_DepthOfStack)
 			{
-				States.Last.Value.OnDelete();
+				if(States.Find(States.Last.Value) == States.Last)
+					States.Last.Value.OnDelete();
 				States.RemoveLast();
 			}
 		}

@@ -80,8 +80,11 @@ namespace JalbeVio.FSM
 
 			// Pop off the back of the stack
 			while (this.States.Count > this.m_DepthOfStack) {
-				// Each state dropped off the bottom gets OnDelete, oldest first.
-				this.States.Last.Value.OnDelete();
+				// Each state dropped off the bottom gets OnDelete, oldest first, unless the same
+				// instance is still held higher in the stack.
+				if (this.States.Find(this.States.Last.Value) == this.States.Last) {
+					this.States.Last.Value.OnDelete();
+				}
 				this.States.RemoveLast();					
 			}			
 		}

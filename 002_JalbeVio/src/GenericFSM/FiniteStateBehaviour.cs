@@ -100,10 +100,11 @@ namespace JalbeVio.GenericFSM
 			States.AddFirst(newState);
 			States.First.Value.Enter();
 			// Only the oldest states are trimmed, after the new one has entered. With depth 5, a
-			// sixth push deletes the bottom state.
+			// sixth push deletes the bottom state, unless the same instance is still held higher.
 			while (States.Count > m_DepthOfStack)
 			{
-				States.Last.Value.OnDelete();
+				if (States.Find(States.Last.Value) == States.Last)
+					States.Last.Value.OnDelete();
 				States.RemoveLast();
 			}
 		}

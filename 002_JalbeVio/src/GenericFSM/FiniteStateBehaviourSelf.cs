@@ -122,11 +122,13 @@ namespace JalbeVio.GenericFSM
 			States.AddFirst( newState );
 			States.First.Value.Enter();
 
-			// With depth 5, a sixth push calls OnDelete on the oldest state and drops it. Trimmed
-			// states get no Exit, since only First is running.
+			// With depth 5, a sixth push drops the oldest state and calls OnDelete on it unless the
+			// same instance is still held higher. Trimmed states get no Exit, since only First is
+			// running.
 			while ( States.Count > m_DepthOfStack )
 			{
-				States.Last.Value.OnDelete();
+				if ( States.Find( States.Last.Value ) == States.Last )
+					States.Last.Value.OnDelete();
 				States.RemoveLast();
 			}
 		}

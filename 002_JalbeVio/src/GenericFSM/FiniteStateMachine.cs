@@ -54,9 +54,12 @@ namespace JalbeVio.GenericFSM
 			States.AddFirst( newState );
 			States.First.Value.Enter();
 			
-			// Runs after Enter. With depth 5, the sixth entry has OnDelete called and is removed.
+			// Runs after Enter. With depth 5, the sixth entry is removed and has OnDelete called
+			// unless the same instance is still held higher in the stack.
 			while( States.Count > m_DepthOfStack ){
-				States.Last.Value.OnDelete();
+				if( States.Find( States.Last.Value ) == States.Last ){
+					States.Last.Value.OnDelete();
+				}
 				States.RemoveLast();
 			}
 		}
