@@ -612,7 +612,7 @@ namespace JalbeVio
 					if ( child.name == objName )
 						transforms.Add( child );
 
-					FindObjects( child, objName, considerRoot, ref transforms );
+					FindObjects( child, objName, false, ref transforms );
 				}
 			}
 		}
@@ -630,7 +630,7 @@ namespace JalbeVio
 					if ( child.name.Contains( objName ) )
 						transforms.Add( child );
 					
-					FindObjectsC( child, objName, considerRoot, ref transforms );
+					FindObjectsC( child, objName, false, ref transforms );
 				}
 			}
 		}
