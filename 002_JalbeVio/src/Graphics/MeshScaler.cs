@@ -27,7 +27,8 @@ namespace JalbeVio.Graphics
             Vector3 scale = transform.localScale;
             if (scale != Vector3.one)
             {
-                transform.localScale = Vector3.one;
+                if (Application.isPlaying)
+                    transform.localScale = Vector3.one;
                 ScaleMesh(transform, scale);
             }
         }
