@@ -66,9 +66,8 @@ namespace JalbeVio.Graphics
                 // renderer.material gives this renderer its own material instance, so scrolling
                 // does not move other objects that share the material.
                 m_Material = renderer.material;
-                // The start offset is always read from the main texture, even when m_TextureName
-                // names another one.
-                m_CurrentOffset = m_Material.mainTextureOffset;
+                // The start offset is read from the texture named by m_TextureName.
+                m_CurrentOffset = m_Material.GetTextureOffset (m_TextureName);
 
                 // The object registers only when the renderer is valid. Otherwise no pause ever
                 // reaches it, and m_Material stays null, so the offset changes but is never

@@ -265,6 +265,7 @@ namespace UnityEngine
 		public float GetFloat(string propertyName) { return Get(m_Floats, propertyName, 0f); }
 		public void SetFloat(string propertyName, float value) { m_Floats = With(m_Floats, propertyName, value); }
 		public void SetTexture(string propertyName, Texture texture) { m_Textures = With(m_Textures, propertyName, texture); }
+		public Vector2 GetTextureOffset(string propertyName) { return Get(m_Offsets, propertyName, Vector2.zero); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { m_Offsets = With(m_Offsets, propertyName, offset); }
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_Scales = With(m_Scales, propertyName, scale); }
 
