@@ -113,6 +113,7 @@ namespace JalbeVio.Graphics
 			{
 				m_OverridenSheetName = value;
 				m_SheetName = ComputeSheetName();
+				if(m_SheetName != "") { m_AtlasType = GetClassFromName(m_SheetName); }
 				ModifyUVs();
 			}
 			get { return m_OverridenSheetName; }
@@ -129,6 +130,7 @@ namespace JalbeVio.Graphics
 		{
 			m_OverridenSheetName = sheetName;
 			m_SheetName = ComputeSheetName();
+			if(m_SheetName != "") { m_AtlasType = GetClassFromName(m_SheetName); }
 			SetName(spriteName, reverseX, reverseY);
 		}
 		
@@ -462,16 +464,17 @@ namespace JalbeVio.Graphics
 			else
 			{
 				var _SavedMeshData = (UVData)s_MeshesModified[m_Mesh];
-				// Same region as recorded: UVs are left alone and false is returned.
+				// Same region and flips as recorded: UVs are left alone and false is returned.
 				if(pos == _SavedMeshData.UVPos
-					&& size == _SavedMeshData.UVSize) {
+					&& size == _SavedMeshData.UVSize
+					&& m_ReverseX == m_ReversedX && m_ReverseY == m_ReversedY) {
 					return false;
 				}
 				
-				// fromReverse keeps RevertUVs and ApplyUVs from calling each other endlessly.
+				// fromReverse keeps the inner revert call from recursing endlessly.
 				if(!fromReverse)
 				{
-					RevertUVs();
+					ApplyUVs(new Vector2(0,0), new Vector2(1,1), true);
 				}
 				
 				s_MeshesModified[m_Mesh] = _MeshData;
