@@ -1,5 +1,6 @@
 using System.Text;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 
 namespace JalbeVio.Graphics
@@ -50,7 +51,7 @@ namespace JalbeVio.Graphics
 			{
 				foreach (Vector3 vertexPos in m.vertices)
 				{
-					sb.Append(string.Format("v {0} {1} {2}\n", vertexPos.x, vertexPos.y, vertexPos.z));
+					sb.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", vertexPos.x, vertexPos.y, vertexPos.z));
 				}
 				
 				sb.Append("\n");
@@ -60,7 +61,7 @@ namespace JalbeVio.Graphics
 			{
 				foreach (Vector3 normal in m.normals)
 				{
-					sb.Append(string.Format("vn {0} {1} {2}\n", normal.x, normal.y, normal.z));
+					sb.Append(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", normal.x, normal.y, normal.z));
 				}
 				
 				sb.Append("\n");
@@ -71,15 +72,15 @@ namespace JalbeVio.Graphics
 				foreach (Vector2 uv in m.uv)
 				{
 					Vector3 uV = uv;
-					sb.Append(string.Format("vt {0} {1}\n", uV.x, uV.y));
+					sb.Append(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}\n", uV.x, uV.y));
 				}
 			}
 
 			for (int materialIndex = 0; materialIndex < m.subMeshCount; ++materialIndex)
 			{
 				sb.Append("\n");
-				sb.Append("usemtl ").Append(mats[0].name).Append("\n");
-				sb.Append("usemap ").Append(mats[0].name).Append("\n");
+				sb.Append("usemtl ").Append(mats[materialIndex].name).Append("\n");
+				sb.Append("usemap ").Append(mats[materialIndex].name).Append("\n");
 
 				int[] triangles = m.GetTriangles(materialIndex);
 
@@ -110,7 +111,7 @@ namespace JalbeVio.Graphics
 
 					Vector3 vertexPos = localToWorldMatrix.MultiplyPoint(m.vertices[i]);
 
-					stringBuilder.Append(string.Format("v {0} {1} {2}\n", vertexPos.z, vertexPos.y, vertexPos.x));
+					stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", vertexPos.z, vertexPos.y, vertexPos.x));
 				}
 				
 				stringBuilder.Append("\n");
@@ -123,7 +124,7 @@ namespace JalbeVio.Graphics
 					// Normals use MultiplyVector, so the bone's translation is left out.
 					Vector3 normal = smr.bones[m.boneWeights[i].boneIndex0].localToWorldMatrix.MultiplyVector(m.normals[i]);
 
-					stringBuilder.Append(string.Format("vn {0} {1} {2}\n", normal.z, normal.y, normal.x));
+					stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", normal.z, normal.y, normal.x));
 				}
 				
 				stringBuilder.Append("\n");
@@ -134,15 +135,15 @@ namespace JalbeVio.Graphics
 				foreach (Vector3 uv in m.uv)
 				{
 					Vector3 uV = uv;
-					stringBuilder.Append(string.Format("vt {0} {1}\n", uV.x, uV.y));
+					stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}\n", uV.x, uV.y));
 				}
 			}
 
 			for (int materialIndex = 0; materialIndex < m.subMeshCount; ++materialIndex)
 			{
 				stringBuilder.Append("\n");
-				stringBuilder.Append("usemtl ").Append(mats[0].name).Append("\n");
-				stringBuilder.Append("usemap ").Append(mats[0].name).Append("\n");
+				stringBuilder.Append("usemtl ").Append(mats[materialIndex].name).Append("\n");
+				stringBuilder.Append("usemap ").Append(mats[materialIndex].name).Append("\n");
 
 				int[] triangles = m.GetTriangles(materialIndex);
 				
