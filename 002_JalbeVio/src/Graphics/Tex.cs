@@ -78,6 +78,7 @@ namespace JalbeVio.Graphics
 				}
 
 				// The unturned capture is freed here, and the caller gets the turned copy.
+				temp.Apply( false );
 				Object.DestroyImmediate( screenShot );
 				screenShot = temp;
 			}
@@ -258,7 +259,7 @@ namespace JalbeVio.Graphics
 			float offX = x - x1;
 
 			//On lerp les couleurs par rapport a la distance x.
-			return srcColors[y1 * srcWidth + x1] * ( 1 - offX ) + srcColors[y2 * srcWidth + x2] * offX;
+			return srcColors[y1 * srcWidth + x1] * ( 1 - offX ) + srcColors[y1 * srcWidth + x2] * offX;
 		}
 
 		private static Color BilineareInterpolation( float x, float y, int srcWidth, int srcHeight, Color[] srcColors )
@@ -301,11 +302,11 @@ namespace JalbeVio.Graphics
 				Color[] srcColors = texture.GetPixels();
 
 				//On détermine comment sont centré les pixels du source dans la nouvelle image.
-				float offH = ( height - texture.height ) * 0.5f;
-				float maxH = offH + texture.height - 1;
+				int offH = ( height - texture.height ) / 2;
+				int maxH = offH + texture.height - 1;
 
-				float offW = ( width - texture.width ) * 0.5f;
-				float maxW = offW + texture.width - 1;
+				int offW = ( width - texture.width ) / 2;
+				int maxW = offW + texture.width - 1;
 
 				//On previent le faite que on pourrais centrer la texture source.
 				int k = 0;
