@@ -1048,7 +1048,7 @@ public partial class Importer : IxteFen
 				string mass = rigidbodySuffix.Substring(1, rigidbodySuffix.Length - 1);
 				float weight = 1.0f;
 
-				if (float.TryParse(mass, out weight))
+				if (float.TryParse(mass.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out weight))
 				{
 					rigidbody.mass = weight;
 				}
