@@ -130,11 +130,11 @@ namespace JalbeVio
             float num3 = num*dx1;
             float halfDenom = denom/2.0f;
             float temp = IsSameSign (num3, denom) ? halfDenom : -halfDenom;
-            x = seg1StartX + (num3 + temp)/denom;
+            x = seg1StartX + num3/denom;
 
             num3 = num*dy1;
             temp = IsSameSign(num3, denom) ? halfDenom : -halfDenom;
-            y = seg1StartY + (num3 + temp) / denom;
+            y = seg1StartY + num3 / denom;
             return EResult.Intersect;
         }
 
@@ -724,7 +724,7 @@ namespace JalbeVio
             float sin = Mathf.Sin(angle);
 
             newPos.z = v.z * cos + v.x * sin;
-            newPos.x = -v.x * cos + v.z * sin;
+            newPos.x = v.x * cos - v.z * sin;
             return newPos;
         }
 
@@ -1067,7 +1067,7 @@ namespace JalbeVio
 
         public static float Slerp (float from, float to, float t)
         {
-            return Mathf.Lerp (from, to, (Mathf.Sin (Mathf.PI * 0.5f * Mathf.Clamp01 (t)) + 1.0f) / 2.0f);
+            return Mathf.Lerp (from, to, (Mathf.Sin (Mathf.PI * (Mathf.Clamp01 (t) - 0.5f)) + 1.0f) / 2.0f);
         }
     }
 }
