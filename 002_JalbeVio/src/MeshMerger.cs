@@ -79,6 +79,7 @@ namespace JalbeVio
             m_MergedMesh.Clear();
             m_MeshFilters.Clear();
             m_ActiveMeshFilters.Clear();
+            m_VertexCount = 0;
         }
 
         /// <summary>
@@ -90,7 +91,7 @@ namespace JalbeVio
             if (m_MeshFilters.Contains(mf))
                 return true;
 
-            // The budget is checked against sharedMesh, and m_VertexCount is only raised here.
+            // The budget is checked against sharedMesh.
             if (m_VertexCount + mf.sharedMesh.vertices.Length < c_VertexLimit)
             {
                 m_VertexCount += mf.sharedMesh.vertices.Length;
@@ -113,7 +114,8 @@ namespace JalbeVio
         {
             // No refresh is requested here, so the removal shows up only at the next merge
             // requested by other means.
-            m_MeshFilters.Remove(mf);
+            if (m_MeshFilters.Remove(mf) && mf != null && mf.sharedMesh != null)
+                m_VertexCount -= mf.sharedMesh.vertices.Length;
         }
 
         #region Setters - Getters
@@ -276,8 +278,8 @@ namespace JalbeVio
             // allocate arrays
             indices = new int[indicesCount];
             vertices = new Vector3[vertexCount];
-            normals = new Vector3[normalCount];
-            uv = new Vector2[uvCount];
+            normals = new Vector3[vertexCount];
+            uv = new Vector2[vertexCount];
             bones = new Transform[m_MergedMeshesCount];
             bindPoses = new Matrix4x4[m_MergedMeshesCount];
             weights = new BoneWeight[vertexCount];
@@ -300,15 +302,17 @@ namespace JalbeVio
                     vertices[vertexIncer++] = meshVerts[ind];
                 }
 
-                // Normals and UVs use their own counters, so they line up with vertices only when
-                // every source mesh has one normal and one UV per vertex.
+                // Normals and UVs use their own counters, realigned with the vertices after each
+                // mesh, so a mesh without normals or UVs leaves zeros for its vertices.
                 Vector3[] meshNormals = mf.mesh.normals;
                 for (int ind = 0; ind < meshNormals.Length; ++ind)
                     normals[normalIncer++] = meshNormals[ind];
+                normalIncer = vertexIncer;
 
                 Vector2[] meshUVs = mf.mesh.uv;
                 for (int u = 0; u < meshUVs.Length; ++u)
                     uv[uvIncer++] = meshUVs[u];
+                uvIncer = vertexIncer;
 
                 bones[boneIncer] = meshesTransform[i];
                 // Identity bind poses keep vertices in their source mesh's local space, and the
