@@ -14,14 +14,20 @@ namespace JalbeVio
         protected override void Awake()
         {
             base.Awake();
+            if (this == null)
+                return;
             transform.parent = Finder.FindRoot("CoreSystems");
             Finder.AddRoot(name, transform);
+            m_RegisteredRoot = true;
         }
+
+        private bool m_RegisteredRoot;
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            Finder.RemoveRoot(name);
+            if (m_RegisteredRoot)
+                Finder.RemoveRoot(name);
         }
     }
 }
