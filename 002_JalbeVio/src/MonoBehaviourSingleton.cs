@@ -83,6 +83,11 @@ namespace JalbeVio
 		{
 			base.OnDestroy();
 
+			if ((object)s_Instance != (object)this)
+			{
+				return;
+			}
+
 			// Clearing all state lets the next access or Awake create or register a fresh
 			// instance.
 			s_Instance = null;
