@@ -25,6 +25,7 @@ namespace JalbeVio
         public ObjectProps(string prefix, string suffix, ObjectPropModifier modifier) 
         { 
             m_Prefix    = prefix;
+            m_Suffix    = suffix;
             m_Modifier  = modifier; 
         }
 
