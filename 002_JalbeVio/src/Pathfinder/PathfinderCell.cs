@@ -117,9 +117,9 @@ namespace JalbeVio.Pathfinder
             if (reference == null)
                 reference = "";
 
-            // Throws if the key is missing from either table; GetAdditionalWeight instead returns
-            // 0 for a missing key.
-            return (int)m_AbsoluteCost[reference] + (int)m_AdditionalWeight[reference];          
+            // Throws if the key is missing from the cost table; a missing weight counts as 0, as
+            // in GetAdditionalWeight.
+            return (int)m_AbsoluteCost[reference] + (m_AdditionalWeight.ContainsKey(reference) ? (int)m_AdditionalWeight[reference] : 0);          
         }
 
         //--------------------------------------------------------
@@ -138,7 +138,7 @@ namespace JalbeVio.Pathfinder
             // Only the start cell has no parent, so its projected cost is 0. Parent cost 7,
             // relative 3, weight 1 gives 11.
             if(m_Parent != null)
-                return m_Parent.GetCost(reference) + (int)m_RelativeCost[reference] + (int)m_AdditionalWeight[reference];
+                return m_Parent.GetCost(reference) + (int)m_RelativeCost[reference] + (m_AdditionalWeight.ContainsKey(reference) ? (int)m_AdditionalWeight[reference] : 0);
             return 0;
             
         }
