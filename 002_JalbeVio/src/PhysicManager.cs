@@ -216,8 +216,6 @@ namespace JalbeVio
         {
             Logger.Log("Physic", "PhysicManager.ResumePhysic: " + (m_PauseCounter - 1));
 
-            m_Paused = false;
-
             if (--m_PauseCounter == 0)
             {
                 if (m_RigidbodiesProps != null)
@@ -246,6 +244,8 @@ namespace JalbeVio
             {
                 m_PauseCounter = 0;
             }
+
+            m_Paused = m_PauseCounter > 0;
         }
         public void Register(object layer)
         {
@@ -332,11 +332,11 @@ namespace JalbeVio
         /// </summary>
         private void CheckOnRigibodies()
         {
-            // i advances only over kept entries, while j counts every pass. Example: with three
-            // destroyed entries the limits are 6, 4 and then 2 against j values of 0, 1 and 2. Two
-            // entries are removed and the third waits for a later tick.
+            // i advances only over kept entries, while j counts every pass. The limit is fixed at
+            // twice the starting count, so every entry is visited within one tick.
             int i = 0;
             int j = 0;
+            int maxPasses = m_RigidbodiesToCheck.Count * 2;
             bool b = true;
 
             if (m_AllKinematic)
@@ -347,7 +347,7 @@ namespace JalbeVio
             //Don't do more than twice the operations with the array
             //Because if an object is removed from the list,
             //   it is searched twice
-            while (i < m_RigidbodiesToCheck.Count && j < m_RigidbodiesToCheck.Count * 2)
+            while (i < m_RigidbodiesToCheck.Count && j < maxPasses)
             {
                 j++;
 
