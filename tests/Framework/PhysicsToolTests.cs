@@ -103,9 +103,12 @@ public class PhysicsToolTests : ManagerScene
 		Assert.Equal(-1, away.FramesBeforeCollision);
 		Assert.Equal(-2, still.FramesBeforeCollision);
 		Assert.Equal(4, fast.FramesBeforeCollision);
-		Assert.Equal(9.5f - 0.5f - 0.45f * 0.99f, probe.m_X, 4);
+		Assert.Equal(0f, probe.m_X, 4);
 		PlayerLoop.RunFrame();
 		Assert.Equal(35, slow.FramesBeforeCollision);
+		PlayerLoop.RunFrames(3);
+		Assert.Equal(0, fast.FramesBeforeCollision);
+		Assert.Equal(9.5f - 0.5f - 0.45f * 0.99f, probe.m_X, 4);
 	}
 
 	static DontGoThroughThings Ball(float z, Vector3 velocity)

@@ -84,7 +84,7 @@ namespace JalbeVio.Physics
 					m_FramesBeforeCollision = (int)(distanceToHitPointFromLaunchPoint/sqrLength);
 					// Steps shorter than the smallest half-size cannot skip past a surface, so
 					// only faster moves are corrected.
-					if (m_CCD && sqrLength > m_MinimumExtent)
+					if (m_CCD && sqrLength > m_MinimumExtent && distanceToHitPointFromLaunchPoint <= sqrLength)
 					{
 						hitPosition -= offset; // do not forget to shift a hitPosition back, because we are correcting center of a ball, and not the ball itself
 						// Back off along the direction of travel by just under the partial extent,
