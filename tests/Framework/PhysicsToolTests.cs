@@ -87,6 +87,21 @@ public class PhysicsToolTests : ManagerScene
 	}
 
 	[Fact]
+	public void ASearchWithDefaultSettingsLandsOnATargetLevelWithItsStart()
+	{
+		PlayerLoop.RunFrame();
+		Vector3 origin = new Vector3(0, 5, 0), target = new Vector3(30, 5, 0);
+		PhysicPredictionComponent prediction = new GameObject("Thrower").AddComponent<PhysicPredictionComponent>();
+		prediction.TargetPosition = target;
+		prediction.ConditionToCheck = prediction.YUnderOriginY;
+		UnityEngine.Random.seed = 7;
+		prediction.PredictVelocityNeeded(origin, new Vector3(0.6f, 0.8f, 0));
+
+		Vector3[] path = PhysicPrediction.PredictPhysic(origin, prediction.ComputedVelocity, (p, v, t) => p.y < origin.y);
+		Assert.True((path[path.Length - 1] - target).magnitude < prediction.ComputedVelocity.x * Time.fixedDeltaTime);
+	}
+
+	[Fact]
 	public void ABodyCountsTheStepsToTheWallAheadAndAFastOneIsStoppedShortOfIt()
 	{
 		GameObject wall = new GameObject("Wall");

@@ -83,7 +83,7 @@ public class PhysicPredictionComponent : IxteFen
 	}
 	public bool YUnderOriginY(Vector3 position, Vector3 velocity, float timeElapsed)
 	{
-		if(position.y <= m_InitialPosition.y)
+		if(position.y < m_InitialPosition.y)
 			return true;
 		
 		return false;
@@ -257,8 +257,8 @@ public class PhysicPredictionComponent : IxteFen
 
     #region Private Functions
     /// <summary>
-    /// Bounded by MaxFrameCount instead of the buffer length, so the buffer must hold at least
-    /// MaxFrameCount entries. It also overwrites the drawn path with each search try.
+    /// Bounded by MaxFrameCount, clipped to the buffer length. It also overwrites the drawn path
+    /// with each search try.
     /// </summary>
     private Vector3 PredictPhysicForVelocityPrediction(Vector3 position, Vector3 velocity, ConditionCheck ConditionCheck)
     {
@@ -269,10 +269,12 @@ public class PhysicPredictionComponent : IxteFen
 		float dt				= Time.deltaTime;
 		float dtSq				= dt*dt;
 		int frameCount			= 0;
+		int max					= Mathf.Min(m_MaxFrameCount, m_TrajectoryPos.Length);
+		m_InitialPosition		= position;
 
 		// Elapsed time uses fixedDeltaTime while stepping uses Time.deltaTime. Inside FixedUpdate,
 		// Unity returns fixedDeltaTime for deltaTime, so the two agree there.
-		while(ConditionCheck(position, velocity, frameCount*Time.fixedDeltaTime) == false && frameCount < m_MaxFrameCount)
+		while(ConditionCheck(position, velocity, frameCount*Time.fixedDeltaTime) == false && frameCount < max)
 		{
 			// Physics Kinematics Formulae for prediction
             newVelo 			= accel;
@@ -289,7 +291,7 @@ public class PhysicPredictionComponent : IxteFen
 		}
 		// Pads the unused slots with the final position so readers never see points from an
 		// earlier prediction.
-		while(frameCount < m_MaxFrameCount)
+		while(frameCount < max)
         {
             m_TrajectoryPos[frameCount] = position;
             frameCount++;
@@ -338,6 +340,7 @@ public class PhysicPredictionComponent : IxteFen
         int i = 0;
         int max = m_TrajectoryPos.Length;
 		
+        m_InitialPosition = position;
         // If the start already satisfies the condition, no step is taken and the whole buffer
         // holds the start point.
         while(conditionCheck(position, velocity, (i)*Time.fixedDeltaTime) == false && i < max)
@@ -362,6 +365,7 @@ public class PhysicPredictionComponent : IxteFen
     public void PredictPhysic(Vector3 position, Vector3 velocity, float delay, ConditionCheck conditionCheck)
     {
         int numOfFrames = Mathf.RoundToInt(delay/ Time.fixedDeltaTime);
+        m_InitialPosition = position;
         Vector3 accel = UnityEngine.Physics.gravity;
         Vector3 newVelo;
         Vector3 veloTimesDeltaT;
