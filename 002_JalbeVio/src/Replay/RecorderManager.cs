@@ -412,7 +412,7 @@ namespace JalbeVio.Replay
             // Needs at least one event whenever the reset list has entries, since events[0] is
             // read. As the first of a time-ordered list, it is the earliest kept event.
             for (int n = 0; n < resetList.Count; ++n)
-                if (resetList[n].Time > events[0].Time) // must only set values if the object would have been altered later 
+                if (events.Count > 0 && resetList[n].Time > events[0].Time) // must only set values if the object would have been altered later 
                     ResetObject(resetList[n]);
             
             for (int i = 0; i < events.Count; ++i)
@@ -442,7 +442,7 @@ namespace JalbeVio.Replay
                 {
                     RecordedEventBase recordedEvent = m_EventList[i];
 
-                    if (recordedEvent.Time >= startTime)
+                    if (recordedEvent != null && recordedEvent.Time >= startTime)
                         m_EventList.Remove(recordedEvent);
                 }
             }
