@@ -354,18 +354,45 @@ namespace JalbeVio
 	
 		private void LoadXmlSave(string file)
 		{
+			if ( String.IsNullOrEmpty(file) )
+			{
+				Logger.Log("Error", "string file is Null Or Empty");
+				return;
+			}
+
 			XmlDocument xDoc = new XmlDocument();
 			// With no resolver, external DTDs and entities are not fetched during Load.
 			xDoc.XmlResolver = null;
 			
 			StringReader stringReader = new StringReader(file);
-			xDoc.Load(stringReader);
-			stringReader.Dispose();
+			try
+			{
+				xDoc.Load(stringReader);
+			}
+			catch (XmlException)
+			{
+				Logger.Log("Error", "Hashtable Unreadable in " + m_OutputMode +" Save");
+				return;
+			}
+			finally
+			{
+				stringReader.Dispose();
+			}
 			
 			// Expects a root SaveGame element with a Hashtable child.
 			XmlNode saveGameNode =  xDoc.SelectSingleNode("SaveGame");
+			if ( saveGameNode == null )
+			{
+				Logger.Log("Error", "Hashtable Unreadable in " + m_OutputMode +" Save");
+				return;
+			}
 			
 			XmlNode saveTableNode =  saveGameNode.SelectSingleNode("Hashtable");
+			if ( saveTableNode == null )
+			{
+				Logger.Log("Error", "Hashtable Unreadable in " + m_OutputMode +" Save");
+				return;
+			}
 			
 			ReloadSaveTable(CollectionSerializer.HashtableFromXML(saveTableNode));
 		}

@@ -91,6 +91,20 @@ public class SaveTests : StandInScene
 		Assert.False(saves.SetCurrentSave("Nobody"));
 	}
 
+	[Fact]
+	public void ADamagedXmlSaveFallsBackToTheDefaults()
+	{
+		System.IO.Directory.CreateDirectory(m_DataPath + "/Saves");
+		System.IO.File.WriteAllText(m_DataPath + "/Saves/Profile.xml", "<SaveGame><Hashtable Count=\"2\"><Pair>");
+
+		SaveFile file = new SaveFile("Profile", SaveFile.EOutputMode.Xml);
+		file.AddPatternEntry("Goals", 0);
+		SaveManager saves = Singleton<SaveManager>.Instance;
+		saves.RegisterSave("Profile", file);
+		saves.SetCurrentSave("Profile");
+		Assert.Equal(0, saves.GetValue("Goals"));
+	}
+
 	public override void Dispose()
 	{
 		Singleton<SaveManager>.KillInstance();
