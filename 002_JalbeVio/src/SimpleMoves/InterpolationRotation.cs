@@ -114,6 +114,7 @@ namespace JalbeVio.SimpleMoves
 						transform.rotation = m_QuaternionON;
 					}
 					enabled = false;
+					return;
 				}
 				if (PingPong)
 				{
@@ -131,7 +132,7 @@ namespace JalbeVio.SimpleMoves
 				{
 					if (m_Timer > InterpolationTime)
 					{
-						m_IsON = false;
+						m_IsON = true;
 						m_Timer -= InterpolationTime;
 					}
 				}

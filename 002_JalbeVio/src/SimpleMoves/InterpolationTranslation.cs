@@ -106,7 +106,7 @@ namespace JalbeVio.SimpleMoves
 				{
 					if(m_Timer > InterpolationTime)
 					{
-						m_IsON = false;
+						m_IsON = true;
 						m_Timer -= InterpolationTime;
 					}
 				}
