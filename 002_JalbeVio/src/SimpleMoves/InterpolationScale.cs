@@ -30,12 +30,13 @@ namespace JalbeVio.SimpleMoves
             }
             else
             {
-                ScaleA.x = transform.lossyScale.x / ScaleA.x;
-                ScaleA.y = transform.lossyScale.y / ScaleA.y;
-                ScaleA.z = transform.lossyScale.z / ScaleA.z;
-                ScaleB.x = transform.lossyScale.x / ScaleB.x;
-                ScaleB.y = transform.lossyScale.y / ScaleB.y;
-                ScaleB.z = transform.lossyScale.z / ScaleB.z;
+                Vector3 parentScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
+                ScaleA.x = ScaleA.x / parentScale.x;
+                ScaleA.y = ScaleA.y / parentScale.y;
+                ScaleA.z = ScaleA.z / parentScale.z;
+                ScaleB.x = ScaleB.x / parentScale.x;
+                ScaleB.y = ScaleB.y / parentScale.y;
+                ScaleB.z = ScaleB.z / parentScale.z;
                 transform.localScale = ScaleA;
             }
             // m_IsON true means the timer counts up toward ScaleB, and false means it counts down
@@ -119,7 +120,7 @@ namespace JalbeVio.SimpleMoves
                 }
                 else if (m_Timer > InterpolationTime)
                 {
-                    m_IsON = false;
+                    m_IsON = true;
                     m_Timer -= InterpolationTime;
                 }
 
