@@ -27,9 +27,10 @@ namespace JalbeVio.SimpleMoves
             Speed.z = Random.Range(SpeedMin.z, SpeedMax.z);
             if (SpaceOfOperation == Space.World)
             {
-                Speed.x = transform.lossyScale.x / Speed.x;
-                Speed.y = transform.lossyScale.y / Speed.y;
-                Speed.z = transform.lossyScale.z / Speed.z;
+                Vector3 parentScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
+                Speed.x /= parentScale.x;
+                Speed.y /= parentScale.y;
+                Speed.z /= parentScale.z;
             }
         }
 
