@@ -21,8 +21,8 @@ namespace JalbeVio.Sound
 			// The source plays only through Play.
 			m_Source.playOnAwake = false;
 			m_Source.clip = clip;
-			m_FadeInDuration = fadeIn;
-			m_FadeOutDuration = fadeOut;
+			FadeInDuration = fadeIn;
+			FadeOutDuration = fadeOut;
 			m_PauseLayer = pauseLayer;
 		}
 		
@@ -41,8 +41,8 @@ namespace JalbeVio.Sound
 			m_Volume = group.Volume;
 			m_Source.volume = m_Volume;
 			m_Source.clip = clip;
-			m_FadeInDuration = fadeIn;
-			m_FadeOutDuration = fadeOut;
+			FadeInDuration = fadeIn;
+			FadeOutDuration = fadeOut;
 			m_PauseLayer = pauseLayer;
 		}
 		
@@ -59,8 +59,8 @@ namespace JalbeVio.Sound
 			m_Volume = group.Volume;
 			m_Source.volume = m_Volume;
 			m_Source.clip = clip;
-			m_FadeInDuration = fadeIn;
-			m_FadeOutDuration = fadeOut;
+			FadeInDuration = fadeIn;
+			FadeOutDuration = fadeOut;
 			// The pause layer is inherited from the group.
 			m_PauseLayer = m_Group.PauseLayer;
 		}
@@ -112,8 +112,7 @@ namespace JalbeVio.Sound
 				m_FadeInDuration = value;
 				
 				// A positive duration enables the clip-position fade, and zero or less disables
-				// it. The constructors write the field directly, so these flags stay false until
-				// the property is set.
+				// it.
 				if(m_FadeInDuration > 0)
 					m_MustFadeIn = true;
 				else
