@@ -166,9 +166,15 @@ namespace JalbeVio.Sound
 			if(m_RunInBackground) return;
 			
 			if(pauseStatus)
-				m_InternalPauseObjects = PauseInternal();
+			{
+				if(m_InternalPauseObjects == null)
+					m_InternalPauseObjects = PauseInternal();
+			}
 			else
+			{
 				ResumeInternal(m_InternalPauseObjects);
+				m_InternalPauseObjects = null;
+			}
 		}
 		
 		private void OnApplicationFocus(bool focusStatus)
@@ -176,9 +182,15 @@ namespace JalbeVio.Sound
 			if(m_RunInBackground) return;
 			
 			if(!focusStatus)
-				m_InternalPauseObjects = PauseInternal();
+			{
+				if(m_InternalPauseObjects == null)
+					m_InternalPauseObjects = PauseInternal();
+			}
 			else
+			{
 				ResumeInternal(m_InternalPauseObjects);
+				m_InternalPauseObjects = null;
+			}
 		}
 		
 		//================================
