@@ -87,7 +87,7 @@ namespace JalbeVio.Steering
             {
                 Success();
             }
-			return Vector3.zero;
+			return steeringForce;
 		}
 		#endregion
 
