@@ -19,7 +19,7 @@ namespace JalbeVio.Steering
             Vector3 desiredVelocity = Vector3.zero;
             bool applyFollowingForce = true;
 
-            Vector3 localPosition = m_Leader.transform.worldToLocalMatrix * Vehicle.Position;
+            Vector3 localPosition = m_Leader.transform.worldToLocalMatrix.MultiplyPoint(Vehicle.Position);
 
             // The agent is in front of the leader and within the distance the leader covers at
             // MaxSpeed, so it is in the leader's path.
