@@ -26,7 +26,7 @@ namespace JalbeVio.Steering
 			{
 				// Zeroing local z keeps only the sideways and vertical offset. Negating it below
 				// steers away from the hit object.
-				velocity = transform.worldToLocalMatrix * hit.transform.position;
+				velocity = transform.worldToLocalMatrix.MultiplyPoint(hit.transform.position);
 				velocity.z = 0f;
 				velocity = transform.localToWorldMatrix * -velocity * Vehicle.MaxSpeed;
 			}
