@@ -51,6 +51,11 @@ namespace JalbeVio.Steering
 			// next key.
 			if (m_Path[m_CurrentIndex].Radius == 0f)
 			{
+				Vector3 segment = m_Path[nextIndex].Transform.position - m_Path[m_CurrentIndex].Transform.position;
+				if (Vector3.Dot(m_Path[nextIndex].Transform.position - Vehicle.Position, segment) <= 0f)
+				{
+					m_CurrentIndex = nextIndex;
+				}
 				return Vehicle.GetSeekForce(m_Path[nextIndex].Transform.position, 0f);
 			}
 
