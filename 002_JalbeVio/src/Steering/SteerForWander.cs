@@ -21,7 +21,7 @@ namespace JalbeVio.Steering
 			Vector3 wanderDir = Random.insideUnitSphere; // [x, y, z] = [-1, 1].
 
 			// 2- Influencer ce point par rapport a la direction courante du véhicle. exemple : ( direction X) <- (x, y, z).
-			Vehicle.ApplyIgnorance( wanderDir );
+			wanderDir = Vehicle.ApplyIgnorance( wanderDir );
 
 			// 3- Normaliser ce point afin d'avoir un présize sphere d'un rayon de 1 autour du véhicule.
 			wanderDir.Normalize();
