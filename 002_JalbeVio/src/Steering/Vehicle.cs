@@ -496,7 +496,7 @@ namespace JalbeVio.Steering
 			
 			_ArrowToTarget = _ArrowToTarget.normalized * MaxSpeed;
 
-			return (_ArrowToTarget) + Velocity;
+			return (_ArrowToTarget) - Velocity;
 		}	
 		
 		/// <summary>
