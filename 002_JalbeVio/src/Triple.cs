@@ -86,7 +86,14 @@ namespace JalbeVio
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int h = 17;
+                h = h * 31 + (this.A == null ? 0 : this.A.GetHashCode());
+                h = h * 31 + (this.B == null ? 0 : this.B.GetHashCode());
+                h = h * 31 + (this.C == null ? 0 : this.C.GetHashCode());
+                return h;
+            }
         }
     }
     
