@@ -372,12 +372,12 @@ namespace JalbeVio
 
 		public static void CallWWW(MonoBehaviour script, WWWData wwwData, bool noWait)
 		{
-			if (noWait)
-				CreateWWW(wwwData);
-
 			// The coroutine belongs to script, so destroying or disabling its GameObject stops the
 			// request, and no callback fires.
-			script.StartCoroutine(WWWCoroutine(script, wwwData));
+			if (noWait)
+				CreateWWW(wwwData);
+			else
+				script.StartCoroutine(WWWCoroutine(script, wwwData));
 		}
 
 		private static WWW CreateWWW(WWWData wwwData)
@@ -592,7 +592,7 @@ namespace JalbeVio
 				string[] pss = ps.Split(new char[]{'&', '='});
 				// Even indexes are keys. The match is case-sensitive, and "" is returned when
 				// there is no '?' or no match.
-				for (int j = 0; j < pss.Length; j+=2)
+				for (int j = 0; j + 1 < pss.Length; j+=2)
 				{
 					if (pss[j].Equals(param))
 						return pss[j + 1];
@@ -633,7 +633,7 @@ namespace JalbeVio
 			for (int i = text.Length - 1; i >= 0 && text.Length > 0; --i)
 			{
 				DecodeHtmlCharacter(ref text, i);
-				if (text[i] == '>')
+				if (i < text.Length && text[i] == '>')
 				{
 					eraseBalise = true;
 					balisePos = i;
