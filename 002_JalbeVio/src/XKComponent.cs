@@ -6,7 +6,7 @@ namespace JalbeVio
 	/// Base component that caches sibling component lookups, tracks renderer visibility and counts
 	/// live instances per concrete type.
 	/// </summary>
-	public class XKComponent : Component
+	public class XKComponent : MonoBehaviour
 	{
 		#region MemberData
 		/// <summary>
