@@ -94,7 +94,7 @@ namespace JalbeVio
 			if (Properties.Contains(prop))
 			{
 				double numProp = 0;
-				if (!Double.TryParse((string)Properties[prop], out numProp))
+				if (!Double.TryParse((string)Properties[prop], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out numProp))
 					LogParsingError(prop, "double");
 				return numProp;
 			}
