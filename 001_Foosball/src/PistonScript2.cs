@@ -31,12 +31,12 @@ public class PistonScript2 : IxteFen
         {
             yield return new WaitForSeconds(m_TimeImpact[i]);
 
-            float puffDuration = Mathf.Min(1f, m_TimeTab[i] - m_TimeImpact[i]);
+            float puff = Mathf.Min(1f, m_TimeTab[i] - m_TimeImpact[i]);
             particleSystem.Play();
-            yield return new WaitForSeconds(puffDuration);
+            yield return new WaitForSeconds(puff);
             particleSystem.Stop();
 
-            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - puffDuration);
+            yield return new WaitForSeconds(m_TimeTab[i] - m_TimeImpact[i] - puff);
         }
 
         yield return null;
