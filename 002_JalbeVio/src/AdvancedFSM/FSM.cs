@@ -333,11 +333,11 @@ namespace JalbeVio.AdvancedFSM
 			// -1 marks a state that is off the stack.
 			state.State.StackIndex = -1;
 
-			EExit who = state.Exit;
+			EExit exit = state.Exit;
 
 			// Unregistering also shuts the state down and drops it from m_States, so a later
 			// SetState on that reference finds nothing.
-			if(who == EExit.Unregister)
+			if(exit == EExit.Unregister)
 				UnregisterState(state.State.Reference);
 			else if(forceShutdown)
 				UnregisterState(state.State.Reference);

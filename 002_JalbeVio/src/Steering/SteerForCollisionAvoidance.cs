@@ -42,10 +42,10 @@ namespace JalbeVio.Steering
 					Vector3 otherPredictedPosition = other.PredictFuturePosition(m_PredictionTime);
 
 					bool intersect;
-					float dist;
+					float ratio;
 					Vector3 closestPoint;
 					
-					float predictedDist = Matht.GetSqrDistance(Vehicle.Position, predictedPosition, otherPredictedPosition, out intersect, out dist, out closestPoint);
+					float predictedDist = Matht.GetSqrDistance(Vehicle.Position, predictedPosition, otherPredictedPosition, out intersect, out ratio, out closestPoint);
 					
 					float combinedRadius = Mathf.Max(m_SqrMinSafeDistance, Vehicle.Radius * Vehicle.Radius + other.Radius * other.Radius);
 					

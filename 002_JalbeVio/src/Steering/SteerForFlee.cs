@@ -52,9 +52,9 @@ namespace JalbeVio.Steering
 			if( dist.sqrMagnitude < m_SqrSafeDistance ) {
 				// This is the distance still to cover. With a safe distance of 5 and the vehicle 3
 				// away, the line drawn away from the menace is 2 units long.
-				float sqrMag = SafeDistance - dist.magnitude;
+				float distanceToCover = SafeDistance - dist.magnitude;
 				Gizmos.color = Color.red;
-				Gizmos.DrawLine( Vehicle.Position, Vehicle.Position + ( dist.normalized * sqrMag ) );
+				Gizmos.DrawLine( Vehicle.Position, Vehicle.Position + ( dist.normalized * distanceToCover ) );
 			}
 		}
 

@@ -44,10 +44,10 @@ namespace JalbeVio.Steering
 				for (int i = 0; i < Neighbors.Count; i++)
 				{
 					Vehicle v = Neighbors[i];
-					Vector3 distance = CalculateNeighborContribution(v);
+					Vector3 contribution = CalculateNeighborContribution(v);
 					if (Active && Vehicle.DrawForce)
 					{
-						if (distance == Vector3.zero)
+						if (contribution == Vector3.zero)
 						{
 							Debug.DrawLine(Vehicle.Position, v.Position, Color.gray);
 						}
@@ -56,7 +56,7 @@ namespace JalbeVio.Steering
 							Debug.DrawLine(Vehicle.Position, v.Position, Color.black);
 						}
 					}
-					steeringForce += distance;
+					steeringForce += contribution;
 				}
 				// The force is the mean of the contributions, then scaled by MaxSpeed. For
 				// example, forwards (1,0,0) and (0,0,1) average to (0.5,0,0.5).
