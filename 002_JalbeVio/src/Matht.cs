@@ -586,16 +586,16 @@ namespace JalbeVio
             inSeg = false;
 
             Vector3 V = segEnd - segStart;
-            float length = V.sqrMagnitude;
+            float sqrLength = V.sqrMagnitude;
             // A zero-length segment is treated as the single point segStart, which avoids dividing
             // by zero.
-            if (length < float.Epsilon)
+            if (sqrLength < float.Epsilon)
             {
                 ratio = 0;
                 projection = segStart;
                 return Vector3.SqrMagnitude(point - segStart);
             }
-            ratio = (V.x * (point.x - segStart.x) + V.y * (point.y - segStart.y) + V.z * (point.z - segStart.z)) / length;
+            ratio = (V.x * (point.x - segStart.x) + V.y * (point.y - segStart.y) + V.z * (point.z - segStart.z)) / sqrLength;
             if (ratio < 0)
             {
                 ratio = 0;
@@ -617,8 +617,7 @@ namespace JalbeVio
 
         public static float GetDistance (Vector3 segStart, Vector3 segEnd, Vector3 point, out bool inSeg, out float ratio, out Vector3 projection)
         {
-            float dist = GetSqrDistance(segStart, segEnd, point, out inSeg, out ratio, out projection);
-            return Mathf.Sqrt (dist);
+            return Mathf.Sqrt (GetSqrDistance(segStart, segEnd, point, out inSeg, out ratio, out projection));
         }
 
         public static float SquareDist (float x1, float y1, float x2, float y2)
