@@ -152,7 +152,7 @@ namespace JalbeVio
 
 		public static Vector2 ToVector2(this IntPair obj)
 		{
-			return new Vector2( (float)obj.A, (float)obj.B );
+			return new Vector2( obj.A, obj.B );
 		}
 		
 		public static IntPair ToIntPair(this Vector2 obj)

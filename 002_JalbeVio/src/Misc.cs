@@ -249,7 +249,7 @@ namespace JalbeVio
                 object intVal = Convert.ChangeType(list[i], typeof(int));
                 // Each element's int value is used as a bit position: {0, 3} gives 1 | 8 = 9. C#
                 // masks the shift count to 6 bits, so 64 lands on bit 0.
-                mask |= (long)(1L << (int)intVal);
+                mask |= 1L << (int)intVal;
             }
             return mask;
         }

@@ -7,7 +7,7 @@ namespace JalbeVio
 	//     Commodity functions for standard IntPair and FloatPair
 	public static class PairExtensions
 	{
-		public static Vector2 ToVector2( this Pair<int, int> obj )		{ return new Vector2( (float)obj.A, (float)obj.B ); }
+		public static Vector2 ToVector2( this Pair<int, int> obj )		{ return new Vector2( obj.A, obj.B ); }
 		public static Vector2 ToVector2( this Pair<float, float> obj )	{ return new Vector2( obj.A, obj.B ); }
 	
 		/// <summary>
