@@ -121,8 +121,7 @@ namespace JalbeVio.Data
             string intermediateString = MiniJson.JsonEncode (obj, (indent) ? 0 : -1);
             // The binary form is the JSON text encoded by BinarySerializer, so HashtableFromBinary
             // must decode in the reverse order: binary, then JSON.
-            List<byte> SerialiarizedBinary = BinarySerializer.SerializeB (intermediateString);
-            return SerialiarizedBinary;
+            return BinarySerializer.SerializeB (intermediateString);
         }
 #endregion
 #endregion
@@ -373,8 +372,7 @@ namespace JalbeVio.Data
             int position = 0;
             string intermediateString = "";
             BinarySerializer.UnSerializeB (bin, ref position, out intermediateString);
-            Hashtable table = MiniJson.JsonDecode (intermediateString) as Hashtable;
-            return table;
+            return MiniJson.JsonDecode (intermediateString) as Hashtable;
         }
 #endregion
 #endregion
@@ -487,7 +485,7 @@ namespace JalbeVio.Data
 
             // Vector3
             } else if (type == typeof(Vector3)) {
-                struct_obj = (Vector3)new Vector3();
+                struct_obj = new Vector3();
 
             // HashTable
             } else if (type == typeof(Hashtable)) {

@@ -172,8 +172,7 @@ namespace JalbeVio.Event
 			{
 				return 1;
 			}
-			int res = m_HashTarget.CompareTo( otherEvent.m_HashTarget );
-			return res;
+			return m_HashTarget.CompareTo( otherEvent.m_HashTarget );
 		}
 
         public Event FailEvent
