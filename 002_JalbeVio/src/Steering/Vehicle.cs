@@ -311,7 +311,7 @@ namespace JalbeVio.Steering
 			// scales the velocity by 0.4.
 			if ( m_Speed > MaxSpeed )
 			{
-				float _Fraction = MaxSpeed / ((float) m_Speed );
+				float _Fraction = MaxSpeed / m_Speed;
 				m_Velocity *= _Fraction;
 				rigidbody.velocity = m_Velocity;
 				m_Speed = MaxSpeed;
@@ -590,21 +590,21 @@ namespace JalbeVio.Steering
 		/// </summary>
 		public bool isAhead( Vector3 target )
 		{
-			return isAhead( target, 0.707f ); // Threshold is PI/4 for this method.
+			return isAhead( target, Matht.Cos45 ); // Threshold is PI/4 for this method.
 		}
 		/// <summary>
 		/// Utility to determine if the Target Object is aside of this steering object.
 		/// </summary>
 		public bool isAside( Vector3 target )
 		{
-			return isAside( target, 0.707f ); // Threshold is PI/4 for this method.
+			return isAside( target, Matht.Cos45 ); // Threshold is PI/4 for this method.
 		}
 		/// <summary>
 		/// Utility to determine if the Target Object is behind this steering object.
 		/// </summary>
 		public bool isBehind( Vector3 target )
 		{
-			return isBehind( target, 0.707f ); // Threshold is PI/4 for this method.
+			return isBehind( target, Matht.Cos45 ); // Threshold is PI/4 for this method.
 		}
 		/// <summary>
 		/// Utility to determine if the Target Object is ahead of this steering object.
