@@ -1246,7 +1246,7 @@ namespace Metegol.Ai
                 // product runs from -1 to 1, so only a target directly behind can go unpicked.
                 case EPassType.Pressing:
                     float bestPressing = -1f;
-                    AiAvatar nearestTarget3 = null;
+                    AiAvatar pressingTarget = null;
                     foreach (AiAvatar target in m_PassTargets)
                     {
                         float pressing = Vector3.Dot(UnityEngineExtensions.NormalizedSafe(target.Position - Position), AvatarControlled.Forward);
@@ -1254,10 +1254,10 @@ namespace Metegol.Ai
                         if (pressing > bestPressing)
                         {
                             bestPressing = pressing;
-                            nearestTarget3 = target;
+                            pressingTarget = target;
                         }
                     }
-                    return nearestTarget3;
+                    return pressingTarget;
                 // Goal only considers targets within 40% of the field width of the goal on x. For
                 // example, a 30-unit field gives 12. A target also needs a distance above
                 // c_GoalPassRefDistance and a clear wall and goal ray.
@@ -1354,7 +1354,7 @@ namespace Metegol.Ai
                     return nearestTarget;
                 case EPassType.Pressing:
                     float bestPressing = -1f;
-                    AiAvatar nearestTarget3 = null;
+                    AiAvatar pressingTarget = null;
                     foreach (AiAvatar target in m_CenterTargets)
                     {
                         float pressing = Vector3.Dot(UnityEngineExtensions.NormalizedSafe(target.Position - Position), AvatarControlled.Forward);
@@ -1362,10 +1362,10 @@ namespace Metegol.Ai
                         if (pressing > bestPressing)
                         {
                             bestPressing = pressing;
-                            nearestTarget3 = target;
+                            pressingTarget = target;
                         }
                     }
-                    return nearestTarget3;
+                    return pressingTarget;
                 case EPassType.Retreat:
                     return m_CenterTargets.Find(T => T.Position.z < Position.z);
                 default:

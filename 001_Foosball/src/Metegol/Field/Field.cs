@@ -287,14 +287,14 @@ namespace Metegol.Field
     }
 
     /// <summary>
-    /// radius is compared with squared distance, so 49 means 7 units. Only avatars whose z has the
+    /// sqrRadius is compared with squared distance, so 49 means 7 units. Only avatars whose z has the
     /// same sign as side count, and z = 0 never matches. Matches are appended to inCenterZone,
     /// which is not cleared.
     /// </summary>
     public void GetAvatarsInCenterZone(Transform spot, Avatar.IAvatar[] avatarsList, List<Avatar.IAvatar> inCenterZone, float side)
     {
       Vector3 p = spot.position;
-      float radius = 49.0f;
+      float sqrRadius = 49.0f;
 
       for (int i = 0; i < avatarsList.Length; i++)
       {
@@ -308,7 +308,7 @@ namespace Metegol.Field
         {
           float sqrMagnitude = (avatar.Position - p).sqrMagnitude;
 
-          if (sqrMagnitude <= radius)
+          if (sqrMagnitude <= sqrRadius)
           {
             inCenterZone.Add(avatar);
           }
@@ -322,7 +322,7 @@ namespace Metegol.Field
     public void GetAvatarsInCenterZoneForCrossBack(Transform spot, Avatar.IAvatar[] avatarsList, List<Avatar.IAvatar> inCenterZone)
     {
       Vector3 p = spot.position;
-      float radius = 49.0f; // squared
+      float sqrRadius = 49.0f; // squared
 
       for (int i = 0; i < avatarsList.Length; i++)
       {
@@ -333,7 +333,7 @@ namespace Metegol.Field
           continue;
         }
         float sqrMagnitude = (avatar.Position - p).sqrMagnitude;
-        if (sqrMagnitude <= radius)
+        if (sqrMagnitude <= sqrRadius)
         {
           inCenterZone.Add(avatar);
         }

@@ -58,10 +58,10 @@ namespace Metegol.Ai.Avatar
             Vector3 farRadius = Vector3.Cross(Vector3.up, goalDir.NormalizedSafe());
             // Mathf.Tan takes radians. Half-width at the goal is tan(cone) * distance: a 0.1 cone
             // at 10 units gives about 1.0.
-            float eez = Mathf.Tan(m_Cone) * goalDir.magnitude;
+            float halfWidth = Mathf.Tan(m_Cone) * goalDir.magnitude;
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(deporte + Position, deporte + Position + goalDir + farRadius * eez);
-            Gizmos.DrawLine(deporte + Position, deporte + Position + goalDir - farRadius * eez);
+            Gizmos.DrawLine(deporte + Position, deporte + Position + goalDir + farRadius * halfWidth);
+            Gizmos.DrawLine(deporte + Position, deporte + Position + goalDir - farRadius * halfWidth);
             // The sphere grows from zero to the goal distance as m_ActionTimer reaches
             // m_LastTimeToWait.
             Gizmos.DrawWireSphere(deporte + Position, goalDir.magnitude * m_ActionTimer / m_LastTimeToWait);
@@ -72,12 +72,11 @@ namespace Metegol.Ai.Avatar
 
         public override bool PrepareAction()
         {
-            bool b = true;
             LookAt(Goal.Position);
 
             // Ready once the goal is ahead, or at once for an instant shot. LookAt still turns the
             // avatar every frame.
-            if (AvatarVehicle.isAhead(Goal.Position) || (m_IsInstant == b))
+            if (AvatarVehicle.isAhead(Goal.Position) || m_IsInstant)
             {
                 return true;
             }

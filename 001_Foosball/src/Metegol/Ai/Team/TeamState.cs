@@ -178,11 +178,11 @@ namespace Metegol.Ai.Team
             else
             {
                 // Unit vector from the goal towards the ball holder.
-                Vector3 ballHolderToGoal = (BallHolder.Position - Goal.Position).NormalizedSafe();
+                Vector3 goalToBallHolder = (BallHolder.Position - Goal.Position).NormalizedSafe();
 
                 // Removed so the formation spot below goes to another avatar.
                 avatars.Remove(AiBallHolder);
-                Vector3 bhPosition = Goal.Position + ballHolderToGoal * 5;
+                Vector3 bhPosition = Goal.Position + goalToBallHolder * 5;
                 DataTable.AiBallHolder.HomePosition = bhPosition;
 
                 Vector3 n1 = Vector3.up;
@@ -190,7 +190,7 @@ namespace Metegol.Ai.Team
 
                 // Normalises the direction and makes n2 perpendicular to it and to n1. With a flat
                 // direction, n2 points sideways.
-                Vector3.OrthoNormalize(ref ballHolderToGoal, ref n1, ref n2);
+                Vector3.OrthoNormalize(ref goalToBallHolder, ref n1, ref n2);
 
 
                 // Formation that repulse a little when charging in the side
@@ -207,7 +207,7 @@ namespace Metegol.Ai.Team
 
                 // 8 units from the goal, two thirds of the way from the side (n2, flipped by the
                 // sign of the holder's x; Mathf.Sign(0) is 1) towards the holder direction.
-                Vector3 formationPosition = Goal.Position + Vector3.Slerp(-Mathf.Sign(BallHolder.Position.x) * n2, ballHolderToGoal, 0.66f) * 8;
+                Vector3 formationPosition = Goal.Position + Vector3.Slerp(-Mathf.Sign(BallHolder.Position.x) * n2, goalToBallHolder, 0.66f) * 8;
                 formationPosition = Vector3.Lerp(Field.Goal6m.position, formationPosition, magicValue);
 
                 // Keeps the spot at least 4 units from the holder. A spot 2.5 units away is pushed
