@@ -623,17 +623,17 @@ namespace Metegol.Avatar
             // is not answered.
             for (int i = trajectory.Length - 1; i >= 0 && !found; --i)
             {
-                Vector3 currentDir = trajectory[i];
+                Vector3 currentPoint = trajectory[i];
 
                 Vector3 forward = Avatar.Forward.NoY().NormalizedSafe();
-                Vector3 current = (currentDir - Avatar.Position).NoY();
-                Vector3 tik     = (currentDir - ballFinal);
-                float sqrLen    = Vector3.Dot(forward, current);
+                Vector3 current = (currentPoint - Avatar.Position).NoY();
+                Vector3 fromFinal = (currentPoint - ballFinal);
+                float forwardDist = Vector3.Dot(forward, current);
 
-                if (sqrLen >= 0 && tik.sqrMagnitude > distToGoalKeeper)
+                if (forwardDist >= 0 && fromFinal.sqrMagnitude > distToGoalKeeper)
                 {
                     time        = i;
-                    divePoint   = currentDir;
+                    divePoint   = currentPoint;
                 }
                 else
                 {
@@ -685,7 +685,7 @@ namespace Metegol.Avatar
         {
             bool canOrient          = base.CanOrient();
             canOrient              &= (m_DiveType == EControlType.None || m_DiveType == EControlType.FromPass);
-            canOrient              &= m_Animator.GetCurrentAnimatorStateInfo(0).IsTag("ControlBall") == false;
+            canOrient              &= m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer).IsTag("ControlBall") == false;
             canOrient              &= (IsTackling() == false);
             return canOrient;
         }
