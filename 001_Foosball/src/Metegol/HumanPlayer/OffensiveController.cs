@@ -707,7 +707,7 @@ namespace Metegol.HumanPlayer
                 // roughly equal chance.
                 if (cosine <= shootConeFracion)
 	            {
-                    float randomOption = UnityEngine.Random.Range(0.0f, (float)(2));
+                    float randomOption = UnityEngine.Random.Range(0.0f, 2f);
 	                if (randomOption <= 1)
 	                {
 	                    minAngle = 0.0f;
@@ -729,7 +729,7 @@ namespace Metegol.HumanPlayer
             {
                 if (cosine <= shootConeFracion)
                 {
-                    float randomOption = UnityEngine.Random.Range(0.0f, (float)(2));
+                    float randomOption = UnityEngine.Random.Range(0.0f, 2f);
                     if (randomOption <= 1)
                     {
                         minAngle = -shootCone * 0.5f;

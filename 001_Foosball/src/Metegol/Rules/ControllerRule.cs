@@ -102,7 +102,7 @@ namespace Metegol.Rules
 
 		private void ProceedCatchBall(IAvatar catcher)
 		{
-			AiAvatar aiNew = (AiAvatar)catcher.AiBrain;
+			AiAvatar aiNew = catcher.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(catcher) as HumanPlayer;
 			
 			if(!aiNew.IsGoal)
@@ -132,7 +132,7 @@ namespace Metegol.Rules
 
 		private void ProceedDropBall(IAvatar dropper)
 		{
-			AiAvatar aiNew = (AiAvatar)dropper.AiBrain;
+			AiAvatar aiNew = dropper.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(dropper) as HumanPlayer;
 			
 			if(!aiNew.IsGoal)
@@ -145,7 +145,7 @@ namespace Metegol.Rules
 
         private void ProceedFallOnContact(IAvatar faller)
 		{
-			AiAvatar aiNew = (AiAvatar)faller.AiBrain;
+			AiAvatar aiNew = faller.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(faller) as HumanPlayer;
 			
 			// The fall handoff is skipped while the faller has the ball. TryDisable runs last,
@@ -159,7 +159,7 @@ namespace Metegol.Rules
 
 		private void ProceedShoot(IAvatar shooter)
 		{
-			AiAvatar aiNew = (AiAvatar)shooter.AiBrain;
+			AiAvatar aiNew = shooter.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(shooter) as HumanPlayer;
 			
 			if(!aiNew.IsGoal)
@@ -189,14 +189,14 @@ namespace Metegol.Rules
 
 			// Variables Setup
 			HumanPlayer hpOrg= this.DataTable.GetHumanPlayer(passOrigin) as HumanPlayer;
-			AiAvatar aiOrg = (AiAvatar)passOrigin.AiBrain;
+			AiAvatar aiOrg = passOrigin.AiBrain;
 
 			HumanPlayer hpDst= null;
 			AiAvatar aiDst= null;
 
 			if(passDestination != null)
 			{
-				aiDst = (AiAvatar)passDestination.AiBrain;
+				aiDst = passDestination.AiBrain;
 			}
 			if(passDestination != null && !passDestination.IsGoalKeeper())
 			{
@@ -252,7 +252,7 @@ namespace Metegol.Rules
 
 		private void ProceedMissControlPass(IAvatar passReceiver)
 		{
-			AiAvatar aiNew = (AiAvatar)passReceiver.AiBrain;
+			AiAvatar aiNew = passReceiver.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(passReceiver) as HumanPlayer;
 			
 			// StopReceivingPass runs on every call because it is the first operand. TryDisable is
@@ -267,7 +267,7 @@ namespace Metegol.Rules
 		private void ProceedControlBall(IAvatar passReceiver)
 		{
 			bool bBallOnUs = passReceiver.HasTheBall();
-			AiAvatar aiNew = (AiAvatar)passReceiver.AiBrain;
+			AiAvatar aiNew = passReceiver.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(passReceiver) as HumanPlayer;
 			
 			if(!bBallOnUs)
@@ -289,7 +289,7 @@ namespace Metegol.Rules
 		
 		private void ProceedVanish(IAvatar vanished)
 		{
-			AiAvatar aiNew = (AiAvatar)vanished.AiBrain;
+			AiAvatar aiNew = vanished.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(vanished) as HumanPlayer;
 			
 			if(this.DataTable.BallHolder == vanished) 
@@ -311,7 +311,7 @@ namespace Metegol.Rules
 		
 		private void ProceedStun(IAvatar stunned)
 		{
-			AiAvatar aiNew = (AiAvatar)stunned.AiBrain;
+			AiAvatar aiNew = stunned.AiBrain;
 			HumanPlayer hpNew = this.DataTable.GetHumanPlayer(stunned) as HumanPlayer;
 			
 			if(this.DataTable.BallHolder == stunned) 
@@ -463,7 +463,7 @@ namespace Metegol.Rules
 						aiAvatars= m_DataTable.Teams[i].AiBrain.GetClosestAvatars(ballPosition, null);
 						foreach(HumanPlayer player in m_DataTable.Teams[i].HumanPlayers)
 						{
-							player.SetControllable((IAvatar)aiAvatars.Values[0].AvatarControlled);
+							player.SetControllable(aiAvatars.Values[0].AvatarControlled);
 							aiAvatars.RemoveAt(0);
 							player.ActivateController(1);
 						}
@@ -483,7 +483,7 @@ namespace Metegol.Rules
 						// Exclude BallHolder as he must be already controlled
 						if(teammatePlayer.Controllable == m_DataTable.BallHolder) continue;
 						
-						teammatePlayer.SetControllable((IAvatar)aiAvatars.Values[0].AvatarControlled);
+						teammatePlayer.SetControllable(aiAvatars.Values[0].AvatarControlled);
 						aiAvatars.RemoveAt(0);
 						teammatePlayer.ActivateController(1);
 					}
@@ -495,7 +495,7 @@ namespace Metegol.Rules
 					aiAvatars = m_DataTable.BallHolder.Team.OpponentTeam.AiBrain.GetClosestAvatars(ballPosition, null);
 					foreach(HumanPlayer opponentPlayer in m_DataTable.BallHolder.Team.OpponentTeam.HumanPlayers)
 					{
-						opponentPlayer.SetControllable((IAvatar)aiAvatars.Values[0].AvatarControlled);
+						opponentPlayer.SetControllable(aiAvatars.Values[0].AvatarControlled);
 						aiAvatars.RemoveAt(0);
 						opponentPlayer.ActivateController(1);
 					}

@@ -30,9 +30,9 @@ namespace Metegol.Team
 			if( s_Initialized == false ) 
 			{
 				ConfigAi aiConfigFile = JalbeVio.Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Ai) as ConfigAi;
-				if( (object)aiConfigFile != null ) 
+				if( aiConfigFile != null ) 
 				{
-					s_SideChangeMinDif = (float)( aiConfigFile.TryGetvalue("TeamSideChangeMinDif") ) ;
+					s_SideChangeMinDif = aiConfigFile.TryGetvalue("TeamSideChangeMinDif") ;
 				}
 				s_Initialized = true;
 			}
