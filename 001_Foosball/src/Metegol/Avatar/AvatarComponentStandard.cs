@@ -283,7 +283,7 @@ namespace Metegol.Avatar
             // flag was cleared at 70%.
             if (!m_TurnBack)
             {
-                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 return State.IsTag("TurnBack");
             }
 
@@ -385,10 +385,10 @@ namespace Metegol.Avatar
             if (Avatar.Post == EPost.Goalkeeper)
                 return false;
 
-            if (m_Animator.IsInTransition(0))
+            if (m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                 return false;
 
-            AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             bool bResult = false;
             bResult |= State.IsTag("Run");
             bResult |= State.IsTag("Idle");
@@ -461,9 +461,9 @@ namespace Metegol.Avatar
 
         private void UpdateMove()
         {
-            if (m_TurnBack && !m_Animator.IsInTransition(0))
+            if (m_TurnBack && !m_Animator.IsInTransition(c_AnimatorDefaultLayer))
             {
-                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 if (State.IsTag("TurnBack"))
                 {
                     // Clears the turn-back flag once 70% of the TurnBack animation has played.
@@ -511,7 +511,7 @@ namespace Metegol.Avatar
             canRotate = true;
             SetAnimatorShootType(EShootType.Normal);
             inTransform = c_DummyBallConstraint;
-            animationTime = m_Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+            animationTime = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer).normalizedTime;
         }
 
         public override void DropBall(Metegol.Ball.IBall ball)
@@ -540,7 +540,7 @@ namespace Metegol.Avatar
 
         public override bool IsControllingBall()
         {
-            return m_Animator.GetCurrentAnimatorStateInfo(0).IsTag("ControlBall");
+            return m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer).IsTag("ControlBall");
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace Metegol.Avatar
         {
             m_IsControlled |= IsAnimatorBallControlled();
 
-            var animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            var animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             m_HasControlled |= animatorState.IsTag("ControlBall");
         }
 
@@ -595,7 +595,7 @@ namespace Metegol.Avatar
         {
             bool shouldSwitch = true;
 
-            var animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            var animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             shouldSwitch &= m_IsControlled;
             shouldSwitch |= m_CancelControlPass;
             if (!animatorState.IsTag("ControlBall"))
@@ -1005,7 +1005,7 @@ namespace Metegol.Avatar
         private bool ShouldExitFinishShoot()
         {
             bool shouldSwitch = true;
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             float animEndThreshold = c_NormalControlTime;
 
             // The timing gate applies only while a Shoot-tagged state plays; in any other state
@@ -1338,7 +1338,7 @@ namespace Metegol.Avatar
         {
             bool shouldSwitch = false;
 
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             shouldSwitch |= (animatorState.IsTag("PassRun") && animatorState.normalizedTime >= 0.0001f);
             shouldSwitch |= (animatorState.IsTag("PassIdle") && animatorState.normalizedTime >= 0.43f);
             shouldSwitch |= (animatorState.IsTag("PassHand") && animatorState.normalizedTime >= 0.27f);
@@ -1384,10 +1384,10 @@ namespace Metegol.Avatar
         {
             if (m_IsTackling)
             {
-                if (m_Animator.IsInTransition(0))
+                if (m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                     return true;
 
-                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 if (IsAnimatorRunning())
                 {
                     return animatorState.IsTag("Tackle") && animatorState.normalizedTime >= 0.0f && animatorState.normalizedTime <= c_MoveThreshold;
@@ -1435,7 +1435,7 @@ namespace Metegol.Avatar
         {
             bool shouldSwitch = true;
 
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
             // Exit at half of the Tackle animation, or earlier once the ball is caught and the
             // animator has settled outside the Tackle state.
@@ -1443,7 +1443,7 @@ namespace Metegol.Avatar
             shouldSwitch &= (animatorState.IsTag("Tackle") && animatorState.normalizedTime >= animEndThreshold);
 
             // Can stop a tackle if the ball was caught during the tackle
-            if (m_HasTheBall && !m_Animator.IsInTransition(0) && !animatorState.IsTag("Tackle"))
+            if (m_HasTheBall && !m_Animator.IsInTransition(c_AnimatorDefaultLayer) && !animatorState.IsTag("Tackle"))
                 shouldSwitch = true;
 
             return shouldSwitch;
@@ -1479,7 +1479,7 @@ namespace Metegol.Avatar
         private bool ShouldExitFallOnContact()
         {
             bool shouldSwitch = true;
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             // Exit needs 80% of a FallOnContact-tagged state (c_PassAngleTolerance reused) and one
             // of the listed fall clips playing on layer 0.
             shouldSwitch &= (animatorState.IsTag("FallOnContact") && animatorState.normalizedTime >= c_PassAngleTolerance);
@@ -1492,7 +1492,7 @@ namespace Metegol.Avatar
 
         public override bool IsFalling()
         {
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             return animatorState.IsTag("FallOnContact") || animatorState.IsTag("FallOnContactEnd");
         }
 
@@ -1502,7 +1502,7 @@ namespace Metegol.Avatar
 
             // Projectable during the toFall transition on the default layer, or while the
             // projectable curve is set.
-            if (m_Animator.IsInTransition(0))
+            if (m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                 bResult = m_Animator.animator.GetAnimatorTransitionInfo(c_AnimatorDefaultLayer).IsUserName("toFall");
 
             return bResult || IsAnimatorProjectable();
@@ -1522,7 +1522,7 @@ namespace Metegol.Avatar
         {
             if (m_IsMarkingTheFoul)
             {
-                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(1);
+                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorLeftArmLayer);
                 return animatorState.IsTag("MarkTheFoulCycle");
             }
             return false;
@@ -1546,7 +1546,7 @@ namespace Metegol.Avatar
                 }
             }
 
-            if (m_Animator.animator.IsInTransition(1) && !m_IsMarkingTheFoul)
+            if (m_Animator.animator.IsInTransition(c_AnimatorLeftArmLayer) && !m_IsMarkingTheFoul)
             {
                 AnimatorTransitionInfo transitionInfo = m_Animator.animator.GetAnimatorTransitionInfo(c_AnimatorLeftArmLayer);
                 if (transitionInfo.IsUserName("markTheFoulToIdle"))
@@ -1670,7 +1670,7 @@ namespace Metegol.Avatar
             // The FallOnContact tag itself does not block it.
             if (bResult && IsFalling())
             {
-                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo State = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 if (State.IsTag("FallOnContactEnd"))
                     bResult = State.normalizedTime > 0.53f;
             }
@@ -1874,8 +1874,7 @@ namespace Metegol.Avatar
 
         private bool IsAnimatorRunning()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_RunningSpeedVar) > 0.5f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_RunningSpeedVar) > 0.5f;
         }
 
         private void SetAnimatorRunningSpeed(float runningSpeed)
@@ -1918,38 +1917,32 @@ namespace Metegol.Avatar
         /// </summary>
         private bool IsAnimatorSlowMotion()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f;
         }
 
         private bool IsAnimatorShooted()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f;
         }
 
         private bool IsAnimatorPassed()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_PassedVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_PassedVar) >= 0.05f;
         }
 
         private bool IsAnimatorCentered()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_CenteredVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_CenteredVar) >= 0.05f;
         }
 
         private bool IsAnimatorBallControlled()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_BallControlledVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_BallControlledVar) >= 0.05f;
         }
 
         private bool IsAnimatorProjectable()
         {
-            bool bResult = m_Animator.GetFloat(c_Animator_ProjectableVar) >= 0.05f;
-            return bResult;
+            return m_Animator.GetFloat(c_Animator_ProjectableVar) >= 0.05f;
         }
 
         private void SetAnimatorBallDirectionY(float ballDirectionY)

@@ -329,7 +329,7 @@ namespace Metegol.Avatar
 			bool ret = base.ShouldExitSpecialSkill();
 			if (m_IsSpecialSkillActive)
 			{
-				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				// Ends once 75% of the SpecialSkill-tagged clip has played on its first pass.
 				ret &= currentBaseState.IsTag("SpecialSkill") && currentBaseState.normalizedTime >= 0.75f;
 			}
@@ -448,7 +448,7 @@ namespace Metegol.Avatar
 			base.UpdatePrepareSpecialSkill();
 			if (m_IsSpecialSkillActive)
 			{
-				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				// Recomputed each frame, so it can drop back to false if the state leaves
 				// StartSpecialSkill. It is true from 60% of that clip.
 				m_ReadyToSpecialSkill = currentBaseState.IsTag("StartSpecialSkill") && currentBaseState.normalizedTime >= 0.6f;
@@ -546,7 +546,7 @@ namespace Metegol.Avatar
 			bool ret = base.ShouldExitFinishSpecialSkill();
 			if (m_IsSpecialSkillActive)
 			{
-				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo currentBaseState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				// The finish ends at 70% of the EndSpecialSkill clip.
 				ret &= currentBaseState.IsTag("EndSpecialSkill") && currentBaseState.normalizedTime >= 0.7f;
 			}

@@ -111,7 +111,7 @@ namespace Metegol.Avatar
 			base.UpdatePrepareSpecialSkill();
 			
 			if(m_IsSpecialSkillActive) {
-				AnimatorStateInfo state = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo state = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				// Ready only once the StartSpecialSkill-tagged state is at least 75% played.
 				// normalizedTime grows past 1 on loops, so later values also pass.
 				m_ReadyToSpecialSkill = state.IsTag("StartSpecialSkill") && state.normalizedTime >= 0.75f;
@@ -188,7 +188,7 @@ namespace Metegol.Avatar
 			bool should = base.ShouldExitFinishSpecialSkill();
 			
 			if(m_IsSpecialSkillActive) {
-				AnimatorStateInfo state = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo state = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				// The finish phase ends only when the EndSpecialSkill-tagged state is at least 75%
 				// played.
 				should &= (state.IsTag("EndSpecialSkill") && state.normalizedTime >= 0.75f);

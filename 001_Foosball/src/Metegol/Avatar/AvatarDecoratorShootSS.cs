@@ -239,7 +239,7 @@ namespace Metegol.Avatar
 		{
 			bool exit = base.ShouldExitFinishSpecialSkill();
 
-			AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo( 0 );
+			AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo( c_AnimatorDefaultLayer );
 			// The state exits only once the layer-0 state tagged "SpecialSkill" has played 70% of
 			// its length.
 			exit &= stateInfo.IsTag("SpecialSkill")
@@ -260,14 +260,12 @@ namespace Metegol.Avatar
 		protected bool IsAnimatorShooted()
 		{
 			// The 0.05 threshold treats the animation curve as an on/off signal.
-			bool val = m_Animator.GetFloat( c_Animator_ShootedVar ) >= 0.05f;
-			return val;
+			return m_Animator.GetFloat( c_Animator_ShootedVar ) >= 0.05f;
 		}
 
 		protected bool IsAnimatorSlowMotion()
 		{
-			bool val = m_Animator.GetFloat( c_Animator_SlowMotionVar ) >= 0.05f;
-			return val;
+			return m_Animator.GetFloat( c_Animator_SlowMotionVar ) >= 0.05f;
 		}
 	} // class AvatarDecoratorShootSS
 

@@ -87,7 +87,7 @@ namespace Metegol.Avatar
 			// alone decides, here always true.
 			if( m_IsSpecialSkillActive )
 			{
-				AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo( 0 );
+				AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo( c_AnimatorDefaultLayer );
 
 				// The state waits until 67% of the animation tagged "SpecialSkill" has played.
 				exit &= stateInfo.IsTag("SpecialSkill")
