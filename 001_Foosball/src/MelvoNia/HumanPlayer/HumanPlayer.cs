@@ -139,7 +139,7 @@ namespace MelvoNia.HumanPlayer
         {
             // Call once per instance. Dictionary.Add throws on a key that is already present, and
             // a second keyboard run would also raise m_ButtonBCount again.
-            int count = 0;
+            int devId = 0;
 
             object obj = SaveManager.Instance.GetValue("UseXboxController");
 
@@ -158,21 +158,21 @@ namespace MelvoNia.HumanPlayer
                     // Suffix is the enum offset from Keyboard1 plus one, so Keyboard1 gives 1. The
                     // 2 and 3 checks below therefore depend on the order of EController, and
                     // reordering it renames every keyboard key built here.
-                    count = (int)m_ControllerType - (int)Constants.Game.EController.Keyboard1 + 1;    ///< <see cref="MelvoNia.Constants.Game.EController"/>
+                    devId = (int)m_ControllerType - (int)Constants.Game.EController.Keyboard1 + 1;    ///< <see cref="MelvoNia.Constants.Game.EController"/>
 
-                    m_ProfileFuncs.Add("ArrowsK" + count, MoveAxisCB);
-                    m_ProfileFuncs.Add("ButtonAK" + count, ButtonACB);
-                    m_ProfileFuncs.Add("ButtonBK" + count, ButtonBCB);
+                    m_ProfileFuncs.Add("ArrowsK" + devId, MoveAxisCB);
+                    m_ProfileFuncs.Add("ButtonAK" + devId, ButtonACB);
+                    m_ProfileFuncs.Add("ButtonBK" + devId, ButtonBCB);
                     ++m_ButtonBCount;
-                    m_ProfileFuncs.Add("ButtonXK" + count, ButtonXCB);
-                    m_ProfileFuncs.Add("ButtonYK" + count, ButtonYCB);
-                    m_ProfileFuncs.Add("ButtonLBK" + count, ButtonLBCB);
-                    m_ProfileFuncs.Add("ButtonRBK" + count, ButtonRBCB);
-                    m_ProfileFuncs.Add("ButtonBackK" + count, ButtonBackCB);
+                    m_ProfileFuncs.Add("ButtonXK" + devId, ButtonXCB);
+                    m_ProfileFuncs.Add("ButtonYK" + devId, ButtonYCB);
+                    m_ProfileFuncs.Add("ButtonLBK" + devId, ButtonLBCB);
+                    m_ProfileFuncs.Add("ButtonRBK" + devId, ButtonRBCB);
+                    m_ProfileFuncs.Add("ButtonBackK" + devId, ButtonBackCB);
                     
-                    if (2 != count)
+                    if (2 != devId)
                     {
-                        m_ProfileFuncs.Add("ButtonStartSelectK" + count, ButtonStartCB);
+                        m_ProfileFuncs.Add("ButtonStartSelectK" + devId, ButtonStartCB);
                     }
                     else
                     {
@@ -185,7 +185,7 @@ namespace MelvoNia.HumanPlayer
 
                     // Only the third profile also binds space to B, which is why the B source
                     // count rises to 2 here.
-                    if (3 == count)
+                    if (3 == devId)
                     {
                         m_ProfileFuncs.Add("ButtonSpaceStdKB", ButtonBCB);
                         ++m_ButtonBCount;
@@ -204,19 +204,19 @@ namespace MelvoNia.HumanPlayer
                         // PlayerIndex when pads are read directly. So GamePad1..GamePad4 must line
                         // up with PlayerIndex One..Four for the key names and the polled pad to
                         // match.
-                        count = (int)m_ControllerType + 1;  ///< <see cref="MelvoNia.Constants.Game.EController"/>
+                        devId = (int)m_ControllerType + 1;  ///< <see cref="MelvoNia.Constants.Game.EController"/>
 
-                        m_ProfileFuncs.Add("RunAxisPad" + count, MoveAxisCB);
-                        m_ProfileFuncs.Add("ButtonA" + count, ButtonACB);
-                        m_ProfileFuncs.Add("ButtonB" + count, ButtonBCB);
-                        m_ProfileFuncs.Add("ButtonX" + count, ButtonXCB);
-                        m_ProfileFuncs.Add("ButtonY" + count, ButtonYCB);
-                        m_ProfileFuncs.Add("ButtonLB" + count, ButtonLBCB);
-                        m_ProfileFuncs.Add("ButtonRB" + count, ButtonRBCB);
-                        m_ProfileFuncs.Add("ButtonLT" + count, ButtonLTCB);
-                        m_ProfileFuncs.Add("ButtonRT" + count, ButtonRTCB);
-                        m_ProfileFuncs.Add("ButtonBack" + count, ButtonBackCB);
-                        m_ProfileFuncs.Add("ButtonStart" + count, ButtonStartCB);
+                        m_ProfileFuncs.Add("RunAxisPad" + devId, MoveAxisCB);
+                        m_ProfileFuncs.Add("ButtonA" + devId, ButtonACB);
+                        m_ProfileFuncs.Add("ButtonB" + devId, ButtonBCB);
+                        m_ProfileFuncs.Add("ButtonX" + devId, ButtonXCB);
+                        m_ProfileFuncs.Add("ButtonY" + devId, ButtonYCB);
+                        m_ProfileFuncs.Add("ButtonLB" + devId, ButtonLBCB);
+                        m_ProfileFuncs.Add("ButtonRB" + devId, ButtonRBCB);
+                        m_ProfileFuncs.Add("ButtonLT" + devId, ButtonLTCB);
+                        m_ProfileFuncs.Add("ButtonRT" + devId, ButtonRTCB);
+                        m_ProfileFuncs.Add("ButtonBack" + devId, ButtonBackCB);
+                        m_ProfileFuncs.Add("ButtonStart" + devId, ButtonStartCB);
 
                         // A pad has a single B source, so every B call goes straight through the
                         // merge in ButtonBCB.

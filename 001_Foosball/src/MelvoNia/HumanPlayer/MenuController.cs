@@ -706,17 +706,18 @@ namespace MelvoNia.HumanPlayer
             GuiSelectTeam currentState = (GuiSelectTeam)this.m_GuiFSM.GetCurrentState();
 
             object obj = null;
-            int[] pCTP = new int[2];
+            int[] teamPlayerCount = new int[2];
             Sports.View.ExchangeTable exTable = Sports.View.View.GetExchangeTable;
             exTable.GetElement( Constants.ExchangeTable.ESelection_Key.TeamPlayerCount, ref obj );
             // The exchange table must hold an int[] with at least two entries under
-            // TeamPlayerCount. Otherwise pCTP is null or too short and the index below throws.
-            pCTP = obj as int[];
+            // TeamPlayerCount. Otherwise teamPlayerCount is null or too short and the index below
+            // throws.
+            teamPlayerCount = obj as int[];
             int side = (m_CtrlSide == -1) ? 0 : 1;
 
             // If either team has no player, one controller picks both teams in turn through
             // SelectTeamSpecialButtonA.
-            if( ((pCTP[0] < 1) || (pCTP[1] < 1)) )
+            if( ((teamPlayerCount[0] < 1) || (teamPlayerCount[1] < 1)) )
             {
                 SelectTeamSpecialButtonA();
             }
@@ -843,11 +844,11 @@ namespace MelvoNia.HumanPlayer
             currentState.GetScrollLists().Remove( this.m_GuiFSM.CurrentButton ); // remove currentList for that side...
 
             object obj = null;
-            int[] pCTP = new int[2];
+            int[] teamPlayerCount = new int[2];
             Sports.View.ExchangeTable exTable = Sports.View.View.GetExchangeTable;
             exTable.GetElement( Constants.ExchangeTable.ESelection_Key.TeamPlayerCount, ref obj );
-            pCTP = obj as int[];
-            bool shouldUnselectTeam = ((pCTP[0] < 1) || (pCTP[1] < 1));
+            teamPlayerCount = obj as int[];
+            bool shouldUnselectTeam = ((teamPlayerCount[0] < 1) || (teamPlayerCount[1] < 1));
             int side = (m_CtrlSide == -1) ? 0 : 1;
 
             MenuButton menuButton = null;

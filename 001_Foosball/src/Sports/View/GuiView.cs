@@ -531,15 +531,15 @@ namespace Sports.View {
 		protected bool CheckMoveAuthorization(GameObject currentButton) {
 			// This returns true while the button still waits for its scale animation. Callers
 			// treat true as "do not move", so true means refusal.
-			bool statAuth = false;
+			bool waitForScaleEnd = false;
 			
 			//update transition flag
 			MenuButton currentMenuButton = currentButton.GetComponent<MenuButton>();
 			if(null != currentMenuButton) {
-				statAuth = currentMenuButton.waitForScaleEnd;
+				waitForScaleEnd = currentMenuButton.waitForScaleEnd;
 			}
 			
-			return statAuth;
+			return waitForScaleEnd;
 		}
 
 		/// <summary>
