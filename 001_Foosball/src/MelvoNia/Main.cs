@@ -729,8 +729,7 @@ namespace MelvoNia
             {
                 typeName = typeName.Split(',')[0];
             }
-            Type type = Type.GetType (typeName);
-            return type; 
+            return Type.GetType (typeName);
         }
         #endregion
         #region ClearManagers

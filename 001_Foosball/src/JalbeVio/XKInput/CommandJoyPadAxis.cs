@@ -317,7 +317,7 @@ namespace JalbeVio.XKInput
 			s+= StringSerializer.SerializeS((int) m_Pad);
 			s+= ';';
 			
-			s+= StringSerializer.SerializeS((int)this.Count);
+			s+= StringSerializer.SerializeS(this.Count);
 			for(int i=0; i<this.Count; i++)
 			{
 				s+= ';';

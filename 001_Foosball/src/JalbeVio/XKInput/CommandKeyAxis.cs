@@ -295,7 +295,7 @@ namespace JalbeVio.XKInput
 		{
 			string s = base.SerializeS();
 			
-			s+= StringSerializer.SerializeS((int)this.Count);
+			s+= StringSerializer.SerializeS(this.Count);
 			for(int i=0; i<this.Count; i++)
 			{
 				s+= ';';

@@ -1358,7 +1358,7 @@ namespace MelvoNia.Formation
 			if( m_EditorModeOpen )
 			{
 				int newMode = (int)EditorMode;
-				newMode = GUILayout.SelectionGrid( (int)newMode, m_EditorModesContents, 1 );
+				newMode = GUILayout.SelectionGrid( newMode, m_EditorModesContents, 1 );
 				if( newMode != (int)EditorMode )
 				{
 					EditorMode = (EEditorMode)newMode;

@@ -864,7 +864,7 @@ namespace MelvoNia.View
 				
 			// The in-game state becomes current only after the player confirmed and the fade-in
 			// ended, so play never starts behind the loading screen.
-			m_GameFSM.CurrentState = (FSBState)(m_InGame);
+			m_GameFSM.CurrentState = m_InGame;
 				
 			yield return null;
 		}

@@ -414,8 +414,7 @@ namespace MelvoNia.View
 		{
 			// True only after the wait has elapsed and before any Start press, so Start is
 			// accepted at most once.
-			bool fCan = (m_Timer >= m_TimeToWait && !m_StartPressed);
-			return fCan;
+			return m_Timer >= m_TimeToWait && !m_StartPressed;
 		}
         
         #region PublicProperties

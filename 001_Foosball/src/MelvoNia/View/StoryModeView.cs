@@ -781,8 +781,7 @@ namespace MelvoNia.View
 
         public bool IsOnNextMatch()
         {
-            bool valid = m_CurrentTeam == m_LookingTeam;
-            return valid;
+            return m_CurrentTeam == m_LookingTeam;
         }
 
         /// <summary>
