@@ -729,7 +729,7 @@ namespace Gui
 			bool waitForLastSeconds = m_RemainingTime >= c_LastSecondsTime;
 			
 			// elapsed time
-			m_RemainingTime = (float)m_DataTable.ValuesToReach[0] * 60.0f - (float)m_DataTable.ElapsedTime;
+			m_RemainingTime = m_DataTable.ValuesToReach[0] * 60.0f - m_DataTable.ElapsedTime;
 			
 			// should never be negative, but just in case !
 			m_RemainingTime = Mathf.Max(m_RemainingTime, 0.0f);
@@ -759,7 +759,7 @@ namespace Gui
 				m_CoroutineManager.StartCoroutine(BlinkGlowForUpGauge(teamId), teamId == 0 ? ECoroutines.GlowProgress1 : ECoroutines.GlowProgress2);
 			}
 			
-			if (gauge != m_Gauge[(int)(teamId)])
+			if (gauge != m_Gauge[teamId])
 			{
 				// smoothin gauge display
 				if (!m_DataTable.Teams[teamId].SpecialSkillEnabled && !m_IsSmoothingGauge)
@@ -934,22 +934,22 @@ namespace Gui
 		
 		private void SetIntersectionPoint(Vector3 p, Vector2 segmentBegin, Vector2 segmentEnd, ref Vector3 arrowPos)
 		{
-			Vector2 v2Tmp = Vector2.zero;
+			Vector2 intersectionPoint = Vector2.zero;
 			// The ray runs from the screen centre toward the player, lengthened by
 			// m_GoldGoalRotationSpeed (1000) so it reaches past every edge. Only the inset edge it
 			// crosses yields a point.
 			JalbeVio.Matht.SegmentsIntersect(new Vector2(0.0f, 0.0f), new Vector2(p.x * m_GoldGoalRotationSpeed, p.y * m_GoldGoalRotationSpeed), 
-			                                segmentBegin, segmentEnd, 0.01f, out v2Tmp);
+			                                segmentBegin, segmentEnd, 0.01f, out intersectionPoint);
 			
 			// A zero result means no crossing, and arrowPos keeps whatever an earlier call set.
-			if(v2Tmp != Vector2.zero)
+			if(intersectionPoint != Vector2.zero)
 			{
 				// Converts the hit from the doubled pixel space to HUD units, with
 				// c_LastSecondsTime (10) as the factor. At 1920x1080, a hit at (1800, 500) gives x
 				// = 1800/1920 * 10 * 1.78 ≈ 16.7 and y = 500/1080 * 10 ≈ 4.6. z is set to
 				// c_ArrowFadeLimit.
-				arrowPos.x = v2Tmp.x / Screen.width * c_LastSecondsTime * ((float)Screen.width / (float)Screen.height);
-				arrowPos.y = v2Tmp.y / Screen.height * c_LastSecondsTime;
+				arrowPos.x = intersectionPoint.x / Screen.width * c_LastSecondsTime * ((float)Screen.width / (float)Screen.height);
+				arrowPos.y = intersectionPoint.y / Screen.height * c_LastSecondsTime;
 				arrowPos.z = c_ArrowFadeLimit;
 			}
 			
@@ -976,8 +976,8 @@ namespace Gui
 						// Maps pixels to a centred space spanning -W..W and -H..H. At width 1920,
 						// x = 960 becomes 0 and x = 2100 becomes 2280. The inset edges below use
 						// the same space.
-						humanPlayerScreenPosition.y = humanPlayerScreenPosition.y * 2.0f - (float)Screen.height;
-						humanPlayerScreenPosition.x = humanPlayerScreenPosition.x * 2.0f - (float)Screen.width;
+						humanPlayerScreenPosition.y = humanPlayerScreenPosition.y * 2.0f - Screen.height;
+						humanPlayerScreenPosition.x = humanPlayerScreenPosition.x * 2.0f - Screen.width;
 						
 						// surface vectors for angle
 						Vector3 right = new Vector3(1.0f, 0.0f, 0.0f);
@@ -1285,7 +1285,7 @@ namespace Gui
 			
 			
 			// variables for fading the special skill glow
-			float alpha = 0.25f;
+			float alpha = c_GlowAlphaMin;
 			int glowSens = 1; // 1 or -1
 			// for a first pass and always if special skill activated
 			bool firstPass = true;

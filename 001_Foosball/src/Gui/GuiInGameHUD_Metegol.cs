@@ -231,10 +231,10 @@ namespace Gui
         protected void InitializeMarkFoul()
         {
             GameObject[] canMarkFoul = new GameObject[2];
-            GameObject a = Finder.FindGameObject(m_ScreenPrefab,"Team1");
-            if(a!=null){ canMarkFoul[0] = Finder.FindGameObject(a, "CanMarkFoul");}
-            a = Finder.FindGameObject(m_ScreenPrefab, "Team2");
-            if (a != null) { canMarkFoul[1] = Finder.FindGameObject(a, "CanMarkFoul"); }
+            GameObject teamRoot = Finder.FindGameObject(m_ScreenPrefab,"Team1");
+            if(teamRoot!=null){ canMarkFoul[0] = Finder.FindGameObject(teamRoot, "CanMarkFoul");}
+            teamRoot = Finder.FindGameObject(m_ScreenPrefab, "Team2");
+            if (teamRoot != null) { canMarkFoul[1] = Finder.FindGameObject(teamRoot, "CanMarkFoul"); }
 
             // The foul markers are only looked up so they can be hidden at start.
             if (canMarkFoul[0].IsValid("Team1-CanMarkFoul"))
@@ -777,10 +777,10 @@ namespace Gui
             // Adding 0.9 and truncating rounds up except in the last 0.1 s of each second. For
             // example, 2.15 shows "3", while 2.05 shows "2". Truncation goes toward zero, so
             // values down to just above -1.9 still show "0".
-            int milisec = (int)(m_DataTable.LockShootTime + 0.9f);
-            if(milisec >= 0)
+            int seconds = (int)(m_DataTable.LockShootTime + 0.9f);
+            if(seconds >= 0)
             {
-                SetText(m_TimeOutText, milisec.ToString());
+                SetText(m_TimeOutText, seconds.ToString());
             }
         }
 
@@ -940,18 +940,18 @@ namespace Gui
                     if (m_Camera3D != null)
                     {
                         Vector3 camToControllable = m_Camera3D.WorldToScreenPoint(player.Controllable.Transform.position);
-                        Vector3 angle = camToControllable;
+                        Vector3 centredPosition = camToControllable;
 
                         // This maps screen pixels to a centre-origin space doubled in size. x goes
                         // from -W to W and y from -H to H, so the screen centre becomes (0, 0).
-                        angle.y = angle.y * 2f - (float)Screen.height;
-                        angle.x = angle.x * 2f - (float)Screen.width;
-                        Vector3 vector3_2 = new Vector3(1f, 0.0f, 0.0f).NormalizedSafe();
-                        Vector3 vector3_3 = angle.NormalizedSafe();
-                        float num1 = Vector3.Angle(vector3_2, vector3_3);
+                        centredPosition.y = centredPosition.y * 2f - Screen.height;
+                        centredPosition.x = centredPosition.x * 2f - Screen.width;
+                        Vector3 right = new Vector3(1f, 0.0f, 0.0f).NormalizedSafe();
+                        Vector3 direction = centredPosition.NormalizedSafe();
+                        float baseAngle = Vector3.Angle(right, direction);
                         // Vector3.Angle returns 0..180°, so the sign of y picks the half-plane. A
                         // target below the centre gets a negative rotation.
-                        Vector3 angles = new Vector3(0.0f, 0.0f, (double)angle.y > 0.0 ? num1 : -num1);
+                        Vector3 angles = new Vector3(0.0f, 0.0f, centredPosition.y > 0f ? baseAngle : -baseAngle);
 
                         Vector3 arrowPosition = Vector3.zero;
 
@@ -959,10 +959,10 @@ namespace Gui
                         // the screen rectangle inset by m_ScreenRectOffset. Each hit overwrites
                         // arrowPosition, so the last side hit wins. If nothing is hit, the arrow
                         // stays at the origin.
-                        SetIntersectionPoint(angle, new Vector2(Screen.width-m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), ref arrowPosition);
-                        SetIntersectionPoint(angle, new Vector2(-Screen.width + m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(-Screen.width + m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset),ref arrowPosition);
-                        SetIntersectionPoint(angle, new Vector2(-Screen.width + m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), ref arrowPosition);
-                        SetIntersectionPoint(angle, new Vector2(-Screen.width + m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), ref arrowPosition);
+                        SetIntersectionPoint(centredPosition, new Vector2(Screen.width-m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), ref arrowPosition);
+                        SetIntersectionPoint(centredPosition, new Vector2(-Screen.width + m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(-Screen.width + m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset),ref arrowPosition);
+                        SetIntersectionPoint(centredPosition, new Vector2(-Screen.width + m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, Screen.height - m_ScreenRectOffset), ref arrowPosition);
+                        SetIntersectionPoint(centredPosition, new Vector2(-Screen.width + m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), new Vector2(Screen.width - m_ScreenRectOffset, -Screen.height + m_ScreenRectOffset), ref arrowPosition);
 
                         // controllerIndex must be below 8, the size of the arrow arrays, and the
                         // arrow must have been found in InitializeArrows.
