@@ -148,37 +148,37 @@ public class BodyPartConveyors : IxteFen, IPausable
 
         if (UnityEngineExtensions.IsValid(m_TerminatorPartModel, "BodyPartConveyors.m_TerminatorPartModel"))
         {
-            Transform goaway;
+            Transform marker;
 
             // All four markers must exist. If any is missing, the return leaves m_IsValid false
             // and skips pause registration.
-            goaway = Finder.FindTransform(transform, "InclinedBeginning");
-            if (goaway == null)
+            marker = Finder.FindTransform(transform, "InclinedBeginning");
+            if (marker == null)
             {
                 return;
             }
-            m_InclinedBeginning = goaway.position;
+            m_InclinedBeginning = marker.position;
 
-            goaway = Finder.FindTransform(transform, "InclinedEnd");
-            if (goaway == null)
+            marker = Finder.FindTransform(transform, "InclinedEnd");
+            if (marker == null)
             {
                 return;
             }
-            m_InclinedEnding = goaway.position;
+            m_InclinedEnding = marker.position;
 
-            goaway = Finder.FindTransform(transform, "FlatBeginning");
-            if (goaway == null)
+            marker = Finder.FindTransform(transform, "FlatBeginning");
+            if (marker == null)
             {
                 return;
             }
-            m_FlatBeginning = goaway.position;
+            m_FlatBeginning = marker.position;
 
-            goaway = Finder.FindTransform(transform, "FlatEnd");
-            if (goaway == null)
+            marker = Finder.FindTransform(transform, "FlatEnd");
+            if (marker == null)
             {
                 return;
             }
-            m_FlatEnding = goaway.position;
+            m_FlatEnding = marker.position;
 
             // The first part appears only after one full interval.
             m_NextSpawn = m_TimeBetween;

@@ -24,7 +24,7 @@ public class FloatingCup : IxteFen, IPausable {
     public float m_MaxRotationSpeed = 15;
 
     private float m_InitialYPosition;
-    private float m_InitialXRotation;
+    private float m_InitialZRotation;
     private int m_MovementDirection = 1;
     private int m_RotationDirection = 1;
     private bool m_IsPaused;
@@ -37,7 +37,7 @@ public class FloatingCup : IxteFen, IPausable {
 	override protected void Start() {
 		base.Start();
         m_InitialYPosition = transform.position.y;
-		m_InitialXRotation = transform.eulerAngles.z;
+		m_InitialZRotation = transform.eulerAngles.z;
         m_MidRotationSpeed = (m_MaxRotationSpeed + m_MidRotationSpeed) / 2.0f;
         Register(PauseManager.ELayer.Game);
 	}
@@ -72,10 +72,10 @@ public class FloatingCup : IxteFen, IPausable {
         }
         
         // With the defaults the range is z0-0.08 to z0+0.15 in eulerAngles degrees.
-        minPosition = m_InitialXRotation - m_MaxClockwiseRotation;
-        maxPosition = m_InitialXRotation + m_MaxCounterclockwiseRotation;
+        minPosition = m_InitialZRotation - m_MaxClockwiseRotation;
+        maxPosition = m_InitialZRotation + m_MaxCounterclockwiseRotation;
         if (minPosition < maxPosition) {
-            speed = ComputeSpeed(m_InitialXRotation + Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z), minPosition, maxPosition, m_MinRotationSpeed, m_MaxRotationSpeed);
+            speed = ComputeSpeed(m_InitialZRotation + Mathf.DeltaAngle(m_InitialZRotation, transform.eulerAngles.z), minPosition, maxPosition, m_MinRotationSpeed, m_MaxRotationSpeed);
             rotation = m_RotationDirection * speed * Time.deltaTime;
             transform.Rotate(0, 0, rotation);
         }
@@ -118,11 +118,11 @@ public class FloatingCup : IxteFen, IPausable {
         }
 
         if (m_RotationDirection == 1) {
-            if (Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z) >= m_MaxCounterclockwiseRotation) {
+            if (Mathf.DeltaAngle(m_InitialZRotation, transform.eulerAngles.z) >= m_MaxCounterclockwiseRotation) {
                 m_RotationDirection= -1;
             }
         } else if (m_RotationDirection == -1) {
-            if (Mathf.DeltaAngle(m_InitialXRotation, transform.eulerAngles.z) <= -m_MaxClockwiseRotation) {
+            if (Mathf.DeltaAngle(m_InitialZRotation, transform.eulerAngles.z) <= -m_MaxClockwiseRotation) {
                 m_RotationDirection = 1;
             }
         }

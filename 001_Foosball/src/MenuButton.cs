@@ -136,9 +136,9 @@ public class MenuButton : tk2dButton
             if (leftButtonIsDown)
             {
                 // Check if mouse is over
-                Ray origin = this.viewCamera.ScreenPointToRay(v3ScreenPos);
+                Ray ray = this.viewCamera.ScreenPointToRay(v3ScreenPos);
                 RaycastHit hit;
-                bool rayIsHit = this.collider.Raycast(origin, out hit, 100000000f);
+                bool rayIsHit = this.collider.Raycast(ray, out hit, 100000000f);
                 if (doButtonUpAtEnd && !rayIsHit)
                 {
                     if (this.targetScale != 1f)

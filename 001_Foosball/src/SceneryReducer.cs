@@ -60,11 +60,11 @@ public class SceneryReducer : IxteFen
     /// <summary>
     /// Disable not necessary objects in scene
     /// </summary>
-    private static void ReduceScenery(GameObject tr)
+    private static void ReduceScenery(GameObject go)
     {
         // Matching is on the exact object name, and any other name is left active. Both case
         // groups only deactivate the object.
-        switch (tr.name)
+        switch (go.name)
         {
             case "BallGarage__MTGarageBall":
             case "Bike__MTGarageBike":
@@ -88,14 +88,14 @@ public class SceneryReducer : IxteFen
             case "Radio__MTGarageBikeArma":
 
             case "Bed__MTGarageBed":
-                tr.SetActive(false);
+                go.SetActive(false);
                 break;
 
             case "GarageFurniture04__MTGarageFurniture":
             case "Object067":
             case "Object069":
             case "Sphere002":
-            tr.SetActive(false);
+            go.SetActive(false);
             break;
         }
     }

@@ -237,8 +237,8 @@ public class ScrollingListScript : IxteFen
                         {
                             foreach (tk2dTextMesh tm in tmArr)
                             {
-                                string[] t1 = tm.gameObject.name.Split('_');
-                                string itemName = t1[t1.Length - 1];
+                                string[] nameParts = tm.gameObject.name.Split('_');
+                                string itemName = nameParts[nameParts.Length - 1];
                                 if (tm.text == "8" && tm.transform.localRotation.eulerAngles.z != 90.0f)
                                 {
                                     itemName = "8";
@@ -252,8 +252,8 @@ public class ScrollingListScript : IxteFen
 
                                 if(string.IsNullOrEmpty(tm.text))
                                 {
-                                    t1 = tm.gameObject.name.Split('_');
-                                    itemName = t1[t1.Length - 1];
+                                    nameParts = tm.gameObject.name.Split('_');
+                                    itemName = nameParts[nameParts.Length - 1];
                                     SetText(tm, itemName);
                                 }
                             }
@@ -662,8 +662,8 @@ public class ScrollingListScript : IxteFen
                         {
                             foreach (tk2dTextMesh tm in tmArr)
                             {
-                                string[] t1 = tm.gameObject.name.Split('_');
-                                string itemName = t1[t1.Length - 1];
+                                string[] nameParts = tm.gameObject.name.Split('_');
+                                string itemName = nameParts[nameParts.Length - 1];
                                 itemName = Localization.GetLocalizedText(itemName);
                                 SetText(tm, itemName);
                             }

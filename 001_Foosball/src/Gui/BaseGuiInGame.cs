@@ -120,10 +120,10 @@ namespace Gui
             // Captured after the shift. Every slide starts from this point or returns to it.
             m_OriginalPos = m_EventRoot.position;
 
-            GameObject t = Finder.FindGameObject(eventGO, "EventText");
-            if (t != null)
+            GameObject eventTextGO = Finder.FindGameObject(eventGO, "EventText");
+            if (eventTextGO != null)
             {
-                m_EventText = t.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+                m_EventText = eventTextGO.GetComponent<tk2dTextMesh>();
             }
         }
 
@@ -141,13 +141,13 @@ namespace Gui
             go = Finder.FindGameObject(m_ScreenPrefab, "TeamName1");
             if (go != null)
             {
-                m_TeamNameTextMesh[0] = go.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+                m_TeamNameTextMesh[0] = go.GetComponent<tk2dTextMesh>();
             }
 
             go = Finder.FindGameObject(m_ScreenPrefab, "TeamName2");
             if (go != null)
             {
-                m_TeamNameTextMesh[1] = go.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+                m_TeamNameTextMesh[1] = go.GetComponent<tk2dTextMesh>();
             }
         }
 
@@ -161,13 +161,13 @@ namespace Gui
             go = Finder.FindGameObject(m_ScreenPrefab, "Score1");
             if (go != null)
             {
-                m_ScoreTextMesh[0] = go.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+                m_ScoreTextMesh[0] = go.GetComponent<tk2dTextMesh>();
             }
 
             go = Finder.FindGameObject(m_ScreenPrefab, "Score2");
             if (go != null)
             {
-                m_ScoreTextMesh[1] = go.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+                m_ScoreTextMesh[1] = go.GetComponent<tk2dTextMesh>();
             }
         }
 
@@ -198,7 +198,7 @@ namespace Gui
                         }
                         else
                         {
-                            m_RoundsSprite[idx][k] = teamRound.GetComponent<tk2dSprite>() as tk2dSprite;
+                            m_RoundsSprite[idx][k] = teamRound.GetComponent<tk2dSprite>();
                         }
                     }
                 }               

@@ -80,8 +80,8 @@ namespace Gui
                 }
 
                 Vector3 anchorPos = Finder.FindTransform(m_CamAnchorsGO.transform, GuiManager.Anchors.AnchorMiddleCenter.ToString()).position;
-                float layer = m_IsForeGround ? 120 : 150; // In foreground, depth must be lower (in front of)
-                m_ScreenPrefab.transform.position = new Vector3(anchorPos.x, anchorPos.y, layer);
+                float depth = m_IsForeGround ? 120 : 150; // In foreground, depth must be lower (in front of)
+                m_ScreenPrefab.transform.position = new Vector3(anchorPos.x, anchorPos.y, depth);
                 m_ScreenPrefab.transform.parent = m_GuiManager.GuiGoRoot.transform;
                 ManageMouseEvents();
                 SetNavigableItemsTextAndCam();

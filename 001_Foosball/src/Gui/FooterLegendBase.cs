@@ -105,14 +105,14 @@ namespace Gui
             string[] e1 = s1.Split(new Char[] { '_' });
             string[] e2 = s2.Split(new Char[] { '_' });
 
-            int num1 = int.Parse(e1[0]);
-            int num2 = int.Parse(e2[0]);
+            int order1 = int.Parse(e1[0]);
+            int order2 = int.Parse(e2[0]);
 
-            if (num1 == num2)
+            if (order1 == order2)
             {
                 return 0;
             }
-            else if (num1 > num2)
+            else if (order1 > order2)
             {
                 return 1;
             }
@@ -305,7 +305,7 @@ namespace Gui
                         {
                             tMesh = child.GetComponent<tk2dTextMesh>();
 
-                            bCol = item.GetComponent<BoxCollider>() as BoxCollider;
+                            bCol = item.GetComponent<BoxCollider>();
                             // Only items with a BoxCollider are moved or serve as the reference
                             // for the next button.
                             if (bCol != null)

@@ -279,8 +279,8 @@ namespace Gui
 			if(args != null && args.Length > 0)
 			{
 				// WARNING: Here, we only support only one parameter argument
-				MelvoNia.Constants.Game.EGameEvent	res	= (MelvoNia.Constants.Game.EGameEvent)((int)args[0]);
-				AddHudEvent(res.ToString());
+				MelvoNia.Constants.Game.EGameEvent	gameEvent	= (MelvoNia.Constants.Game.EGameEvent)((int)args[0]);
+				AddHudEvent(gameEvent.ToString());
 			}
 		}
 

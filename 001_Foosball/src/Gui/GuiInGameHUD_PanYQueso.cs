@@ -374,11 +374,11 @@ namespace Gui
                     }
                 }
                 //PanYqueso Selectors - Left - Cursor
-                GameObject three = Finder.FindGameObject(gameObject, "Cursor");
-                if (three != null)
+                GameObject cursor = Finder.FindGameObject(gameObject, "Cursor");
+                if (cursor != null)
                 {
 
-                    m_Cursor[(int) eTeam.Left] = three.GetComponent<tk2dSprite>();
+                    m_Cursor[(int) eTeam.Left] = cursor.GetComponent<tk2dSprite>();
                 }
 
                 //PanYqueso Selectors - Left - Border
@@ -411,11 +411,11 @@ namespace Gui
                     }
                 }
                 //PanYqueso Selectors - Right - Cursor
-                GameObject three = Finder.FindGameObject(gameObject, "Cursor");
-                if (three != null)
+                GameObject cursor = Finder.FindGameObject(gameObject, "Cursor");
+                if (cursor != null)
                 {
 
-                    m_Cursor[(int) eTeam.Right] = three.GetComponent<tk2dSprite>();
+                    m_Cursor[(int) eTeam.Right] = cursor.GetComponent<tk2dSprite>();
                 }
 
                 //PanYqueso Selectors - Right - Border

@@ -79,9 +79,9 @@ namespace Gui
                         // Remaining time is cut to whole seconds before subtracting, then clamped
                         // at 0. RoundTime 90.7 and ElapsedTime 30.2 give 90 - 30 = 60, shown as
                         // "01:00".
-                        int elapsedSeconds = (int)m_DataTable.RoundTime - (int)m_DataTable.ElapsedTime;
-                        elapsedSeconds = Mathf.Max(elapsedSeconds, 0);
-                        System.TimeSpan fromSeconds = System.TimeSpan.FromSeconds(elapsedSeconds);
+                        int remainingSeconds = (int)m_DataTable.RoundTime - (int)m_DataTable.ElapsedTime;
+                        remainingSeconds = Mathf.Max(remainingSeconds, 0);
+                        System.TimeSpan fromSeconds = System.TimeSpan.FromSeconds(remainingSeconds);
                         // TimeSpan.Minutes is 0–59, so 3700 s shows as "01:40".
                         string formatTime = string.Format("{0:00}:{1:00}", fromSeconds.Minutes, fromSeconds.Seconds);
                         SetText(m_ElapsedTimeText, formatTime);
@@ -224,9 +224,9 @@ namespace Gui
 
         protected override void UpdateInGameHUD()
         {
-            int elapsedSeconds = (int)m_DataTable.RoundTime - (int)m_DataTable.ElapsedTime;
-            elapsedSeconds = Mathf.Max(elapsedSeconds, 0);
-            System.TimeSpan fromSeconds = System.TimeSpan.FromSeconds(elapsedSeconds);
+            int remainingSeconds = (int)m_DataTable.RoundTime - (int)m_DataTable.ElapsedTime;
+            remainingSeconds = Mathf.Max(remainingSeconds, 0);
+            System.TimeSpan fromSeconds = System.TimeSpan.FromSeconds(remainingSeconds);
             string formatTime = string.Format("{0:00}:{1:00}", fromSeconds.Minutes, fromSeconds.Seconds);
             SetText(m_ElapsedTimeText, formatTime);
 
@@ -353,8 +353,7 @@ namespace Gui
                 }
             }
 
-            int ks = m_DataTable.PassCount;
-            SetText(m_PassText, ks.ToString());
+            SetText(m_PassText, m_DataTable.PassCount.ToString());
 
             UpdateInGameHUD();
         }

@@ -1074,12 +1074,12 @@ namespace Gui
 					GameObject go = Finder.FindGameObject(m_ScreenPrefab, "Buttons");
 					if (go != null)
 					{
-						ScrollingListScript[] scrollbars = go.GetComponentsInChildren<ScrollingListScript>();
-						for (int i = 0; i < scrollbars.Length; i++)
+						ScrollingListScript[] scrollLists = go.GetComponentsInChildren<ScrollingListScript>();
+						for (int i = 0; i < scrollLists.Length; i++)
 						{
-							if (scrollbars[i].gameObject != null)
+							if (scrollLists[i].gameObject != null)
 							{
-								m_ScrollLists.Add(scrollbars[i].gameObject);
+								m_ScrollLists.Add(scrollLists[i].gameObject);
 							}
 						}
 					}
@@ -1119,12 +1119,12 @@ namespace Gui
 					GameObject go = Finder.FindGameObject(m_ScreenPrefab, "Buttons");
 					if (go != null)
 					{
-						tk2dUITextInput[] scrollbars = go.GetComponentsInChildren<tk2dUITextInput>();
-						for (int i = 0; i < scrollbars.Length; i++)
+						tk2dUITextInput[] textInputs = go.GetComponentsInChildren<tk2dUITextInput>();
+						for (int i = 0; i < textInputs.Length; i++)
 						{
-							if (scrollbars[i].gameObject != null)
+							if (textInputs[i].gameObject != null)
 							{
-								m_TextInputList.Add(scrollbars[i].gameObject);
+								m_TextInputList.Add(textInputs[i].gameObject);
 							}
 						}
 					}
