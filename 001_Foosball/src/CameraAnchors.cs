@@ -16,7 +16,7 @@ public class CameraAnchors : MonoBehaviour {
 		
 		m_ScreenRatio = (float)Screen.width / (float)Screen.height;
 		// Equals 1 at 16:9, because the ratio there is 16/9.
-		m_ScreenModifier = m_ScreenRatio * (float)9f / (float)16f;
+		m_ScreenModifier = m_ScreenRatio * 9f / 16f;
 		int i = 0;
 		foreach( Transform t in transform )
 		{
@@ -40,7 +40,7 @@ public class CameraAnchors : MonoBehaviour {
 		if( m_AutoUpdateResolution )
 		{
 			m_ScreenRatio = (float)Screen.width / (float)Screen.height;
-			m_ScreenModifier = m_ScreenRatio * (float)9f / (float)16f;
+			m_ScreenModifier = m_ScreenRatio * 9f / 16f;
 			int i = 0;
 			foreach( Transform t in transform )
 			{

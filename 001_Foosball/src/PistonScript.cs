@@ -47,8 +47,7 @@ public class PistonScript : IxteFen
         for (int i = 0; i < 16; i++)
         {
             // Stroke i lasts 0.0276 × (100 − 5i) s, so 2.76 s down to 0.69 s.
-            float temp = c_TimeStepAnimation * m_Purcentage;
-            m_TimeTab[i] = temp;
+            m_TimeTab[i] = c_TimeStepAnimation * m_Purcentage;
             m_Purcentage -= 5f;
         }
     }

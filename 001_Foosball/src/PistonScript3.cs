@@ -47,8 +47,7 @@ public class PistonScript3 : IxteFen
         {
             // m_Purcentage is never reset, so a second call continues from 20 and shortens every
             // stroke.
-            float temp = c_TimeStepAnimation * m_Purcentage;
-            m_TimeTab[i] = temp;
+            m_TimeTab[i] = c_TimeStepAnimation * m_Purcentage;
             m_Purcentage -= 5f;
         }
     }

@@ -691,7 +691,7 @@ namespace Gui
 				case "Possession":
 					if( totalPossessionTime > 0.0f )
 					{
-						var possessionPercent = 100.0f * (float)statTable.Possession / totalPossessionTime;
+						var possessionPercent = 100.0f * statTable.Possession / totalPossessionTime;
 						// The value is rounded to nearest, so 2 of 3 s gives 66.67 and shows 67.
 						// Rounding both teams can total 101, as with 50.5 and 49.5.
 						int percentage = (int)( possessionPercent + 0.5f );

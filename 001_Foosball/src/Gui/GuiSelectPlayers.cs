@@ -496,7 +496,7 @@ namespace Gui
 			GameObject pressStartObj = null;
 			
 			// Looking for PressStart
-			for( index=1 ; index < 5 ; ++index )
+			for( index=1 ; index < c_MaxPlayerCount ; ++index )
 			{
 				// This takes the lowest-numbered PressStart slot still on screen; once one is
 				// found, the later turns do nothing. With no slot left the method returns false.

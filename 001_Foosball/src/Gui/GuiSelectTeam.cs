@@ -1071,8 +1071,7 @@ namespace Gui
 		private bool IsFoosballGame()
 		{
 			// The PanYQueso mode also counts as foosball.
-			bool ret = (m_GameMode == EGameMode.Foosball || m_GameMode == EGameMode.PanYQueso);
-			return ret;
+			return (m_GameMode == EGameMode.Foosball || m_GameMode == EGameMode.PanYQueso);
 		}
 
 		private bool LockButtonTeam(GameObject teamButton, string buttonKey)

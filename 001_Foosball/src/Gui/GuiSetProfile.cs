@@ -180,8 +180,7 @@ namespace Gui
 
         public override bool ValidParameters()
         {
-            bool ret = base.ValidParameters();
-            return ret;
+            return base.ValidParameters();
         }   
     }
 }
