@@ -213,14 +213,14 @@ namespace Futvolley.TargetSystem
         private void ComputeShootZone(bool leftSide)
         {
             m_ShootZoneCenters = new Vector3[27];
-            int up, uf;
+            int column, row;
             IField field = m_DataTable.Field;
             // Example: y bounds of -9 and 9 and TopRightBound.x = 6 give dx = 2, dz = 2, ix = 1,
             // iz = -8, so the first centre is (1, 0.01, -8).
-            float dx = (field.TopRightBound.y - field.BottomLeftBound.y) / (float)9;
-            float dz = Mathf.Abs(field.TopRightBound.x) / (float)3;
-            float ix = dz / (float)2;
-            float iz = field.BottomLeftBound.y + dx / (float)2;
+            float dx = (field.TopRightBound.y - field.BottomLeftBound.y) / 9f;
+            float dz = Mathf.Abs(field.TopRightBound.x) / 3f;
+            float ix = dz / 2f;
+            float iz = field.BottomLeftBound.y + dx / 2f;
 
             // On the right side the x offsets are negated, so the columns grow into negative x.
             if (!leftSide)
@@ -230,11 +230,11 @@ namespace Futvolley.TargetSystem
             }
 
             
-            for (up = 0; up < 3; up++)
+            for (column = 0; column < 3; column++)
             {
-                for (uf = 0; uf < 9; uf++)
+                for (row = 0; row < 9; row++)
                 {
-                    m_ShootZoneCenters[uf + (up * 9)] = new Vector3(ix + (up * dz), (float)0.01, iz + (uf * dx));
+                    m_ShootZoneCenters[row + (column * 9)] = new Vector3(ix + (column * dz), (float)0.01, iz + (row * dx));
                 }
             }
         }

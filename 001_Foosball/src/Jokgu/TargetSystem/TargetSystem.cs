@@ -385,31 +385,31 @@ namespace Jokgu.TargetSystem
             // index row + column * 9.
             m_ShootZoneCenters = new Vector3[27];
 
-            int count, count1;
+            int column, row;
             Field.IField field = m_DataTable.Field;
             // The field's 2D bounds use y for the world z axis. Example: bounds (-6,-9) to (6,9)
             // give zoneSpaceZ = 18 / 9 = 2 and zoneSpaceX = 6 / 3 = 2.
             float zoneSpaceZ = (field.TopRightBound.y - field.BottomLeftBound.y) / 9.0f;
             float zoneSpaceX = Mathf.Abs(field.TopRightBound.x) / 3.0f;
-            float z1 = zoneSpaceX / 2.0f;
-            // Each zone's centre sits half a zone in. With the example bounds, z1 = 1 and z2 = -9
-            // + 1 = -8.
-            float z2 = field.BottomLeftBound.y + zoneSpaceZ / 2.0f;
+            float firstCenterX = zoneSpaceX / 2.0f;
+            // Each zone's centre sits half a zone in. With the example bounds, firstCenterX = 1 and
+            // firstCenterZ = -9 + 1 = -8.
+            float firstCenterZ = field.BottomLeftBound.y + zoneSpaceZ / 2.0f;
 
             if (!leftSide)
             {
                 // The right side mirrors the columns in x. The example's x centres go from 1, 3, 5
                 // to -1, -3, -5.
-                z1 = -z1;
+                firstCenterX = -firstCenterX;
                 zoneSpaceX = -zoneSpaceX;
             }
 
-            for (count = 0; count < 3; count++)
+            for (column = 0; column < 3; column++)
             {
-                for (count1 = 0; count1 < 9; count1++)
+                for (row = 0; row < 9; row++)
                 {
                     // A height of 0.01 lifts the marker just off the ground plane.
-                    m_ShootZoneCenters[count1 + count * 9] = new Vector3(z1 + count * zoneSpaceX, 0.01f, z2 + count1 * zoneSpaceZ);
+                    m_ShootZoneCenters[row + column * 9] = new Vector3(firstCenterX + column * zoneSpaceX, 0.01f, firstCenterZ + row * zoneSpaceZ);
                 }
             }
         }
