@@ -57,8 +57,7 @@ namespace Futvolley.Ai
         protected override Vector3 ReplaceDefBestPos()
         {
             // Covers 55% of the gap to home per computation.
-            Vector3 bestPos = m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.55f);
-            return bestPos;
+            return m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.55f);
         }
         protected override Vector3 ReplaceOffBestPos()
         {
@@ -99,25 +98,25 @@ namespace Futvolley.Ai
             {
                 // choose option considering the best distance based on the actual distance of all options
                 // first get the mean
-                float mDis1 = 0;
-                float mDis2 = 0;
-                float mDis3 = float.PositiveInfinity;
+                float meanDistance = 0;
+                float distanceToMean = 0;
+                float bestDistanceToMean = float.PositiveInfinity;
                 int mIndex = 0;
                 for (int i = 0; i < shootZoneCentersDistance.Length; i++)
                 {
-                    mDis1 += shootZoneCentersDistance[i];
+                    meanDistance += shootZoneCentersDistance[i];
                 }
-                mDis1 /= shootZoneCentersDistance.Length;
+                meanDistance /= shootZoneCentersDistance.Length;
                 // once we have the mean, choose the one that has the nearest distance to the mean
                 for (int i = 0; i < shootZoneCentersDistance.Length; i++)
                 {
                     // get the absolute distance to the mean
-                    mDis2 = Mathf.Abs(shootZoneCentersDistance[i] - mDis1);
+                    distanceToMean = Mathf.Abs(shootZoneCentersDistance[i] - meanDistance);
 
                     // The strict comparison keeps the earlier zone on ties.
-                    if (mDis2 < mDis3)
+                    if (distanceToMean < bestDistanceToMean)
                     {
-                        mDis3 = mDis2;
+                        bestDistanceToMean = distanceToMean;
                         mIndex = i;
                     }
                 }

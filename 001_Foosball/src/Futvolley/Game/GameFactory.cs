@@ -416,7 +416,7 @@ namespace Futvolley.Game {
 		/// Configures the field.
 		/// </summary>
 		private bool ConfigureField() {
-			ETeam teamsEnum = DebugComponent_Game.Field;
+			ETeam fieldEnum = DebugComponent_Game.Field;
 			object data = null;
 			bool result = m_DataTable.ExchangeTableReference.GetElement(MelvoNia.Constants.ExchangeTable.ESelection_Key.Field, ref data);
 			if( !Scene.CheckAssertion(result,"Field key not found in exchange table") ) {
@@ -425,10 +425,10 @@ namespace Futvolley.Game {
 
 			// Replaces the debug default whenever the key is present. The field prefab is chosen
 			// by the team enum.
-			teamsEnum = (ETeam)(int)data;
+			fieldEnum = (ETeam)(int)data;
 
-			GameObject fieldModel = m_AssetManager.InstantiatePrefab("Prefabs/Gameplay/Field/Futvolley/" + teamsEnum);
-			if( !fieldModel.IsValid(""+teamsEnum) ) {
+			GameObject fieldModel = m_AssetManager.InstantiatePrefab("Prefabs/Gameplay/Field/Futvolley/" + fieldEnum);
+			if( !fieldModel.IsValid(""+fieldEnum) ) {
 				return false;
 			}
 			Futvolley.Field.Field field = fieldModel.GetComponent<Futvolley.Field.Field>();
@@ -439,11 +439,11 @@ namespace Futvolley.Game {
 			QualityManager qualityManager = fieldModel.GetOrAddComponent<QualityManager>();
 			if ( qualityManager != null ) {
 				// Quality is configured before the field is initialised.
-				qualityManager.ConfigureQualityManager(teamsEnum,EGameMode.Futvolley);
+				qualityManager.ConfigureQualityManager(fieldEnum,EGameMode.Futvolley);
 			}
 			field.Initialize();
 			field.name = "Field";
-			field.FieldName = "" + teamsEnum;
+			field.FieldName = "" + fieldEnum;
 
 			Scene.SetParent(field.transform, Finder.FindRoot("Game"), false);
 
@@ -456,8 +456,8 @@ namespace Futvolley.Game {
 		/// </summary>
 		private bool ConfigureBall() {
 			ConfigFieldBallTable ballByFieldTable = m_ConfigManager.GetConfigFile(EConfigFile.FieldBallTable) as ConfigFieldBallTable;
-			EBall real = ballByFieldTable.GetBallFromField(m_DataTable.Field.FieldEnum);
-			GameObject ball = m_AssetManager.InstantiatePrefab("Ball","Futvolley/"+real);
+			EBall ballEnum = ballByFieldTable.GetBallFromField(m_DataTable.Field.FieldEnum);
+			GameObject ball = m_AssetManager.InstantiatePrefab("Ball","Futvolley/"+ballEnum);
 			Futvolley.Ball.Ball futvolleyBall = ball.AddComponent<Futvolley.Ball.Ball>();
 			if (futvolleyBall == null) {
 				Logger.Log("Error","Cannot add Ball.Ball Component.");

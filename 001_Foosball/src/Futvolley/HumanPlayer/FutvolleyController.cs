@@ -462,14 +462,14 @@ namespace Futvolley.HumanPlayer
             if (((int)args[1]) != m_HumanPlayer.Team.TeamIdentifier)
             {
                 AvatarController avatarController = null;
-                AvatarController avatarController2 = null;
+                AvatarController partnerController = null;
 
                 m_AvatarSelected = GetTheClosestAvatarID((Vector3)args[0]);
                 avatarController = m_HumanPlayer.Team.Avatars[m_AvatarSelected];
                 // The partner is found with % 2, which assumes exactly two avatars per team.
-                avatarController2 = m_HumanPlayer.Team.Avatars[(m_AvatarSelected + 1) % 2];
+                partnerController = m_HumanPlayer.Team.Avatars[(m_AvatarSelected + 1) % 2];
 
-                if (avatarController != null && avatarController2 != null)
+                if (avatarController != null && partnerController != null)
                 {
                     ReleaseLastControllableAndSetNew(avatarController);
                 }
@@ -492,15 +492,15 @@ namespace Futvolley.HumanPlayer
             if (((int)args[1]) != m_HumanPlayer.Team.TeamIdentifier)
             {
                 AvatarController avatarController = null;
-                AvatarController avatarController2 = null;
+                AvatarController partnerController = null;
 
                 int closestAvatar = GetTheClosestAvatarID((Vector3)args[0]);
                 avatarController = m_HumanPlayer.Team.Avatars[closestAvatar];
-                avatarController2 = m_HumanPlayer.Team.Avatars[(closestAvatar + 1) % 2];
+                partnerController = m_HumanPlayer.Team.Avatars[(closestAvatar + 1) % 2];
 
                 // The closest avatar is found, but control is not switched; only the
                 // current avatar anticipates.
-                if (avatarController != null && avatarController2 != null)
+                if (avatarController != null && partnerController != null)
                 {
                     // Force anticipation move
                     m_Controllable.AnticipateAction();

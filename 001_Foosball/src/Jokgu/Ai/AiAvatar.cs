@@ -363,7 +363,7 @@ namespace Jokgu.Ai
             AvatarController[] avatars = m_AvatarController.Team.Avatars;
             float current = 0.0f;
             float best = float.PositiveInfinity;
-            int temp = 0;
+            int bestIndex = 0;
 
             for (int i = 0; i < avatars.Length; i++)
             {
@@ -375,11 +375,11 @@ namespace Jokgu.Ai
                 if (current < best)
                 {
                     best = current;
-                    temp = i;
+                    bestIndex = i;
                 }
             }
 
-            return temp;
+            return bestIndex;
         }
 
         /// <summary>

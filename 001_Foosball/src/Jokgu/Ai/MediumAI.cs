@@ -128,8 +128,8 @@ namespace Jokgu.Ai
             {
                 float avg = 0f;
                 float tmp = 0f;
-                float l = float.PositiveInfinity;
-                int bestAvg = 0;
+                float bestDeviation = float.PositiveInfinity;
+                int bestIndex = 0;
                 
                 for(int i = 0; i < distsEasy.Length; ++i)
                 {
@@ -144,14 +144,14 @@ namespace Jokgu.Ai
                 {
                     tmp = Mathf.Abs(distsEasy[i] - avg);
                     // The strict comparison keeps the first index when two zones tie.
-                    if(tmp < l)
+                    if(tmp < bestDeviation)
                     {
-                        l = tmp;
-                        bestAvg = i;
+                        bestDeviation = tmp;
+                        bestIndex = i;
                     }
                 }
                 
-                res = refShootZones[bestAvg];
+                res = refShootZones[bestIndex];
             }
             
             return res;

@@ -233,9 +233,9 @@ namespace Jokgu.TargetSystem
 				if ( pArrowModels != null ) 
 				{
 					for ( int i = 0; i < pArrowModels.Length; i++ ) {
-						var erase = pArrowModels[i].material.GetColor( "_Color" ).a;
+						var alpha = pArrowModels[i].material.GetColor( "_Color" ).a;
 						// The prefab's own alpha is kept, and the team colour supplies the RGB.
-						color.a = erase;//バグ回避
+						color.a = alpha;//バグ回避
 						pArrowModels[i].material.SetColor( "_Color", color );
 					}
 				}

@@ -195,8 +195,8 @@ namespace Jokgu.TargetSystem
 				var pArrowModels = m_ShootTargetArrow.GetComponentsInChildren<Renderer>();
 				if ( pArrowModels != null ) {
 					for ( int i = 0; i < pArrowModels.Length; i++ ) {
-						var erase = pArrowModels[i].material.GetColor( "_Color" ).a;
-						color.a = erase;//バグ回避
+						var alpha = pArrowModels[i].material.GetColor( "_Color" ).a;
+						color.a = alpha;//バグ回避
 						pArrowModels[i].material.SetColor( "_Color", color );
 					}
 				}

@@ -552,33 +552,33 @@ namespace PanYQueso.Game
 			}
 			else
 			{	
-				int finalRightPos	= 0;
-				int isRight			= 0;
+				int slotIndex		= 0;
+				int sideSign		= 0;
 				// These four teams fan out with a rising angle and the others with a falling one.
-				// The counter names do not match the isRight sign, so go by the branch.
+				// The counter names do not match the sideSign, so go by the branch.
 				if (teamId == ETeam.Stripped		||
 					teamId == ETeam.Tanneds			||
 					teamId == ETeam.PinkGang		||
 					teamId == ETeam.RollingPlayers	)
 				{
-					isRight			= 1;
-					finalRightPos	= m_AvatarLoadedLeft;
+					sideSign		= 1;
+					slotIndex		= m_AvatarLoadedLeft;
 					m_AvatarLoadedLeft++;
 				}
 				else
 				{
-					isRight			= -1;
-					finalRightPos	= m_AvatarLoadedRight;
+					sideSign		= -1;
+					slotIndex		= m_AvatarLoadedRight;
 					m_AvatarLoadedRight++;
 				}
 				// Each side shares one running counter across all its teams, so the arc continues
-				// from team to team. For example, slot 0 sits at 90° (x = -0.4 * isRight, z =
-				// 7.5), and slot 2 on the isRight = 1 side sits at 102° (x ≈ -1.96, z ≈ 7.34).
-				float angle		= 90.0f + ((finalRightPos) * m_DecreaseAngle * isRight);
+				// from team to team. For example, slot 0 sits at 90° (x = -0.4 * sideSign, z =
+				// 7.5), and slot 2 on the sideSign = 1 side sits at 102° (x ≈ -1.96, z ≈ 7.34).
+				float angle		= 90.0f + ((slotIndex) * m_DecreaseAngle * sideSign);
 
 				// This offset is set before the avatar is parented under its team root, whose pose
 				// comes from TeamsDummy.
-				retval.transform.localPosition = new Vector3(	Mathf.Cos(angle * Mathf.Deg2Rad) * c_AvatarDistance - 0.4f * isRight,
+				retval.transform.localPosition = new Vector3(	Mathf.Cos(angle * Mathf.Deg2Rad) * c_AvatarDistance - 0.4f * sideSign,
 																0.0f,
 																Mathf.Sin(angle * Mathf.Deg2Rad) * c_AvatarDistance
 															);
