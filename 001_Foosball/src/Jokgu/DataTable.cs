@@ -196,7 +196,7 @@ namespace Jokgu {
     public void AddAvatar(Jokgu.Avatar.Avatar avatar) {
 
       // The limit matches c_AvatarsMaxCount. Extra avatars are ignored without notice.
-      if ( m_AvatarsCount < 6 ) {
+      if ( m_AvatarsCount < c_AvatarsMaxCount ) {
 
         m_Avatars[m_AvatarsCount] = avatar;
 
@@ -210,7 +210,7 @@ namespace Jokgu {
 
     public void AddAvatarControllers( AvatarController avatarControllers ) {
 
-      if ( m_AvatarControllersCount < 6 ) {
+      if ( m_AvatarControllersCount < c_AvatarsMaxCount ) {
 
         m_AvatarControllers[m_AvatarControllersCount] = avatarControllers;
 

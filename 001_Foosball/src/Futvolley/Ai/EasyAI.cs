@@ -68,13 +68,11 @@ namespace Futvolley.Ai
         {
             // Covers a quarter of the gap to home per computation. Repeated recomputation
             // converges on home.
-            Vector3 bestPos = m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.25f);
-            return bestPos;
+            return m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.25f);
         }
         protected override Vector3 ReplaceOffBestPos()
         {
-            Vector3 bestPos = m_InitialPos;
-            return bestPos;
+            return m_InitialPos;
         }
         /// <summary>
         /// Passes while TeamTouch is below 1, otherwise shoots.

@@ -49,8 +49,7 @@ namespace Futvolley.Ai
         {
             // Covers 90% of the gap to home per computation. Example: from 10 units away it lands
             // 1 unit short.
-            Vector3 bestPos = m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.9f);
-            return bestPos;
+            return m_AvatarController.Position + ((m_InitialPos - m_AvatarController.Position) * 0.9f);
         }
         protected override Vector3 ReplaceOffBestPos()
         {

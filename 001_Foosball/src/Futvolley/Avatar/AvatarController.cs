@@ -598,7 +598,7 @@ namespace Futvolley.Avatar
             // Counter Smash
             if (m_ContactWithBallFrame[(int)EPassShootType.Smash] > 0)
             {
-                ComputeLaunchAnimPos(ref alreadySet, 0.0f, c_SHContactFrame, m_ContactWithBallFrame[(int)EPassShootType.Smash], (int)EPassShootType.Smash, out ballContactPos, out ballDir);
+                ComputeLaunchAnimPos(ref alreadySet, c_SHDistToContact, c_SHContactFrame, m_ContactWithBallFrame[(int)EPassShootType.Smash], (int)EPassShootType.Smash, out ballContactPos, out ballDir);
             }
 
             // Counter Smash Feet
@@ -1678,7 +1678,7 @@ namespace Futvolley.Avatar
 
                 // Determine if we are too late
                 int diffFramesBeforeContact = m_BallOnFloorFrame - (m_BallTrajectory.Length - frameBeforeContact);
-                float diffTimeBeforeContact = ((float)diffFramesBeforeContact) * Time.fixedDeltaTime;
+                float diffTimeBeforeContact = diffFramesBeforeContact * Time.fixedDeltaTime;
                 if (diffTimeBeforeContact > c_PassShootTolerance)
                 {
                     return false;

@@ -477,8 +477,8 @@ namespace Futvolley.Ball
 
                 // One 12-vertex ring per point. Triangles are written for Length - 1 segments of
                 // 72 indices each, so the last 72 entries stay 0.
-                points = new Vector3[trajectory.Length * 12];
-                triangleIndex = new int[trajectory.Length * 12 * 6];
+                points = new Vector3[trajectory.Length * c_TrajectoryCircumferencePointCount];
+                triangleIndex = new int[trajectory.Length * c_TrajectoryCircumferencePointCount * 6];
 
     
                 // UVs come from world x and z of each vertex.

@@ -440,7 +440,7 @@ namespace Jokgu.Avatar
             if (m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                 return false;
 
-            AnimatorStateInfo info = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo info = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
             // A state without the given tag also counts as over, so this returns true as soon as
             // the animator has left that state.
@@ -452,7 +452,7 @@ namespace Jokgu.Avatar
             if (m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                 return false;
 
-            AnimatorStateInfo info = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo info = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
             return (info.normalizedTime >= 1.0f);
         }
@@ -679,7 +679,7 @@ namespace Jokgu.Avatar
         {
             if (m_TurnBack)
             {
-                if (!m_Animator.IsInTransition(0))
+                if (!m_Animator.IsInTransition(c_AnimatorDefaultLayer))
                 {
                     AnimatorStateInfo info = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
@@ -697,7 +697,7 @@ namespace Jokgu.Avatar
 
                 // Further turn-backs are allowed only once the layer has settled in a "Run"-tagged
                 // state.
-                m_CanTurnBack = (!m_Animator.IsInTransition(0) && info.IsTag("Run"));
+                m_CanTurnBack = (!m_Animator.IsInTransition(c_AnimatorDefaultLayer) && info.IsTag("Run"));
             }
         }
 

@@ -428,9 +428,7 @@ namespace Jokgu.Avatar
 				return c_AnimDistToleranceCPU;
 			else
 			{
-				float fVal = c_AnimDistTolerance;
-
-				return fVal;
+				return c_AnimDistTolerance;
 			}
 		}	// GetAnimDistTolerance
 

@@ -533,10 +533,9 @@ namespace Jokgu.Ball
                 for (j = 0; j < c_TrajectoryCircumferencePointCount; j++)
                 {
                     index = (i * c_TrajectoryCircumferencePointCount) + j;
-                    // One ring of 12 points, one every 30 degrees. The 12 here must match
-                    // c_TrajectoryCircumferencePointCount.
-                    float sin = Mathf.Sin(Mathf.PI * 2 / 12 * j);
-                    float cos = Mathf.Cos(Mathf.PI * 2 / 12 * j);
+                    // One ring of 12 points, one every 30 degrees.
+                    float sin = Mathf.Sin(Mathf.PI * 2 / c_TrajectoryCircumferencePointCount * j);
+                    float cos = Mathf.Cos(Mathf.PI * 2 / c_TrajectoryCircumferencePointCount * j);
                     if (useX)
                         vertices.Add(trajectory[i] + new Vector3(cos, sin, 0) * c_TrajectoryRadius);
                     else

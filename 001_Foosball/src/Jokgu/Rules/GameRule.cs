@@ -82,7 +82,7 @@ namespace Jokgu.Rules
 
             // m_GoalTime 0 means no restart is pending. Two seconds after a point, the team that
             // scored serves.
-            if (m_GoalTime != 0.0f && Time.time - m_GoalTime > 2.0f)
+            if (m_GoalTime != 0.0f && Time.time - m_GoalTime > c_WaitTimeBeforeReEngage)
             {
                 m_InGameState.ResetBallAndTeams(m_TeamId);
                 m_GoalTime = 0;
@@ -215,7 +215,7 @@ namespace Jokgu.Rules
 
             // A set needs at least 5 points and a 2-point lead. 5-3 wins, while 5-4 plays on to
             // 6-4. A won set leaves m_GoalTime at 0, so no restart is scheduled.
-            if (m_TeamScore[m_TeamId] >= 5)
+            if (m_TeamScore[m_TeamId] >= c_SetScore)
 			{
 				int difference = m_TeamScore[m_TeamId] - m_TeamScore[(m_TeamId + 1) % 2];
 				if (difference >= 2)
