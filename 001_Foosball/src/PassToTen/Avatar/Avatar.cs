@@ -281,10 +281,10 @@ namespace PassToTen.Avatar
             // through ToString(). A missing child leaves its slot null.
             for (EDribbleObject i = EDribbleObject.FoosballEasternIceCubesDRFXImpact; i < EDribbleObject.Count; i++)
             {
-                Transform ssObject = m_DribbleObjectRoot.FindChild(i.ToString());
-                if (ssObject.IsValid(i.ToString()))
+                Transform drObject = m_DribbleObjectRoot.FindChild(i.ToString());
+                if (drObject.IsValid(i.ToString()))
                 {
-                    m_DribbleObjects[(int)i] = ssObject;
+                    m_DribbleObjects[(int)i] = drObject;
                 }
             }
         }
@@ -314,49 +314,47 @@ namespace PassToTen.Avatar
             if (ssfxNode.IsValid("BipedMan Spine for FoosballBar"))
             {
                 // Node slots are indexed by ESpecialSkillObject value, because ActivateSkillObject
-                // reads m_SpecialSkillNodes[(int)skillObject]. Each numeric index here must match
-                // that enum's order, so reordering the enum changes which bone each effect
-                // follows.
-                m_SpecialSkillNodes[0] = ssfxNode;
+                // reads m_SpecialSkillNodes[(int)skillObject].
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballBar] = ssfxNode;
             }
 
             ssfxNode = Finder.FindTransform(transform, "Ball_Node_Translate", false);
             if (ssfxNode.IsValid("Ball_Node_Translate for SSFX"))
             {
-                m_SpecialSkillNodes[4] = ssfxNode;
-                m_SpecialSkillNodes[5] = ssfxNode;
-                m_SpecialSkillNodes[3] = ssfxNode;
-                m_SpecialSkillNodes[7] = ssfxNode;
-                m_SpecialSkillNodes[8] = ssfxNode;
-                m_SpecialSkillNodes[10] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballUnibrowniesSSFXStart] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballUnibrowniesSSFXEnd] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballStrippedSSFXEnd] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballRollingPlayersSSFXEnd] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballTannedsSSFXEnd] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballGranatesSSFX] = ssfxNode;
             }
             // This slot is filled even when no bone is found. The effect then rides on the avatar
             // root.
-            m_SpecialSkillNodes[6] = transform;
+            m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballRollingPlayersSSFXStart] = transform;
 
             ssfxNode = Finder.FindTransform(transform, "BipedMan L Foot", false);
             if (ssfxNode.IsValid("BipedMan L Foot for SSFX"))
             {
-                m_SpecialSkillNodes[1] = ssfxNode;
-                m_SpecialSkillNodes[9] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballStrippedLeftSSFX] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballTannedsSSFXTrail] = ssfxNode;
             }
 
             ssfxNode = Finder.FindTransform(transform, "BipedMan R Foot", false);
             if (ssfxNode.IsValid("BipedMan R Foot for SSFX"))
             {
-                m_SpecialSkillNodes[2] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballStrippedRightSSFX] = ssfxNode;
             }
 
             ssfxNode = Finder.FindTransform(transform, "BipedMan R Hand", false);
             if (ssfxNode.IsValid("BipedMan R Hand for SSFX"))
             {
-                m_SpecialSkillNodes[12] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballPinkGangSSFX] = ssfxNode;
             }
 
             ssfxNode = Finder.FindTransform(transform, "Man_Body", false);
             if (ssfxNode.IsValid("Man_Body for SSFX"))
             {
-                m_SpecialSkillNodes[11] = ssfxNode;
+                m_SpecialSkillNodes[(int)ESpecialSkillObject.FoosballIntentionalFoolersSSFX] = ssfxNode;
             }
         }
         #endregion SpecialSkillObjects

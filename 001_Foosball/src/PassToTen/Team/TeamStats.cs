@@ -20,13 +20,13 @@ namespace PassToTen.Team {
         [SerializeField]
         private float m_SpecialSkill;
         [SerializeField]
-        private float[] m_SpecialSkillValues = new float[11];
+        private float[] m_SpecialSkillValues = new float[(int)EAction.Count];
         [SerializeField]
         private float m_FairPlay = 0.25f;
         /// <summary>
         /// Seconds the ball spent on each side, indexed by ESide.
         /// </summary>
-        private float[] m_BallSideTimes = new float[3];
+        private float[] m_BallSideTimes = new float[(int)ESide.Count];
         private ESide m_SuggestedSide = ESide.Middle;
         /// <summary>
         /// Static, so it is read from ConfigAi once and shared by every team; a missing entry gives
@@ -125,13 +125,13 @@ namespace PassToTen.Team {
         /// </summary>
         public ESide GetSuggestedSide() {
             // Exterior Switch
-            if (m_BallSideTimes[((int)m_SuggestedSide + 1) % 3] + m_BallSideTimes[((int)m_SuggestedSide + 2) % 3] < s_SideChangeMinDif &&
+            if (m_BallSideTimes[((int)m_SuggestedSide + 1) % (int)ESide.Count] + m_BallSideTimes[((int)m_SuggestedSide + 2) % (int)ESide.Count] < s_SideChangeMinDif &&
                 m_BallSideTimes[(int)m_SuggestedSide] > s_SideChangeMinDif) {
                 if (UnityEngine.Random.value >= 0.5f) {
-                    m_SuggestedSide = (ESide)(((int)m_SuggestedSide + 1) % 3);
+                    m_SuggestedSide = (ESide)(((int)m_SuggestedSide + 1) % (int)ESide.Count);
                 }
                 else {
-                    m_SuggestedSide = (ESide)(((int)m_SuggestedSide + 2) % 3);
+                    m_SuggestedSide = (ESide)(((int)m_SuggestedSide + 2) % (int)ESide.Count);
                 }
             }
 
