@@ -45,7 +45,7 @@ namespace PassToTen.Rules
         {
             // Squared radius so it can be compared with sqrMagnitude without a square root: 1.2 *
             // 1.2 = 1.44.
-            c_PinkGangDribbleSqrRadius = 1.2f * 1.2f;
+            c_PinkGangDribbleSqrRadius = c_PinkGangDribbleRadius * c_PinkGangDribbleRadius;
             // Reuses the radius constant, so a dribble stun lasts 1.2 seconds of Time.deltaTime,
             // about 72 frames at 60 fps.
             c_PinkGangDribbleStunDuration = c_PinkGangDribbleRadius;

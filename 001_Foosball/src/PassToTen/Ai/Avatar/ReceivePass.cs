@@ -353,7 +353,7 @@ namespace PassToTen.Ai.Avatar
                     humanWhichCanReceive = passTarget.Team.HumanPlayers[0] as HumanPlayer.HumanPlayer;
                 }
 
-                HumanPlayer.OffensiveController controller = humanWhichCanReceive.GetControllers()[2] as HumanPlayer.OffensiveController;
+                HumanPlayer.OffensiveController controller = humanWhichCanReceive.GetControllers()[(int)MelvoNia.Constants.Game.EPlayerController.Offensive] as HumanPlayer.OffensiveController;
 
                 IAvatar humanTarget = controller.PossiblePassTarget(passTarget);
                 if (humanTarget != null)

@@ -108,7 +108,7 @@ namespace PassToTen.Ai.Team
                 if (AiTeam.GetClock("Tactic"))
                 {
                     PassToTen.HumanPlayer.HumanPlayer hplayer = DataTable.GetHumanPlayer(BallHolder) as PassToTen.HumanPlayer.HumanPlayer;
-                    OffensiveController offplayer = hplayer.GetControllers()[2] as OffensiveController;
+                    OffensiveController offplayer = hplayer.GetControllers()[(int)EPlayerController.Offensive] as OffensiveController;
 
                     var target = offplayer.PossiblePassTarget(BallHolder);
                     if (target != null)
@@ -162,10 +162,10 @@ namespace PassToTen.Ai.Team
             }
 
             AiAvatar reciever = null;
-            bool byTweet = false;
+            bool isCenter = false;
             // The backup search runs only when the main search fails. If both find nothing,
             // s_Reciever is left unchanged.
-            if (!MakeTouch.FindTarget(AiBallHolder, out reciever, out byTweet))
+            if (!MakeTouch.FindTarget(AiBallHolder, out reciever, out isCenter))
             {
                 MakeTouch.FindBackupTarget(AiBallHolder, out reciever);
             }
