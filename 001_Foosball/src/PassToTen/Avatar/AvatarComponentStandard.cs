@@ -730,7 +730,7 @@ namespace PassToTen.Avatar
 			inTransform			= c_DummyBallConstraint;
 			// Normalized time of the current layer-0 state; its integer part counts completed
 			// loops.
-			animationTime		= m_Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+			animationTime		= m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer).normalizedTime;
 		}
 
 		public override void DropBall(IBall ball)
@@ -1454,13 +1454,13 @@ namespace PassToTen.Avatar
 		{
 			bool returnValue = true;
 
-			AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(0);
+			AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 			float timeToAdvance = 0.5f;
 			returnValue &= stateIndex.IsTag ("Tackle") && stateIndex.normalizedTime >= timeToAdvance;
 
 			if(m_HasTheBall)
 			{
-				if (!m_Animator.IsInTransition (0)) 
+				if (!m_Animator.IsInTransition (c_AnimatorDefaultLayer)) 
 				{ 
 					if (!stateIndex.IsTag ("Tackle"))
 					{
@@ -1503,7 +1503,7 @@ namespace PassToTen.Avatar
 		{
 			bool returnValue = true;
 
-			AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(0);
+			AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 			
 			// Ends once 80% of FallOnContact has played.
 			returnValue &= stateIndex.IsTag ("FallOnContact") && 
@@ -1737,7 +1737,7 @@ namespace PassToTen.Avatar
 
 			if (result && IsFalling ())
 			{
-				AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(0);
+				AnimatorStateInfo stateIndex = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 if (stateIndex.IsTag ("FallOnContactEnd"))
                 {
                 	result = stateIndex.normalizedTime > 0.53f;

@@ -100,7 +100,7 @@ namespace PassToTen.Avatar
         {
             if (IsDribbling())
             {
-                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
 				// The window closes at 62%, before the 70% exit point, so the end of the move is
 				// not invincible.

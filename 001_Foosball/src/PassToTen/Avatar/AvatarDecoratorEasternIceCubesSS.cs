@@ -156,7 +156,7 @@ namespace PassToTen.Avatar
 
       if (m_IsSpecialSkillActive)
       {
-        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
         // The skill state lasts until 75% of the SpecialSkill-tagged animation.
         canExit &= animatorState.IsTag("SpecialSkill") && animatorState.normalizedTime >= 0.75f;
       }

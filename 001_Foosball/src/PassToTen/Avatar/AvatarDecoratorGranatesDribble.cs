@@ -26,7 +26,7 @@ namespace PassToTen.Avatar
         {
             if (IsDribbling())
             {
-                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				
 				// This window reaches past the 50% exit point; the 80% bound matters only while
 				// IsDribbling() still holds.

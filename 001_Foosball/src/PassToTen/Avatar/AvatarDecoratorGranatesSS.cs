@@ -155,7 +155,7 @@ namespace PassToTen.Avatar
 
       if (m_IsSpecialSkillActive)
       {
-        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
         // Recomputed every frame. The flag is true once the start animation reaches 60%, and false
         // again if the state is no longer tagged StartSpecialSkill.
         m_ReadyToSpecialSkill = animatorState.IsTag("StartSpecialSkill") && animatorState.normalizedTime >= 0.6f;
@@ -267,7 +267,7 @@ namespace PassToTen.Avatar
 
       if (m_IsSpecialSkillActive)
       {
-        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
         // The finish state lasts until 70% of the EndSpecialSkill-tagged animation.
         canExit &= animatorState.IsTag("EndSpecialSkill") && animatorState.normalizedTime >= 0.7f;
       }

@@ -53,7 +53,7 @@ namespace PassToTen.Avatar
         {
             if (IsDribbling())
             {
-                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
 				// This window extends past the 70% exit point; the upper bound matters only while
 				// the dribble still runs.

@@ -175,7 +175,7 @@ namespace PassToTen.Avatar
 
       if (m_IsSpecialSkillActive)
       {
-        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
         // Recomputed every frame. The flag is true once the start animation reaches 75%.
         m_ReadyToSpecialSkill = animatorState.IsTag("StartSpecialSkill") && animatorState.normalizedTime >= 0.75f;
       }
@@ -263,7 +263,7 @@ namespace PassToTen.Avatar
 
       if (m_IsSpecialSkillActive)
       {
-        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
         // The finish state lasts until 75% of the EndSpecialSkill-tagged animation.
         canExit &= animatorState.IsTag("EndSpecialSkill") && animatorState.normalizedTime >= 0.75f;
       }

@@ -126,8 +126,8 @@ namespace PassToTen.Avatar
                 m_DribblePlanScaler += Time.deltaTime;
                 // Alpha rises as elapsed/0.3 and is capped at 0.234375. After 0.05 s it is about
                 // 0.167, and the cap is reached at about 0.07 s.
-                float color = Mathf.Clamp( (m_DribblePlanScaler * (1.0f/m_DribblePlanScaleDuration)), 0.0f, 0.234375f);
-                m_DribblePlanRenderer.material.color = new Color(1.0f, 1.0f, 1.0f, color);
+                float alpha = Mathf.Clamp( (m_DribblePlanScaler * (1.0f/m_DribblePlanScaleDuration)), 0.0f, 0.234375f);
+                m_DribblePlanRenderer.material.color = new Color(1.0f, 1.0f, 1.0f, alpha);
             }
         }
 

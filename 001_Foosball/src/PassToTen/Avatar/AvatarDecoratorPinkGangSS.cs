@@ -39,9 +39,7 @@ namespace PassToTen.Avatar
         }
 
 
-        AvatarDecoratorPinkGangSS.Builder OInstance = new AvatarDecoratorPinkGangSS.Builder ();
-
-        return OInstance;
+        return new AvatarDecoratorPinkGangSS.Builder ();
       }
 
       public override AAvatarDecoratorBase<AvatarDecoratorPinkGangSS> Build (IAvatarComponent component)

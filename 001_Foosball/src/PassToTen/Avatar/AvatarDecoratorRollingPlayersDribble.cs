@@ -47,7 +47,7 @@ namespace PassToTen.Avatar
         {
             if (IsDribbling())
             {
-                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 				
 				return stateInfo.IsTag("Dribble") && stateInfo.normalizedTime >= 0.3f && stateInfo.normalizedTime <= 0.8f;
             }

@@ -40,9 +40,7 @@ namespace PassToTen.Avatar
         }
 
 
-        AvatarDecoratorRollingPlayersSS.Builder OInstance = new AvatarDecoratorRollingPlayersSS.Builder ();
-
-        return OInstance;
+        return new AvatarDecoratorRollingPlayersSS.Builder ();
       }
 
       public override AAvatarDecoratorBase<AvatarDecoratorRollingPlayersSS> Build (IAvatarComponent component)

@@ -27,7 +27,7 @@ namespace PassToTen.Avatar
         {
             if (IsDribbling())
             {
-                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo stateInfo = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
 
 				// Layer 0 is the layer c_AnimatorDefaultLayer names, which ShouldExitDribble
 				// reads.

@@ -39,9 +39,7 @@ namespace PassToTen.Avatar
         }
 
 
-        AvatarDecoratorStrippedSS.Builder OInstance = new AvatarDecoratorStrippedSS.Builder ();
-
-        return OInstance;
+        return new AvatarDecoratorStrippedSS.Builder ();
       }
 
       public override AAvatarDecoratorBase<AvatarDecoratorStrippedSS> Build (IAvatarComponent component)

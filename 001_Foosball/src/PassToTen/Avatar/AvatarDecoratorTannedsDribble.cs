@@ -81,7 +81,7 @@ namespace PassToTen.Avatar
             // or in another animator state, the avatar can be hit.
             if (IsDribbling())
             {
-                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 return animatorState.IsTag("Dribble") && 
                     animatorState.normalizedTime >= 0.35f &&
                     animatorState.normalizedTime <= 0.75f;
@@ -101,7 +101,7 @@ namespace PassToTen.Avatar
             // base allows and never forces one.
             bool bShouldExit = base.ShouldExitDribble();
 
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             // Exit is allowed from 70% of the Dribble animation on, which overlaps the invincible
             // window between 0.70 and 0.75.
             bShouldExit &= animatorState.IsTag("Dribble") && animatorState.normalizedTime >= 0.7f;

@@ -92,7 +92,7 @@ namespace PassToTen.Avatar
             if (IsDribbling())
             {
                 /// At the beginning of the animation, set the additive animation branch
-                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 // The side is only chosen during the first 26% of the dribble animation. Later
                 // calls leave the branch untouched, so the side stays fixed for the rest of the
                 // move.
@@ -122,7 +122,7 @@ namespace PassToTen.Avatar
             // threshold of 0.56.
             if (IsDribbling())
             {
-                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 return animatorState.IsTag("Dribble") && 
                     animatorState.normalizedTime >= 0.15f &&
                     animatorState.normalizedTime <= 0.6f;
@@ -152,7 +152,7 @@ namespace PassToTen.Avatar
         {
             bool bShouldExit = base.ShouldExitDribble();
 
-            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
             // Exit is allowed from 56% of the animation on, which overlaps the invincible window
             // between 0.56 and 0.6.
             bShouldExit &= animatorState.IsTag("Dribble") && animatorState.normalizedTime >= 0.56f;

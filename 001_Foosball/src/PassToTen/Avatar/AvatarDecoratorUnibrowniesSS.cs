@@ -88,7 +88,7 @@ namespace PassToTen.Avatar
 
             if (m_IsSpecialSkillActive)
             {
-                AnimatorStateInfo lAnimatorState = m_Animator.GetCurrentAnimatorStateInfo(0);
+                AnimatorStateInfo lAnimatorState = m_Animator.GetCurrentAnimatorStateInfo(c_AnimatorDefaultLayer);
                 lShouldExitSkill &= (lAnimatorState.IsTag("SpecialSkill") && lAnimatorState.normalizedTime >= .67f);
             }
 
