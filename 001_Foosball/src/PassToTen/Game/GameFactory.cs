@@ -372,8 +372,8 @@ namespace PassToTen.Game
                 // Relies on the composition keys being consecutive enum values, one per team. Team
                 // 0 reads UltimateComposition1 and team 1 reads the key right after it. If the key
                 // is missing, configTableAsObject keeps its previous value or null.
-                int ToHandle = (int)MelvoNia.Constants.ExchangeTable.ESelection_Key.UltimateComposition1 + j;
-                DataTable.ExchangeTableReference.GetElement((MelvoNia.Constants.ExchangeTable.ESelection_Key)ToHandle, ref configTableAsObject);
+                int compositionKey = (int)MelvoNia.Constants.ExchangeTable.ESelection_Key.UltimateComposition1 + j;
+                DataTable.ExchangeTableReference.GetElement((MelvoNia.Constants.ExchangeTable.ESelection_Key)compositionKey, ref configTableAsObject);
                 configTable = configTableAsObject as object[];
 
                 // The composition is overridden only when the special-skills debug flag is on and
@@ -381,32 +381,32 @@ namespace PassToTen.Game
                 if(DebugComponent_PassToTen.SpecialSkills && team.TeamEnum == ETeam.Ultimate)
                 {
                     // mini hack to override the composition
-                    List<object> akList = new List<object>();
+                    List<object> compositionTeams = new List<object>();
 
                     ConfigTeams configTeams = Singleton<ConfigManager>.Instance.GetConfigFile(EConfigFile.Teams) as ConfigTeams;
-                    EAvatar[][] akette = configTeams.GetComposition(team.TeamEnum);
+                    EAvatar[][] composition = configTeams.GetComposition(team.TeamEnum);
 
-                    if(akette.IsValid("GameFactory.ConfigureAvatar - TeamComposition"))
+                    if(composition.IsValid("GameFactory.ConfigureAvatar - TeamComposition"))
                     {
-                        EAvatar[] values = akette[0];
-                        foreach(EAvatar ettore in values)
+                        EAvatar[] values = composition[0];
+                        foreach(EAvatar avatarId in values)
                         {
                             // The names are matched by text, so every EAvatar name in the
                             // composition must also exist in ETeam. Otherwise Enum.Parse throws
                             // ArgumentException.
-                            ETeam value = (ETeam)System.Enum.Parse(typeof(ETeam), ettore.ToString());
-                            akList.Add(value);
+                            ETeam value = (ETeam)System.Enum.Parse(typeof(ETeam), avatarId.ToString());
+                            compositionTeams.Add(value);
                         }
                     }
                     else
                     {
                         // If the configured composition is invalid, this fixed list of five is
                         // used, which covers the three avatars.
-                        akList.Add(ETeam.EasternIceCubes);
-                        akList.Add(ETeam.IntentionalFoolers);
-                        akList.Add(ETeam.Granates);
-                        akList.Add(ETeam.Unibrownies);
-                        akList.Add(ETeam.Tanneds);
+                        compositionTeams.Add(ETeam.EasternIceCubes);
+                        compositionTeams.Add(ETeam.IntentionalFoolers);
+                        compositionTeams.Add(ETeam.Granates);
+                        compositionTeams.Add(ETeam.Unibrownies);
+                        compositionTeams.Add(ETeam.Tanneds);
                     }
 
                     // The layout is [0] spirit, [1] dribble team per avatar, [2] special-skill
@@ -415,8 +415,8 @@ namespace PassToTen.Game
                     configTable = new object[] 
                     {
                         ESpirit.Ultimate,
-                        akList.ToArray(),
-                        akList.ToArray()
+                        compositionTeams.ToArray(),
+                        compositionTeams.ToArray()
                     };
                 }
 
@@ -462,7 +462,7 @@ namespace PassToTen.Game
                     // Temporary spread before the match places anyone. Team j sits at x = -15 +
                     // 30j, so team 0 is at x = -15 and team 1 at x = 15. Avatar i sits at z = -6 +
                     // 6i, so the three avatars of a team stand at z = -6, 0 and 6.
-                    director.Transform.position = new Vector3(-15.0f + 30.0f * (float)j, 0.0f, -6.0f + 6.0f * (float)i);
+                    director.Transform.position = new Vector3(-15.0f + 30.0f * j, 0.0f, -6.0f + 6.0f * i);
                     director.Move(Vector3.zero, EMoveType.Normal);
                 }
 
