@@ -70,8 +70,7 @@ namespace PassToTen.Rules{
 				// foul.
 				if(m_AfterTackle.ContainsKey(avatar)) {
 					if(!avatar.IsTackling()) {
-						IAvatar key = avatar;
-						m_AfterTackle.Remove(key);
+						m_AfterTackle.Remove(avatar);
 					}
 				}
 				else {

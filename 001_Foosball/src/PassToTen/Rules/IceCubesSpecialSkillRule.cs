@@ -67,14 +67,14 @@ namespace PassToTen.Rules
             var mainCamera = Singleton<Sports.Camera.CameraManager>.Instance.cameraManager.Camera3D.transform;
 
             m_BlizzardParticles = assetManager.InstantiatePrefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFX");
-            if (((Object)m_BlizzardParticles).IsValid("IceCubesSSRule.BlizzardParticles"))
+            if (m_BlizzardParticles.IsValid("IceCubesSSRule.BlizzardParticles"))
             {
                 // Local pose is kept relative to the camera, so the localPosition values set in
                 // UpdateRule are camera-relative. The plane below keeps its world pose instead.
                 m_BlizzardParticles.transform.SetParent(mainCamera, false);
 
                 var emitter1 = Finder.FindGameObject(m_BlizzardParticles, "SpecialSkill01", false);
-                if (((Object)emitter1).IsValid("IceCubesSSRule.ParticleEmitter01"))
+                if (emitter1.IsValid("IceCubesSSRule.ParticleEmitter01"))
                 {
                     m_ParticleEmitter1 = emitter1.GetComponent<ParticleSystem>();
                     // Stopped here so nothing emits until the skill starts.
@@ -83,7 +83,7 @@ namespace PassToTen.Rules
                 }
 
                 var emitter2 = Finder.FindGameObject(m_BlizzardParticles, "SpecialSkill02", false);
-                if (((Object)emitter2).IsValid("IceCubesSSRule.ParticleEmitter02"))
+                if (emitter2.IsValid("IceCubesSSRule.ParticleEmitter02"))
                 {
                     m_ParticleEmitter2 = emitter2.GetComponent<ParticleSystem>();
                     if (m_ParticleEmitter2 != null)
@@ -95,7 +95,7 @@ namespace PassToTen.Rules
 
             // Plane
             m_BlizzardPlane = assetManager.InstantiatePrefab("Prefabs/Gameplay/Field/Foosball/FieldEvent/EasternIceCubes_Blizzard_SSFXPlane");
-            if (((Object)m_BlizzardPlane).IsValid("IceCubesSSRule.BlizzardPlane"))
+            if (m_BlizzardPlane.IsValid("IceCubesSSRule.BlizzardPlane"))
             {
                 m_BlizzardPlane.SetActive(false);
                 m_BlizzardPlane.transform.SetParent(mainCamera, true);
@@ -117,18 +117,18 @@ namespace PassToTen.Rules
                 // gives 53.5 and 0.9 gives 107. Min clamps a gauge above 1.
                 if (gauge >= 0.9f)
                 {
-                    var color1 = m_BlizzardPlaneMat.GetColor("_TintColor");
-                    float alpha1 = c_BlizzardPlaneInitialColor * ((1.0f - Mathf.Min(1.0f, gauge)) / 0.1f);
-                    m_BlizzardPlaneMat.SetColor("_TintColor", new Color(color1.r, color1.g, color1.b, alpha1 / 255));
+                    var color = m_BlizzardPlaneMat.GetColor("_TintColor");
+                    float alpha = c_BlizzardPlaneInitialColor * ((1.0f - Mathf.Min(1.0f, gauge)) / 0.1f);
+                    m_BlizzardPlaneMat.SetColor("_TintColor", new Color(color.r, color.g, color.b, alpha / 255));
                 }
                 else
                 {
-                    var color1 = m_BlizzardPlaneMat.GetColor("_TintColor");
+                    var color = m_BlizzardPlaneMat.GetColor("_TintColor");
                     // Fade-out over gauge 0.9 to 0: 0.45 gives 53.5 and 0 gives 0. The value at
                     // 0.9 matches the fade-in, so there is no jump.
-                    float alpha1 = c_BlizzardPlaneInitialColor -
+                    float alpha = c_BlizzardPlaneInitialColor -
                         c_BlizzardPlaneInitialColor * (((0.9f - Mathf.Min(1.0f, gauge)) / 0.9f));
-                    m_BlizzardPlaneMat.SetColor("_TintColor", new Color(color1.r, color1.g, color1.b, alpha1 / 255));
+                    m_BlizzardPlaneMat.SetColor("_TintColor", new Color(color.r, color.g, color.b, alpha / 255));
                 }
 
                 if (gauge >= 0.5f)

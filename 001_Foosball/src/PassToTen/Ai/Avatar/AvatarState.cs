@@ -659,15 +659,13 @@ namespace PassToTen.Ai.Avatar
 
     protected bool OpponentTeamHasBall()
     {
-      bool teamIsLeaderTeam = true;
       // Requires both a current holder and the opposing team reporting possession.
-      return SomebodyHasBall() && (OpponentTeam).HasTheBall() == teamIsLeaderTeam;
+      return SomebodyHasBall() && (OpponentTeam).HasTheBall();
     }
 
     protected bool TeamHasBall()
     {
-      bool teamIsLeaderTeam = true;
-      return SomebodyHasBall() && Team.HasTheBall() == teamIsLeaderTeam;
+      return SomebodyHasBall() && Team.HasTheBall();
     }
     #endregion
     // ------------------------------------------------------------------------

@@ -172,8 +172,7 @@ namespace PassToTen.Ai.Avatar
             // possession on, the ball itself is the target.
             if (AiBallHolder.TimeSinceHasTheBall() < 10.0f)
             {
-                float distFactor = (10.0f - AiBallHolder.TimeSinceHasTheBall()) / 2.0f;
-                nextDistance = distFactor;
+                nextDistance = (10.0f - AiBallHolder.TimeSinceHasTheBall()) / 2.0f;
                 m_InterceptionPosition +=
                     Vector3.ClampMagnitude(BarycentreToBall, nextDistance);
 

@@ -161,11 +161,11 @@ namespace PassToTen.Ai.Team
                     // Avatar i faces (-1,0,i-1) on the left and +1 on x on the right. With radius
                     // 10, avatar 1 lands at (-10.5,0,0) and avatars 0 and 2 sit 45 degrees to
                     // either side.
-                    AvatarsAi[i].HomePosition = new Vector3(-1f, 0f, -1f + (float)i).NormalizedSafe() * (Field.Radius + c_Margin);
+                    AvatarsAi[i].HomePosition = new Vector3(-1f, 0f, -1f + i).NormalizedSafe() * (Field.Radius + c_Margin);
                 }
                 else
                 {
-                    AvatarsAi[i].HomePosition = new Vector3(1f, 0f, -1f + (float)i).NormalizedSafe() * (Field.Radius + c_Margin);
+                    AvatarsAi[i].HomePosition = new Vector3(1f, 0f, -1f + i).NormalizedSafe() * (Field.Radius + c_Margin);
                 }
 
                 AvatarsAi[i].SetInstantHomePosition();

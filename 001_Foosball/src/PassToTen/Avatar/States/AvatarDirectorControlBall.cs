@@ -67,12 +67,10 @@ namespace PassToTen.Avatar.States
         /// </summary>
         public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
         {
-            const bool c_True = true;
-
-            bool lCanExit = c_True;
-            lCanExit &= (state.StateIdentifier != (int)AvatarDirector.EStatesId.Idle || m_ContextFSM.ActorControllerTyped.HasTheBall() == c_True);
-            lCanExit |= (m_ContextFSM.ActorControllerTyped.Team.OpponentTeam.HasTheBall() == c_True);
-            lCanExit |= (m_ContextFSM.ActorControllerTyped.IsGoalKeeper() == c_True);
+            bool lCanExit = true;
+            lCanExit &= (state.StateIdentifier != (int)AvatarDirector.EStatesId.Idle || m_ContextFSM.ActorControllerTyped.HasTheBall());
+            lCanExit |= (m_ContextFSM.ActorControllerTyped.Team.OpponentTeam.HasTheBall());
+            lCanExit |= (m_ContextFSM.ActorControllerTyped.IsGoalKeeper());
             lCanExit &= base.CanExitStateTo(state);
             lCanExit |= ControlMissed;
 
