@@ -1139,8 +1139,8 @@ namespace Foosball.Ai
 		
 		public AiAvatar WhoToGiveTheBall(EPassType passType)
 		{
-			bool output;
-			return WhoToGiveTheBall(passType, out output);
+			bool isCenter;
+			return WhoToGiveTheBall(passType, out isCenter);
 		}
 		
 		public AiAvatar WhoToGiveTheBall(EPassType passType, out bool isCenter)
@@ -1220,10 +1220,10 @@ namespace Foosball.Ai
 							continue;
 						}
 						Vector2 angles = avatar.ComputeShootDirection();
-						float dt = angles.y - angles.x;
-						if (dt > bestDecissivePoint)
+						float shootWindow = angles.y - angles.x;
+						if (shootWindow > bestDecissivePoint)
 						{
-							bestDecissivePoint = dt;
+							bestDecissivePoint = shootWindow;
 							decisiv = avatar;
 						}
 					}
@@ -1281,9 +1281,9 @@ namespace Foosball.Ai
 							// receiver is in its path. It tests layers 20 and 14.
 							Ray ray = new Ray(Vector3.up + Position + direction, direction);
 							float length = Mathf.Max(1f, distance - 2f);
-							int layer = 1 << 20;
-							layer |= 1 << 14;
-							if (!Physics.Raycast(ray, length, layer) && distance > c_GoalPassRefDistance && distance > maxDist)
+							int layerMask = 1 << 20;
+							layerMask |= 1 << 14;
+							if (!Physics.Raycast(ray, length, layerMask) && distance > c_GoalPassRefDistance && distance > maxDist)
 							{
 								maxDist = length;
 								longPass = avatar;
@@ -1333,10 +1333,10 @@ namespace Foosball.Ai
 							continue;
 						}
 						Vector2 angles = avatar.ComputeShootDirection();
-						float dt = angles.y - angles.x;
-						if (dt > bestDecissivePoint)
+						float shootWindow = angles.y - angles.x;
+						if (shootWindow > bestDecissivePoint)
 						{
-							bestDecissivePoint = dt;
+							bestDecissivePoint = shootWindow;
 							decisiv = avatar;
 						}
 					}
@@ -1456,15 +1456,15 @@ namespace Foosball.Ai
 		
 		public IAvatar HaveNothingBetweenMeAnd(Vector3 target)
 		{
-			bool	isParallel = false;
-			float	distSqr = 0;
+			bool	inSegment = false;
+			float	ratio = 0;
 			Vector3	dummy = new Vector3();
 			// Index 0 is skipped; elsewhere Avatars[0] is read as the goalkeeper. An opponent
-			// flagged by isParallel and within two vehicle radii (radius squared times 4) is
+			// flagged by inSegment and within two vehicle radii (radius squared times 4) is
 			// returned.
 			for (int i = 1 ; i < OpponentTeam.Avatars.Length ; ++i) {
-				float	dst = Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, out isParallel, out distSqr, out dummy);
-				if (isParallel && dst < AvatarControlled.Vehicle.Radius * AvatarControlled.Vehicle.Radius * 4) {
+				float	dst = Matht.GetSqrDistance(AvatarControlled.Position, target, OpponentTeam.Avatars[i].Position, out inSegment, out ratio, out dummy);
+				if (inSegment && dst < AvatarControlled.Vehicle.Radius * AvatarControlled.Vehicle.Radius * 4) {
 					return AvatarControlled.Team.OpponentTeam.Avatars[i];
 				}
 			}
@@ -1522,14 +1522,14 @@ namespace Foosball.Ai
 		}
 
 		public bool IsPassPossibleBetWeen(Vector3 positionA, Vector3 positionB, Vector3 possibleObstacle) {
-			bool	isParallel = false;
-			float	dist = 0;
+			bool	inSegment = false;
+			float	ratio = 0;
 			Vector3	dummy = new Vector3();
-			float	distSqr = Matht.GetSqrDistance(positionA, positionB, possibleObstacle, out isParallel, out dist, out dummy);
+			float	distSqr = Matht.GetSqrDistance(positionA, positionB, possibleObstacle, out inSegment, out ratio, out dummy);
 			
-			// An obstacle blocks only when GetSqrDistance sets isParallel and its squared distance
+			// An obstacle blocks only when GetSqrDistance sets inSegment and its squared distance
 			// is below SqrPassMargin.
-			if (isParallel && distSqr < GetConstant("SqrPassMargin")) {
+			if (inSegment && distSqr < GetConstant("SqrPassMargin")) {
 				return false;
 			}
 			return true;
@@ -2483,16 +2483,16 @@ namespace Foosball.Ai
 				return;
 			}
 
-			float dtt = ClosestEnnemies.Keys[0];
-			float dt = (AvatarControlled.Vehicle.PredictFuturePosition(GetConstant("SensePredictionTime")) - ClosestEnnemy.AvatarControlled.Vehicle.PredictFuturePosition(GetConstant("SensePredictionTime"))).sqrMagnitude;
+			float sqrDistance = ClosestEnnemies.Keys[0];
+			float predictedSqrDistance = (AvatarControlled.Vehicle.PredictFuturePosition(GetConstant("SensePredictionTime")) - ClosestEnnemy.AvatarControlled.Vehicle.PredictFuturePosition(GetConstant("SensePredictionTime"))).sqrMagnitude;
 			
 			// Keys[0] is the nearest enemy. If it is outside marking range now, the demarked timer
 			// runs negative, and the marked timer counts up only if the predicted positions close
 			// in. Inside the range the roles swap.
-			if (dtt > GetConstant("SqrMarkingDistance"))
+			if (sqrDistance > GetConstant("SqrMarkingDistance"))
 			{
 				m_DemarkedTime = Mathf.Min(m_DemarkedTime - time, 0.0f);
-				if (dt < GetConstant("SqrMarkingDistance"))
+				if (predictedSqrDistance < GetConstant("SqrMarkingDistance"))
 				{
 					m_MarkedTime = Mathf.Max(0.0f, m_MarkedTime + time);
 				}
@@ -2504,7 +2504,7 @@ namespace Foosball.Ai
 			else
 			{
 				m_MarkedTime = Mathf.Min(m_MarkedTime - time, 0.0f);
-				if (dt > GetConstant("SqrMarkingDistance"))
+				if (predictedSqrDistance > GetConstant("SqrMarkingDistance"))
 				{
 					m_DemarkedTime = Mathf.Max(0.0f, m_DemarkedTime + time);
 				}
@@ -2906,8 +2906,8 @@ namespace Foosball.Ai
 		{
 			// The home marker is parented to the avatar's parent, not the avatar, so it does not
 			// move with the avatar. worldPositionStays false keeps its local coordinates.
-			GameObject er = new GameObject(AvatarControlled.AvatarName + " Home");
-			m_HomePosition = er.transform;
+			GameObject homeObject = new GameObject(AvatarControlled.AvatarName + " Home");
+			m_HomePosition = homeObject.transform;
 			m_HomePosition.SetParent(AvatarControlled.Transform.parent, false);
 			
 			m_HomePositionSteer = AvatarControlled.GameObject.AddComponent<SteerForSeek>();

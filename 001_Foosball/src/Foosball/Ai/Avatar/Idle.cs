@@ -73,17 +73,17 @@ namespace Foosball.Ai.Avatar
                     {
                         Vector3 AllChasersAveragePosition = Vector3.zero;
 
-                        int IdSum = 0;
+                        int ChasersCount = 0;
                         foreach(AiAvatar Avatar in this.Brain.AiTeam.AvatarsAi)
                         {
                             if(Avatar.IsGoal)              continue;
                             if(Avatar.AvatarControlled.HasTheBall())     continue;
 
                             AllChasersAveragePosition += Avatar.Position;
-                            ++IdSum;
+                            ++ChasersCount;
                         }
 
-                        AllChasersAveragePosition /= (float)IdSum;
+                        AllChasersAveragePosition /= (float)ChasersCount;
 
                         this.LookAt(AllChasersAveragePosition);
                     }

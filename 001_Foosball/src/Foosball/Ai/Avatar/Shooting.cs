@@ -60,26 +60,25 @@ namespace Foosball.Ai.Avatar
     public override void OnDrawGizmos()
     {
       Vector3 offset = 0.1f * Vector3.up;
-      Vector3 forward3 = this.OpponentGoal.Position - this.Position;
-      Vector3 perp = Vector3.Cross(Vector3.up, forward3.NormalizedSafe());
+      Vector3 toGoal = this.OpponentGoal.Position - this.Position;
+      Vector3 perp = Vector3.Cross(Vector3.up, toGoal.NormalizedSafe());
       // m_Cone is a half-angle in radians and stays 0 until a shot is prepared. A cone of 0.1 at
       // 20 units spreads the lines about 2 units each side.
-      float m = Mathf.Tan(m_Cone) * forward3.magnitude;
+      float m = Mathf.Tan(m_Cone) * toGoal.magnitude;
 
       Gizmos.color = Color.red;
-      Gizmos.DrawLine(offset + this.Position, offset + this.Position + forward3 + perp * m);
-      Gizmos.DrawLine(offset + this.Position, offset + this.Position + forward3 - perp * m);
-      Gizmos.DrawWireSphere(offset + this.Position, forward3.magnitude * m_ActionTimer / m_LastTimeToWait);
+      Gizmos.DrawLine(offset + this.Position, offset + this.Position + toGoal + perp * m);
+      Gizmos.DrawLine(offset + this.Position, offset + this.Position + toGoal - perp * m);
+      Gizmos.DrawWireSphere(offset + this.Position, toGoal.magnitude * m_ActionTimer / m_LastTimeToWait);
     }
 
     #region Methods from ActionState
 
     public override bool PrepareAction()
     {
-      bool b = true;
       LookAt(OpponentGoal.Position);
       // An instant shot skips waiting until the goal is ahead. LookAt is still issued every frame.
-      return (this.AvatarVehicle.isAhead(this.OpponentGoal.Position)|| m_IsInstant == b);
+      return (this.AvatarVehicle.isAhead(this.OpponentGoal.Position)|| m_IsInstant);
     }
 
     public override bool MakeAction()

@@ -162,8 +162,8 @@ namespace Foosball.Ai.Avatar
       if (!this.Brain.IsGoal && this.AvatarControlled.Stats.GetAggressivity() == AvatarStats.EAggressivity.Peacefull &&
         (this.m_Target.Position - this.Goal.Position).sqrMagnitude < this.Brain.GetConstant("PeacefullSqrGoalDist"))
       {
-        AiAvatar bigmama = this.m_Target.AiBrain;
-        if (bigmama.CurrentState != null && !(bigmama.CurrentState is Shooting))
+        AiAvatar targetBrain = this.m_Target.AiBrain;
+        if (targetBrain.CurrentState != null && !(targetBrain.CurrentState is Shooting))
         {
           return false;
         }
@@ -290,8 +290,8 @@ namespace Foosball.Ai.Avatar
     {
       Vector3 enemyRight = this.Ball.Position;
 
-      float b = Vector3.Dot(this.Position - this.m_Target.Position, this.m_Target.Transform.right);
-      if (b > 0f)
+      float side = Vector3.Dot(this.Position - this.m_Target.Position, this.m_Target.Transform.right);
+      if (side > 0f)
       {
         enemyRight += this.m_Target.Transform.right * this.m_TackleLaunchDistance;
       }
@@ -307,8 +307,8 @@ namespace Foosball.Ai.Avatar
       // Adds the ball-velocity prediction to the carrier's position, not to the ball's.
       Vector3 enemyRight = m_Target.Position + this.m_Prediction;
 
-      float b = Vector3.Dot(this.Position - this.m_Target.Position, this.m_Target.Transform.right);
-      if (b > 0f)
+      float side = Vector3.Dot(this.Position - this.m_Target.Position, this.m_Target.Transform.right);
+      if (side > 0f)
       {
         enemyRight += this.m_Target.Transform.right * this.m_TackleLaunchDistance;
       }
