@@ -320,15 +320,15 @@ namespace Foosball.Field
             if (!dummy.IsValid("IceShardDummy does not exist !"))
                 return;
 
-            int limit;
+            int childIndex;
 
             Transform dummySide1 = null;
             Transform dummySide2 = null;
 
             Transform currentDummy = null;
-            for (limit = 0; limit < dummy.childCount; limit++)
+            for (childIndex = 0; childIndex < dummy.childCount; childIndex++)
             {
-                currentDummy = dummy.GetChild(limit);
+                currentDummy = dummy.GetChild(childIndex);
                 // Groups are split by the sign of world x, and x exactly 0 counts as side 1. With
                 // several groups on one side, the last one wins.
                 if (currentDummy.position.x > 0)
@@ -344,15 +344,15 @@ namespace Foosball.Field
             List<Vector3> dummysPosSide1 = new List<Vector3>();
             List<Vector3> dummysPosSide2 = new List<Vector3>();
 
-            for (limit = 0; limit < dummySide1.childCount; limit++)
+            for (childIndex = 0; childIndex < dummySide1.childCount; childIndex++)
             {
-                currentDummy = dummySide1.GetChild(limit);
+                currentDummy = dummySide1.GetChild(childIndex);
                 dummysPosSide1.Add(currentDummy.position);
             }
 
-            for (limit = 0; limit < dummySide2.childCount; limit++)
+            for (childIndex = 0; childIndex < dummySide2.childCount; childIndex++)
             {
-                currentDummy = dummySide2.GetChild(limit);
+                currentDummy = dummySide2.GetChild(childIndex);
                 dummysPosSide2.Add(currentDummy.position);
             }
 

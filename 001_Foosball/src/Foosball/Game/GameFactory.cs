@@ -151,9 +151,9 @@ namespace Foosball.Game
 				
 				bool isUserTeam = false;
 				if (DataTable.PlayersSide != null) {
-					for (int side = 0; side < DataTable.PlayersSide.Length; side++)
+					for (int playerIndex = 0; playerIndex < DataTable.PlayersSide.Length; playerIndex++)
 					{	
-						if (DataTable.PlayersSide[side] == teamIndex) {
+						if (DataTable.PlayersSide[playerIndex] == teamIndex) {
 							isUserTeam = true;
 							break;
 						}

@@ -639,7 +639,7 @@ namespace Foosball.Rules
 			{
 				// A steal needs the avatar in front of the holder (non-negative dot with the
 				// holder's forward).
-				float dot12 = Vector3.Dot(holder.Forward, (avatar.Position - holder.Position).NormalizedSafe());
+				float dotHolderForward = Vector3.Dot(holder.Forward, (avatar.Position - holder.Position).NormalizedSafe());
 				float sqrDistance = (avatar.Position - m_Ball.Position).sqrMagnitude;
 				// This is a squared distance, so a steal needs the avatar within 0.5 m of the
 				// ball.
@@ -649,7 +649,7 @@ namespace Foosball.Rules
 					Logger.LogYellow("player condition 1 "+ avatar.Team.TeamIdentifier
 					+" "+ avatar.Name+" "+bResult);
 
-				bResult &= dot12 >= 0.0f;
+				bResult &= dotHolderForward >= 0.0f;
 
 				if (DebugComponent_Rules.CatchBallRuleLog == true)
 					Logger.LogYellow("player condition 1 "+ avatar.Team.TeamIdentifier
@@ -734,9 +734,9 @@ namespace Foosball.Rules
 			bool result = false;
 			if(avatar.IsDiving() == true)
 			{
-				bool tmp1 = false;
-				float tmp2 = 0.0f;
-				Vector3 tmp3 = Vector3.zero;
+				bool inSegment = false;
+				float ratio = 0.0f;
+				Vector3 projection = Vector3.zero;
 				Vector3 avatarPoint = avatar.CatchPosition - avatar.Position;
 				// The catch segment runs from the avatar's position past its catch position by up
 				// to 0.25 m more. For example, a catch offset of 0.4 m gives a segment end 0.65 m
@@ -746,28 +746,28 @@ namespace Foosball.Rules
 				
 				// Get a smaller Sqr Distance if the avatarPoint is not between the segment
 				float newSqrDistance = Matht.GetSqrDistance(avatar.Position,avatarPoint,
-					m_Ball.Position, out tmp1, out tmp2, out tmp3);
+					m_Ball.Position, out inSegment, out ratio, out projection);
 				
 				// The squared distance is compared with 0.25, so the ball must lie within 0.5 m of
 				// the segment. The clamp above uses the same constant as a plain length of 0.25 m.
 				result |= newSqrDistance < c_CatchDistanceThreshold;
-				result &= tmp1;
+				result &= inSegment;
 			}
 			else
 			{
-				bool tmp1 = false;
-				float tmp2 = 0.0f;
-				Vector3 tmp3 = Vector3.zero;
+				bool inSegment = false;
+				float ratio = 0.0f;
+				Vector3 projection = Vector3.zero;
 				Vector3 avatarPoint = avatar.CatchPosition - avatar.Position;
 				avatarPoint += Vector3.ClampMagnitude(avatarPoint,c_CatchDistanceThreshold);
 				avatarPoint += avatar.Position;
 				
 				// Get a smaller Sqr Distance if the avatarPoint is not between the segment
 				float newSqrDistance = Matht.GetSqrDistance(avatar.Position,avatarPoint,
-					m_Ball.Position, out tmp1, out tmp2, out tmp3);
+					m_Ball.Position, out inSegment, out ratio, out projection);
 				
 				result |= newSqrDistance < c_CatchDistanceThreshold;
-				result &= tmp1;
+				result &= inSegment;
 			}
 			
 			// Receiving a pass overrides the distance test. Blocking, stun and a team lock always
