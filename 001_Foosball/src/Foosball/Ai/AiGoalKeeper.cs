@@ -430,7 +430,7 @@ namespace Foosball.Ai
 
         divingPoint = Vector3.zero;
         float time = -1f;
-        float power = (float)evt.m_FloatParam1;
+        float power = evt.m_FloatParam1;
         if (MustDiveOnShoot(direction, ref divingPoint, ref time, power))
         {
           // The placement target is flattened to the ground.

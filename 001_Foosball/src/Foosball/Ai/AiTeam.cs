@@ -226,7 +226,7 @@ namespace Foosball.Ai
 						// Squared distance is rounded to an int to serve as the sorted key.
 						// Avatars whose squared distances round to the same value are spread apart
 						// by AddToList.
-						int sqrDist = (int)Mathf.RoundToInt ((AvatarsAi[j].Position - OpponentTeam.AiBrain.AvatarsAi[k].Position).sqrMagnitude);
+						int sqrDist = Mathf.RoundToInt ((AvatarsAi[j].Position - OpponentTeam.AiBrain.AvatarsAi[k].Position).sqrMagnitude);
 
 						if (!AddToList ( AvatarsAi[j].ClosestEnnemies, OpponentTeam.AiBrain.AvatarsAi[k], sqrDist ))
 						{
@@ -256,7 +256,7 @@ namespace Foosball.Ai
 				// avatars' lists.
 				for (int j = i+1; j < AvatarsAi.Count; ++j)
 				{
-					int sqrDist = (int)Mathf.RoundToInt((AvatarsAi[i].Position - AvatarsAi[j].Position).sqrMagnitude);
+					int sqrDist = Mathf.RoundToInt((AvatarsAi[i].Position - AvatarsAi[j].Position).sqrMagnitude);
 
 					if (!AddToList(AvatarsAi[i].ClosestFriends, AvatarsAi[j], sqrDist))
 					{

@@ -89,7 +89,7 @@ namespace Foosball.Field
                 m_GoalCenter = ( m_LeftPost.transform.position + m_RightPost.transform.position ) / 2.0f;
                 // The field lies toward +x for the left goal, so this centre sits 1.5 behind the
                 // goal line and the radius-3 arc reaches 1.5 in front of it.
-                m_GoalCircleCenter = m_GoalCenter + Vector3.left*3.0f/2.0f;
+                m_GoalCircleCenter = m_GoalCenter + Vector3.left*c_GoalRadius/2.0f;
 
                 // Keeper zone: 6.5 into the field from the goal centre, 5.5 either side in z, from
                 // the ground up to the crossbar.
@@ -107,7 +107,7 @@ namespace Foosball.Field
 
                 m_GoalCenter = ( m_LeftPost.transform.position + m_RightPost.transform.position ) / 2.0f;
                 // Mirror of the left side: 1.5 toward +x, behind this goal's line.
-                m_GoalCircleCenter = m_GoalCenter + Vector3.right*3.0f/2.0f;
+                m_GoalCircleCenter = m_GoalCenter + Vector3.right*c_GoalRadius/2.0f;
 
                 m_MinBounds = new Vector3( this.Position.x - c_GoalZoneX, 0, this.Position.z - c_GoalZoneZ );
                 m_MaxBounds = new Vector3( this.Position.x, m_TopPost.position.y, this.Position.z + c_GoalZoneZ );

@@ -679,15 +679,13 @@ namespace Foosball.Ai.Avatar
 		
 		protected bool OpponentTeamHasBall()
 		{
-			bool val_true = true;
-			return (BallHolder != (IAvatar)null) && OpponentTeam.HasTheBall() == val_true;
+			return (BallHolder != null) && OpponentTeam.HasTheBall();
 		}
 		
 		
 		protected bool TeamHasBall()
 		{
-			bool val_true = true;
-			return (BallHolder != (IAvatar)null) && Team.HasTheBall() == val_true;
+			return (BallHolder != null) && Team.HasTheBall();
 		}
 		
 

@@ -59,8 +59,8 @@ internal class DispatchBall : GoalState
 			//arrive to kick pos
 			if (ballDist < 1.0f || m_Blocked == true) {
 				
-				(Brain.ArrivalSteer as Steer).Disable();
-				(Brain.SeekSteer as Steer).Disable();
+				Brain.ArrivalSteer.Disable();
+				Brain.SeekSteer.Disable();
 				
 				m_Delay -= Time.deltaTime;
 				//kick out ball with delay/choose if to pass or to clear
@@ -97,8 +97,8 @@ internal class DispatchBall : GoalState
 					
 					Brain.Passing(m_Target, false);
 					
-					(Brain.ArrivalSteer as Steer).Disable();
-					(Brain.SeekSteer as Steer).Disable();
+					Brain.ArrivalSteer.Disable();
+					Brain.SeekSteer.Disable();
 					
 					// Stops further moves toward the kick point after the pass.
 					m_Passed = true;
@@ -110,8 +110,8 @@ internal class DispatchBall : GoalState
 					
 					Brain.Passing(m_Target, false);
 					
-					(Brain.ArrivalSteer as Steer).Disable();
-					(Brain.SeekSteer as Steer).Disable();
+					Brain.ArrivalSteer.Disable();
+					Brain.SeekSteer.Disable();
 					
 					m_Passed = true;
 					return;
@@ -172,7 +172,7 @@ internal class DispatchBall : GoalState
 					FleeFrom(Brain.ClosestEnnemy.Position, 3.0f * 3.0f);
 				}
 			} else {
-				(Brain.FleeSteer as Steer).Disable();
+				Brain.FleeSteer.Disable();
 			}
 			
 			// Adds up only on frames with no target; RefreshTarget may still find one and pass

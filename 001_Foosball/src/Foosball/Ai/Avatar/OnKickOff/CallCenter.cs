@@ -70,7 +70,7 @@ namespace Foosball.Ai.Avatar
             else
             {
                 AvatarVehicle.LookEnabled = true;
-                AvatarVehicle.LookDir = (Vector3)(Ball.Position - this.Position).NoY().NormalizedSafe();
+                AvatarVehicle.LookDir = (Ball.Position - this.Position).NoY().NormalizedSafe();
 
                 // When not seeking, the player moves aside from an enemy returned by
                 // CanShareBallWith for the ball holder, or by CanShootToGoal when the first
