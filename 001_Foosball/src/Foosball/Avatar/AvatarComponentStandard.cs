@@ -2110,38 +2110,32 @@ namespace Foosball.Avatar
 
 		private bool IsAnimatorSlowMotion()
 		{
-			bool slowAnimation = m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f;
-			return slowAnimation;
+			return m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f;
 		}
 
         private bool IsAnimatorShooted()
         {
-            bool shooted = m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f;
-            return shooted;
+            return m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f;
         }
 
         private bool IsAnimatorPassed()
         {
-            bool passed = m_Animator.GetFloat(c_Animator_PassedVar) >= 0.05f;
-            return passed;
+            return m_Animator.GetFloat(c_Animator_PassedVar) >= 0.05f;
         }
 
         private bool IsAnimatorCentered()
         {
-            bool centered = m_Animator.GetFloat(c_Animator_CenteredVar) >= 0.05f;
-            return centered;
+            return m_Animator.GetFloat(c_Animator_CenteredVar) >= 0.05f;
         }
 
 		private bool IsAnimatorBallControlled()
 		{
-			bool ballControlled = m_Animator.GetFloat(c_Animator_BallControlledVar) >= 0.05f;
-			return ballControlled;
+			return m_Animator.GetFloat(c_Animator_BallControlledVar) >= 0.05f;
 		}
 		
 		private bool IsAnimatorProjectable()
 		{
-			bool isProjectable = m_Animator.GetFloat(c_Animator_ProjectableVar) >= 0.05f;
-			return isProjectable;
+			return m_Animator.GetFloat(c_Animator_ProjectableVar) >= 0.05f;
 		}
 		
 		private void SetAnimatorBallDirectionY(float ballDirectionY)

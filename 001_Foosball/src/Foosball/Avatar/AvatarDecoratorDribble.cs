@@ -177,9 +177,7 @@ namespace Foosball.Avatar
 		protected bool IsAnimatorSlowMotion ()
 		{
 			// Slow motion counts as on once the animator float reaches 0.05.
-			bool isSlowMotion = m_Animator.GetFloat(c_Animator_SlowMotionVar)>=0.05f;
-
-			return isSlowMotion;
+			return m_Animator.GetFloat(c_Animator_SlowMotionVar)>=0.05f;
 		}
 	}
 }

@@ -58,8 +58,7 @@ namespace Foosball.Avatar
 		
 		public override bool IsDribbleEvent( AvatarFinishedActionObservable observableObject )
 		{
-			bool isDribbleEvent = base.IsDribbleEvent(observableObject);
-			return isDribbleEvent;
+			return base.IsDribbleEvent(observableObject);
 		}
 
 		protected override bool ShouldExitDribble()

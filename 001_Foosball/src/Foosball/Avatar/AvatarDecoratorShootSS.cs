@@ -249,14 +249,12 @@ public class AvatarDecoratorShootSS<SubclassType> : AvatarDecoratorSpecialSkill<
     protected bool IsAnimatorShooted()
     {
         // A curve counts as on from 0.05; anything below reads as off.
-        bool shooted = (m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f);
-        return shooted;
+        return (m_Animator.GetFloat(c_Animator_ShootedVar) >= 0.05f);
     }
 
     protected bool IsAnimatorSlowMotion()
     {
-        bool slowMotion = (m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f);
-        return slowMotion;
+        return (m_Animator.GetFloat(c_Animator_SlowMotionVar) >= 0.05f);
     }
 
     #endregion
