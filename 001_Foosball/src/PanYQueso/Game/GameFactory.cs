@@ -555,7 +555,8 @@ namespace PanYQueso.Game
 				int slotIndex		= 0;
 				int sideSign		= 0;
 				// These four teams fan out with a rising angle and the others with a falling one.
-				// The counter names do not match the sideSign, so go by the branch.
+				// The sign does not follow the counters' names (+1 counts on m_AvatarLoadedLeft), so
+				// go by the branch.
 				if (teamId == ETeam.Stripped		||
 					teamId == ETeam.Tanneds			||
 					teamId == ETeam.PinkGang		||
