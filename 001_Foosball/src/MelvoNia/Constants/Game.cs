@@ -36,7 +36,8 @@ namespace MelvoNia.Constants
 
 		/// <summary>
 		/// Each total is the team count times the per-team count: Foosball 2 * 5 = 10, Futvolley 2
-		/// * 2 = 4, Jokgu and PassToTen 2 * 3 = 6.
+		/// * 2 = 4, Jokgu and PassToTen 2 * 3 = 6. Metegol also counts its one shared goalkeeper:
+		/// 2 * 2 + 1 = 5.
 		/// </summary>
 		public const int c_FoosballAvatarsCount = 10;
 		public const int c_FutvolleyAvatarsCount = 4;
