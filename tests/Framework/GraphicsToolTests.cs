@@ -155,6 +155,20 @@ public class GraphicsToolTests : ManagerScene
 	}
 
 	[Fact]
+	public void AVerticalSnakeClimbsAtItsYSpeedAndSwaysByItsXAmplitude()
+	{
+		MeshFilter plane = Piece("Plane", Quad(), Named("Water"));
+		ModifyOffsetUV scroll = plane.gameObject.AddComponent<ModifyOffsetUV>();
+		scroll.m_Style = ModifyOffsetUV.EStyle.VerticalSnake;
+		scroll.m_OffsetModifier = new Vector3(0.2f, 0.5f, 3);
+
+		PlayerLoop.RunFrames(60);
+		Vector2 offset = plane.renderer.material.mainTextureOffset;
+		Assert.Equal(0.5f, offset.y, 3);
+		Assert.Equal(0.2f * Mathf.Sin(1.5f), offset.x, 3);
+	}
+
+	[Fact]
 	public void ASpriteNameMapsTheMeshUVsIntoItsRegionAndBack()
 	{
 		ModifyUV.PushClassToAtlasTable(typeof(Sheet));

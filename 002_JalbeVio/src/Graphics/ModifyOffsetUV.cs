@@ -173,9 +173,7 @@ namespace JalbeVio.Graphics
         /// <para>A vertical snake moves on the Y axis and horizontally it follows a sin function (OffsetModifier.X * sin(curY * OffsetModifier.Z)).</para>
         /// </summary>
         private void UpdateVerticalSnake () {
-            // In this style the x component is both the speed and the amplitude; the y component
-            // is not read.
-            m_CurrentOffset.y += m_OffsetModifier.x * Time.deltaTime;
+            m_CurrentOffset.y += m_OffsetModifier.y * Time.deltaTime;
             m_CurrentOffset.x = Mathf.Sin (m_CurrentOffset.y * m_OffsetModifier.z) * m_OffsetModifier.x;
         }
         #endregion
