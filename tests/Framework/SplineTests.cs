@@ -41,6 +41,18 @@ public class SplineTests : StandInScene
 	}
 
 	[Fact]
+	public void AnItemThatHasTravelledTheWholeCurveStaysAtItsEnd()
+	{
+		BSpline spline = BSpline.CreateBSpline(new GameObject("Spline"), Line(), 10);
+		Transform item = new GameObject("Item").transform;
+		item.position = new Vector3(2.5f, 0, 0);
+
+		PlayerLoop.RunFrame();
+		Assert.Equal(spline.GetCurveLength(), spline.MoveAlongSpline(item, Vector3.zero, spline.GetCurveLength(), 1, 60));
+		Assert.Equal(new Vector3(2.5f, 0, 0), item.position);
+	}
+
+	[Fact]
 	public void OpenCurvesJoinMidpointsClampedOnesTheEndsLoopedOnesCloseAndCatmullRomRunsFromP1ToP2()
 	{
 		BSpline open = BSpline.CreateBSpline(new GameObject("Open"), Line(), 10);

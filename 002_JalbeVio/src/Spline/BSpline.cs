@@ -409,7 +409,7 @@ namespace JalbeVio.Spline
 			}
 			
 			// If the item is already at the end of the path, quit alredy
-			if(i == m_ResultingVertices.Count-1 && sumLength == m_CurveLength)
+			if(i == m_ResultingVertices.Count && sumLength <= lengthTraveled)
 			{
 				return m_CurveLength;
 			}
