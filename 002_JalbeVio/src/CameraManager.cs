@@ -434,10 +434,10 @@ namespace JalbeVio
 		/// <param name="smoothCoef">補間係数。</param>
 		private void SetOrientation(Camera cam, Vector3 v, float smoothCoef){
 			if (cam != null) {
-				// Each Euler angle is interpolated as a plain number in the 0..360 range Unity
-				// reports. Going from 350 to 10 with a step of 0.5 lands on 180 rather than
-				// crossing 0. The Quaternion overload takes the short arc.
-				cam.transform.localEulerAngles += (v - cam.transform.localEulerAngles) * ComputeSmoothCoef (smoothCoef);
+				// Each Euler angle turns by its shortest signed difference, so going from 350 to 10
+				// with a step of 0.5 crosses 0 and lands on 0.
+				Vector3 from = cam.transform.localEulerAngles;
+				cam.transform.localEulerAngles += new Vector3(Mathf.DeltaAngle(from.x, v.x), Mathf.DeltaAngle(from.y, v.y), Mathf.DeltaAngle(from.z, v.z)) * ComputeSmoothCoef (smoothCoef);
 			}else{
 				cam.IsValid("CameraManager.SetOrientation");
 			}

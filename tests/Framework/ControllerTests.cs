@@ -172,6 +172,19 @@ public class CameraControllerTests : ManagerScene
 	}
 
 	[Fact]
+	public void ASmoothedEulerTurnTakesTheShortWayAcrossZero()
+	{
+		CameraManager cameras = Singleton<CameraManager>.Instance;
+		Camera main = Cam("Main");
+		cameras.RegisterCamera3D("main", main);
+		cameras.SetImmediateOrientation3D(new Vector3(0, 350, 0));
+
+		PlayerLoop.RunFrame();
+		cameras.SetSmoothedOrientation3D(new Vector3(0, 10, 0), 0.48f);
+		Assert.Equal(0, Mathf.DeltaAngle(0, main.transform.localEulerAngles.y), 2);
+	}
+
+	[Fact]
 	public void AScreenshotRendersIntoATextureOfTheAskedSizeAndGivesCamerasTheirTargetBack()
 	{
 		ScreenshotManager shots = Singleton<ScreenshotManager>.Instance;
