@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using JalbeVio.Data;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,31 @@ public class DataTests
 
 		Assert.Equal(Quaternion.identity, Str.FromString("", Quaternion.identity));
 		Assert.Equal(new Quaternion(0.1f, 0.2f, 0.3f, 0.9f), Str.FromString(Str.ToString(new Quaternion(0.1f, 0.2f, 0.3f, 0.9f)), Quaternion.identity));
+	}
+
+	[Fact]
+	public void VectorsAndRotationsKeepTheirDecimalsThroughTheStringSerializer()
+	{
+		Assert.Equal(new Vector3(1.2345f, -0.0625f, 100.75f), Str.FromString(Str.ToString(new Vector3(1.2345f, -0.0625f, 100.75f)), Vector3.zero));
+		Assert.Equal(new Vector2(0.125f, 3.33f), Str.FromString(Str.ToString(new Vector2(0.125f, 3.33f)), Vector2.zero));
+		Quaternion turn = Quaternion.Euler(0f, 45f, 0f);
+		Assert.Equal(turn, Str.FromString(Str.ToString(turn), Quaternion.identity));
+	}
+
+	[Fact]
+	public void NumbersSavedUnderACommaLocaleReadBack()
+	{
+		CultureInfo previous = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(1.5f, Str.FromString(Str.ToString(1.5f), 0f));
+			Assert.Equal(2.25, Str.FromString(Str.ToString(2.25), 0.0));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = previous;
+		}
 	}
 
 	[Fact]

@@ -63,8 +63,8 @@ namespace JalbeVio.Data
 		private static string Serialize(UInt32 value) {	return value.ToString();	}
 		private static string Serialize(Int32 value) {	return value.ToString();	}
 		private static string Serialize(Int64 value) {	return value.ToString();	}		
-		private static string Serialize(Single value) {	return value.ToString();		}
-		private static string Serialize(Double value) {	return value.ToString();	}
+		private static string Serialize(Single value) {	return value.ToString(System.Globalization.CultureInfo.InvariantCulture);		}
+		private static string Serialize(Double value) {	return value.ToString(System.Globalization.CultureInfo.InvariantCulture);	}
 		
 		private static string Serialize(String value) {
 			StringBuilder builder = new StringBuilder();
@@ -93,15 +93,15 @@ namespace JalbeVio.Data
 		}
 		
 		//Vectors and colors
-		private static string Serialize(Vector2 value) {	return value.ToString();		}
-		private static string Serialize(Vector3 value) {	return value.ToString();		}
+		private static string Serialize(Vector2 value) {	return "(" + Serialize(value.x) + ", " + Serialize(value.y) + ")";		}
+		private static string Serialize(Vector3 value) {	return "(" + Serialize(value.x) + ", " + Serialize(value.y) + ", " + Serialize(value.z) + ")";		}
 		/// <summary>
 		/// Color.ToString yields "RGBA(r, g, b, a)"; dropping the first 4 characters leaves "(r, g,
 		/// b, a)", the same bracketed shape the vector parsers expect.
 		/// </summary>
 		private static string Serialize(Color value) {	return value.ToString().Substring(4);	}
 		
-		private static string Serialize(Quaternion value) {	return value.ToString();		}
+		private static string Serialize(Quaternion value) {	return "(" + Serialize(value.x) + ", " + Serialize(value.y) + ", " + Serialize(value.z) + ", " + Serialize(value.w) + ")";		}
 		
 		private static string Serialize(IStringSerializer value) {	return value.SerializeS();		}
 
@@ -367,7 +367,7 @@ namespace JalbeVio.Data
 			Char[] sep = " ,;()".ToCharArray();
 			Int32 nextSep = buffer.IndexOfAny(sep,idx);
 			if (nextSep == -1) {	nextSep = buffer.Length;	}
-			if (!Double.TryParse(buffer.Substring(idx,nextSep-idx),out res))
+			if (!Double.TryParse(buffer.Substring(idx,nextSep-idx),System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out res))
 			{
 				Logger.LogRed("Error", "double is invalid, please check it's loading way");
 				Logger.LogRed("Error", buffer.Substring(idx, nextSep - idx));
