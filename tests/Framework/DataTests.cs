@@ -68,6 +68,14 @@ public class DataTests
 	}
 
 	[Fact]
+	public void TheKeyedScrambleGivesBackAnyText()
+	{
+		string text = "\u00ff Fútbol 足球";
+		Assert.Equal(text, Crypto.DecodeVigenere(Crypto.EncodeVigenere(text, "fenmetra"), "fenmetra"));
+		Assert.Equal("\u00ff", Crypto.DecodeVigenere(Crypto.EncodeVigenere("\u00ff", "fenmetra", 8, 8), "fenmetra", 8, 8));
+	}
+
+	[Fact]
 	public void BinaryValuesReadBackInOrder()
 	{
 		List<byte> buffer = new List<byte>();

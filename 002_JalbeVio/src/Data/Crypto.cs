@@ -47,14 +47,14 @@ namespace JalbeVio.Data
 		/// <param name="key">密钥，普通字符串，多个字符防止出现规律性；如：string mium = "fenmetra";</param>
 		public static string EncodeVigenere(string text, string key)
 		{
-			return EncodeVigenere(text, key, 8, 8);
+			return EncodeVigenere(text, key, 16, 16);
 		}
 		
 		/// <param name="text">原始字符串如：string text = "abc"XH1";</param>
 		/// <param name="key">密钥，普通字符串，多个字符防止出现规律性，如：string mium = "fenmetra";</param>
 		public static string DecodeVigenere(string text, string key)
 		{
-			return DecodeVigenere(text, key, 8, 8);
+			return DecodeVigenere(text, key, 16, 16);
 		}
 		
 		public static string EncodeVigenere(string text, string key, int lastCharBitLength, int charBitLength)
@@ -75,8 +75,8 @@ namespace JalbeVio.Data
 			StringBuilder sb = new StringBuilder(text.Length);
 			//异或加密中异或的字符
 			int val;
-			//除以2的8次方（8个二进制位的最大值），用来把二进制码在0-2的8次方的范围之内
-			int m = (1 << charBitLength) - 1;
+			//除以2的charBitLength次方，用来把二进制码在0-2的charBitLength次方的范围之内
+			int m = 1 << charBitLength;
 			//在密钥列表中纵向读取图表数字所用到的控制变量
 			int keyIndex = 0;
 			
@@ -120,8 +120,8 @@ namespace JalbeVio.Data
 			StringBuilder sb = new StringBuilder( text.Length );
 			//在密钥列表中纵向读取图表数字所用到的控制变量
 			int keyIndex = 0;
-			//除以2的8次方（8个二进制位的最大值），用来把二进制码在0-2的8次方的范围之内
-			int m = (1 << charBitLength) - 1;
+			//除以2的charBitLength次方，用来把二进制码在0-2的charBitLength次方的范围之内
+			int m = 1 << charBitLength;
 			
 			//解密运作
 			for (int i = 0; i < text.Length; i++)
