@@ -1,6 +1,7 @@
 using UnityEngine;
 namespace JalbeVio
 {
+    [System.Serializable]
     public class TalreVia
     {
         protected TalreVia()

@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using JalbeVio;
+using JalbeVio.Asset;
 using UnityEngine;
 using Xunit;
 
@@ -108,6 +112,34 @@ public class SaveTests : StandInScene
 	public override void Dispose()
 	{
 		Singleton<SaveManager>.KillInstance();
+		base.Dispose();
+	}
+}
+
+public class BundleLibraryTests : ManagerScene
+{
+	[Fact]
+	public void ABundleListedAsAvailableIsFetchedAgainAfterARestart()
+	{
+		// The library is written as the last session's SaveLibrary left it, with the bundle loaded then.
+		BundleInfo info = new BundleInfo { Url = "http://bundles.test/level1.unity3d", Reference = "level1", State = BundleInfo.EState.Available };
+		Directory.CreateDirectory(m_DataPath + "/BundleCache");
+		using (FileStream fs = File.OpenWrite(m_DataPath + "/BundleCache/bsync.db"))
+#pragma warning disable SYSLIB0011
+			new BinaryFormatter().Serialize(fs, new Dictionary<object, BundleInfo> { { "level1", info } });
+#pragma warning restore SYSLIB0011
+
+		bool succeeded = false, failed = false;
+		Singleton<BundleManager>.Instance.LoadAssetBundle("level1", info.Url, args => succeeded = true, args => failed = true);
+		PlayerLoop.RunFrame();
+
+		Assert.False(succeeded);
+		Assert.True(failed);
+	}
+
+	public override void Dispose()
+	{
+		Singleton<BundleManager>.KillInstance();
 		base.Dispose();
 	}
 }

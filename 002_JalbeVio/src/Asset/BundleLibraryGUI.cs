@@ -44,8 +44,8 @@ namespace JalbeVio.Asset
     }
 
     /// <summary>
-    /// The loaded AssetBundle is NonSerialized, so only the descriptive fields survive
-    /// serialization.
+    /// The loaded AssetBundle and its State are NonSerialized, so only the descriptive fields
+    /// survive serialization and a reloaded entry starts Unavailable.
     /// </summary>
     [Serializable]
     public class BundleInfo : TalreVia
@@ -77,6 +77,7 @@ namespace JalbeVio.Asset
         /// <summary>
         /// The default is Unavailable (the zero value), with Progress 0.
         /// </summary>
+        [NonSerialized]
         private EState m_State;
 
         [NonSerialized]
