@@ -85,6 +85,29 @@ public class FoosballActionTests : FoosballMatchScene
 			"Shoot None 1.4", "Shoot Fail 1.4", "Shoot None 1.4", "Shoot Fail 1.4" }, m_Results.m_Heard);
 	}
 
+	/// <summary>
+	/// Asked about a shot into his goal, the keeper times his dive to when the ball comes level with
+	/// him, not to when it reaches the goal line behind him.
+	/// </summary>
+	[Fact]
+	public void TheKeeperTimesHisDiveToTheBallReachingHimNotTheGoalLine()
+	{
+		Frames(30);
+		UnityEngine.Random.seed = 1;
+		AvatarDirector keeper = Avatar(Home, 0), shooter = Avatar(Away, 3);
+		shooter.Transform.position = new Vector3(-8, 0, 0);
+		Vector3 shot = new Vector3(-10, 6, 0);
+		float time = 0;
+		bool dives = false;
+		for (int tries = 0; tries < 20 && !dives; ++tries)
+		{
+			Vector3 direction = shot;
+			dives = keeper.AskedForShoot(shooter, EShootType.Normal, ref time, ref direction);
+		}
+		Assert.True(dives);
+		Assert.Equal((keeper.Position.x - shooter.CatchPosition.x) / shot.x, time, 0.1f);
+	}
+
 	[Fact]
 	public void ATackleSucceedsWhenTheTacklerEndsWithTheBallItTookFromTheHolder()
 	{

@@ -93,6 +93,30 @@ public class MetegolGoalKeeperTests : MetegolMatchScene
 	}
 
 	/// <summary>
+	/// Asked about a shot into his goal, the keeper times his dive to when the ball comes level with
+	/// him, not to when it reaches the goal line behind him.
+	/// </summary>
+	[Fact]
+	public void TheKeeperTimesHisDiveToTheBallReachingHimNotTheGoalLine()
+	{
+		PlayOn();
+		Frames(30);
+		UnityEngine.Random.seed = 1;
+		IAvatar keeper = m_DataTable.GoalKeeper, shooter = m_DataTable.Teams[1].Avatars[1];
+		shooter.Transform.position = new Vector3(0, 0, -2);
+		Vector3 shot = new Vector3(0, 5, 12);
+		float time = 0;
+		bool dives = false;
+		for (int tries = 0; tries < 20 && !dives; ++tries)
+		{
+			Vector3 direction = shot;
+			dives = keeper.AskedForShoot(shooter, EShootType.Normal, ref time, ref direction);
+		}
+		Assert.True(dives);
+		Assert.Equal((keeper.Position.z - shooter.CatchPosition.z) / shot.z, time, 0.1f);
+	}
+
+	/// <summary>
 	/// A shot that strikes the keeper knocks him back, but the ground takes the slide off him: within
 	/// a second he stands close to where he was, and he clears the ball he caught, which ends the goal kick.
 	/// </summary>

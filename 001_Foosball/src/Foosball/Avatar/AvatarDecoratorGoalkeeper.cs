@@ -582,10 +582,10 @@ namespace Foosball.Avatar
         }
 
         /// <summary>
-        /// Walks the predicted path backward from its end inside the goal. Each point is one fixed
-        /// step, so time ends as index × fixedDeltaTime. Points within 0.4 of the goal line are
-        /// skipped. The walk moves earlier while a point is in front of the keeper and farther from
-        /// the end point than the keeper's projection onto the shot line. It returns true only when
+        /// Walks the predicted path forward from the shooter to its end inside the goal. Each point
+        /// is one fixed step, so time ends as index × fixedDeltaTime. Points within 0.4 of the goal
+        /// line are skipped. The walk moves later while a point is in front of the keeper and farther
+        /// from the end point than the keeper's projection onto the shot line. It returns true only when
         /// a point fails that test, with divePoint left at the last point that passed.
         /// </summary>
         private bool CanDiveToBall(IAvatar shooter, Vector3 direction, ref float time, ref Vector3 divePoint)
@@ -604,7 +604,7 @@ namespace Foosball.Avatar
             maxSqrDistance *= maxSqrDistance;
 
             Vector3 point;
-            for (int i = points.Length - 1; i >= 0 && !diveAtThisPoint; --i)
+            for (int i = 0; i < points.Length && !diveAtThisPoint; ++i)
             {
                 point = points[i];
                 if (Avatar.Team.IsLeftSide ? point.x < Avatar.Team.OwnGoal.Position.x + 0.4f

@@ -616,12 +616,12 @@ namespace Metegol.Avatar
             float distToGoalKeeper  = Vector3.Dot(ballDir, Avatar.Position - ballFinal);
             distToGoalKeeper        *= distToGoalKeeper;
 
-            // Walks back from the last predicted point toward the shooter and moves divePoint and
-            // time earlier while each point is still in front of the keeper and farther from the
-            // final point than the keeper is along the ball's line. The first point that fails
-            // stops the walk and sets found. If every point passes, found stays false and the shot
-            // is not answered.
-            for (int i = trajectory.Length - 1; i >= 0 && !found; --i)
+            // Walks from the shooter toward the last predicted point and moves divePoint and time
+            // later while each point is still in front of the keeper and farther from the final
+            // point than the keeper is along the ball's line. The first point that fails (the ball
+            // has passed the keeper) stops the walk and sets found. If every point passes, found
+            // stays false and the shot is not answered.
+            for (int i = 0; i < trajectory.Length && !found; ++i)
             {
                 Vector3 currentPoint = trajectory[i];
 
