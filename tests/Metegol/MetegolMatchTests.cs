@@ -140,4 +140,23 @@ public class MetegolMatchTests : MetegolMatchScene
 		Assert.Equal(EGamePhase.GoalKickVersus, m_DataTable.Teams[0].AiBrain.CurrentPhase);
 		Assert.Equal(EGamePhase.GoalKickVersus, m_DataTable.Teams[1].AiBrain.CurrentPhase);
 	}
+
+	/// <summary>
+	/// The PinkGang's dribble skill, given to a player who never used it, is taken back from him
+	/// when the team's skill ends.
+	/// </summary>
+	[Fact]
+	public void ThePinkGangSkillIsTakenBackFromAPlayerNotUsingItWhenTheTeamsSkillEnds()
+	{
+		BuildMatch(ETeam.PinkGang, ETeam.Granates, ETeam.Stripped, 0);
+		Frames(1);
+		Metegol.Avatar.IAvatar player = m_DataTable.Teams[0].Avatars[1];
+		player.DecorateBehaviour<Metegol.Avatar.AvatarDecoratorPinkGangSS, Metegol.Avatar.AvatarDecoratorPinkGangSS.Builder>(Singleton<Metegol.Avatar.AvatarDecoratorPinkGangSS.Builder>.Instance);
+		((Metegol.Team.Team)player.Team).SetDebugSpecialSkillValue(1);
+		player.Team.ActiveSpecialSkill();
+		Assert.True(player.HasSpecialSkill(EAction.Dribble));
+
+		player.Team.ResetSpecialSkillGauge();
+		Assert.False(player.HasSpecialSkill(EAction.Dribble));
+	}
 }

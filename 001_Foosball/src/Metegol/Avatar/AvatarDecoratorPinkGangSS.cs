@@ -172,8 +172,8 @@ namespace Metegol.Avatar
 
 		public override bool IsInSpecialSkill()
 		{
-			// Always reports being in the special skill, whatever the current state.
-			return true;
+			// In the skill from its prepare until its finish ends, the span m_IsDribbling covers.
+			return m_IsDribbling;
 		}
 		
 		#endregion

@@ -213,7 +213,7 @@ namespace PassToTen.Avatar
     #region Drawing Information -------------------------
     public override bool IsInSpecialSkill ()
     {
-      return true;
+      return m_IsDribbling;
     }
 
     #endregion
