@@ -159,4 +159,30 @@ public class MetegolMatchTests : MetegolMatchScene
 		player.Team.ResetSpecialSkillGauge();
 		Assert.False(player.HasSpecialSkill(EAction.Dribble));
 	}
+
+	/// <summary>
+	/// The RollingPlayers' shot skill slows the game while its clip raises slowMotion; a clip that
+	/// shoots (and so ends the skill) with slowMotion still up leaves the game at normal speed.
+	/// </summary>
+	[Fact]
+	public void TheRollingPlayersShotSkillEndingInSlowMotionGivesTheGameBackItsSpeed()
+	{
+		BuildMatch(ETeam.RollingPlayers, ETeam.Granates, ETeam.Stripped, 0);
+		m_DataTable.Ball.GameObject.SetActive(true);
+		Metegol.Avatar.AvatarDirector shooter = (Metegol.Avatar.AvatarDirector)m_DataTable.Teams[0].Avatars[1];
+		shooter.GameObject.GetComponent<Animator>().runtimeAnimatorController.states.Find(state => state.name == "SpecialSkill")
+			.curves.Add(new RuntimeAnimatorController.Curve { parameter = "slowMotion", start = 0.2f, end = 1 });
+		shooter.DecorateBehaviour<Metegol.Avatar.AvatarDecoratorRollingPlayersSS, Metegol.Avatar.AvatarDecoratorRollingPlayersSS.Builder>(Singleton<Metegol.Avatar.AvatarDecoratorRollingPlayersSS.Builder>.Instance);
+		((Metegol.Team.Team)shooter.Team).SetDebugSpecialSkillValue(1);
+		shooter.Team.ActiveSpecialSkill();
+		Singleton<NotifierManager>.Instance.SendEvent(EBallEvent.TeleportTo, shooter.Position, shooter);
+		Frames(2);
+
+		shooter.PrepareSpecialSkillShoot(0, 1);
+		Assert.True(RunUntil(() => shooter.IsCurrentState(Metegol.Avatar.AvatarDirector.EStatesId.SpecialSkill), 10));
+		Assert.True(RunUntil(() => Time.timeScale < 1, 120));
+		Assert.True(RunUntil(() => !shooter.IsCurrentState(Metegol.Avatar.AvatarDirector.EStatesId.SpecialSkill), 300));
+		Frames(2);
+		Assert.Equal(1f, Time.timeScale);
+	}
 }

@@ -92,8 +92,16 @@ namespace Metegol.Avatar
 			base.UpdateSpecialSkill();
 			// Time.timeScale is global, so it slows the whole game and Time.deltaTime with it. It
 			// is recomputed every update of the skill, so it returns to 1.0 on the first update
-			// after the flag clears.
+			// after the flag clears, or when the skill state exits.
 			Time.timeScale = IsAnimatorSlowMotion() ? c_ShootSlowMotionTime : 1.0f;
+		}
+
+		protected override void ExitFromSpecialSkill()
+		{
+			base.ExitFromSpecialSkill();
+			// No later update of the skill resets it, so a state that exits in slow motion would
+			// leave the whole game slowed.
+			Time.timeScale = 1.0f;
 		}
 
 		#endregion

@@ -137,8 +137,17 @@ namespace PassToTen.Avatar
 
       // Time.timeScale is global, so the whole game runs at a tenth of normal speed while the flag
       // holds. At 60 fps, Time.deltaTime drops from about 0.0167 to 0.00167. It returns to 1 on
-      // the first frame the flag is below 0.05.
+      // the first frame the flag is below 0.05, or when the skill state exits.
       Time.timeScale = bIsSlowMotion ? c_ShootSlowMotionTime : 1f;
+    }
+
+    protected override void ExitFromSpecialSkill ()
+    {
+      base.ExitFromSpecialSkill ();
+
+      // No later update of the skill resets it, so a state that exits in slow motion would leave
+      // the whole game slowed.
+      Time.timeScale = 1f;
     }
 
     #endregion
