@@ -54,8 +54,8 @@ namespace PassToTen.Avatar
 
       if (skill == (EAction.Tackle))
       {
-        // A tackle needs the ball and no turn-back in progress. Other skills use the base rules.
-        isReady &= HasTheBall();
+        // A tackle needs no ball held and no turn-back in progress. Other skills use the base rules.
+        isReady &= !HasTheBall();
         isReady &= !IsTurningBack();
       }
       else

@@ -130,7 +130,7 @@ namespace PassToTen.Avatar
     {
       bool isReady = true;
 
-      // Unlike the base action, a tackle here needs no ball. Only the turn-back check applies.
+      // Unlike the base action, the ball is not checked here. Only the turn-back check applies.
       if (skill == (EAction.Tackle))
       {
         isReady &= !IsTurningBack();
