@@ -222,6 +222,25 @@ public class FoosballActionTests : FoosballMatchScene
 		Assert.True(m_DataTable.Ball.RigidBody.velocity.magnitude > 10);
 	}
 
+	/// <summary>
+	/// A curtsying avatar refuses Idle until its curtsy is told it may go back to Idle.
+	/// </summary>
+	[Fact]
+	public void ACurtsyGoesBackToIdleOnlyOnceItMayExitToIdle()
+	{
+		AvatarDirector avatar = Avatar(Home, 2);
+		avatar.Curtsy();
+		avatar.Idle();
+		Assert.True(avatar.IsCurtsying());
+
+		object[] states = (object[])typeof(AvatarDirector).GetField("m_InternalStates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(avatar);
+		object curtsy = states[(int)AvatarDirector.EStatesId.Curtsy];
+		curtsy.GetType().GetProperty("CanExitToIdle").SetValue(curtsy, true);
+		avatar.Idle();
+
+		Assert.False(avatar.IsCurtsying());
+	}
+
 	[Fact]
 	public void ThePasserCannotTakeBackItsPassATeleportHandsTheBallAndATackleTakesIt()
 	{

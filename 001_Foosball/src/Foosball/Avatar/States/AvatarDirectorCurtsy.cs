@@ -8,8 +8,8 @@ using Sports.Actor;
 namespace Foosball.Avatar.States
 {
     /// <summary>
-    /// Curtsy state. Once entered, the only way out is Vanish; every other request is refused
-    /// without consulting the base class.
+    /// Curtsy state. Once entered, the only ways out are Vanish and, once CanExitToIdle is set,
+    /// Idle; every other request is refused without consulting the base class.
     /// </summary>
     internal class AvatarDirectorCurtsy : AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState
     {
@@ -69,12 +69,15 @@ namespace Foosball.Avatar.States
         /// <returns>True if transition is allowed else False</returns>
         public override bool CanExitStateTo(AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
         {
-            // From CURTSY it can only go to Vanish
+            // From CURTSY it can go to Vanish
             if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Vanish)
                 return true;
 
-            // Every target other than Vanish is refused, including Idle, so a curtsy never returns
-            // to play by itself.
+            // or to Idle, once CanExitToIdle allows it
+            if (m_CanExitToIdle && state.StateIdentifier == (int)AvatarDirector.EStatesId.Idle)
+                return true;
+
+            // Every other target is refused, so a curtsy never returns to play by itself.
             return false;
         }
 

@@ -4,7 +4,8 @@ using JalbeVio;
 namespace PassToTen.Avatar.States
 {
     /// <summary>
-    /// Celebration state. Once it is entered, only Vanish can follow.
+    /// Celebration state. Once it is entered, only Vanish, or Idle once CanExitToIdle is set, can
+    /// follow.
     /// </summary>
     class AvatarDirectorCurtsy : Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState
     {
@@ -41,11 +42,16 @@ namespace PassToTen.Avatar.States
         }
 
         /// <summary>
-        /// Every other target, Idle included, is refused. CanExitToIdle is not consulted here.
+        /// Vanish, and Idle once CanExitToIdle is set; every other target is refused.
         /// </summary>
         public override bool CanExitStateTo(Sports.Actor.AActorControllerTyped<AvatarDirector, Avatar, IAvatarPrivate, IAvatarComponent>.ActorControllerState state)
         {
             if (state.StateIdentifier == (int)AvatarDirector.EStatesId.Vanish)
+            {
+                return true;
+            }
+
+            if (m_CanExitToIdle && state.StateIdentifier == (int)AvatarDirector.EStatesId.Idle)
             {
                 return true;
             }
