@@ -241,6 +241,21 @@ public class FoosballActionTests : FoosballMatchScene
 		Assert.False(avatar.IsCurtsying());
 	}
 
+	/// <summary>
+	/// Once the match's ball is destroyed, an ejection sent by a field event no longer reaches it.
+	/// </summary>
+	[Fact]
+	public void ADestroyedBallNoLongerHearsTheEjections()
+	{
+		Transform ball = m_DataTable.Ball.Transform;
+		Vector3 position = ball.position;
+		Object.DestroyImmediate(m_DataTable.Ball.GameObject);
+
+		Notifier.SendEvent(EEvent.EjectBall, Vector3.up, Vector3.one, Avatar(Home, 2));
+
+		Assert.Equal(position, ball.position);
+	}
+
 	[Fact]
 	public void ThePasserCannotTakeBackItsPassATeleportHandsTheBallAndATackleTakesIt()
 	{

@@ -123,6 +123,19 @@ public class MetegolMatchTests : MetegolMatchScene
 	}
 
 	[Fact]
+	public void ADestroyedBallNoLongerHearsTheEjections()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);
+		Transform ball = m_DataTable.Ball.Transform;
+		Vector3 position = ball.position;
+		Object.DestroyImmediate(m_DataTable.Ball.GameObject);
+
+		Singleton<NotifierManager>.Instance.SendEvent(EEvent.EjectBall, Vector3.up, Vector3.one, m_DataTable.Teams[0].Avatars[0]);
+
+		Assert.Equal(position, ball.position);
+	}
+
+	[Fact]
 	public void TheKeeperCarryingTheBallOverHisLineGivesASixMetreRestartNotAGoal()
 	{
 		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);

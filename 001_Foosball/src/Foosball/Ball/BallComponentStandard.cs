@@ -51,9 +51,10 @@ namespace Foosball.Ball
         }
 
         //===================================================================================
-        // Destructor
-        ~BallComponentStandard()
+        // Shut down, when the ball is destroyed
+        public override void ShutDown()
         {
+            base.ShutDown();
             m_NotifierManager.UnregisterDelegate(EjectBall, MelvoNia.Constants.Event.EEvent.EjectBall);
         }
 

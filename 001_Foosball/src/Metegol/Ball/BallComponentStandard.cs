@@ -93,13 +93,14 @@ namespace Metegol.Ball
             m_DontGoThroungThings = ball.gameObject.AddComponent<DontGoThroughThings>();
             m_DontGoThroungThings.LayerMask = 14;
 
-            // Subscribes EjectBall to the global EjectBall event. The finalizer unregisters it.
+            // Subscribes EjectBall to the global EjectBall event. ShutDown unregisters it.
             Singleton<NotifierManager>.GetInstance(ref m_NotifierManager);
             m_NotifierManager.RegisterDelegate(new NotifierManager.EventReceiver(EjectBall), EEvent.EjectBall);
         }
 
-        ~BallComponentStandard()
+        public override void ShutDown()
         {
+            base.ShutDown();
             m_NotifierManager.UnregisterDelegate(new NotifierManager.EventReceiver(EjectBall), EEvent.EjectBall);
         }
         #endregion

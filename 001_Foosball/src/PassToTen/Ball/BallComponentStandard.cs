@@ -36,8 +36,9 @@ namespace PassToTen.Ball
             m_NotifierManager.RegisterDelegate(new NotifierManager.EventReceiver(EjectBall), EEvent.EjectBall);
         }
 
-        ~BallComponentStandard()
+        public override void ShutDown()
         {
+            base.ShutDown();
             m_NotifierManager.UnregisterDelegate(new NotifierManager.EventReceiver(EjectBall), EEvent.EjectBall);
         }
 

@@ -49,6 +49,14 @@ namespace Sports.Ball
             }
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+
+			// The component lets go of the events it registered to, which would keep it alive.
+			ShutDown();
+		}
+
         protected override void Update()
         {
             base.Update();
