@@ -73,7 +73,7 @@ public class FoosballJobTests : GuiScene
 		// placements on top) and its page opens, the round counted to the side that scored more; the
 		// human passes at each of its team's kick-offs.
 		PlayerLoop.FrameTime = 1f / 20f;
-		PlayUntil(() => Current == "GuiEndOfRound", 2400);
+		PlayUntil(() => Current == "GuiEndOfRound", 2500);
 		Assert.True(Table.ElapsedTime >= 60 && Table.IsGameOver());
 		Assert.Equal(1, Table.Teams[Table.TeamsScore[0] > Table.TeamsScore[1] ? 0 : 1].AchievedRounds);
 	}

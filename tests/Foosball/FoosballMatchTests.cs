@@ -323,6 +323,62 @@ public class FoosballMatchTests : FoosballMatchScene
 		Assert.Equal("GoalKickPhase", Home.AiBrain.CurrentState.TypeNameClean);
 	}
 
+	/// <summary>
+	/// At a corner, the taker's side picks a receiver up field; that receiver calls for the
+	/// centre, and keeps calling for it once the taker has looked for him too.
+	/// </summary>
+	[Fact]
+	public void AtACornerTheReceiverPickedUpFieldCallsForTheCentre()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);
+		GameObject.Find("Main Camera").tag = "MainCamera";
+		object[] corner = { EGameEvent.LeftCorner, EOut.TopLeft, 0, new Vector3(-20, m_DataTable.Ball.Radius, 10) };
+		Notifier.SendEvent(EEvent.OutOfField_Validated, corner);
+		// The away side's taker holds the ball; its other field players wait in the home half.
+		((AvatarDirector)Away.Avatars[4]).CatchBall(m_DataTable.Ball);
+		for (int i = 1; i < 4; ++i) Away.Avatars[i].Transform.position = new Vector3(-8 - 2 * i, 0, 3 * i - 6);
+
+		Notifier.SendEvent(EEvent.Action_Restart, null);
+		// The AI ticked once as Main ticks it: the phase starts, then the taker picks his target.
+		JalbeVio.Singleton<Sports.Ai.AiManager>.Instance.Update();
+
+		Assert.Equal("CornerPhase", Away.AiBrain.CurrentState.TypeNameClean);
+		Assert.Single(Away.Avatars, a => a.AiBrain.IsCallingCenter());
+	}
+
+	/// <summary>
+	/// After a home corner, an away corner: the home side marks this corner's receiver, not the
+	/// last one's.
+	/// </summary>
+	[Fact]
+	public void AtACornerTheDefendersMarkThisCornersReceiverNotTheLastCornersOne()
+	{
+		BuildMatch(ETeam.Stripped, ETeam.Granates, ETeam.Stripped, 0);
+		GameObject.Find("Main Camera").tag = "MainCamera";
+		Sports.Ai.AiManager ai = JalbeVio.Singleton<Sports.Ai.AiManager>.Instance;
+		float r = m_DataTable.Ball.Radius;
+		// Each side's field players wait in the other half; the AI, ticked as Main ticks it, sees them.
+		for (int i = 1; i < 4; ++i) Home.Avatars[i].Transform.position = new Vector3(8 + 2 * i, 0, 3 * i - 6);
+		for (int i = 1; i < 4; ++i) Away.Avatars[i].Transform.position = new Vector3(-8 - 2 * i, 0, 3 * i - 6);
+		ai.Update();
+		// The home side's corner starts, its taker holding the ball.
+		Notifier.SendEvent(EEvent.OutOfField_Validated, EGameEvent.RightCorner, EOut.TopRight, 1, new Vector3(20, r, 10));
+		((AvatarDirector)Home.Avatars[4]).CatchBall(m_DataTable.Ball);
+		Notifier.SendEvent(EEvent.Action_Restart, null);
+		ai.Update();
+
+		// Then the away side's, for two ticks: its receiver is picked, then marked.
+		Notifier.SendEvent(EEvent.OutOfField_Validated, EGameEvent.LeftCorner, EOut.TopLeft, 0, new Vector3(-20, r, 10));
+		((AvatarDirector)Home.Avatars[4]).DropBall(m_DataTable.Ball);
+		((AvatarDirector)Away.Avatars[4]).CatchBall(m_DataTable.Ball);
+		Notifier.SendEvent(EEvent.Action_Restart, null);
+		ai.Update();
+		ai.Update();
+
+		Assert.Equal("CornerPhase", Home.AiBrain.CurrentState.TypeNameClean);
+		Assert.Contains(Home.Avatars, a => a.AiBrain.CurrentState.TypeNameClean == "MarkPlayer");
+	}
+
 	[Fact]
 	public void ACanThrownByTheRollingPlayersFieldHitsAPlayersBodyAndKnocksHimDown()
 	{

@@ -15,7 +15,9 @@ namespace Foosball.Ai.Team
     {
         public CornerPhase(bool offensive)
             : base(offensive)
-        { }
+        {
+            s_Reciever = null;
+        }
 
         /// <summary>
         /// Static, so the attacking and defending CornerPhase share it: the defender reads the
@@ -154,10 +156,11 @@ namespace Foosball.Ai.Team
                 Logger.Log("Error", "No BallHolder");
             AiAvatar target = null;
 
-            bool makePass = false;
             // Falls back to the backup target when no main target is found. A null result leaves
-            // s_Reciever null, so EnterInAttackPhase returns false.
-            if (!Foosball.Ai.Avatar.MakeCorner.FindTarget(AiBallHolder, out target))
+            // s_Reciever null, so EnterInAttackPhase returns false. A main target, up field, calls
+            // for the centre; a backup target takes a short pass.
+            bool makePass = Foosball.Ai.Avatar.MakeCorner.FindTarget(AiBallHolder, out target);
+            if (!makePass)
                 Foosball.Ai.Avatar.MakeCorner.FindBackupTarget(AiBallHolder, out target);
             s_MakePass = !makePass;
             if (target == null)

@@ -89,8 +89,8 @@ namespace Foosball.Ai.Avatar
                 }
                 else if(FindTarget(Brain, out m_Target))
                 {
-                    // The chosen receiver is registered with TouchPhase on every new pick.
-                    Foosball.Ai.Team.TouchPhase.SetReciever(m_Target);
+                    // The chosen receiver is registered with CornerPhase on every new pick.
+                    Foosball.Ai.Team.CornerPhase.SetReciever(m_Target);
                     m_WaitTimer = m_WaitDuration;
                 }
 
