@@ -53,6 +53,26 @@ public class SplineTests : StandInScene
 	}
 
 	[Fact]
+	public void AnItemInheritingItsPointsRotationTakesThatRotationOnlyOnce()
+	{
+		Transform points = Line();
+		foreach (Transform point in points)
+			point.eulerAngles = new Vector3(0, 30, 0);
+		BSpline spline = BSpline.CreateBSpline(new GameObject("Spline"), points, 10, true, false, false, false);
+		Transform item = new GameObject("Item").transform;
+		item.position = spline.GetStartingPoint();
+
+		float travelled = 0;
+		for (int i = 0; i < 5; ++i)
+		{
+			PlayerLoop.RunFrame();
+			travelled = spline.MoveAlongSpline(item, Vector3.zero, travelled, 1, 60);
+		}
+
+		Assert.Equal(30, item.eulerAngles.y, 3);
+	}
+
+	[Fact]
 	public void OpenCurvesJoinMidpointsClampedOnesTheEndsLoopedOnesCloseAndCatmullRomRunsFromP1ToP2()
 	{
 		BSpline open = BSpline.CreateBSpline(new GameObject("Open"), Line(), 10);

@@ -423,7 +423,7 @@ namespace JalbeVio.Spline
 			
 			if(m_UseInheritedRotation)
 			{
-				iRotInherited = m_ResultingRotations[indexPrevious] + m_ResultingRotations[index];
+				iRotInherited = (m_ResultingRotations[indexPrevious] + m_ResultingRotations[index]) * 0.5f;
 			}
 			
 			if(m_UseTrajectoryRotation)
@@ -454,7 +454,7 @@ namespace JalbeVio.Spline
 					
 					if(m_UseInheritedRotation)
 					{
-						iRotInherited = m_ResultingRotations[indexPrevious] + m_ResultingRotations[index];
+						iRotInherited = (m_ResultingRotations[indexPrevious] + m_ResultingRotations[index]) * 0.5f;
 					}
 					
 					if(m_UseTrajectoryRotation)
