@@ -73,6 +73,30 @@ public class SplineTests : StandInScene
 	}
 
 	[Fact]
+	public void AnItemFollowsACurveTheSameWayWhereverTheCurveStands()
+	{
+		Vector3 far = new Vector3(100, 0, 100);
+		BSpline nearSpline = BSpline.CreateBSpline(new GameObject("Near"), Points(new Vector3(-1.5f, 0, 0), new Vector3(-0.5f, 0, 0), new Vector3(0.5f, 0, 0), new Vector3(1.5f, 0, 0)), 1);
+		BSpline farSpline = BSpline.CreateBSpline(new GameObject("Far"), Points(new Vector3(-1.5f, 0, 0) + far, new Vector3(-0.5f, 0, 0) + far, new Vector3(0.5f, 0, 0) + far, new Vector3(1.5f, 0, 0) + far), 1);
+		Transform nearItem = new GameObject("Near item").transform;
+		Transform farItem = new GameObject("Far item").transform;
+		nearItem.position = nearSpline.GetStartingPoint();
+		farItem.position = farSpline.GetStartingPoint();
+
+		float nearTravelled = 0;
+		float farTravelled = 0;
+		for (int i = 0; i < 2; ++i)
+		{
+			PlayerLoop.RunFrame();
+			nearTravelled = nearSpline.MoveAlongSpline(nearItem, Vector3.zero, nearTravelled, 0.6f, 60);
+			farTravelled = farSpline.MoveAlongSpline(farItem, Vector3.zero, farTravelled, 0.6f, 60);
+		}
+
+		Assert.Equal(farTravelled, nearTravelled, 4);
+		Assert.True((farItem.position - far - nearItem.position).magnitude < 1e-4f);
+	}
+
+	[Fact]
 	public void OpenCurvesJoinMidpointsClampedOnesTheEndsLoopedOnesCloseAndCatmullRomRunsFromP1ToP2()
 	{
 		BSpline open = BSpline.CreateBSpline(new GameObject("Open"), Line(), 10);

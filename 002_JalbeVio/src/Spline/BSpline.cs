@@ -445,7 +445,7 @@ namespace JalbeVio.Spline
 			while(sumLength != m_CurveLength && (lengthTraveled + (dir * speed).magnitude > sumLength))
 			{	
 				// We are passed the next discretization point : we move to the next goal
-				if(newPos.magnitude > dir.magnitude && i != m_ResultingVertices.Count-1)
+				if((newPos - start).magnitude > dir.magnitude && i != m_ResultingVertices.Count-1)
 				{
 					index ++;
 					end = m_ResultingVertices[index];	// Index is set to the next point to go.
